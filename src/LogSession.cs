@@ -1,0 +1,13 @@
+using UnityEngine;
+using Tracking;
+
+/// <summary>
+/// Logs a tracking session each time this object is enabled.
+/// </summary>
+public class LogSession : MonoBehaviour {
+
+    void OnEnable ()
+    {
+		Track.Session();
+	}
+}

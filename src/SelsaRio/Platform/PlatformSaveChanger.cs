@@ -1,0 +1,39 @@
+using UnityEngine;
+namespace SelsaRio.Platform
+{
+    public class PlatformSaveChanger
+    {
+        private IFileSystem fileSystem;
+
+        public PlatformSaveChanger(string folderName = "DERU_SAVEGAMES")
+        {
+            fileSystem = new StandaloneSaveFileSystem(folderName);
+        }
+        public bool WriteFile<T>(string fileName, T data , bool usePersitentPath) where T : class
+        {
+            bool success = false;
+            if (fileSystem != null)
+            {
+                success = fileSystem.WriteFile(fileName, data, usePersitentPath);
+            }
+            else
+            {
+                Debug.LogWarning("Got no fileSystem setup");
+            }
+            return success;
+        }
+        public T ReadFile<T>(string fileName, bool usePersitentPath) where T : class
+        {
+            T data = null;
+            if (fileSystem != null)
+            {
+                data = fileSystem.ReadFile<T>(fileName, usePersitentPath);
+            }
+            else
+            {
+                Debug.LogWarning("Got no fileSystem setup");
+            }
+            return data;
+        }
+    }
+}

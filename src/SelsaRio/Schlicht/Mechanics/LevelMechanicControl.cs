@@ -1,0 +1,32 @@
+using System;
+using SelsaRio.Schlicht.Level.Player;
+using SelsaRio.Schlicht.Mechanics;
+using UnityEngine;
+
+namespace SelsaRio.Schlicht.Mechanics
+{
+    public class LevelMechanicControl : MonoBehaviour
+    {
+        public string AddMechanic;
+
+        /// <summary>
+        /// AddMechanic must name a PlayerMechanic type in this namespace; surrounding whitespace is
+        /// trimmed, and an unknown name leaves t null so CreateInstance throws.
+        /// </summary>
+        void Start()
+        {
+            Type t = Type.GetType("SelsaRio.Schlicht.Mechanics." + AddMechanic.Trim());
+
+            PlayerMechanic mech = (PlayerMechanic) Activator.CreateInstance(t);
+
+            // This only reaches players that exist when Start runs.
+            var p = GameObject.FindObjectsOfType<PlayerControl>();
+
+            foreach (PlayerControl pc in p)
+            {
+                pc.AddMechanic(mech.GetType());
+            }
+        }
+    }
+
+}

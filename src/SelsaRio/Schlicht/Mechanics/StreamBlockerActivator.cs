@@ -1,0 +1,43 @@
+using UnityEngine;
+
+namespace SelsaRio.Schlicht.Mechanics
+{
+    public class StreamBlockerActivator : MonoBehaviour
+    {
+        public float WaitTime = 1f;
+
+        /// <summary>
+        /// The collider is turned off first so repeated particle hits do not rotate the blocker
+        /// again until Reset re-enables it.
+        /// </summary>
+        void OnParticleCollision(GameObject other)
+        {
+            GetComponent<BoxCollider2D>().enabled = false;
+            Vector3 diff = transform.position - other.transform.position;
+            // Vector3.Angle is unsigned degrees in 0..180, so hits from below and above give the
+            // same rotation.
+            float rad = Vector3.Angle(Vector3.right, diff);
+            transform.parent.transform.rotation = Quaternion.Euler(0, 0, rad);
+
+            Activate();
+        }
+
+        void Activate()
+        {
+            // This turns on every child of the parent, this one included.
+            for (int i = 0; i < transform.parent.childCount; i++)
+            {
+                transform.parent.GetChild(i).gameObject.SetActive(true);
+            }
+        }
+
+        public void Deactivate()
+        {
+
+            for (int i = 0; i < transform.parent.childCount; i++) {
+                transform.parent.GetChild(i).gameObject.SetActive(false);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using SelsaRio.Schlicht.Workflow;
+using SelsaRio.Schlicht.Settings;
+
+namespace SelsaRio.Schlicht.Menu
+{
+  public class MenuAction_Exit : MenuAction
+  {
+    public override void Action()
+    {
+      // The call has no effect in the editor.
+      Application.Quit();
+    }
+  }
+}
