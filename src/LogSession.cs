@@ -1,5 +1,5 @@
 using UnityEngine;
-using Tracking;
+using static Tracking;
 
 /// <summary>
 /// Logs a tracking session each time this object is enabled.

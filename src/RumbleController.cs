@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SelsaRio.Utils;
 using SelsaRio.InputHandling;
 using InControl;
 using SelsaRio;
-using SelsaRio.Menu;
 using SelsaRio.Schlicht.Menu;
 using SelsaRio.Schlicht.Mechanics;
 
@@ -192,7 +190,7 @@ public class RumbleController : MonoBehaviour
     }
 
     /// <summary>
-    /// Twin-stick mode uses only device 0. WHITE uses device 1, NONE uses device 0, and any other
+    /// Twin-stick mode uses only device 0. WHITE uses device 1, BLACK uses device 0, and any other
     /// colour uses both. Entries may be null.
     /// </summary>
     private List<NativeInputDevice> getNID(SchlichtColor playerColor)
@@ -206,7 +204,7 @@ public class RumbleController : MonoBehaviour
         {
             switch (playerColor)
             {
-                case SchlichtColor.NONE:
+                case SchlichtColor.BLACK:
                     nid.Add(NID0);
                     break;
                 case SchlichtColor.WHITE:

@@ -14,10 +14,6 @@ namespace SelsaRio.InputHandling
 {
     #region event handler
 
-    public delegate void OnDevicesChanged(InControlAdaptor inputManager);
-    public delegate void OnMoveAction(Vector2 direction, PlayerDevice playerDevice);
-    public delegate void OnTransferAction(PlayerDevice playerDevice);
-    public delegate void OnConfirmAction(PlayerDevice playerDevice);
 
     #endregion
 

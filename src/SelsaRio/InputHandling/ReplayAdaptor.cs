@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SelsaRio.Utils;
 using InControl;
 using UnityEngine.SceneManagement;
-using SelsaRio.Menu;
 using SelsaRio.Schlicht.Mechanics;
 
 namespace SelsaRio.InputHandling

@@ -1,6 +1,4 @@
 using UnityEngine;
-using DERU.Player;
-using SelsaRio.Menu;
 
 namespace SelsaRio.InputHandling
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace SelsaRio.Schlicht
 {
-    using SelsaRio.Animation;
     using SelsaRio.Schlicht.Tools;
     using Mechanics;
 

@@ -4,6 +4,22 @@ namespace SelsaRio.Schlicht.Level {
 	using System.Collections.Generic;
 
 	/// <summary>
+	/// Besides the interactable, this passes timeUntilLeftDetected as a float.
+	/// </summary>
+	public delegate void OnInStreamLeft(StreamInteractable interactable, float timeUntilLeftDetected);
+
+	public delegate void OnInStream(StreamInteractable interactable);
+
+	/// <summary>
+	/// Loss and gain share one signature; healthDifference carries the amount of the change.
+	/// </summary>
+	public delegate void OnLoseHealth(HealthInteractable interactableHealth, float healthDifference);
+
+	public delegate void OnGainHealth(HealthInteractable interactableHealth, float healthDifference);
+
+	public delegate void OnDeath(HealthInteractable interactableHealth);
+
+	/// <summary>
 	/// Base class for anything with health: health changes raise events, and those events drive
 	/// scale updates and the death check.
 	/// </summary>

@@ -8,6 +8,7 @@ namespace SelsaRio.Schlicht.Level
         Core,
         Circle,
         Rectangle,
-        Triangle
+        Triangle,
+        V1
     }
 }

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace SelsaRio.Schlicht.Mechanics
 {
-  public delegate void OnParticleInRange(ref ParticleSystem.Particle part);
 
   /// <summary>
   /// Kills every particle of the registered systems that comes within a radius of the vehicle, and
@@ -14,7 +13,7 @@ namespace SelsaRio.Schlicht.Mechanics
   {
     public event OnParticleInRange OnParticleInRange;
 
-    protected Level.VehicleControl Vehicle;
+    protected Schlicht.Level.VehicleControl Vehicle;
 
     public List<ParticleSystem> ParticleSystems = new List<ParticleSystem>();
     [Range(0.0f, 20f)]
@@ -68,7 +67,7 @@ namespace SelsaRio.Schlicht.Mechanics
     /// </summary>
     protected void Awake()
     {
-      Vehicle = gameObject.GetComponent<Level.VehicleControl>();
+      Vehicle = gameObject.GetComponent<Schlicht.Level.VehicleControl>();
       Vehicle.onGainHealth += UpdateRadius;
       Vehicle.onLoseHealth += UpdateRadius;
     }
@@ -82,7 +81,7 @@ namespace SelsaRio.Schlicht.Mechanics
     /// Maps the health ratio onto the radius range, e.g. a ratio of 0.5 gives 0.35 + 0.5 * 1.1 =
     /// 0.9.
     /// </summary>
-    protected void UpdateRadius(Level.HealthInteractable interactableHealth,
+    protected void UpdateRadius(Schlicht.Level.HealthInteractable interactableHealth,
       float healthDifference)
     {
       CurrentRadius = Mathf.Lerp(minimumRadius, maximumRadius,

@@ -26,7 +26,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
         if (!vibrated)
         {
-          if (Player.Vehicle.Interactable_Color == global::SchlichtColor.WHITE)
+          if (Player.Vehicle.Interactable_Color == SchlichtColor.WHITE)
           {
             RumbleController.Instance.RumbleSetRumble("SplitPressed", SchlichtColor.WHITE);
           } else
@@ -46,11 +46,11 @@ namespace SelsaRio.Schlicht.Mechanics
     private Transform getNearClone(float radius)
     {
       Collider2D[] cols = Physics2D.OverlapCircleAll(Player.transform.position, radius);
-      Level.VehicleControl otherVehicle = null;
+      Schlicht.Level.VehicleControl otherVehicle = null;
 
       foreach (Collider2D col in cols)
       {
-        otherVehicle = col.gameObject.GetComponentInParent<Level.VehicleControl>();
+        otherVehicle = col.gameObject.GetComponentInParent<Schlicht.Level.VehicleControl>();
 
         if (otherVehicle && otherVehicle.IsClone &&
           otherVehicle.Interactable_Color != Player.Interactable_Color &&
@@ -106,7 +106,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
         if (vibrated)
         {
-          if (Player.Vehicle.Interactable_Color == global::SchlichtColor.WHITE)
+          if (Player.Vehicle.Interactable_Color == SchlichtColor.WHITE)
           {
             RumbleController.Instance.RumbleSetRumble("SplitReleased", SchlichtColor.WHITE);
           } else

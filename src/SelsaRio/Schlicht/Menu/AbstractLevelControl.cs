@@ -1,8 +1,6 @@
 using InControl;
 using SelsaRio.Schlicht.Level;
 using SelsaRio.Schlicht.Level.Activators;
-using SelsaRio.Schlicht.Level.Interactables;
-using SelsaRio.Schlicht.Level.NPCs;
 using SelsaRio.Schlicht.Level.Player;
 using SelsaRio.Schlicht.Localization;
 using SelsaRio.Schlicht.Menu.UI;
@@ -11,7 +9,6 @@ using SelsaRio.Schlicht.Mechanics.Challenges;
 using SelsaRio.Schlicht.Mechanics.Level;
 using SelsaRio.Schlicht.Settings;
 using SelsaRio.Schlicht.Tools;
-using NeoFluff;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using InControl;
 using SelsaRio.InputHandling;
 using SelsaRio.Platform;
 using SelsaRio.Schlicht.Audio;
-using SelsaRio.Schlicht.GameObjectPool;
 using SelsaRio.Schlicht.Level;
 using SelsaRio.Schlicht.Level.Player;
 using SelsaRio.Schlicht.Localization;

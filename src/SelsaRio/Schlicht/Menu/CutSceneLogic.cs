@@ -1,6 +1,5 @@
 using SelsaRio.Schlicht.Audio;
 using SelsaRio.Schlicht.Level.Player;
-using SelsaRio.Schlicht.Level.Walls;
 using SelsaRio.Schlicht.Localization;
 using SelsaRio.Schlicht.Mechanics;
 using SelsaRio.Schlicht.Menu;

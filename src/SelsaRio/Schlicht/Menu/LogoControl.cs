@@ -1,7 +1,7 @@
 using SelsaRio.InputHandling;
 using SelsaRio.Platform;
 using SelsaRio.Schlicht.Localization;
-using SelsaRio.Schlicht.Menu.MainMenu;
+using static SelsaRio.Schlicht.Menu.MainMenu;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -17,6 +17,11 @@ namespace SelsaRio.Schlicht.Menu
 	/// </summary>
 	public class MainMenu : MonoBehaviour, IMenu
 	{
+		/// <summary>
+		/// The title screen's animation phases, set as the logo animator's integer parameter.
+		/// </summary>
+		public enum Anim_Phase { Loading, AssetbundleLoaded, TitleScreenFadeOut }
+
 		public AudioClip Menu_Enter;
 
 		public AudioClip Menu_Back;
@@ -464,7 +469,7 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// Input only counts when paused or outside a level, with the selection's cooldown
 			// finished and not locked.
-			if ((IsPaused() || !Bootstraper.Instance.WorldOrder.IsIngameLevel) && MenuLayers[CurrentLayer].CurrentSelected._cooled && MenuLayers[CurrentLayer].CurrentSelected.elementSaveState != elementsSaveState.LOCKED)
+			if ((IsPaused() || !Bootstraper.Instance.WorldOrder.IsIngameLevel) && MenuLayers[CurrentLayer].CurrentSelected._cooled && MenuLayers[CurrentLayer].CurrentSelected.elementSaveState != Settings.LevelState.locked)
 			{
 				RadialElement currentSelected = MenuLayers[CurrentLayer].CurrentSelected;
 				// A point holding a level name starts that level; any other point runs its actions

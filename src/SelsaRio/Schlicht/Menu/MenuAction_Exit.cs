@@ -1,5 +1,4 @@
 using UnityEngine;
-using SelsaRio.Schlicht.Workflow;
 using SelsaRio.Schlicht.Settings;
 
 namespace SelsaRio.Schlicht.Menu

@@ -1,6 +1,5 @@
 using SelsaRio.InputHandling;
 using SelsaRio.Schlicht.Audio;
-using SelsaRio.Schlicht.Utilities.UI;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using SelsaRio.Platform;
 using SelsaRio.Schlicht.Localization;
 using SelsaRio.Schlicht.Menu;
-using SelsaRio.Schlicht.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
 

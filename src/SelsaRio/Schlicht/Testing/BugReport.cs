@@ -186,7 +186,7 @@ namespace SelsaRio.Schlicht.Testing
         /// <param name="axis"></param>
         /// <param name="keyboardControls"></param>
         /// <param name="playerNr"></param>
-        public void MoveToNextinputField(Vector2 axis, bool keyboardControls, int playerNr)
+        public void MoveToNextinputField(Vector2 axis, bool keyboardControls, int playerNr = 0)
         {
             if (axis.y != 0)
             {

@@ -46,7 +46,7 @@ namespace SelsaRio.Schlicht.Tools
             {
                 try
                 {
-                    if (Transitions[tempI].Blending == TransitionBlend.ADD)
+                    if (Transitions[tempI].Blending == TransitionBlend.Addition)
                         tempValue += Transitions[tempI].EvaluateValue(vehicle);
                     else //Subtract
                         tempValue -= Transitions[tempI].EvaluateValue(vehicle);

@@ -1,4 +1,3 @@
-using SelsaRio.Animation;
 using UnityEngine;
 
 namespace SelsaRio.Schlicht.Tools

@@ -899,7 +899,7 @@ namespace SelsaRio.Schlicht.Level.Player {
             VehicleControl tempVehicleControl = tempVehicleObject.GetComponent<VehicleControl>();
             Vehicle = tempVehicleControl;
             // The spawned vehicle always takes the opposite color of its core.
-            tempVehicleControl.Interactable_Color = (Interactable_Color == SchlichtColor.Black) ? SchlichtColor.White : SchlichtColor.Black;
+            tempVehicleControl.Interactable_Color = (Interactable_Color == SchlichtColor.BLACK) ? SchlichtColor.WHITE : SchlichtColor.BLACK;
             tempVehicleControl.VehicleModel = VehicleModel;
             return tempVehicleControl;
         }
@@ -918,7 +918,7 @@ namespace SelsaRio.Schlicht.Level.Player {
                 {
                     Bootstraper.Instance.AchievementsManager.UnlockAchievement(Settings.Achievement.A_21_Apology);
                 }
-                if (Interactable_Color == SchlichtColor.Black)
+                if (Interactable_Color == SchlichtColor.BLACK)
                 {
                     _LevelControl.WhiteDeathCount++;
                 }
@@ -980,9 +980,9 @@ namespace SelsaRio.Schlicht.Level.Player {
 
             // The model is loaded by color from Resources. Player_Number is 0 for Black and 1 for
             // White.
-            PlayerModel = Interactable_Color == SchlichtColor.Black ? Resources.Load("Levels/BlackPlayer") as PlayerModel : Resources.Load("Levels/WhitePlayer") as PlayerModel;
-            gameObject.name = Interactable_Color == SchlichtColor.Black ? "Player" + VehicleControl.BLACK_SUBFIX : "Player" + VehicleControl.WHITE_SUBFIX;
-            Player_Number = (PlayerNumber)(Interactable_Color == SchlichtColor.Black ? 0 : 1);
+            PlayerModel = Interactable_Color == SchlichtColor.BLACK ? Resources.Load("Levels/BlackPlayer") as PlayerModel : Resources.Load("Levels/WhitePlayer") as PlayerModel;
+            gameObject.name = Interactable_Color == SchlichtColor.BLACK ? "Player" + VehicleControl.BLACK_SUBFIX : "Player" + VehicleControl.WHITE_SUBFIX;
+            Player_Number = (PlayerNumber)(Interactable_Color == SchlichtColor.BLACK ? 0 : 1);
             LoadAudioSources();
         }
         private void LoadAudioSources()
@@ -1012,7 +1012,7 @@ namespace SelsaRio.Schlicht.Level.Player {
                     // since the color is read from it.
                     playerSchlichtColor = Vehicle.Interactable_Color;
                 }
-                playerColor = (playerSchlichtColor == SchlichtColor.Black) ? BlackPlayerColor : WhitePlayerColor;
+                playerColor = (playerSchlichtColor == SchlichtColor.BLACK) ? BlackPlayerColor : WhitePlayerColor;
             }
             else
             {
@@ -1022,7 +1022,7 @@ namespace SelsaRio.Schlicht.Level.Player {
 
             // Black cores show the quad and White cores the round core. CoreAnimator is assigned
             // only here, so animations need this to have run first.
-            if (Interactable_Color == SchlichtColor.Black)
+            if (Interactable_Color == SchlichtColor.BLACK)
             {
                 QuadCore.gameObject.SetActive(true);
                 CoreAnimator = QuadCore.transform.GetComponent<Animator>();
@@ -1282,7 +1282,7 @@ namespace SelsaRio.Schlicht.Level.Player {
                 // Inside a vehicle the core's own stream handling is unregistered. ExitVehicle
                 // registers it again.
                 UnregisterOnInStream();
-                Color newCol = Vehicle.Interactable_Color == SchlichtColor.Black ? Vehicle.VehicleBlack : Vehicle.VehicleWhite;
+                Color newCol = Vehicle.Interactable_Color == SchlichtColor.BLACK ? Vehicle.VehicleBlack : Vehicle.VehicleWhite;
                 SetParticleColors(newCol);
                 SetParticleShape();
                 if (doEnterAnimation)

@@ -3,9 +3,7 @@ using SelsaRio.Schlicht.Level;
 using SelsaRio.Schlicht.Localization;
 using SelsaRio.Schlicht.Menu;
 using SelsaRio.Schlicht.Menu.UI;
-using SelsaRio.Schlicht.Scripts.UI;
 using SelsaRio.Schlicht.Settings;
-using SelsaRio.Utilities.Language;
 using System;
 using UnityEngine;
 
@@ -26,7 +24,7 @@ namespace SelsaRio.Schlicht.Menu.UI {
 
             if (bootstrap.StatsManager) {
                 var playerMode = Bootstraper.Instance.GameplayMode.PlayerMode;
-                bootstrap.StatsManager.EndLevelRun(levelName, _mainMenu.CurrentLevelControl.whiteStreamTime, _mainMenu.CurrentLevelControl.blackStreamTime, playerMode, Mechanics.SchlichtColor.OTHER, finished: false, paused: true);
+                bootstrap.StatsManager.EndLevelRun(levelName, _mainMenu.CurrentLevelControl.whiteStreamTime, _mainMenu.CurrentLevelControl.blackStreamTime, playerMode, Mechanics.SchlichtColor.OTHER, wasPlayerReset: false, wasPlayerQuit: true);
                 bootstrap.StatsManager.TrackLevelFinish(levelNumber, levelName, true);
                 bootstrap.StatsManager.SaveLevelRuns(bootstrap.GameplayMode.GameMode);
             }

@@ -1,0 +1,49 @@
+// Stand-in for UnityEngine.SceneManagement: scenes are names only (their content is not written);
+// loads and unloads go through Engine, which runs them between frames.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        internal readonly SceneData m_Data;
+        internal Scene(SceneData data) => m_Data = data;
+        public string name => m_Data?.name;
+        public int handle => m_Data?.handle ?? 0;
+        // Scenes come from asset bundles, which Unity gives no build index.
+        public int buildIndex => -1;
+        public bool isLoaded => m_Data != null && m_Data.isLoaded;
+        public bool IsValid() => m_Data != null;
+        public GameObject[] GetRootGameObjects() => m_Data == null ? new GameObject[0] : Engine.Roots(m_Data);
+        public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
+        public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
+        public override bool Equals(object o) => o is Scene s && s == this;
+        public override int GetHashCode() => handle;
+    }
+
+    public static class SceneManager
+    {
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+
+        internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; }
+        internal static void RaiseLoaded(Scene s, LoadSceneMode mode) => sceneLoaded?.Invoke(s, mode);
+        internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
+
+        public static int sceneCount => Engine.SceneCount;
+        public static Scene GetSceneAt(int index) => Engine.SceneAt(index);
+        public static Scene GetActiveScene() => Engine.ActiveScene;
+        public static Scene GetSceneByName(string name) => Engine.SceneByName(name);
+        public static bool SetActiveScene(Scene scene) => Engine.SetActive(scene.m_Data);
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.QueueLoad(sceneName, mode, false);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Engine.QueueLoad(sceneName, mode, true);
+        public static AsyncOperation UnloadSceneAsync(Scene scene) => Engine.Unload(scene.m_Data);
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => Engine.Unload(Engine.SceneByName(sceneName).m_Data);
+    }
+}
