@@ -21,6 +21,12 @@ public abstract class EngineTest : IDisposable
         Directory.CreateDirectory(Dir);
         Directory.SetCurrentDirectory(Dir);
         Engine.Reset();
+        ClearSingletons();
+    }
+
+    /// <summary>The game keeps its services in static fields; a new start begins without them.</summary>
+    protected static void ClearSingletons()
+    {
         foreach (var type in typeof(SelsaRio.Schlicht.Menu.Bootstraper).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
             foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (!f.IsLiteral && !f.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))

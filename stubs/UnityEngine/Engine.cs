@@ -150,12 +150,21 @@ namespace UnityEngine
             s_InFrame = false;
         }
 
-        static bool Ready(MonoBehaviour b) => b.m_Started && b.isActiveAndEnabled;
+        static bool Ready(MonoBehaviour b) => b.m_Started && b.isActiveAndEnabled && !Doomed(b);
+
+        // A behaviour whose object was given to Destroy gets no more Start or Update calls.
+        static bool Doomed(Component c)
+        {
+            if (c.m_DestroyQueued) return true;
+            for (var t = c.transform; t != null; t = t.parent)
+                if (t.gameObject.m_DestroyQueued) return true;
+            return false;
+        }
 
         static void RunStarts()
         {
             foreach (var b in Behaviours())
-                if (!b.m_Started && b.m_Awoken && b.isActiveAndEnabled)
+                if (!b.m_Started && b.m_Awoken && b.isActiveAndEnabled && !Doomed(b))
                 {
                     b.m_Started = true;
                     Send(b, "Start", null, false);
@@ -463,6 +472,31 @@ namespace UnityEngine
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
             }
+        }
+
+        /// <summary>
+        /// Unity's serializer leaves no serialized field null on a new script or asset: strings
+        /// become empty, arrays and lists empty, [Serializable] classes new instances.
+        /// </summary>
+        internal static void InitSerialized(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (var t = target.GetType(); t != null && t.Assembly != s_EngineAssembly && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || !Serialized(f) || f.GetValue(target) != null) continue;
+                    var ft = f.FieldType;
+                    object v = null;
+                    if (ft == typeof(string)) v = "";
+                    else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft.IsGenericType) v = Activator.CreateInstance(ft);
+                    else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        v = Activator.CreateInstance(ft);
+                        InitSerialized(v, depth + 1);
+                    }
+                    if (v != null) f.SetValue(target, v);
+                }
         }
 
         static bool Serialized(FieldInfo f) =>

@@ -110,6 +110,7 @@ namespace UnityEngine
         {
             if (type == typeof(RectTransform) && !(m_Transform is RectTransform)) return SwapTransform(new RectTransform());
             var c = (Component)Activator.CreateInstance(type, true);
+            Engine.InitSerialized(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             foreach (var req in type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>())
@@ -243,6 +244,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Engine.InitSerialized(so);
             so.name = "";
             Engine.Send(so, "Awake", null, false);
             Engine.Send(so, "OnEnable", null, false);
