@@ -21,7 +21,12 @@ public static class Program
 {
     public static void Main()
     {
+        Engine.Reset(AbstractOrder.Bootstrap_scenename);
         BuildBootstrapScene();
+        var kept = new SortedSet<string>();
+        foreach (var b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            if (b.gameObject.scene.name == "DontDestroyOnLoad") kept.Add(b.gameObject.name);
+        Console.WriteLine("Booted " + AbstractOrder.Bootstrap_scenename + "; kept across scene loads: " + string.Join(", ", kept));
         if (Console.IsInputRedirected)
         {
             string line;
@@ -97,10 +102,9 @@ public static class Program
         return m;
     }
 
-    /// <summary>Makes "0_Bootstrap" the active scene and builds what it holds; the Bootstraper wakes last.</summary>
+    /// <summary>Builds what the bootstrap scene (the active one) holds; the Bootstraper wakes last.</summary>
     public static Bootstraper BuildBootstrapScene()
     {
-        Engine.Reset(AbstractOrder.Bootstrap_scenename);
 
         var worlds = ScriptableObject.CreateInstance<WorldOrder>();
         worlds.Worlds = new List<WorldModel>

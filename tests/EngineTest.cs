@@ -39,6 +39,15 @@ public abstract class EngineTest : IDisposable
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
 
+    /// <summary>A new start in the bootstrap scene: what build adds to it first, then the example's objects.</summary>
+    protected static SelsaRio.Schlicht.Menu.Bootstraper Boot(Action build = null)
+    {
+        Engine.Reset(SelsaRio.Schlicht.Menu.AbstractOrder.Bootstrap_scenename);
+        ClearSingletons();
+        build?.Invoke();
+        return Program.BuildBootstrapScene();
+    }
+
     /// <summary>A new scene object carrying the given component.</summary>
     protected static T Make<T>(string name = null, Transform parent = null) where T : Component
     {

@@ -647,7 +647,8 @@ namespace UnityEngine
                 foreach (var s in s_Scenes) s.isLoaded = false;
                 s_Scenes.Clear();
             }
-            var scene = new SceneData { name = name };
+            // A scene given by its path is named after its file, as Unity names it.
+            var scene = new SceneData { name = System.IO.Path.GetFileNameWithoutExtension(name) };
             s_Scenes.Add(scene);
             if (mode == LoadSceneMode.Single)
             {

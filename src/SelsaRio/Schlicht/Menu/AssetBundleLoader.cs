@@ -17,7 +17,7 @@ namespace SelsaRio.Schlicht.Menu
         [Header("Assetbundlefiles have to be in the StreaminAssets folder")]
         public List<string> AssetBundlesToLoad = new List<string>();
         /// <summary>
-        /// Load failures add null entries, which GetBundle would then dereference.
+        /// Load failures add null entries, which GetBundle skips.
         /// </summary>
         public List<AssetBundle> LoadedBundles = new List<AssetBundle>();
         public List<string> StoryBundlesToLoad = new List<string>();
@@ -172,7 +172,7 @@ namespace SelsaRio.Schlicht.Menu
             {
                 // Compares with the AssetBundle's name as Unity reports it, which may differ from
                 // the file name that was requested.
-                if (LoadedBundles[i].name == name)
+                if (LoadedBundles[i] != null && LoadedBundles[i].name == name)
                 {
                     result = LoadedBundles[i];
                     break;
