@@ -166,7 +166,7 @@ public static class Program
                 NarrationLayers = new List<LevelLayerFading> { Layer(MusicLayerChannels.Story, 0, music.MusicOrder.Title_In) },
                 ChallengeLayers = new List<LevelLayerFading>(),
             });
-        b.Prefab_SfxControl = Engine.Prefab("SfxControl");
+        b.Prefab_SfxControl = Engine.Prefab("_SfxControl");
         Add<AudioSource>(b.Prefab_SfxControl);
         Add<SfxControl>(b.Prefab_SfxControl).MainMixer = music.MainMixer;
 

@@ -87,6 +87,8 @@ namespace UnityEngine
     {
         Keyframe[] m_Keys;
 
+        /// <summary>An empty curve, as Unity's serializer gives a serialized curve field.</summary>
+        public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) => m_Keys = keys.OrderBy(k => k.time).ToArray();
 
         public int length => m_Keys.Length;

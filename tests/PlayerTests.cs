@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using SelsaRio.Schlicht.Level;
+using SelsaRio.Schlicht.Level.Activators;
+using SelsaRio.Schlicht.Level.Player;
+using SelsaRio.Schlicht.Localization;
+using SelsaRio.Schlicht.Mechanics;
+using SelsaRio.Schlicht.Menu;
+using SelsaRio.Schlicht.Tools;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A level with both players: the objects LevelControl, PlayerControl and VehicleControl look up by
+/// name, the VehicleData and PlayerModel assets, and a stream to aim at them.
+/// </summary>
+public abstract class PlayerLevelTest : EngineTest
+{
+    protected PlayerControl Black, White;
+    protected LevelControl Level;
+    protected RumbleController Rumble;
+
+    protected static GameObject Node(string name, Transform parent, params Type[] types)
+    {
+        // Built inside a prefab or an inactive scene root, so nothing wakes before it is complete.
+        var go = types.Contains(typeof(RectTransform)) ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        foreach (var t in types.Where(t => t != typeof(RectTransform))) go.AddComponent(t);
+        return go;
+    }
+
+    static SimpleTransition Transition(float time)
+    {
+        var t = ScriptableObject.CreateInstance<SimpleTransition>();
+        t.AnimationTime = time;
+        return t;
+    }
+
+    static ParticleSystem Particles(string name, Transform parent) => Node(name, parent, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+
+    static ParticleAdjuster Adjuster(string name, Transform parent)
+    {
+        var a = Node(name, parent, typeof(ParticleAdjuster)).GetComponent<ParticleAdjuster>();
+        a.TriggeredSystems.Add(Particles("pt", a.transform));
+        return a;
+    }
+
+    static readonly AudioMixer Mixer = new AudioMixer("Main");
+    // The vehicle's sources by their groups' names; the stream source moves to Stream/White or Stream/Black.
+    static readonly AudioMixerGroup[] Groups = new[] { "Vehicle", "Mechanics", "Collision", "Stream", "PlayerMove", "Stream/White", "Stream/Black" }
+        .Select(g => new AudioMixerGroup(Mixer, "Master/" + g)).ToArray();
+
+    /// <summary>A vehicle prefab (its clone prefab is one more of the same).</summary>
+    protected static GameObject VehiclePrefab(VehicleData data, bool withClone = true)
+    {
+        var v = Engine.Prefab("Vehicle");
+        v.AddComponent<Rigidbody2D>().gravityScale = 0;
+        v.AddComponent<Animator>();
+        foreach (var g in Groups.Take(5)) v.AddComponent<AudioSource>().outputAudioMixerGroup = g;
+        var control = v.AddComponent<VehicleControl>();
+        control.VehicleModel = data;
+        control.SplitBlockingLayers = 1 << LayerMask.NameToLayer("Gameplay_Block_W") | 1 << LayerMask.NameToLayer("Gameplay_Block_B");
+        if (withClone) control.Prefab_VehicleClone = VehiclePrefab(data, false);
+        Node("Vehicle_Model", v.transform, typeof(MeshRenderer), typeof(MeshFilter));
+        var reflector = Node("Reflectors", v.transform, typeof(Reflector)).GetComponent<Reflector>();
+        reflector.Prefab_TransformOnly = Engine.Prefab("Empty");
+        reflector.Prefab_EmptyStream = StreamPrefab();
+        var triangle = Node("Triangle_0", Node("Side_0", reflector.transform).transform, typeof(Activator_Object), typeof(Action_PlayParticles));
+        triangle.transform.parent.localPosition = new Vector3(3, 0, 0);
+        Node("Blocker_Visual", triangle.transform, typeof(Animator));
+        var catcher = Node("Catcher_0", triangle.transform, typeof(CircleCollider2D), typeof(StreamActivationCatcher));
+        catcher.layer = LayerMask.NameToLayer("Player_Damage");
+        var feedback = Node("Visual_Feedback", v.transform).transform;
+        var transfer = Node("Transfer", feedback).transform;
+        Node("ReceiveSkin", Adjuster("Receiver", transfer).transform);
+        Adjuster("Sender", transfer);
+        var split = Adjuster("SplitUp", feedback).transform;
+        var preview = Node("SplitUpPreview", split, typeof(MeshRenderer)).transform;
+        preview.localPosition = new Vector3(0, 1.5f, 0);
+        Node("SplitPositionCheck", preview);
+        Node("SplitTrail", preview, typeof(TrailRenderer));
+        Adjuster("Sender", split);
+        Particles("pt", Node("SplitIn", feedback).transform);
+        Node("DeathW", feedback);
+        Node("DeathB", feedback);
+        Particles("pt_deathchroma", Particles("Damage", feedback).transform);
+        return v;
+    }
+
+    /// <summary>A stream: a StreamMechanic over one particle system that moves up and collides.</summary>
+    protected static GameObject StreamPrefab()
+    {
+        var s = Engine.Prefab("EmptyStream");
+        s.AddComponent<StreamMechanic>();
+        var ps = Particles("Stream_Thin_Mid", s.transform);
+        ps.gameObject.layer = LayerMask.NameToLayer("Gameplay_Stream");
+        var collision = ps.collision;
+        collision.enabled = true;
+        return s;
+    }
+
+    protected static VehicleData Data(VehicleMechanic mechanic)
+    {
+        var d = ScriptableObject.CreateInstance<VehicleData>();
+        d.name = "Vehicle" + mechanic;
+        d.Mechanic = mechanic;
+        d.Form = PlayerForm.Circle;
+        d.VehicleCollider = Engine.Prefab("VehicleCollider");
+        d.VehicleCollider.AddComponent<CircleCollider2D>();
+        d.AlifeTransition = Transition(0.2f);
+        d.SFX_Death = new AudioClip { name = "Death" };
+        d.SFX_Damage = new AudioClip { name = "Damage" };
+        d.SFX_DropCube = new AudioClip { name = "DropCube" };
+        d.SFX_BlockedLocation = new AudioClip { name = "Blocked" };
+        d.SFX_PickCube = new AudioClip { name = "PickCube" };
+        return d;
+    }
+
+    static PlayerControl Player(SchlichtColor color, Vector3 pos, VehicleData data, Transform parent)
+    {
+        var p = Node("Player", parent, typeof(Rigidbody2D));
+        p.GetComponent<Rigidbody2D>().gravityScale = 0;
+        p.transform.position = pos;
+        var core = Node("Core", p.transform).transform;
+        Node("Core_Collider", core, typeof(CircleCollider2D), typeof(PlayerCoreVehicleControl));
+        Node("Damage_Collider", core, typeof(CircleCollider2D));
+        Node("RoundCore", core, typeof(Animator));
+        Node("QuadCore", core, typeof(Animator));
+        Particles("pt_Steps", core);
+        var feedback = Node("Visual_Feedback", p.transform).transform;
+        Particles("pt_Parts", feedback);
+        Particles("DeathFeedback", Node("Death", feedback).transform);
+        var control = p.AddComponent<PlayerControl>();
+        control.Interactable_Color = color;
+        control.VehicleModel = data;
+        control.Prefab_Vehicle = data == null ? null : VehiclePrefab(data);
+        control.VehicleAtStartNeeded = data != null;
+        return control;
+    }
+
+    static void LevelCamera(Transform root)
+    {
+        var cam = Node("_MainCamera_Standard", root, typeof(Camera));
+        var fader = Node("GrayCircleFader", cam.transform, typeof(MeshRenderer), typeof(Animator));
+        fader.SetActive(false);
+        var canvas = Node("Intro_Canvas", cam.transform, typeof(RectTransform), typeof(Canvas)).transform;
+        foreach (var n in new[] { "WorldName", "WorldNumber", "LevelNumber" }) Node(n, canvas, typeof(RectTransform), typeof(Text));
+        Node("LevelName", canvas, typeof(RectTransform), typeof(TextMeshProUGUI), typeof(TextLocalizer));
+        Node("LoadingSpinner", canvas, typeof(RectTransform));
+    }
+
+    /// <summary>Boots, then loads a story level holding the two players (with the given vehicles).</summary>
+    protected void StartLevel(VehicleMechanic? blackVehicle, VehicleMechanic? whiteVehicle, Vector3? whitePos = null)
+    {
+        Boot();
+        Engine.Step(2);
+        VehicleData blackData = blackVehicle.HasValue ? Data(blackVehicle.Value) : null, whiteData = whiteVehicle.HasValue ? Data(whiteVehicle.Value) : null;
+        foreach (var (color, name) in new[] { (SchlichtColor.BLACK, "Levels/BlackPlayer"), (SchlichtColor.WHITE, "Levels/WhitePlayer") })
+        {
+            var model = ScriptableObject.CreateInstance<PlayerModel>();
+            model.AlifeTransition = Transition(0.2f);
+            model.LevelFinishedTransition = Transition(0.2f);
+            Engine.RegisterResource(name, model);
+        }
+        Engine.SceneContent = scene =>
+        {
+            // Scene objects all exist before the first wakes: build under an inactive root.
+            var root = new GameObject("Scene");
+            root.SetActive(false);
+            LevelCamera(root.transform);
+            Rumble = Node("RumbleController", root.transform, typeof(RumbleController)).GetComponent<RumbleController>();
+            var lc = Node("LevelControl", root.transform, typeof(VisualCutSceneLogic));
+            var cut = lc.GetComponent<VisualCutSceneLogic>();
+            cut.IntroScreen = cut.IntroLevelNumber = cut.IntroLevelName = Transition(0.2f);
+            Level = lc.AddComponent<LevelControl>();
+            Level.Prefab_LevelBorder = Engine.Prefab("LevelBorder");
+            Level.Prefab_LevelBorder.AddComponent<BoxCollider2D>().isTrigger = true;
+            Level.Prefab_LevelBorder.AddComponent<LevelEdge>();
+            Black = Player(SchlichtColor.BLACK, new Vector3(-3, 0, 0), blackData, root.transform);
+            White = Player(SchlichtColor.WHITE, whitePos ?? new Vector3(3, 0, 0), whiteData, root.transform);
+            root.SetActive(true);
+            foreach (Transform t in root.transform.Cast<Transform>().ToList()) t.SetParent(null, true);
+        };
+        SceneManager.LoadScene("L_01_Forest");
+        // The intro: players appear after InitialLevelStartDelay and get control after their start-up.
+        Assert.True(Engine.RunUntil(() => Time.time > 0.1f && Black.HasControl && White.HasControl && !Black.IsInvincible && !White.IsInvincible, 300));
+    }
+}
+
+public class PlayerTests : PlayerLevelTest
+{
+    static AudioSource Source(VehicleControl v, string group) => v.GetComponents<AudioSource>().First(a => a.outputAudioMixerGroup.name == group);
+
+    [Fact]
+    public void MoveKeysPushThePlayersAtTheSpeedOfTheirHealthAndIdleDragStopsThem()
+    {
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        White.Vehicle.Health -= 50;
+        float x = Black.transform.position.x;
+        Engine.Press(KeyCode.D);
+        Engine.Press(KeyCode.LeftArrow);
+        Engine.Step(6);
+        // Speed is Lerp(2.75, 25, 1 - BothPlayerHealthRatio): 13.875 at 100 health, 19.4375 at 50.
+        Assert.Equal(19.4375f / 13.875f, -White.PlayerRigid.velocity.x / Black.PlayerRigid.velocity.x, 3);
+        Engine.RunFor(1);
+        Assert.True(Black.transform.position.x > x + 3);
+        var move = Source(Black.Vehicle, "PlayerMove");
+        Assert.True(move.isPlaying);
+        Assert.True(move.outputAudioMixerGroup.audioMixer.GetFloat("MoveVolume", out float volume));
+        Assert.Equal(-12f, volume);
+
+        Engine.Release(KeyCode.D);
+        Engine.Release(KeyCode.LeftArrow);
+        Engine.Step(5);
+        Assert.Equal(Black.NoMovementDrag, Black.PlayerRigid.drag);
+        Assert.True(Engine.RunUntil(() => !move.isPlaying, 150));
+        Assert.True(Black.PlayerRigid.velocity.magnitude < 0.01f);
+        Assert.Empty(Engine.Errors);
+    }
+}
