@@ -49,18 +49,17 @@ public abstract class PlayerLevelTest : EngineTest
         return a;
     }
 
-    static readonly AudioMixer Mixer = new AudioMixer("Main");
     // The vehicle's sources by their groups' names; the stream source moves to Stream/White or Stream/Black.
-    static readonly AudioMixerGroup[] Groups = new[] { "Vehicle", "Mechanics", "Collision", "Stream", "PlayerMove", "Stream/White", "Stream/Black" }
-        .Select(g => new AudioMixerGroup(Mixer, "Master/" + g)).ToArray();
+    AudioMixerGroup[] Groups;
 
     /// <summary>A vehicle prefab (its clone prefab is one more of the same).</summary>
-    protected static GameObject VehiclePrefab(VehicleData data, bool withClone = true)
+    protected GameObject VehiclePrefab(VehicleData data, bool withClone = true)
     {
         var v = Engine.Prefab("Vehicle");
         v.AddComponent<Rigidbody2D>().gravityScale = 0;
         v.AddComponent<Animator>();
         foreach (var g in Groups.Take(5)) v.AddComponent<AudioSource>().outputAudioMixerGroup = g;
+        v.GetComponents<AudioSource>()[1].clip = new AudioClip { name = "TransferLoop" };
         var control = v.AddComponent<VehicleControl>();
         control.VehicleModel = data;
         control.SplitBlockingLayers = 1 << LayerMask.NameToLayer("Gameplay_Block_W") | 1 << LayerMask.NameToLayer("Gameplay_Block_B");
@@ -120,7 +119,7 @@ public abstract class PlayerLevelTest : EngineTest
         return d;
     }
 
-    static PlayerControl Player(SchlichtColor color, Vector3 pos, VehicleData data, Transform parent)
+    PlayerControl Player(SchlichtColor color, Vector3 pos, VehicleData data, Transform parent)
     {
         var p = Node("Player", parent, typeof(Rigidbody2D));
         p.GetComponent<Rigidbody2D>().gravityScale = 0;
@@ -158,6 +157,9 @@ public abstract class PlayerLevelTest : EngineTest
     {
         Boot();
         Engine.Step(2);
+        var mixer = new AudioMixer("Main");
+        Groups = new[] { "Vehicle", "Mechanics", "Collision", "Stream", "PlayerMove", "Stream/White", "Stream/Black" }
+            .Select(g => new AudioMixerGroup(mixer, "Master/" + g)).ToArray();
         VehicleData blackData = blackVehicle.HasValue ? Data(blackVehicle.Value) : null, whiteData = whiteVehicle.HasValue ? Data(whiteVehicle.Value) : null;
         foreach (var (color, name) in new[] { (SchlichtColor.BLACK, "Levels/BlackPlayer"), (SchlichtColor.WHITE, "Levels/WhitePlayer") })
         {
@@ -219,6 +221,122 @@ public class PlayerTests : PlayerLevelTest
         Assert.Equal(Black.NoMovementDrag, Black.PlayerRigid.drag);
         Assert.True(Engine.RunUntil(() => !move.isPlaying, 150));
         Assert.True(Black.PlayerRigid.velocity.magnitude < 0.01f);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void TransferKeyMovesHealthToThePartnerDownToTheMinimum()
+    {
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        var pad = new InControl.NativeInputDevice("Pad");
+        Rumble.allowRumble = true;
+        Rumble.NID0 = pad;
+        Rumble.DefaultEasing = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+        int transfers = 0;
+        float rumble = 0;
+        Black.onPlayerTransfer += p => transfers++;
+        VehicleControl mine = Black.Vehicle, partner = White.Vehicle;
+        var sender = mine.transform.Find("Visual_Feedback/Transfer/Sender/pt").GetComponent<ParticleSystem>();
+        var receiver = partner.transform.Find("Visual_Feedback/Transfer/Receiver/pt").GetComponent<ParticleSystem>();
+        Engine.Press(KeyCode.Q);
+        float end = Time.time + 1;
+        Engine.RunUntil(() => { rumble = Math.Max(rumble, pad.LeftMotor); return Time.time > end; });
+        Assert.True(rumble > 0);
+        Assert.True(sender.emission.enabled && sender.particleCount > 0);
+        Assert.True(receiver.emission.enabled && receiver.particleCount > 0);
+        Assert.True(mine.MechanicSource.isPlaying);
+        Assert.Contains(mine.SFX_TransferStart, Source(mine, "Vehicle").PlayedOneShots);
+
+        Engine.RunFor(3);
+        // One point a frame until one more would leave no more than MinTransferHealth.
+        Assert.Equal(mine.MinTransferHealth + 1, mine.Health);
+        Assert.Equal(200 - mine.Health, partner.Health);
+        Assert.Equal(79, transfers);
+        Assert.False(mine.MechanicSource.isPlaying);
+        Assert.Contains(mine.SFX_TransferEnd, Source(mine, "Vehicle").PlayedOneShots);
+        mine.MechanicSource.outputAudioMixerGroup.audioMixer.GetFloat("Pitch", out float pitch);
+        Assert.True(pitch >= 79 * 0.002f);
+        Assert.True(partner.transform.localScale.x > 3);
+
+        Engine.Release(KeyCode.Q);
+        Engine.RunFor(0.3f);
+        Assert.False(sender.emission.enabled);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static void Tap(KeyCode key, int frames = 6)
+    {
+        Engine.Press(key);
+        Engine.Step(frames);
+        Engine.Release(key);
+        Engine.Step(frames);
+    }
+
+    static VehicleControl[] Clones() => UnityEngine.Object.FindObjectsOfType<VehicleControl>().Where(v => v.IsClone).ToArray();
+
+    [Fact]
+    public void SplitKeyPlacesACloneWherePreviewedPicksItUpAndRefusesATakenSpot()
+    {
+        StartLevel(VehicleMechanic.Split, VehicleMechanic.Transfer);
+        var mine = Black.Vehicle;
+        int splits = 0;
+        Black.onPlayerSplit += p => splits++;
+        Engine.Press(KeyCode.F);
+        Engine.Step(6);
+        Assert.True(mine.SplitUpPreviewParent.gameObject.activeSelf);
+        Vector3 spot = mine.SplitUpPreview.position;
+        Engine.Release(KeyCode.F);
+        Engine.RunFor(1);
+        var clone = Assert.Single(Clones());
+        Assert.Equal(spot, clone.transform.position);
+        Assert.Equal(SchlichtColor.WHITE, clone.Interactable_Color);
+        Assert.Equal(70, mine.Health);
+        Assert.Equal(30, clone.Health, 3);
+        Assert.Equal(1, splits);
+        Assert.False(mine.SplitUpPreviewParent.gameObject.activeSelf);
+        var mechanics = mine.MechanicSource.PlayedOneShots;
+        Assert.Contains(mine.VehicleModel.SFX_DropCube, mechanics);
+
+        // A press next to the clone takes it back.
+        Tap(KeyCode.F);
+        Assert.Empty(Clones());
+        Assert.Equal(100, mine.Health);
+        Assert.Contains(mine.VehicleModel.SFX_PickCube, mechanics);
+        Assert.True(mine.SplitInObject.GetComponentInChildren<ParticleSystem>().isPlaying);
+
+        // Something on a blocking layer at the spot refuses the next split.
+        var wall = new GameObject("Wall");
+        wall.layer = LayerMask.NameToLayer("Gameplay_Block_B");
+        wall.transform.position = spot;
+        wall.AddComponent<BoxCollider2D>();
+        Tap(KeyCode.F);
+        Assert.Empty(Clones());
+        Assert.Equal(100, mine.Health);
+        Assert.Contains(mine.VehicleModel.SFX_BlockedLocation, mechanics);
+        Assert.Equal(1, splits);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void PauseStopsPlayersAndClonesAndResumeGivesThemTheirVelocityBack()
+    {
+        StartLevel(VehicleMechanic.Split, VehicleMechanic.Transfer);
+        Tap(KeyCode.F);
+        Engine.RunFor(1);
+        var clone = Clones().Single().VehicleRigid;
+        clone.velocity = new Vector2(1, 0);
+        Engine.Press(KeyCode.D);
+        Engine.Step(10);
+        Engine.Release(KeyCode.D);
+        var moving = Black.PlayerRigid.velocity;
+        // What the pause menu calls on the level.
+        Level.OnPause(true);
+        Engine.Step(3);
+        Assert.Equal(Vector2.zero, clone.velocity);
+        Assert.Equal(Vector2.zero, Black.PlayerRigid.velocity);
+        Level.OnPause(false);
+        Assert.Equal(new Vector2(1, 0), clone.velocity);
+        Assert.Equal(moving, Black.PlayerRigid.velocity);
         Assert.Empty(Engine.Errors);
     }
 }

@@ -1433,9 +1433,9 @@ namespace SelsaRio.Schlicht.Level
             if (IsClone || IsNPC)
             {
                 Rigidbody2D rigidTemp = GetComponent<Rigidbody2D>();
-                // With false, the clone or NPC velocity is stored and the vehicle is stopped. With
-                // true, the stored velocity is applied again.
-                if (!_state)
+                // With true (pause), the clone or NPC velocity is stored and the vehicle is
+                // stopped. With false, the stored velocity is applied again.
+                if (_state)
                 {
                     oldVelocity = GetComponent<Rigidbody2D>().velocity;
                     rigidTemp.velocity = Vector2.zero;
