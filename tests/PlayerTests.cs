@@ -153,10 +153,11 @@ public abstract class PlayerLevelTest : EngineTest
     }
 
     /// <summary>Boots, then loads a story level holding the two players (with the given vehicles).</summary>
-    protected void StartLevel(VehicleMechanic? blackVehicle, VehicleMechanic? whiteVehicle, Vector3? whitePos = null)
+    protected void StartLevel(VehicleMechanic? blackVehicle, VehicleMechanic? whiteVehicle, Action beforeLoad = null, Action<Transform> content = null)
     {
         Boot();
         Engine.Step(2);
+        beforeLoad?.Invoke();
         var mixer = new AudioMixer("Main");
         Groups = new[] { "Vehicle", "Mechanics", "Collision", "Stream", "PlayerMove", "Stream/White", "Stream/Black" }
             .Select(g => new AudioMixerGroup(mixer, "Master/" + g)).ToArray();
@@ -183,7 +184,8 @@ public abstract class PlayerLevelTest : EngineTest
             Level.Prefab_LevelBorder.AddComponent<BoxCollider2D>().isTrigger = true;
             Level.Prefab_LevelBorder.AddComponent<LevelEdge>();
             Black = Player(SchlichtColor.BLACK, new Vector3(-3, 0, 0), blackData, root.transform);
-            White = Player(SchlichtColor.WHITE, whitePos ?? new Vector3(3, 0, 0), whiteData, root.transform);
+            White = Player(SchlichtColor.WHITE, new Vector3(3, 0, 0), whiteData, root.transform);
+            content?.Invoke(root.transform);
             root.SetActive(true);
             foreach (Transform t in root.transform.Cast<Transform>().ToList()) t.SetParent(null, true);
         };
@@ -337,6 +339,91 @@ public class PlayerTests : PlayerLevelTest
         Level.OnPause(false);
         Assert.Equal(new Vector2(1, 0), clone.velocity);
         Assert.Equal(moving, Black.PlayerRigid.velocity);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void SwapKeyHandsThePlayersControlsToThePartnerInSinglePlayer()
+    {
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, () =>
+        {
+            // One keyboard driving player number 0; single-player mapping sets IsSinglePlayer
+            // (SetSinglePlayerMapping has no caller, so the flag is set after the level's mapping).
+            var input = Bootstraper.Instance.InControlAdaptor;
+            Bootstraper.Instance.GameplayMode.PlayerMode = PlayerMode.TwoPlayers;
+            SceneManager.sceneLoaded += (scene, mode) => input.IsSinglePlayer = true;
+        });
+        Assert.Contains(typeof(SwapPlayerMechanic), Black.AvailableMechanics.Keys);
+        Engine.Press(KeyCode.RightArrow);
+        Engine.Step(10);
+        Engine.Release(KeyCode.RightArrow);
+        Assert.True(Black.PlayerRigid.velocity.x > 0);
+        Assert.Equal(0, White.PlayerRigid.velocity.x);
+
+        Tap(KeyCode.Tab);
+        Assert.Equal(PlayerNumber.WhitePlayerNr_1, Black.Player_Number);
+        Assert.Equal(PlayerNumber.BlackPlayerNr_0, White.Player_Number);
+        float coasting = Black.PlayerRigid.velocity.x;
+        Engine.Press(KeyCode.RightArrow);
+        Engine.Step(10);
+        Assert.True(White.PlayerRigid.velocity.x > 0);
+        Assert.True(Black.PlayerRigid.velocity.x < coasting);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>Taps the key while handing the action to the facade each frame, as the input adaptor does.</summary>
+    static void TapAction(KeyCode key, Func<SelsaRio.InputHandling.SchlichtActionSet, SelsaRio.InputHandling.SchlichtAction> action)
+    {
+        var set = Bootstraper.Instance.InControlAdaptor.SchlichtActionSets[0];
+        for (int i = 0; i < 12; i++)
+        {
+            if (i == 0) Engine.Press(key);
+            if (i == 6) Engine.Release(key);
+            Engine.Step();
+            Bootstraper.Instance.MechanicFacade.CheckPlayerMechanic(0, action(set), Vector2.zero, action(set).PlayerAction.Value);
+        }
+    }
+
+    /// <summary>Steers the black player with W, A, S and D towards the target until done.</summary>
+    static bool DriveTo(Func<Vector3> target, Func<bool> done)
+    {
+        var keys = new[] { KeyCode.D, KeyCode.A, KeyCode.W, KeyCode.S };
+        bool reached = Engine.RunUntil(() =>
+        {
+            Vector3 d = target() - UnityEngine.Object.FindObjectsOfType<PlayerControl>().First(p => p.Interactable_Color == SchlichtColor.BLACK).transform.position;
+            var want = new[] { d.x > 0.1f, d.x < -0.1f, d.y > 0.1f, d.y < -0.1f };
+            for (int i = 0; i < 4; i++) if (want[i]) Engine.Press(keys[i]); else Engine.Release(keys[i]);
+            return done();
+        }, 600);
+        foreach (var k in keys) Engine.Release(k);
+        return reached;
+    }
+
+    [Fact]
+    public void ExitLeavesTheVehicleForItsCooldownAndTouchingItEntersAgain()
+    {
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, content: root =>
+            Node("LevelMechanics", root, typeof(LevelMechanicControl)).GetComponent<LevelMechanicControl>().AddMechanic = "ExitVehicleMechanic");
+        var vehicle = Black.Vehicle;
+        Assert.Contains(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
+        TapAction(KeyCode.R, set => set.ExitVehicle);
+        Assert.Null(vehicle.PlayerOwner);
+        Assert.Null(vehicle.transform.parent);
+        Assert.False(vehicle.CanEnterVehicle);
+        Assert.DoesNotContain(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
+        Assert.NotEqual(Vector2.zero, vehicle.VehicleRigid.velocity);
+        Assert.True(Engine.RunUntil(() => !Black.Vehicle, 60));
+        Assert.True(Black.CoreCollider.enabled);
+        Engine.RunFor(1);
+        Assert.True(vehicle.CanEnterVehicle);
+
+        Assert.True(DriveTo(() => vehicle.transform.position, () => Black.Vehicle));
+        Assert.Same(vehicle, Black.Vehicle);
+        Assert.Same(Black, vehicle.PlayerOwner);
+        Assert.Same(Black.transform, vehicle.transform.parent);
+        Assert.Null(vehicle.GetComponent<Rigidbody2D>());
+        Assert.Contains(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
+        Assert.False(Black.CoreCollider.enabled);
         Assert.Empty(Engine.Errors);
     }
 }

@@ -813,6 +813,7 @@ namespace SelsaRio.Schlicht.Level
 
             PlayerOwner = null;
 
+            _CanEnterVehicle = false;
             StartCoroutine(DoEnterCoolDown());
 
             return true;
