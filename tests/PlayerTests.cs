@@ -99,6 +99,16 @@ public abstract class PlayerLevelTest : EngineTest
         ps.gameObject.layer = LayerMask.NameToLayer("Gameplay_Stream");
         var collision = ps.collision;
         collision.enabled = true;
+        var main = ps.main;
+        main.playOnAwake = false;
+        return s;
+    }
+
+    /// <summary>A stream of the given colour in the level, shooting up from pos.</summary>
+    protected static StreamMechanic Stream(SchlichtColor color, Vector3 pos)
+    {
+        var s = UnityEngine.Object.Instantiate(StreamPrefab(), pos, Quaternion.identity).GetComponent<StreamMechanic>();
+        s.StreamColor = color;
         return s;
     }
 
@@ -424,6 +434,46 @@ public class PlayerTests : PlayerLevelTest
         Assert.Null(vehicle.GetComponent<Rigidbody2D>());
         Assert.Contains(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
         Assert.False(Black.CoreCollider.enabled);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ReflectTurnsTheVehicleAndAStreamHittingASideIsSentOnInTheWidthOfItsSize()
+    {
+        StartLevel(VehicleMechanic.Reflect, VehicleMechanic.Transfer);
+        Assert.Contains(typeof(ReflectRotateMechanic), Black.AvailableMechanics.Keys);
+        float x = Black.transform.position.x;
+        Engine.Press(KeyCode.E);
+        Engine.Step(6);
+        Engine.Press(KeyCode.D);
+        Engine.Step(40);
+        Engine.Release(KeyCode.E);
+        Engine.Release(KeyCode.D);
+        Engine.Step(6);
+        float angle = Black.transform.rotation.eulerAngles.z;
+        Assert.True(angle > 10);
+        Assert.Equal(x, Black.transform.position.x, 3);
+        Assert.Equal(0, Black.PlayerRigid.angularVelocity);
+        Assert.Equal(RigidbodyConstraints2D.FreezeRotation, Black.PlayerRigid.constraints);
+
+        // The partner's transfer grows the vehicle past scale 1: the thin side streams take over.
+        Engine.Press(KeyCode.RightShift);
+        Assert.True(Engine.RunUntil(() => Black.Vehicle.Health >= 110, 100));
+        Engine.Release(KeyCode.RightShift);
+        var reflector = Black.Vehicle.Reflector;
+        var side = Assert.Single(reflector.Sides);
+        Assert.Equal(3, side.linkedStreams.Count);
+        var shown = Assert.Single(side.linkedStreams, s => s.gameObject.activeSelf);
+        Assert.Equal(StreamWidthPreset.THIN, shown.WidthPreset);
+        Assert.Equal(SchlichtColor.BLACK, shown.StreamColor);
+        Assert.False(shown.GetComponentInChildren<ParticleSystem>().isPlaying);
+
+        var catcher = side.transform.Find("Catcher_0");
+        Stream(SchlichtColor.BLACK, catcher.position - new Vector3(0, 2, 0)).StartStream();
+        Assert.True(Engine.RunUntil(() => reflector.activators[0]._state == Activator_STATE.black_Income, 120));
+        Engine.Step(10);
+        Assert.True(shown.GetComponentInChildren<ParticleSystem>().particleCount > 0);
+        Assert.Equal(angle, Black.transform.rotation.eulerAngles.z, 3);
         Assert.Empty(Engine.Errors);
     }
 }

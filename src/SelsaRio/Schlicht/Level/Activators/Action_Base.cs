@@ -19,7 +19,7 @@ namespace SelsaRio.Schlicht.Level.Activators
         /// <summary>
         /// Overload that takes an id, for callers that tell several actions apart.
         /// </summary>
-        public virtual void Start_Action(int id) { }
+        public virtual void Start_Action(int id) { Start_Action(); }
         public virtual void Start_Action() { }
         public virtual void Stop_Action() { }
 

@@ -145,6 +145,7 @@ namespace SelsaRio.Schlicht.Level.Player
                 // The yOffset of 0 puts the stream exactly at the triangle's position.
                 StreamMechanic stram = CreateStreamMechanic(triangleGO,0);
                 stram.StreamColor = streamColor;
+                stram.WidthPreset = widthPreset;
                 stram.PauseStream();
                 // Strips the clone prefix so the stream's name is its own suffix.
                 stram.gameObject.name = stram.gameObject.name.Replace("EmptyStream(Clone)_", string.Empty);
