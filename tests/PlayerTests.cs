@@ -136,7 +136,7 @@ public abstract class PlayerLevelTest : EngineTest
         p.transform.position = pos;
         var core = Node("Core", p.transform).transform;
         Node("Core_Collider", core, typeof(CircleCollider2D), typeof(PlayerCoreVehicleControl));
-        Node("Damage_Collider", core, typeof(CircleCollider2D));
+        Node("Damage_Collider", core, typeof(CircleCollider2D)).layer = LayerMask.NameToLayer("Player_Damage");
         Node("RoundCore", core, typeof(Animator));
         Node("QuadCore", core, typeof(Animator));
         Particles("pt_Steps", core);
@@ -409,11 +409,14 @@ public class PlayerTests : PlayerLevelTest
         return reached;
     }
 
+    /// <summary>A level whose players may leave their vehicles (a LevelMechanicControl adds the mechanic).</summary>
+    void StartLevelWithExit() => StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, content: root =>
+        Node("LevelMechanics", root, typeof(LevelMechanicControl)).GetComponent<LevelMechanicControl>().AddMechanic = "ExitVehicleMechanic");
+
     [Fact]
     public void ExitLeavesTheVehicleForItsCooldownAndTouchingItEntersAgain()
     {
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, content: root =>
-            Node("LevelMechanics", root, typeof(LevelMechanicControl)).GetComponent<LevelMechanicControl>().AddMechanic = "ExitVehicleMechanic");
+        StartLevelWithExit();
         var vehicle = Black.Vehicle;
         Assert.Contains(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
         TapAction(KeyCode.R, set => set.ExitVehicle);
@@ -474,6 +477,92 @@ public class PlayerTests : PlayerLevelTest
         Engine.Step(10);
         Assert.True(shown.GetComponentInChildren<ParticleSystem>().particleCount > 0);
         Assert.Equal(angle, Black.transform.rotation.eulerAngles.z, 3);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void OtherColouredStreamsHurtTheVehicleAndItsSizeAndMassFollowItsHealth()
+    {
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        var mine = Black.Vehicle;
+        Vector3 below = mine.transform.position - new Vector3(0, 2, 0);
+        // Its own (drawn) colour: time in the stream is counted, no harm.
+        var safe = Stream(SchlichtColor.BLACK, below);
+        safe.StartStream();
+        var streamSound = Source(mine, "White");
+        Assert.True(Engine.RunUntil(() => streamSound.isPlaying, 60));
+        Engine.Step(10);
+        Assert.True(Level.whiteStreamTime > 0);
+        Assert.Equal(0, Level.blackStreamTime);
+        Assert.Equal(100, mine.Health);
+        safe.PauseStream();
+        Assert.True(Engine.RunUntil(() => !streamSound.isPlaying, 60));
+
+        // The other colour hurts, more with every hit.
+        Stream(SchlichtColor.WHITE, below).StartStream();
+        Assert.True(Engine.RunUntil(() => mine.Health < 100, 60));
+        Assert.Equal(85, mine.Health);
+        Assert.Equal(0.85f, mine.HealthRatio);
+        Assert.Equal(Mathf.Lerp(0.325f, 1, 0.85f), mine.transform.localScale.x, 4);
+        Assert.Equal(Mathf.Lerp(0.5f, 10, 85 / 200f), Black.PlayerRigid.mass, 4);
+        Assert.Equal(Vector3.one * 1.1f, mine.BlockCollider.transform.localScale);
+        Assert.True(mine.transform.Find("Visual_Feedback/Damage").GetComponent<ParticleSystem>().isPlaying);
+        Assert.Contains(mine.VehicleModel.SFX_Damage, Source(mine, "Collision").PlayedOneShots);
+        Engine.Step();
+        Assert.Equal(62.5f, mine.Health);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AVehicleWithoutHealthDiesAndBothPlayersAreReset()
+    {
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        var mine = Black.Vehicle;
+        int restarts = 0;
+        Black.onDoRestartLevel += (p, all) => restarts++;
+        White.onDoRestartLevel += (p, all) => restarts++;
+        Vector3 start = Black.transform.position;
+        Engine.Press(KeyCode.W);
+        Engine.Step(10);
+        Engine.Release(KeyCode.W);
+        var stream = Stream(SchlichtColor.WHITE, Black.transform.position - new Vector3(0, 2, 0));
+        stream.StartStream();
+        Assert.True(Engine.RunUntil(() => !mine.IsAlive, 120));
+        stream.gameObject.SetActive(false);
+        Assert.True(mine.HealthAsInt < mine.MinimumHealth);
+        Assert.False(Black.IsAlive);
+        Assert.True(mine.transform.Find("Visual_Feedback/DeathW").gameObject.activeSelf);
+        Assert.Contains(mine.VehicleModel.SFX_Death, Source(mine, "Vehicle").PlayedOneShots);
+        Assert.False(White.IsAlive);
+        Engine.RunFor(0.3f);
+        Assert.False(mine.VehicleRenderer.enabled);
+        Assert.True(Engine.RunUntil(() => restarts > 0, 90));
+
+        // The level resets both: back at the start, alive and grown to full health again.
+        Assert.True(Engine.RunUntil(() => Black.HasControl && White.HasControl && !Black.IsInvincible && mine.Health == 100, 300));
+        Assert.True(Black.IsAlive && White.IsAlive && mine.IsAlive);
+        Assert.Same(mine, Black.Vehicle);
+        Assert.Equal(start, Black.transform.position);
+        Assert.False(mine.transform.Find("Visual_Feedback/DeathW").gameObject.activeSelf);
+        Assert.Equal(1, Level.DeathCount);
+        Assert.Equal(1, Level.WhiteDeathCount);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>Also: the vehicle left behind drifts into the partner with no driver to bounce.</summary>
+    [Fact]
+    public void ACoreInAStreamOfItsOwnColourDiesAndTakesThePartnerAlong()
+    {
+        StartLevelWithExit();
+        bool restart = false;
+        Black.onDoRestartLevel += (p, all) => restart = true;
+        TapAction(KeyCode.R, set => set.ExitVehicle);
+        Assert.True(Engine.RunUntil(() => !Black.Vehicle, 60));
+        Stream(SchlichtColor.BLACK, Black.transform.position - new Vector3(0, 2, 0)).StartStream();
+        Assert.True(Engine.RunUntil(() => !Black.IsAlive, 120));
+        Assert.False(White.IsAlive);
+        Assert.True(Engine.RunUntil(() => restart, 90));
+        Assert.Equal(1, Level.WhiteDeathCount);
         Assert.Empty(Engine.Errors);
     }
 }

@@ -1039,7 +1039,7 @@ namespace SelsaRio.Schlicht.Menu
                 if (Bootstraper.Instance.StatsManager)
                 {
                     PlayerMode pm = Bootstraper.Instance.GameplayMode.PlayerMode;
-                    Bootstraper.Instance.StatsManager.EndLevelRun(WorldOrder.GetCurrentLevelName(), whiteStreamTime, blackStreamTime, pm, player.Vehicle.Interactable_Color, false, false);
+                    Bootstraper.Instance.StatsManager.EndLevelRun(WorldOrder.GetCurrentLevelName(), whiteStreamTime, blackStreamTime, pm, player.Vehicle ? player.Vehicle.Interactable_Color : player.Interactable_Color, false, false);
                 }
                 trackedOneDeath = true;
                 StartCoroutine(DelayedMethodCall(doubleDeathCooldown, () => { trackedOneDeath = false; }));

@@ -63,6 +63,8 @@ namespace SelsaRio.Schlicht.Level.Player
 
         public void OnCollisionEnter2D(Collision2D Col)
         {
+            // The driver is whoever owns the vehicle now; a vehicle left behind has none.
+            Player = _vehicle.PlayerOwner;
             VehicleControl colVehicle = Col.gameObject.GetComponentInChildren<VehicleControl>();
 
             if (Player && colVehicle)
@@ -123,6 +125,7 @@ namespace SelsaRio.Schlicht.Level.Player
 
         public void OnCollisionExit2D(Collision2D Col)
         {
+            Player = _vehicle.PlayerOwner;
             VehicleControl colVehicle = Col.gameObject.GetComponentInParent<VehicleControl>();
 
             if (Player && colVehicle)
