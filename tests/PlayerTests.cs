@@ -565,4 +565,33 @@ public class PlayerTests : PlayerLevelTest
         Assert.Equal(1, Level.WhiteDeathCount);
         Assert.Empty(Engine.Errors);
     }
+
+    [Fact]
+    public void AVehiclePressedBetweenTheScreenEdgeAndABlockIsCrushed()
+    {
+        Transform block = null;
+        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, content: root =>
+        {
+            block = Node("Block", root, typeof(Activator_Object), typeof(Action_Base)).transform;
+            block.GetComponent<Activator_Object>().noDamage = true;
+            block.position = new Vector3(0, 4, 0);
+            Node("Blocker_Visual", block, typeof(Animator));
+            Node("Catcher", block, typeof(BoxCollider2D), typeof(StreamActivationCatcher));
+        });
+        var mine = Black.Vehicle;
+        // Held against the left screen edge alone, nothing happens.
+        Engine.Press(KeyCode.A);
+        Engine.RunFor(1.5f);
+        Assert.True(Black.transform.position.x < -8.5f);
+        Assert.Equal(100, mine.Health);
+
+        // A block pressing from the other side crushes it.
+        Func<bool> press(Func<bool> until) => () => { block.position = Black.transform.position + new Vector3(0.5f, 0, 0); return until(); };
+        Assert.True(Engine.RunUntil(press(() => mine.Health < 100), 10));
+        Assert.Equal(0, (100 - mine.Health) % 10);
+        Assert.True(Engine.RunUntil(press(() => !mine.IsAlive), 60));
+        Steamworks.SteamUserStats.GetAchievement("A_22_Lemons", out bool lemons);
+        Assert.True(lemons);
+        Assert.Empty(Engine.Errors);
+    }
 }
