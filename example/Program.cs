@@ -173,6 +173,7 @@ public static class Program
         b.Prefab_Localization = Engine.Prefab("Localization");
         var loc = Add<Localization>(b.Prefab_Localization);
         loc.CSV = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Localization.csv")));
+        loc.Languages = Enum.GetNames(typeof(LocalizationLanguage));
 
         b.Prefab_SaveManager = Engine.Prefab("SaveManager");
         Add<SaveManager>(b.Prefab_SaveManager);

@@ -95,8 +95,7 @@ public class ControllerModeContextualText : MonoBehaviour
         if (CombineText)
             state = StartText;
 
-        // noController is never set here, so only the mode branch runs; a mode other than the two
-        // listed leaves just the start text, or empty without CombineText.
+        // A mode other than the two listed leaves just the start text, or empty without CombineText.
         if (!noController)
         {
             switch (currentMode)
@@ -122,6 +121,9 @@ public class ControllerModeContextualText : MonoBehaviour
     public void UpdatePlayerModes(InControlAdaptor adapter)
     {
         currentMode = adapter.CurrentMode;
+        bool hasKeyboard, hasController;
+        adapter.GetDeviceMix(out hasKeyboard, out hasController);
+        noController = !hasController;
         UpdateTextString();
     }
 }

@@ -24,19 +24,19 @@ namespace SelsaRio.Platform
         public string ExchangeIcons(string text)
         {
             UseDesktop = (Application.platform == RuntimePlatform.Switch) == false;
-            int replaceCounts = text.Split('>').Length - 1;
+            int replaceCounts = text.Split(new[] { textToReplace }, System.StringSplitOptions.None).Length - 1;
             if (replaceCounts > 0)
             {
                 int lastPositionWhereTxt = 0;
                 for (int i = 0; i < replaceCounts; i++)
                 {
-                    int start = text.IndexOf('=', lastPositionWhereTxt);
-                    int end = text.IndexOf('>', lastPositionWhereTxt);
+                    int start = text.IndexOf(textToReplace, lastPositionWhereTxt) + textToReplace.Length - 1;
+                    int end = text.IndexOf('>', start);
                     int replaceSpace = end - (start + 1);
                     string idString = text.Substring(start + 1, replaceSpace);
                     string replaced = ReplaceTextId(idString, textToReplace);
                     text = text.Remove(start + 1, replaceSpace).Insert(start + 1, replaced);
-                    lastPositionWhereTxt = end + 1;
+                    lastPositionWhereTxt = start + 1 + replaced.Length;
                 }
             }
             return text;

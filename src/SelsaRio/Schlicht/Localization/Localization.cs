@@ -34,7 +34,7 @@ namespace SelsaRio.Schlicht.Localization
 				DontDestroyOnLoad(this);
 		        Instance = this;
 
-				systemLangKey = Application.systemLanguage.ToString();
+				systemLangKey = Application.systemLanguage.ToString().Replace("German", "Deutsch").Replace("Italian", "Italiano").Replace("ChineseSimplified", "Chinese").Replace("ChineseTraditional", "Chinese");
 				currentLangKey = systemLangKey;
 
 				Data = new List<LocalizationData>();

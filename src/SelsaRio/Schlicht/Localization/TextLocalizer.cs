@@ -59,7 +59,7 @@ namespace SelsaRio.Schlicht.Localization
 		void OnEnable ()
 		{
 			Bootstraper.Instance.InControlAdaptor.onDevicesChanged += UpdateControllerMode;
-			UpdateText();
+			UpdateControllerMode(Bootstraper.Instance.InControlAdaptor);
 		}
 	
 		void OnDisable ()
@@ -74,6 +74,10 @@ namespace SelsaRio.Schlicht.Localization
 		
 		public void UpdateControllerMode(InControlAdaptor adapter)
 		{
+			bool hasKeyboard, hasController;
+			adapter.GetDeviceMix(out hasKeyboard, out hasController);
+			noController = !hasController;
+			UpdateText();
 		}
 
 		public void UpdateText()
@@ -87,6 +91,10 @@ namespace SelsaRio.Schlicht.Localization
 			if(noController && SpecifyKeyboardText)
 			{
 				textKey = KeyboardText;
+			}
+			else if(!noController && SpecifyControllerText)
+			{
+				textKey = Controller;
 			}
 			currText = Localization.Instance.GetText(textKey);
 
