@@ -63,6 +63,7 @@ namespace UnityEngine
             PlayerPrefs.DeleteAll();
             Random.Reset();
             Application.targetFrameRate = -1;
+            Screen.SetResolution(1920, 1080, true);
             SceneManager.ResetEvents();
             ResetHooks?.Invoke();
         }

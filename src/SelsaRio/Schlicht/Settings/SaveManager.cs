@@ -68,6 +68,7 @@ namespace SelsaRio.Schlicht.Settings
             _usePersitentPath =  GetUsePresistentDataPath();
 			
 			StoryProgression = InitializeProgression(StoryProgression, _StoryProgressionFileName);
+			ChallengeProgression = InitializeProgression(ChallengeProgression, _ChallengeProgressionFileName);
 
             Settings = InitialzeSettings();
             // This is only counted in memory here. ApplySettings started below writes it to the
@@ -121,7 +122,7 @@ namespace SelsaRio.Schlicht.Settings
             }
 
             if (Bootstraper.Instance.ExhibitionBuild)
-                UnlockAllLevels(progress);
+                progress = UnlockAllLevels(progress);
             
             bool somethingChanged = false;
 
@@ -486,7 +487,7 @@ namespace SelsaRio.Schlicht.Settings
             // controlSheme is stored as an int and cast straight to PlayerMode, so its value has
             // to match the enum numbering.
             Bootstraper.Instance.GameplayMode.PlayerMode = (PlayerMode) Settings.controlSheme;
-            Application.targetFrameRate = 60;
+            Application.targetFrameRate = Settings.targetFPS;
 
             if (checkMigration)
             {
@@ -820,7 +821,7 @@ namespace SelsaRio.Schlicht.Settings
 				return;
 			}
 			
-			stats = LoadFromFile<LevelStats>(fileName, true);
+			stats = LoadFromFile<LevelStats>(fileName, _usePersitentPath);
 			if (stats == null)
 			{
 				stats = Activator.CreateInstance(typeof(LevelStats)) as LevelStats;
@@ -828,9 +829,9 @@ namespace SelsaRio.Schlicht.Settings
 				Debug.Log("Created blank LevelStats file for " + fileName + " usePresistentDataPath " + _usePersitentPath);
 			}
 
-			StoryStats = (mode == GameMode.StoryMode) ? stats : null;
-			ChallengeStats = (mode == GameMode.ChallengeMode) ? stats : null;
-			SpeedRunStats = (mode == GameMode.SpeedrunMode) ? stats : null;
+			StoryStats = (mode == GameMode.StoryMode) ? stats : StoryStats;
+			ChallengeStats = (mode == GameMode.ChallengeMode) ? stats : ChallengeStats;
+			SpeedRunStats = (mode == GameMode.SpeedrunMode) ? stats : SpeedRunStats;
 		}
 
 		#region SERIALIZATION
