@@ -1,3 +1,4 @@
+using System.IO;
 using System;
 using InControl;
 using SelsaRio.Platform;
@@ -130,7 +131,9 @@ public class LocalizationTests : EngineTest
                 (SystemLanguage.ChineseSimplified, "Chinese"), (SystemLanguage.French, "French"), (SystemLanguage.Korean, "English") })
             {
                 Application.systemLanguage = system;
+                if (Directory.Exists("DERU_SaveGames")) Directory.Delete("DERU_SaveGames", true);
                 var loc = Boot().LocalizationManager;
+                Engine.Step(2);
                 loc.GetText("OPTIONSMENU_FULLSCREEN");
                 Assert.Equal(lang, loc.currentLangKey);
             }

@@ -173,6 +173,8 @@ namespace SelsaRio.Schlicht.Settings
             if (newSettings == null)
             {
                 newSettings = Activator.CreateInstance(typeof(Settings)) as Settings;
+                // A first start keeps the system language that Localization picked.
+                newSettings.language = Localization.Localization.Instance.currentLangKey;
                 newSettings = EnsureResultionRatio(newSettings, desiredAspectRatio);
                 settingsChanged = true;
                 Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersitentPath);
