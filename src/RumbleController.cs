@@ -89,11 +89,9 @@ public class RumbleController : MonoBehaviour
         if (!allowRumble)
             return;
 
-       // rumbleSet is never looked up, so the fallback rumble of 0.1 strength for 0.1 s is always
-       // used.
        var nid = getNID(playerColor);
 
-        RumbleSet rumbleSet = null;
+        RumbleSet rumbleSet = RumbleSets.Find(set => set.Lable == RumbleSetLable);
 
         if (rumbleSet != null)
             Rumble(rumbleSet.Strength, rumbleSet.RumbleEasing, rumbleSet.Duration, nid, playerColor);

@@ -203,7 +203,7 @@ namespace SelsaRio.InputHandling
 
         protected override void CheckInput()
         {
-            // tempI is a field, so its value is lost each frame and also when OnDestory runs.
+            // tempI is a field, so its value is lost each frame and also when OnDestroy runs.
             tempI = 0;
             while (tempI < SchlichtActionSets.Count)
             {
@@ -212,9 +212,9 @@ namespace SelsaRio.InputHandling
             }
         }
 
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
-            base.OnDestory();
+            base.OnDestroy();
             tempI = 0;
             while (tempI < SchlichtActionSets.Count)
             {
@@ -329,14 +329,14 @@ namespace SelsaRio.InputHandling
             {
                 tempExecuted = _mechanicFacade.CheckMenuCommand(CurrentMenu, Schlicht.Mechanics.Commands.Menu_navigate, actionSet.Move.TwoAxisAction);
                 if (onMoveAction != null)
-                    onMoveAction(actionSet.Move.TwoAxisAction.Value, PlayerDevices[PlayerNr]);
+                    onMoveAction(actionSet.Move.TwoAxisAction.Value, new PlayerDevice(PlayerNr, actionSet.Device));
                 return tempExecuted;
             }
             else if (actionSet.Menu_Confirm.WasReleased)
             {
                 tempExecuted = _mechanicFacade.CheckMenuCommand(CurrentMenu, Schlicht.Mechanics.Commands.Menu_confirm);
                 if (onConfirmAction != null)
-                    onConfirmAction(PlayerDevices[PlayerNr]);
+                    onConfirmAction(new PlayerDevice(PlayerNr, actionSet.Device));
                 return tempExecuted;
             }
 

@@ -47,7 +47,7 @@ namespace SelsaRio.InputHandling
         {
         }
 
-        protected virtual void OnDestory()
+        protected virtual void OnDestroy()
         {
             Bootstraper.Instance.OnIngameSceneLoaded -= SetupReplayInfos;
         }

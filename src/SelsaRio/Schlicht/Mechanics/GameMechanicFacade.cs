@@ -157,13 +157,11 @@ namespace SelsaRio.Schlicht.Mechanics
         /// <returns></returns>
         protected PlayerControl GetPlayerWithPlayerNumber(PlayerNumber number)
         {
-            for (int i = 0; i < players.Count; i++)
+            foreach (PlayerControl player in players.Values)
             {
-                // players[i] looks up by key, not by position, so this works only while the keys
-                // run from 0 to Count-1.
-                if (players[i].Player_Number == number)
+                if (player.Player_Number == number)
                 {
-                    return players[i];
+                    return player;
                 }
             }
             return null;
