@@ -155,18 +155,25 @@ public static class Program
         music.MusicOrder.Title_In = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
         music.MusicOrder.Title_In.AnimationTime = 2;
         music.MusicOrder.Title_In.Easing = iTween.EaseType.linear;
+        music.MusicOrder.Title_Out = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
+        music.MusicOrder.Title_Out.AnimationTime = 2;
+        music.MusicOrder.Title_Out.To = -80;
+        var chime = ScriptableObject.CreateInstance<Chime>();
+        chime.ChimeOrder = new[] { new AudioClip { name = "Chime1" }, new AudioClip { name = "Chime2" }, new AudioClip { name = "Chime3" } };
         // Each world (and 100, the credits) has a basis layer for all its levels and a second layer
         // from its second level on.
         foreach (int world in new[] { 0, 1, 2, 3, 4, 100 })
             music.MusicOrder.WorldAudioLayering.Add(new WorldLayerFading
             {
                 WorldNumber = world,
+                Chime = chime,
                 BasisLayers = new List<LevelLayerFading> { Layer(MusicLayerChannels.Basis, 0, music.MusicOrder.Title_In) },
                 StoryLayers = new List<LevelLayerFading> { Layer(MusicLayerChannels.Layer1, 1, music.MusicOrder.Title_In) },
                 NarrationLayers = new List<LevelLayerFading> { Layer(MusicLayerChannels.Story, 0, music.MusicOrder.Title_In) },
                 ChallengeLayers = new List<LevelLayerFading>(),
             });
-        b.Prefab_SfxControl = Engine.Prefab("SfxControl");
+        // Vehicles find the effects by this name ("_SfxControl(Clone)").
+        b.Prefab_SfxControl = Engine.Prefab("_SfxControl");
         Add<AudioSource>(b.Prefab_SfxControl);
         Add<SfxControl>(b.Prefab_SfxControl).MainMixer = music.MainMixer;
 

@@ -225,12 +225,11 @@ namespace SelsaRio.Schlicht.Audio
         }
 
         /// <summary>
-        /// Any negative world or level does nothing. A world missing from MusicOrder makes wlf null
-        /// and throws here.
+        /// Any negative world or level, or a world missing from MusicOrder, does nothing.
         /// </summary>
         public void CheckFadeLayers(int world, int lvl, Action<int,LevelLayerFading,int> CheckFadingMethod)
         {
-            if (world >= 0 && lvl >= 0)
+            if (world >= 0 && lvl >= 0 && MusicOrder.GetWorldFading(world) != null)
             {
                 WorldLayerFading wlf = MusicOrder.GetWorldFading(world);
 
@@ -499,7 +498,7 @@ namespace SelsaRio.Schlicht.Audio
             }
                                  
             int lvlNumber = WorldOrder.GetLvlNumberInWorld(levelName);
-            if(WorldOrder.IsNarrationLevel)
+            if(WorldOrder.IsNarrationLevel && MusicOrder.GetWorldFading(worldNumber) != null)
             {
                 ChangeStoryMusic(MusicOrder.GetWorldFading(worldNumber), lvlNumber);
             }

@@ -23,8 +23,7 @@ namespace SelsaRio.Schlicht.Audio
         protected float[] _CurrentSnapshotWeighting;        
 
         /// <summary>
-        /// Linear gain range mapped to dB steps. For example, i=10 gives 20*ln(1.05) ≈ 0.98.
-        /// Mathf.Log is the natural log, so these values are not standard dB.
+        /// Linear gain range mapped to dB steps. For example, i=10 gives 20*log10(1.05) ≈ 0.42.
         /// </summary>
         public Vector2 dbRange = new Vector2(0.001f, 1.05f);
         List<float> dbValues = new List<float>();
@@ -38,11 +37,11 @@ namespace SelsaRio.Schlicht.Audio
         {
             LoadReferences();
 
-            // Builds 11 entries, volume 0 to 10. For example, i=0 gives 20*ln(0.001) ≈ -138.
+            // Builds 11 entries, volume 0 to 10. For example, i=0 gives 20*log10(0.001) = -60.
             for (int i = 0; i <= 10; i++)
             {
                 float dbwert = Mathf.Lerp(dbRange.x, dbRange.y, i * 0.1f);
-                float db = 20 * Mathf.Log(dbwert);
+                float db = 20 * Mathf.Log10(dbwert);
                 dbValues.Add(db);
             }
         }

@@ -37,9 +37,7 @@ namespace SelsaRio.Schlicht.Menu {
 		}
 		protected virtual IEnumerator TransitionEasing (SimpleTransition transition, SetValue valueMethod) {
 			Fading (transition.DelayTime, transition.AnimationTime, transition.From, transition.To, transition.Easing, valueMethod);
-			// This overload waits only AnimationTime, not the delay, before the reverse wait
-			// starts.
-			yield return new WaitForSeconds (transition.AnimationTime);
+			yield return new WaitForSeconds (transition.DelayTime + transition.AnimationTime);
 			if (transition.AutoReverse) {
 				yield return new WaitForSeconds (transition.TimeUntilReverse);
 				Fading (0, transition.AnimationTime, transition.To, transition.From, transition.Easing, valueMethod);
