@@ -125,7 +125,7 @@ public class AudioTests : EngineTest
 
         // World 1 without music: the scene loads with a warning, the running music is left alone.
         music.MusicOrder.WorldAudioLayering.RemoveAll(w => w.WorldNumber == 1);
-        music.exitFromMenu = true;
+        music.FadeOutMenuMusic(); // back from the menu: the music would restart
         SceneManager.LoadScene("Story_W2_Intro");
         Engine.RunFor(1);
         Assert.Equal(1f, Vol(music.TransitionMixer, "StoryVolume"));
@@ -151,6 +151,8 @@ public class AudioTests : EngineTest
 
         // Back in the main menu with the menu group muted: the layers mute, the menu fades in.
         music.MuteMenuMusic();
+        music.MuteMusicBasicLayer();
+        Assert.Equal(-80f, Vol(mix, "BasisVolume"));
         music.UnmuteMusic();
         Assert.Equal(1f, Vol(mix, "BasisVolume"));
         SceneManager.LoadScene(AbstractOrder.MainMenuScene_scenename);
