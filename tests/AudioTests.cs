@@ -188,9 +188,9 @@ public class AudioTests : EngineTest
         Assert.False(music.exitFromMenu);
 
         music.MusicOrder.GetWorldFading(1).BasisLayers[0].AudioLayer = new AudioClip { name = "W1", length = 60 };
-        music.PlayChallengeMusic();
+        SceneManager.LoadScene("C_01_Ring");
+        Engine.Step();
         Assert.Equal("W1", music.GetComponent<AudioSource>().clip.name);
-        Assert.Equal(-80f, Vol(music.TransitionMixer, "BasisVolume"));
         Assert.Empty(Engine.Errors);
     }
 

@@ -395,6 +395,7 @@ namespace SelsaRio.Schlicht.Menu {
             {
                 MechanicFacade.ReloadPlayers(GameObject.FindObjectsOfType<PlayerControl>());
                 ReloadDeviceMapping();
+                CheckPlayingMenuMusic();
 				
             }
 			AchievementsManager.LevelReachedAchievements (levelName);
