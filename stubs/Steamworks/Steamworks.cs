@@ -1,10 +1,12 @@
 // Stand-in for Steamworks.NET, run in process with no Steam client: SteamAPI.Init succeeds,
 // RunCallbacks delivers the callbacks queued since the last call to the handlers registered with
 // Callback<T>.Create, and SteamUserStats keeps achievements in memory (the "server" copy that
-// StoreStats writes and the copy RequestCurrentStats loads). The app id comes from steam_appid.txt
-// in the working directory, as Steam reads it outside the client, else DefaultAppId. The stand-in
-// app defines an achievement for every API name asked about; its display name is that API name and
-// it has no description or icon.
+// StoreStats writes and the copy RequestCurrentStats loads). The app id is a setting: the number in
+// steam_appid.txt in the working directory, as Steam reads it outside the client, else DefaultAppId.
+// The stand-in app defines an achievement for every API name asked about unless the host names the
+// app's achievements with SteamUserStats.DefineAchievements; the others fail as on Steam. An
+// achievement's display name is its API name; it has no description or icon. The host opens the
+// overlay with SteamFriends.ActivateGameOverlay.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -124,17 +126,34 @@ namespace Steamworks
         public static AppId_t GetAppID() => new AppId_t(SteamAPI.AppId);
     }
 
+    public static class SteamFriends
+    {
+        /// <summary>Opens the overlay (the user's Shift+Tab); GameOverlayActivated_t follows on RunCallbacks.</summary>
+        public static void ActivateGameOverlay(string pchDialog)
+        {
+            if (SteamAPI.Initialized) SteamAPI.Post(() => SteamAPI.Dispatch(new GameOverlayActivated_t { m_bActive = 1 }));
+        }
+    }
+
     public static class SteamUserStats
     {
         // Achievements stored on the service, and the user's copy loaded by RequestCurrentStats (null until then).
         static readonly HashSet<string> s_Stored = new HashSet<string>();
         static HashSet<string> s_Loaded;
+        static HashSet<string> s_Defined;
 
         internal static void Reset()
         {
             s_Stored.Clear();
             s_Loaded = null;
+            s_Defined = null;
         }
+
+        /// <summary>Host: the achievements the app defines on the service (until the engine resets); no others exist.</summary>
+        public static void DefineAchievements(params string[] apiNames) => s_Defined = new HashSet<string>(apiNames);
+
+        static bool Exists(string name) => s_Loaded != null && !string.IsNullOrEmpty(name) && (s_Defined == null || s_Defined.Contains(name));
+
         internal static void Unload() => s_Loaded = null;
 
         public static bool RequestCurrentStats()
@@ -150,13 +169,13 @@ namespace Steamworks
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
-            pbAchieved = s_Loaded != null && s_Loaded.Contains(pchName);
-            return s_Loaded != null && !string.IsNullOrEmpty(pchName);
+            pbAchieved = Exists(pchName) && s_Loaded.Contains(pchName);
+            return Exists(pchName);
         }
 
         public static bool SetAchievement(string pchName)
         {
-            if (s_Loaded == null || string.IsNullOrEmpty(pchName)) return false;
+            if (!Exists(pchName)) return false;
             s_Loaded.Add(pchName);
             return true;
         }
@@ -179,7 +198,7 @@ namespace Steamworks
         }
 
         public static string GetAchievementDisplayAttribute(string pchName, string pchKey) =>
-            s_Loaded != null && pchKey == "name" ? pchName : "";
+            Exists(pchName) && pchKey == "name" ? pchName : "";
 
         /// <summary>The achievement's icon image handle: 0, no image, as the stand-in app has no icons.</summary>
         public static int GetAchievementIcon(string pchName) => 0;

@@ -53,7 +53,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
+        /// <summary>False, a release player; the host may set it to run as a development build.</summary>
+        public static bool isDebugBuild { get; set; }
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);

@@ -181,7 +181,7 @@ namespace SelsaRio.Platform
         {
             if(AchievementInfos.Count > 0)
             {
-                return AchievementInfos[(int)achievement];
+                return AchievementInfos.Find(info => info.Id == achievement);
             }
             return null;
         }

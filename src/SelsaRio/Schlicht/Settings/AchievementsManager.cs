@@ -165,8 +165,6 @@ namespace SelsaRio.Schlicht.Settings
                     case "L_090_C_Mariachi":
                     case "L_081_C_Desert":
                     case "L_098_C_Renatus":
-                        // deathCountPerLevel is never incremented or reset in this class, so this
-                        // check depends on other code setting it.
                         if (deathCountPerLevel == 0)
                         {
                             UnlockAchievement(Achievement.A_02_Good_Friend);
@@ -201,7 +199,7 @@ namespace SelsaRio.Schlicht.Settings
             int runCount = 0;
 
             // Yields once per run to spread the summing over several frames.
-            foreach (LevelRun run in allStoryStats.allRuns)
+            foreach (LevelRun run in allStoryStats.allRuns.ToArray())
             {
                 fullRunTime += run.Time;
                 runCount++;
@@ -272,6 +270,7 @@ namespace SelsaRio.Schlicht.Settings
         {
             try
             {
+                deathCountPerLevel++;
                 if (playerDies == 0)
                 {
                     blackDeaths++;
@@ -284,11 +283,11 @@ namespace SelsaRio.Schlicht.Settings
 
                 int minForMemory = 6;
                 // After at least six deaths, unlocks when one colour has two thirds or more of
-                // them: 2 white of 6 is 0.333, which is at or below 0.3333.
+                // them: 2 white of 6 is 0.333, which is at or below 0.3334.
                 if (deaths >= minForMemory)
                 {
                     float memoryCheck = (float)whiteDeaths / deaths;
-                    if (memoryCheck <= 0.3333f || memoryCheck >= 0.6666f)
+                    if (memoryCheck <= 0.3334f || memoryCheck >= 0.6666f)
                     {
                         UnlockAchievement(Achievement.A_05_Millstone);
                     }
@@ -334,10 +333,11 @@ namespace SelsaRio.Schlicht.Settings
         }
 
         /// <summary>
-        /// Leaves the timer counts and deathCountPerLevel untouched.
+        /// Leaves the timer counts untouched.
         /// </summary>
         private void ResetAfterLevelComplete()
         {
+            deathCountPerLevel = 0;
             touchTime = 0f;
             transferAmount = 0f;
             spawnedCubes = 0;
@@ -388,8 +388,8 @@ namespace SelsaRio.Schlicht.Settings
             }
 
             bool stopCheck;
-            // An achievement the platform cannot find disables its check, so it is not looked up
-            // again every step.
+            // A platform without achievements disables the check, so it is not looked up again
+            // every step.
             var isAchievementAchieved = IsAchievementAchieved(achievement, out stopCheck);
             if (stopCheck)
             {
@@ -431,7 +431,7 @@ namespace SelsaRio.Schlicht.Settings
             }
 
             //stop pingpong between check achievement
-            canNotCheck = true; 
+            canNotCheck = Bootstraper.Instance.PlatformChanger.AllAchievements() == null;
 
             return false;
         }
