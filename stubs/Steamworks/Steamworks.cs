@@ -5,8 +5,8 @@
 // steam_appid.txt in the working directory, as Steam reads it outside the client, else DefaultAppId.
 // The stand-in app defines an achievement for every API name asked about unless the host names the
 // app's achievements with SteamUserStats.DefineAchievements; the others fail as on Steam. An
-// achievement's display name is its API name; it has no description or icon. The host opens the
-// overlay with SteamFriends.ActivateGameOverlay.
+// achievement's display name is its API name; it has no description or icon. There is no overlay,
+// so GameOverlayActivated_t is never posted.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -124,15 +124,6 @@ namespace Steamworks
     public static class SteamUtils
     {
         public static AppId_t GetAppID() => new AppId_t(SteamAPI.AppId);
-    }
-
-    public static class SteamFriends
-    {
-        /// <summary>Opens the overlay (the user's Shift+Tab); GameOverlayActivated_t follows on RunCallbacks.</summary>
-        public static void ActivateGameOverlay(string pchDialog)
-        {
-            if (SteamAPI.Initialized) SteamAPI.Post(() => SteamAPI.Dispatch(new GameOverlayActivated_t { m_bActive = 1 }));
-        }
     }
 
     public static class SteamUserStats
