@@ -91,7 +91,7 @@ public static class Program
     static DeviceMapping Mapping(params Key[] keys)
     {
         var m = ScriptableObject.CreateInstance<DeviceMapping>();
-        m.GameActions = (GameActions[])Enum.GetValues(typeof(GameActions));
+        m.GameActions = Enum.GetValues<GameActions>()[..keys.Length];
         m.KeyboardButtons = keys;
         m.Buttons = new[]
         {

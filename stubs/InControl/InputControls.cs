@@ -25,26 +25,30 @@ namespace InControl
     /// <summary>A value that each update commits; pressed while it is not zero.</summary>
     public class OneAxisInputControl
     {
-        InputControlState m_This, m_Last;
+        InputControlState m_Last;
 
-        public float Value => m_This.Value;
-        public bool IsPressed => m_This.Value != 0f;
+        /// <summary>The state the control reports until the next update moves it to the last
+        /// state (the game's replay writer sets it by name).</summary>
+        public InputControlState nextState;
+
+        public float Value => nextState.Value;
+        public bool IsPressed => nextState.Value != 0f;
         public bool WasPressed => IsPressed && m_Last.Value == 0f;
         public bool WasReleased => !IsPressed && m_Last.Value != 0f;
-        public bool HasChanged => m_This.Value != m_Last.Value;
+        public bool HasChanged => nextState.Value != m_Last.Value;
 
         internal void Commit(float value)
         {
-            m_Last = m_This;
-            m_This.Value = value;
+            m_Last = nextState;
+            nextState.Value = value;
         }
     }
 
     /// <summary>One control of a device. The host sets its raw value; it holds until set again.</summary>
     public class InputControl : OneAxisInputControl
     {
-        /// <summary>The raw state the next device update takes (the game's replay writer sets it by name).</summary>
-        public InputControlState nextState;
+        /// <summary>The raw value the next device update takes.</summary>
+        internal float m_Set;
 
         internal InputControl(InputControlType target) => Target = target;
 
@@ -53,11 +57,11 @@ namespace InControl
         public float RawValue { get; private set; }
 
         /// <summary>Host API: the control's raw value from the next update on (buttons 0 or 1, axes 0 to 1).</summary>
-        public void SetValue(float value) => nextState.Value = value;
+        public void SetValue(float value) => m_Set = value;
 
         internal void Update(float value)
         {
-            RawValue = nextState.Value;
+            RawValue = m_Set;
             Commit(value);
         }
     }

@@ -59,8 +59,8 @@ namespace InControl
 
         // The raw vector of the four directions starting at up (up, down, left, right).
         Vector2 Raw(InputControlType up) =>
-            new Vector2(GetControl(up + 3).nextState.Value - GetControl(up + 2).nextState.Value,
-                GetControl(up).nextState.Value - GetControl(up + 1).nextState.Value);
+            new Vector2(GetControl(up + 3).m_Set - GetControl(up + 2).m_Set,
+                GetControl(up).m_Set - GetControl(up + 1).m_Set);
 
         // A stick direction takes its share of the stick's value after the dead zones.
         float Processed(InputControl c)
@@ -69,7 +69,7 @@ namespace InControl
                 return Share(LeftStick.Value, c.Target - InputControlType.LeftStickUp);
             if (c.Target >= InputControlType.RightStickUp && c.Target <= InputControlType.RightStickRight)
                 return Share(RightStick.Value, c.Target - InputControlType.RightStickUp);
-            return c.nextState.Value;
+            return c.m_Set;
         }
 
         static float Share(Vector2 v, int direction) =>

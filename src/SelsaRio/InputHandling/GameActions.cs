@@ -23,6 +23,9 @@ namespace SelsaRio.InputHandling
         Swap,
         Menu_Confirm,
         Menu_Back,
-        Menu_Pause
+        Menu_Pause,
+        // The two-axis actions come last, so the values above keep their numbers.
+        Move,
+        ReflectRotate
     }
 }

@@ -123,8 +123,8 @@ namespace SelsaRio.InputHandling
         }
 
         /// <summary>
-        /// The JSON text file is always written. Outside the editor it is also zipped, and the zip
-        /// step deletes the text file.
+        /// The JSON text file is always written. Outside the editor it is also zipped, and the text
+        /// file is kept for GetReplayList.
         /// </summary>
         public void StopTrackingReplay(string playerMode, string gameMode)
         {
@@ -138,7 +138,7 @@ namespace SelsaRio.InputHandling
 
                 // the zip file is used to compress the txt/json file
                 if (!Application.isEditor)
-                    StartCoroutine(ZipReplay(folderPath + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(pathToFile) + ".zip", pathToFile));
+                    StartCoroutine(ZipReplay(folderPath + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(pathToFile) + ".zip", pathToFile, false));
                 CurrentRecordingReplay = null;
             }
             recordActions = false;
@@ -228,8 +228,7 @@ namespace SelsaRio.InputHandling
         }
 
         /// <summary>
-        /// Only .txt files are listed. Replays that have already been zipped, and so lost their
-        /// text file, are not included.
+        /// Only .txt files are listed, so a zip counts only through the text file kept beside it.
         /// </summary>
         public static List<string> GetReplayList()
         {

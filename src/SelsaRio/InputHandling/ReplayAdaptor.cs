@@ -89,7 +89,6 @@ namespace SelsaRio.InputHandling
         {
             YieldInstruction w8 = new WaitForEndOfFrame();
 
-            uint replayFrameCount = 0;
             uint frameIndex = 0;
 
             for (int i = 0; i < replay.Actions.Count;)
@@ -97,11 +96,9 @@ namespace SelsaRio.InputHandling
                 // For example, actions at frames 0, 0 and 2 fire the first two at frame 0, the
                 // third at frame 2, and nothing at frame 1. A frame that is never reached stops
                 // playback.
-                while (i < replay.Actions.Count && replayFrameCount == frameIndex)
+                while (i < replay.Actions.Count && replay.Actions[i].FrameCount == frameIndex)
                 {
                     GameActionValues action = replay.Actions[i];
-
-                    replayFrameCount = action.FrameCount;
 
                     TriggerPlayerMechanic(action.PlayerNr, action.GameAction, action.StickValue, action.ButtionValue);
 
@@ -119,6 +116,11 @@ namespace SelsaRio.InputHandling
             // PlayerNr must be less than the number of sets created for the mapping method: 1 for
             // single player, 2 otherwise.
             tempSchlichtAction = SchlichtActionSet.GetSchlichtAction(gameAction, SchlichtActionSets[playerNr]);
+            // The facade reads the action's state, so the recorded values are put into the action
+            // first.
+            tempSchlichtAction.PlayerAction.SetReplayValue(value);
+            if (tempSchlichtAction.TwoAxisAction != null)
+                tempSchlichtAction.TwoAxisAction.SetReplayValue(vector);
             _mechanicFacade.CheckPlayerMechanic(playerNr, tempSchlichtAction, vector, value, tempSchlichtAction.TwoAxisAction);
         }
 

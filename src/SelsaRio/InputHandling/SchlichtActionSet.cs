@@ -58,6 +58,7 @@ namespace SelsaRio.InputHandling
             Move = CreateSchlichtAction("Move", typeof(MoveMechanic));
             // Negative X is Left, positive X is Right, negative Y is Down, positive Y is Up.
             Move.TwoAxisAction = CreateTwoAxisPlayerAction(Left.PlayerAction, Right.PlayerAction, Down.PlayerAction, Up.PlayerAction);
+            Move.GameAction = GameActions.Move;
 
             Transfer = CreateSchlichtAction("Transfer", typeof(TransferMechanic));
             Split = CreateSchlichtAction("Spilt", typeof(SplitMechanic));
@@ -66,6 +67,7 @@ namespace SelsaRio.InputHandling
             // Shares the same four direction actions as Move, so moving also drives the rotate
             // axis.
             ReflectRotate.TwoAxisAction = CreateTwoAxisPlayerAction(Left.PlayerAction, Right.PlayerAction, Down.PlayerAction, Up.PlayerAction);
+            ReflectRotate.GameAction = GameActions.ReflectRotate;
             Swap = CreateSchlichtAction("Swap", typeof(SwapPlayerMechanic));
             ExitVehicle = CreateSchlichtAction("ExitVehicle", typeof(ExitVehicleMechanic));
 
@@ -214,6 +216,10 @@ namespace SelsaRio.InputHandling
                     return actionSet.Reflect;
                 case GameActions.Swap:
                     return actionSet.Swap;
+                case GameActions.Move:
+                    return actionSet.Move;
+                case GameActions.ReflectRotate:
+                    return actionSet.ReflectRotate;
                 default:
                     return actionSet.ExitVehicle;
             }

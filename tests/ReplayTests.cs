@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using SelsaRio.InputHandling;
+using SelsaRio.Schlicht.Level;
+using SelsaRio.Schlicht.Level.Player;
+using SelsaRio.Schlicht.Mechanics;
+using SelsaRio.Schlicht.Menu;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>A level control with nothing but the base class's own parts; Finish is the level's end.</summary>
+class ReplayLevel : AbstractLevelControl
+{
+    protected override void LevelEndedEvent() { }
+    protected override void CheckCheats() { }
+    public void Finish() => RaiseBothPlayerInGate();
+}
+
+// Mechanics that note each call (frame since the level loaded, player, mechanic, kind, values).
+class LogMove : MoveMechanic
+{
+    public override void ExecuteOnPressed() => ReplayTests.Log(this, "press");
+    public override void ExecuteIsPressed() => ReplayTests.Log(this, "held");
+    public override void ExecuteOnRelease() => ReplayTests.Log(this, "release");
+}
+class LogTransfer : TransferMechanic
+{
+    public override void ExecuteOnPressed() => ReplayTests.Log(this, "press");
+    public override void ExecuteIsPressed() => ReplayTests.Log(this, "held");
+    public override void ExecuteOnRelease() => ReplayTests.Log(this, "release");
+}
+class LogReflectRotate : ReflectRotateMechanic
+{
+    public override void ExecuteOnPressed() => ReplayTests.Log(this, "press");
+    public override void ExecuteIsPressed() => ReplayTests.Log(this, "held");
+    public override void ExecuteOnRelease() => ReplayTests.Log(this, "release");
+}
+
+public class ReplayTests : EngineTest
+{
+    static readonly List<string> Calls = new List<string>();
+    static int s_LoadFrame;
+    static ReplayLevel s_Level;
+
+    public ReplayTests() { Calls.Clear(); ReplayAdaptor.CurrentPlayingReplay = null; }
+
+    internal static void Log(PlayerMechanic m, string kind) =>
+        Calls.Add($"{Time.frameCount - s_LoadFrame} {m.Player.Interactable_Color} {m.GetType().BaseType.Name} {kind} {m.VectorValue} {m.FloatValue}");
+
+    static InControlAdaptor Adaptor => Bootstraper.Instance.InControlAdaptor;
+
+    // A player core as its scene object holds it (as in InputTests): the children its Awake looks up, and a vehicle.
+    static PlayerControl Player(SchlichtColor color, Transform parent)
+    {
+        var go = new GameObject("Player");
+        go.transform.SetParent(parent, false);
+        go.AddComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezeRotation;
+        Transform Child(string name, Transform p) { var c = new GameObject(name); c.transform.SetParent(p, false); return c.transform; }
+        var core = Child("Core", go.transform);
+        var coreCollider = Child("Core_Collider", core).gameObject;
+        coreCollider.AddComponent<PlayerCoreVehicleControl>();
+        coreCollider.AddComponent<CircleCollider2D>();
+        Child("Damage_Collider", core).gameObject.AddComponent<CircleCollider2D>();
+        Child("RoundCore", core);
+        Child("QuadCore", core);
+        Child("pt_Steps", core).gameObject.AddComponent<ParticleSystem>();
+        var feedback = Child("Visual_Feedback", go.transform);
+        Child("pt_Parts", feedback).gameObject.AddComponent<ParticleSystem>();
+        Child("DeathFeedback", Child("Death", feedback)).gameObject.AddComponent<ParticleSystem>();
+        var vehicle = Child("Vehicle", go.transform).gameObject;
+        vehicle.SetActive(false);
+        var pc = go.AddComponent<PlayerControl>();
+        pc.enabled = false;
+        pc.Interactable_Color = color;
+        pc.Vehicle = vehicle.AddComponent<VehicleControl>();
+        pc.Vehicle.SplitUpPreviewParent = Child("SplitUp", vehicle.transform);
+        return pc;
+    }
+
+    /// <summary>Boots on the keyboard (twin-stick: the first layout plays black, the second white).</summary>
+    static Bootstraper BootKeyboard(bool record)
+    {
+        var boot = Boot();
+        // Set in the bootstrap's inspector; Awake hands it on to the adaptors.
+        boot.SaveReplay = boot.InControlAdaptor.SaveReplay = boot.ReplayAdaptor.SaveReplay = record;
+        var replay = boot.ReplayAdaptor;
+        replay.SingleDeviceP1 = Adaptor.SingleDeviceP1;
+        replay.SingleDeviceP2 = Adaptor.SingleDeviceP2;
+        replay.TwoDeviceMapping = Adaptor.TwoDeviceMapping;
+        Engine.Step(2);
+        return boot;
+    }
+
+    /// <summary>Loads the level: two players whose mechanics note their calls, its camera and its level control.</summary>
+    static PlayerControl[] LoadLevel()
+    {
+        var players = new List<PlayerControl>();
+        Engine.SceneContent = scene =>
+        {
+            s_LoadFrame = Time.frameCount;
+            var root = new GameObject("Players");
+            root.SetActive(false);
+            players.Add(Player(SchlichtColor.BLACK, root.transform));
+            players.Add(Player(SchlichtColor.WHITE, root.transform));
+            root.SetActive(true);
+            players[0].AvailableMechanics[typeof(MoveMechanic)] = new LogMove { Player = players[0] };
+            players[0].AvailableMechanics[typeof(TransferMechanic)] = new LogTransfer { Player = players[0] };
+            players[1].AvailableMechanics[typeof(MoveMechanic)] = new LogMove { Player = players[1] };
+            players[1].AvailableMechanics[typeof(ReflectRotateMechanic)] = new LogReflectRotate { Player = players[1] };
+            var camera = new GameObject("_MainCamera_Standard").AddComponent<Camera>();
+            var fader = new GameObject("GrayCircleFader");
+            fader.transform.SetParent(camera.transform, false);
+            fader.AddComponent<Animator>();
+            var level = new GameObject("_LevelControl");
+            level.SetActive(false);
+            level.AddComponent<VisualCutSceneLogic>().OutroScreen = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
+            s_Level = level.AddComponent<ReplayLevel>();
+            s_Level.OneScreenLevel = false;
+            level.SetActive(true);
+        };
+        Bootstraper.Instance.WorldOrder.LoadLevel("L_01_Forest");
+        return players.ToArray();
+    }
+
+    static void Hold(int frames, params KeyCode[] keys)
+    {
+        foreach (var k in keys) Engine.Press(k);
+        Engine.Step(frames);
+        foreach (var k in keys) Engine.Release(k);
+    }
+
+    /// <summary>A short run: black moves right, then transfers while white steers up, then left.</summary>
+    static void Play()
+    {
+        Engine.Step(3);
+        Hold(4, KeyCode.D);
+        Engine.Step(2);
+        Hold(3, KeyCode.Q, KeyCode.UpArrow);
+        Engine.Step(1);
+        Hold(2, KeyCode.LeftArrow);
+        Engine.Step(3);
+    }
+
+    static string Text(GameActionValues a) => $"{a.FrameCount} {a.PlayerNr} {a.GameAction} {a.StickValue} {a.ButtionValue}";
+
+    /// <summary>Records the run (the level's start and end start and stop the recording); the calls it made.</summary>
+    static List<string> Record()
+    {
+        BootKeyboard(true);
+        LoadLevel();
+        Play();
+        s_Level.Finish();
+        return Calls.ToList();
+    }
+
+    [Fact]
+    public void ALevelsKeysAreRecordedIntoAReplayFileFoundAgain()
+    {
+        var calls = Record();
+
+        // The JSON text and its zip lie under Replays/; the lists find the text.
+        var file = Path.Combine(Dir, "Replays", "L_01_Forest_" + InputAdaptor.GetReplayListData().Single().ReplayStart);
+        Assert.Equal(new[] { file + ".txt" }, InputAdaptor.GetReplayList());
+        Assert.Equal(1, Adaptor.TotalReplays);
+        using (var zip = System.IO.Compression.ZipFile.OpenRead(file + ".zip"))
+            Assert.Equal(Path.GetFileName(file) + ".txt", zip.Entries.Single().Name);
+
+        var data = InputAdaptor.LoadReplayFromJSON(file + ".txt");
+        Assert.Equal(("InControlAdaptor", "SetTwinstickMapping", "StoryMode", (byte)0, (byte)1),
+            (data.InputAdaptorType, data.DeviceMappingMethod, data.GameMode, data.World, data.Level));
+        // One action for each mechanic call, counted in frames since the level loaded.
+        Assert.Equal(calls.Count, data.Actions.Count);
+        Assert.Equal("5 0 Move (1.00, 0.00) 0", Text(data.Actions[0]));
+        Assert.Equal("9 0 Move (0.00, 0.00) 0", Text(data.Actions[4]));
+        Assert.Equal(new[] { "11 0 Transfer (0.00, 0.00) 1", "11 1 Move (0.00, 1.00) 0", "11 1 ReflectRotate (0.00, 1.00) 0" },
+            data.Actions.Skip(5).Take(3).Select(Text));
+        Assert.Equal("17 1 ReflectRotate (0.00, 0.00) 0", Text(data.Actions.Last()));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AReplayMakesThePlayersDoTheRecordedMovesAtTheRecordedFrames()
+    {
+        var recorded = Record();
+        Assert.Contains("5 BLACK MoveMechanic press (1.00, 0.00) 0", recorded);
+
+        // A new start without input: the replay read from its file starts as the level loads.
+        var data = InputAdaptor.GetReplayListData().Single();
+        BootKeyboard(false);
+        Calls.Clear();
+        var replay = Bootstraper.Instance.ReplayAdaptor;
+        SceneManager.sceneLoaded += (scene, mode) => replay.StartReplay(data);
+        LoadLevel();
+        Assert.True(replay.ReplayIsRunning);
+        Engine.Step(20);
+        Assert.Equal(recorded, Calls);
+        Assert.False(replay.ReplayIsRunning);
+        Assert.Null(ReplayAdaptor.CurrentPlayingReplay);
+        Assert.Empty(Engine.Errors);
+    }
+}
