@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using InControl;
 using SelsaRio.InputHandling;
 using SelsaRio.Schlicht.Level;
 using SelsaRio.Schlicht.Level.Player;
@@ -11,7 +12,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>A level control with nothing but the base class's own parts; Finish is the level's end.</summary>
+/// <summary>A level control with nothing but the base class's own parts; Finish ends the level as its gates do.</summary>
 class ReplayLevel : AbstractLevelControl
 {
     protected override void LevelEndedEvent() { }
@@ -80,12 +81,13 @@ public class ReplayTests : EngineTest
         return pc;
     }
 
-    /// <summary>Boots on the keyboard (twin-stick: the first layout plays black, the second white).</summary>
-    static Bootstraper BootKeyboard(bool record)
+    /// <summary>Boots on the keyboard and the given pads (keyboard alone plays twin-stick: the first layout black, the second white).</summary>
+    static Bootstraper BootKeyboard(bool record, params InputDevice[] pads)
     {
-        var boot = Boot();
+        var boot = Boot(() => { foreach (var pad in pads) InputManager.AttachDevice(pad); });
         // Set in the bootstrap's inspector; Awake hands it on to the adaptors.
         boot.SaveReplay = boot.InControlAdaptor.SaveReplay = boot.ReplayAdaptor.SaveReplay = record;
+        // The replay adaptor's prefab holds the same mappings as the input adaptor's.
         var replay = boot.ReplayAdaptor;
         replay.SingleDeviceP1 = Adaptor.SingleDeviceP1;
         replay.SingleDeviceP2 = Adaptor.SingleDeviceP2;
@@ -95,7 +97,7 @@ public class ReplayTests : EngineTest
     }
 
     /// <summary>Loads the level: two players whose mechanics note their calls, its camera and its level control.</summary>
-    static PlayerControl[] LoadLevel()
+    static void LoadLevel()
     {
         var players = new List<PlayerControl>();
         Engine.SceneContent = scene =>
@@ -122,7 +124,6 @@ public class ReplayTests : EngineTest
             level.SetActive(true);
         };
         Bootstraper.Instance.WorldOrder.LoadLevel("L_01_Forest");
-        return players.ToArray();
     }
 
     static void Hold(int frames, params KeyCode[] keys)
@@ -146,20 +147,36 @@ public class ReplayTests : EngineTest
 
     static string Text(GameActionValues a) => $"{a.FrameCount} {a.PlayerNr} {a.GameAction} {a.StickValue} {a.ButtionValue}";
 
-    /// <summary>Records the run (the level's start and end start and stop the recording); the calls it made.</summary>
-    static List<string> Record()
+    /// <summary>Records a run (the level's start and end start and stop the recording); the calls it made.</summary>
+    static List<string> Record(Action play, params InputDevice[] pads)
     {
-        BootKeyboard(true);
+        BootKeyboard(true, pads);
         LoadLevel();
-        Play();
+        play();
         s_Level.Finish();
+        return Calls.ToList();
+    }
+
+    /// <summary>A new start without input; the replay read from its file starts as the level loads. The calls it made.</summary>
+    static List<string> PlayBack(int frames)
+    {
+        var data = InputAdaptor.GetReplayListData().Single();
+        BootKeyboard(false);
+        Calls.Clear();
+        var replay = Bootstraper.Instance.ReplayAdaptor;
+        SceneManager.sceneLoaded += (scene, mode) => replay.StartReplay(data);
+        LoadLevel();
+        Assert.True(replay.ReplayIsRunning);
+        Engine.Step(frames);
+        Assert.False(replay.ReplayIsRunning);
+        Assert.Null(ReplayAdaptor.CurrentPlayingReplay);
         return Calls.ToList();
     }
 
     [Fact]
     public void ALevelsKeysAreRecordedIntoAReplayFileFoundAgain()
     {
-        var calls = Record();
+        var calls = Record(Play);
 
         // The JSON text and its zip lie under Replays/; the lists find the text.
         var file = Path.Combine(Dir, "Replays", "L_01_Forest_" + InputAdaptor.GetReplayListData().Single().ReplayStart);
@@ -184,21 +201,51 @@ public class ReplayTests : EngineTest
     [Fact]
     public void AReplayMakesThePlayersDoTheRecordedMovesAtTheRecordedFrames()
     {
-        var recorded = Record();
+        var recorded = Record(Play);
         Assert.Contains("5 BLACK MoveMechanic press (1.00, 0.00) 0", recorded);
+        Assert.Equal(recorded, PlayBack(20));
+        Assert.Empty(Engine.Errors);
+    }
 
-        // A new start without input: the replay read from its file starts as the level loads.
-        var data = InputAdaptor.GetReplayListData().Single();
+    [Fact]
+    public void APadAndKeyboardRunAsTwoPlayersIsPlayedBackWithItsStickValues()
+    {
+        var pad = new NativeInputDevice("Pad");
+        void Set(float stick, float button)
+        {
+            pad.GetControl(InputControlType.LeftStickRight).SetValue(stick);
+            pad.GetControl(InputControlType.Action1).SetValue(button);
+        }
+        var recorded = Record(() =>
+        {
+            Engine.Step(2);
+            Set(0.6f, 1);
+            Hold(3, KeyCode.DownArrow);
+            Set(0, 0);
+            Engine.Step(3);
+        }, pad);
+        Assert.Equal("SetTwoPlayerMapping", InputAdaptor.GetReplayListData().Single().DeviceMappingMethod);
+        // The pad plays black: its stick past the dead zone gives a shorter vector.
+        Assert.Contains("4 BLACK MoveMechanic press (0.57, 0.00) 0", recorded);
+        Assert.Contains("4 WHITE MoveMechanic press (0.00, -1.00) 0", recorded);
+        Assert.Equal(recorded, PlayBack(12));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void NothingIsRecordedWithoutSaveReplayAndUnreadableReplaysAreCountedButSkipped()
+    {
         BootKeyboard(false);
-        Calls.Clear();
-        var replay = Bootstraper.Instance.ReplayAdaptor;
-        SceneManager.sceneLoaded += (scene, mode) => replay.StartReplay(data);
         LoadLevel();
-        Assert.True(replay.ReplayIsRunning);
-        Engine.Step(20);
-        Assert.Equal(recorded, Calls);
-        Assert.False(replay.ReplayIsRunning);
-        Assert.Null(ReplayAdaptor.CurrentPlayingReplay);
+        Play();
+        s_Level.Finish();
+        Assert.Empty(InputAdaptor.GetReplayList());
+
+        var broken = Path.Combine(InputAdaptor.GetReplayFolderPath(), "broken.txt");
+        File.WriteAllText(broken, "{ not json");
+        Assert.Equal(1, Adaptor.TotalReplays);
+        Assert.Empty(InputAdaptor.GetReplayListData());
+        Assert.ThrowsAny<Exception>(() => InputAdaptor.LoadReplayFromJSON(broken));
         Assert.Empty(Engine.Errors);
     }
 }
