@@ -167,7 +167,10 @@ public class ReplayTests : EngineTest
         SceneManager.sceneLoaded += (scene, mode) => replay.StartReplay(data);
         LoadLevel();
         Assert.True(replay.ReplayIsRunning);
-        Engine.Step(frames);
+        Engine.Press(KeyCode.A); // live input: must not reach the replayed players
+        Engine.Step(5);
+        Engine.Release(KeyCode.A);
+        Engine.Step(frames - 5);
         Assert.False(replay.ReplayIsRunning);
         Assert.Null(ReplayAdaptor.CurrentPlayingReplay);
         return Calls.ToList();

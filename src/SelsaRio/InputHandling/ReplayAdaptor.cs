@@ -70,12 +70,15 @@ namespace SelsaRio.InputHandling
             Debug.LogWarning("REPLAY Start: " + data.ReplayName + " world: " + data.World + " level: " + data.Level);
 
             ReplayIsRunning = true;
+            // Live input stays away from the players while the replay plays them.
+            Schlicht.Menu.Bootstraper.Instance.InControlAdaptor.ReplayPlayModeActive = true;
 
             Debug.Log("WaitForPlaying");
             Debug.Log("ExecuteActions");
             yield return StartCoroutine(ExecuteActions(data));
 
             ReplayIsRunning = false;
+            Schlicht.Menu.Bootstraper.Instance.InControlAdaptor.ReplayPlayModeActive = false;
 
             Debug.LogWarning("REPLAY Finished!");
             CurrentPlayingReplay = null;
