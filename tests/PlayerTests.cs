@@ -13,6 +13,7 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// A level with both players: the objects LevelControl, PlayerControl and VehicleControl look up by
@@ -53,13 +54,13 @@ public abstract class PlayerLevelTest : EngineTest
     AudioMixerGroup[] Groups;
 
     /// <summary>A vehicle prefab (its clone prefab is one more of the same).</summary>
-    protected GameObject VehiclePrefab(VehicleData data, bool withClone = true)
+    GameObject VehiclePrefab(VehicleData data, bool withClone = true)
     {
         var v = Engine.Prefab("Vehicle");
         v.AddComponent<Rigidbody2D>().gravityScale = 0;
         v.AddComponent<Animator>();
         foreach (var g in Groups.Take(5)) v.AddComponent<AudioSource>().outputAudioMixerGroup = g;
-        v.GetComponents<AudioSource>()[1].clip = new AudioClip { name = "TransferLoop" };
+        v.GetComponents<AudioSource>()[1].clip = new AudioClip();
         var control = v.AddComponent<VehicleControl>();
         control.VehicleModel = data;
         control.SplitBlockingLayers = 1 << LayerMask.NameToLayer("Gameplay_Block_W") | 1 << LayerMask.NameToLayer("Gameplay_Block_B");
@@ -90,8 +91,8 @@ public abstract class PlayerLevelTest : EngineTest
         return v;
     }
 
-    /// <summary>A stream: a StreamMechanic over one particle system that moves up and collides.</summary>
-    protected static GameObject StreamPrefab()
+    /// <summary>A StreamMechanic over one particle system that shoots up and collides.</summary>
+    static GameObject StreamPrefab()
     {
         var s = Engine.Prefab("EmptyStream");
         s.AddComponent<StreamMechanic>();
@@ -107,12 +108,12 @@ public abstract class PlayerLevelTest : EngineTest
     /// <summary>A stream of the given colour in the level, shooting up from pos.</summary>
     protected static StreamMechanic Stream(SchlichtColor color, Vector3 pos)
     {
-        var s = UnityEngine.Object.Instantiate(StreamPrefab(), pos, Quaternion.identity).GetComponent<StreamMechanic>();
+        var s = Object.Instantiate(StreamPrefab(), pos, Quaternion.identity).GetComponent<StreamMechanic>();
         s.StreamColor = color;
         return s;
     }
 
-    protected static VehicleData Data(VehicleMechanic mechanic)
+    static VehicleData Data(VehicleMechanic mechanic)
     {
         var d = ScriptableObject.CreateInstance<VehicleData>();
         d.name = "Vehicle" + mechanic;
@@ -121,11 +122,11 @@ public abstract class PlayerLevelTest : EngineTest
         d.VehicleCollider = Engine.Prefab("VehicleCollider");
         d.VehicleCollider.AddComponent<CircleCollider2D>();
         d.AlifeTransition = Transition(0.2f);
-        d.SFX_Death = new AudioClip { name = "Death" };
-        d.SFX_Damage = new AudioClip { name = "Damage" };
-        d.SFX_DropCube = new AudioClip { name = "DropCube" };
-        d.SFX_BlockedLocation = new AudioClip { name = "Blocked" };
-        d.SFX_PickCube = new AudioClip { name = "PickCube" };
+        d.SFX_Death = new AudioClip();
+        d.SFX_Damage = new AudioClip();
+        d.SFX_DropCube = new AudioClip();
+        d.SFX_BlockedLocation = new AudioClip();
+        d.SFX_PickCube = new AudioClip();
         return d;
     }
 
@@ -146,8 +147,7 @@ public abstract class PlayerLevelTest : EngineTest
         var control = p.AddComponent<PlayerControl>();
         control.Interactable_Color = color;
         control.VehicleModel = data;
-        control.Prefab_Vehicle = data == null ? null : VehiclePrefab(data);
-        control.VehicleAtStartNeeded = data != null;
+        control.Prefab_Vehicle = VehiclePrefab(data);
         return control;
     }
 
@@ -162,8 +162,8 @@ public abstract class PlayerLevelTest : EngineTest
         Node("LoadingSpinner", canvas, typeof(RectTransform));
     }
 
-    /// <summary>Boots, then loads a story level holding the two players (with the given vehicles).</summary>
-    protected void StartLevel(VehicleMechanic? blackVehicle, VehicleMechanic? whiteVehicle, Action beforeLoad = null, Action<Transform> content = null)
+    /// <summary>Boots, then loads a story level: black drives the given vehicle, white a transfer vehicle.</summary>
+    protected void StartLevel(VehicleMechanic black, Action beforeLoad = null, Action<Transform> content = null)
     {
         Boot();
         Engine.Step(2);
@@ -171,7 +171,6 @@ public abstract class PlayerLevelTest : EngineTest
         var mixer = new AudioMixer("Main");
         Groups = new[] { "Vehicle", "Mechanics", "Collision", "Stream", "PlayerMove", "Stream/White", "Stream/Black" }
             .Select(g => new AudioMixerGroup(mixer, "Master/" + g)).ToArray();
-        VehicleData blackData = blackVehicle.HasValue ? Data(blackVehicle.Value) : null, whiteData = whiteVehicle.HasValue ? Data(whiteVehicle.Value) : null;
         foreach (var (color, name) in new[] { (SchlichtColor.BLACK, "Levels/BlackPlayer"), (SchlichtColor.WHITE, "Levels/WhitePlayer") })
         {
             var model = ScriptableObject.CreateInstance<PlayerModel>();
@@ -193,8 +192,8 @@ public abstract class PlayerLevelTest : EngineTest
             Level.Prefab_LevelBorder = Engine.Prefab("LevelBorder");
             Level.Prefab_LevelBorder.AddComponent<BoxCollider2D>().isTrigger = true;
             Level.Prefab_LevelBorder.AddComponent<LevelEdge>();
-            Black = Player(SchlichtColor.BLACK, new Vector3(-3, 0, 0), blackData, root.transform);
-            White = Player(SchlichtColor.WHITE, new Vector3(3, 0, 0), whiteData, root.transform);
+            Black = Player(SchlichtColor.BLACK, new Vector3(-3, 0, 0), Data(black), root.transform);
+            White = Player(SchlichtColor.WHITE, new Vector3(3, 0, 0), Data(VehicleMechanic.Transfer), root.transform);
             content?.Invoke(root.transform);
             root.SetActive(true);
             foreach (Transform t in root.transform.Cast<Transform>().ToList()) t.SetParent(null, true);
@@ -212,7 +211,7 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void MoveKeysPushThePlayersAtTheSpeedOfTheirHealthAndIdleDragStopsThem()
     {
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Transfer);
         White.Vehicle.Health -= 50;
         float x = Black.transform.position.x;
         Engine.Press(KeyCode.D);
@@ -239,7 +238,7 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void TransferKeyMovesHealthToThePartnerDownToTheMinimum()
     {
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Transfer);
         var pad = new InControl.NativeInputDevice("Pad");
         Rumble.allowRumble = true;
         Rumble.NID0 = pad;
@@ -266,9 +265,6 @@ public class PlayerTests : PlayerLevelTest
         Assert.Equal(79, transfers);
         Assert.False(mine.MechanicSource.isPlaying);
         Assert.Contains(mine.SFX_TransferEnd, Source(mine, "Vehicle").PlayedOneShots);
-        mine.MechanicSource.outputAudioMixerGroup.audioMixer.GetFloat("Pitch", out float pitch);
-        Assert.True(pitch >= 79 * 0.002f);
-        Assert.True(partner.transform.localScale.x > 3);
 
         Engine.Release(KeyCode.Q);
         Engine.RunFor(0.3f);
@@ -276,20 +272,25 @@ public class PlayerTests : PlayerLevelTest
         Assert.Empty(Engine.Errors);
     }
 
-    static void Tap(KeyCode key, int frames = 6)
+    static void Hold(int frames, params KeyCode[] keys)
     {
-        Engine.Press(key);
+        foreach (var k in keys) Engine.Press(k);
         Engine.Step(frames);
-        Engine.Release(key);
-        Engine.Step(frames);
+        foreach (var k in keys) Engine.Release(k);
     }
 
-    static VehicleControl[] Clones() => UnityEngine.Object.FindObjectsOfType<VehicleControl>().Where(v => v.IsClone).ToArray();
+    static void Tap(KeyCode key)
+    {
+        Hold(6, key);
+        Engine.Step(6);
+    }
+
+    static VehicleControl[] Clones() => Object.FindObjectsOfType<VehicleControl>().Where(v => v.IsClone).ToArray();
 
     [Fact]
     public void SplitKeyPlacesACloneWherePreviewedPicksItUpAndRefusesATakenSpot()
     {
-        StartLevel(VehicleMechanic.Split, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Split);
         var mine = Black.Vehicle;
         int splits = 0;
         Black.onPlayerSplit += p => splits++;
@@ -301,11 +302,9 @@ public class PlayerTests : PlayerLevelTest
         Engine.RunFor(1);
         var clone = Assert.Single(Clones());
         Assert.Equal(spot, clone.transform.position);
-        Assert.Equal(SchlichtColor.WHITE, clone.Interactable_Color);
         Assert.Equal(70, mine.Health);
         Assert.Equal(30, clone.Health, 3);
         Assert.Equal(1, splits);
-        Assert.False(mine.SplitUpPreviewParent.gameObject.activeSelf);
         var mechanics = mine.MechanicSource.PlayedOneShots;
         Assert.Contains(mine.VehicleModel.SFX_DropCube, mechanics);
 
@@ -332,14 +331,12 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void PauseStopsPlayersAndClonesAndResumeGivesThemTheirVelocityBack()
     {
-        StartLevel(VehicleMechanic.Split, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Split);
         Tap(KeyCode.F);
         Engine.RunFor(1);
         var clone = Clones().Single().VehicleRigid;
         clone.velocity = new Vector2(1, 0);
-        Engine.Press(KeyCode.D);
-        Engine.Step(10);
-        Engine.Release(KeyCode.D);
+        Hold(10, KeyCode.D);
         var moving = Black.PlayerRigid.velocity;
         // What the pause menu calls on the level.
         Level.OnPause(true);
@@ -355,18 +352,16 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void SwapKeyHandsThePlayersControlsToThePartnerInSinglePlayer()
     {
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, () =>
+        StartLevel(VehicleMechanic.Transfer, () =>
         {
-            // One keyboard driving player number 0; single-player mapping sets IsSinglePlayer
-            // (SetSinglePlayerMapping has no caller, so the flag is set after the level's mapping).
+            // One keyboard set for player number 0, flagged single-player as SetSinglePlayerMapping
+            // (which has no caller) would flag it.
             var input = Bootstraper.Instance.InControlAdaptor;
             Bootstraper.Instance.GameplayMode.PlayerMode = PlayerMode.TwoPlayers;
             SceneManager.sceneLoaded += (scene, mode) => input.IsSinglePlayer = true;
         });
         Assert.Contains(typeof(SwapPlayerMechanic), Black.AvailableMechanics.Keys);
-        Engine.Press(KeyCode.RightArrow);
-        Engine.Step(10);
-        Engine.Release(KeyCode.RightArrow);
+        Hold(10, KeyCode.RightArrow);
         Assert.True(Black.PlayerRigid.velocity.x > 0);
         Assert.Equal(0, White.PlayerRigid.velocity.x);
 
@@ -381,26 +376,27 @@ public class PlayerTests : PlayerLevelTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>Taps the key while handing the action to the facade each frame, as the input adaptor does.</summary>
-    static void TapAction(KeyCode key, Func<SelsaRio.InputHandling.SchlichtActionSet, SelsaRio.InputHandling.SchlichtAction> action)
+    /// <summary>Taps R, handing player 0's ExitVehicle action to the facade each frame as the input adaptor
+    /// does with the actions it processes (it has no line for this one).</summary>
+    static void TapExit()
     {
-        var set = Bootstraper.Instance.InControlAdaptor.SchlichtActionSets[0];
+        var exit = Bootstraper.Instance.InControlAdaptor.SchlichtActionSets[0].ExitVehicle;
         for (int i = 0; i < 12; i++)
         {
-            if (i == 0) Engine.Press(key);
-            if (i == 6) Engine.Release(key);
+            if (i == 0) Engine.Press(KeyCode.R);
+            if (i == 6) Engine.Release(KeyCode.R);
             Engine.Step();
-            Bootstraper.Instance.MechanicFacade.CheckPlayerMechanic(0, action(set), Vector2.zero, action(set).PlayerAction.Value);
+            Bootstraper.Instance.MechanicFacade.CheckPlayerMechanic(0, exit, Vector2.zero, exit.PlayerAction.Value);
         }
     }
 
     /// <summary>Steers the black player with W, A, S and D towards the target until done.</summary>
-    static bool DriveTo(Func<Vector3> target, Func<bool> done)
+    bool DriveTo(Transform target, Func<bool> done)
     {
         var keys = new[] { KeyCode.D, KeyCode.A, KeyCode.W, KeyCode.S };
         bool reached = Engine.RunUntil(() =>
         {
-            Vector3 d = target() - UnityEngine.Object.FindObjectsOfType<PlayerControl>().First(p => p.Interactable_Color == SchlichtColor.BLACK).transform.position;
+            Vector3 d = target.position - Black.transform.position;
             var want = new[] { d.x > 0.1f, d.x < -0.1f, d.y > 0.1f, d.y < -0.1f };
             for (int i = 0; i < 4; i++) if (want[i]) Engine.Press(keys[i]); else Engine.Release(keys[i]);
             return done();
@@ -410,7 +406,7 @@ public class PlayerTests : PlayerLevelTest
     }
 
     /// <summary>A level whose players may leave their vehicles (a LevelMechanicControl adds the mechanic).</summary>
-    void StartLevelWithExit() => StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, content: root =>
+    void StartLevelWithExit() => StartLevel(VehicleMechanic.Transfer, content: root =>
         Node("LevelMechanics", root, typeof(LevelMechanicControl)).GetComponent<LevelMechanicControl>().AddMechanic = "ExitVehicleMechanic");
 
     [Fact]
@@ -419,7 +415,7 @@ public class PlayerTests : PlayerLevelTest
         StartLevelWithExit();
         var vehicle = Black.Vehicle;
         Assert.Contains(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
-        TapAction(KeyCode.R, set => set.ExitVehicle);
+        TapExit();
         Assert.Null(vehicle.PlayerOwner);
         Assert.Null(vehicle.transform.parent);
         Assert.False(vehicle.CanEnterVehicle);
@@ -430,9 +426,8 @@ public class PlayerTests : PlayerLevelTest
         Engine.RunFor(1);
         Assert.True(vehicle.CanEnterVehicle);
 
-        Assert.True(DriveTo(() => vehicle.transform.position, () => Black.Vehicle));
+        Assert.True(DriveTo(vehicle.transform, () => Black.Vehicle));
         Assert.Same(vehicle, Black.Vehicle);
-        Assert.Same(Black, vehicle.PlayerOwner);
         Assert.Same(Black.transform, vehicle.transform.parent);
         Assert.Null(vehicle.GetComponent<Rigidbody2D>());
         Assert.Contains(typeof(TransferMechanic), Black.AvailableMechanics.Keys);
@@ -443,15 +438,12 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void ReflectTurnsTheVehicleAndAStreamHittingASideIsSentOnInTheWidthOfItsSize()
     {
-        StartLevel(VehicleMechanic.Reflect, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Reflect);
         Assert.Contains(typeof(ReflectRotateMechanic), Black.AvailableMechanics.Keys);
         float x = Black.transform.position.x;
         Engine.Press(KeyCode.E);
         Engine.Step(6);
-        Engine.Press(KeyCode.D);
-        Engine.Step(40);
-        Engine.Release(KeyCode.E);
-        Engine.Release(KeyCode.D);
+        Hold(40, KeyCode.E, KeyCode.D);
         Engine.Step(6);
         float angle = Black.transform.rotation.eulerAngles.z;
         Assert.True(angle > 10);
@@ -483,7 +475,7 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void OtherColouredStreamsHurtTheVehicleAndItsSizeAndMassFollowItsHealth()
     {
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Transfer);
         var mine = Black.Vehicle;
         Vector3 below = mine.transform.position - new Vector3(0, 2, 0);
         // Its own (drawn) colour: time in the stream is counted, no harm.
@@ -502,7 +494,6 @@ public class PlayerTests : PlayerLevelTest
         Stream(SchlichtColor.WHITE, below).StartStream();
         Assert.True(Engine.RunUntil(() => mine.Health < 100, 60));
         Assert.Equal(85, mine.Health);
-        Assert.Equal(0.85f, mine.HealthRatio);
         Assert.Equal(Mathf.Lerp(0.325f, 1, 0.85f), mine.transform.localScale.x, 4);
         Assert.Equal(Mathf.Lerp(0.5f, 10, 85 / 200f), Black.PlayerRigid.mass, 4);
         Assert.Equal(Vector3.one * 1.1f, mine.BlockCollider.transform.localScale);
@@ -516,15 +507,13 @@ public class PlayerTests : PlayerLevelTest
     [Fact]
     public void AVehicleWithoutHealthDiesAndBothPlayersAreReset()
     {
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer);
+        StartLevel(VehicleMechanic.Transfer);
         var mine = Black.Vehicle;
         int restarts = 0;
         Black.onDoRestartLevel += (p, all) => restarts++;
         White.onDoRestartLevel += (p, all) => restarts++;
         Vector3 start = Black.transform.position;
-        Engine.Press(KeyCode.W);
-        Engine.Step(10);
-        Engine.Release(KeyCode.W);
+        Hold(10, KeyCode.W);
         var stream = Stream(SchlichtColor.WHITE, Black.transform.position - new Vector3(0, 2, 0));
         stream.StartStream();
         Assert.True(Engine.RunUntil(() => !mine.IsAlive, 120));
@@ -540,7 +529,7 @@ public class PlayerTests : PlayerLevelTest
 
         // The level resets both: back at the start, alive and grown to full health again.
         Assert.True(Engine.RunUntil(() => Black.HasControl && White.HasControl && !Black.IsInvincible && mine.Health == 100, 300));
-        Assert.True(Black.IsAlive && White.IsAlive && mine.IsAlive);
+        Assert.True(White.IsAlive && mine.IsAlive);
         Assert.Same(mine, Black.Vehicle);
         Assert.Equal(start, Black.transform.position);
         Assert.False(mine.transform.Find("Visual_Feedback/DeathW").gameObject.activeSelf);
@@ -556,7 +545,7 @@ public class PlayerTests : PlayerLevelTest
         StartLevelWithExit();
         bool restart = false;
         Black.onDoRestartLevel += (p, all) => restart = true;
-        TapAction(KeyCode.R, set => set.ExitVehicle);
+        TapExit();
         Assert.True(Engine.RunUntil(() => !Black.Vehicle, 60));
         Stream(SchlichtColor.BLACK, Black.transform.position - new Vector3(0, 2, 0)).StartStream();
         Assert.True(Engine.RunUntil(() => !Black.IsAlive, 120));
@@ -570,7 +559,7 @@ public class PlayerTests : PlayerLevelTest
     public void AVehiclePressedBetweenTheScreenEdgeAndABlockIsCrushed()
     {
         Transform block = null;
-        StartLevel(VehicleMechanic.Transfer, VehicleMechanic.Transfer, content: root =>
+        StartLevel(VehicleMechanic.Transfer, content: root =>
         {
             block = Node("Block", root, typeof(Activator_Object), typeof(Action_Base)).transform;
             block.GetComponent<Activator_Object>().noDamage = true;

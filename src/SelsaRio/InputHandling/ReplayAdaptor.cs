@@ -70,12 +70,15 @@ namespace SelsaRio.InputHandling
             Debug.LogWarning("REPLAY Start: " + data.ReplayName + " world: " + data.World + " level: " + data.Level);
 
             ReplayIsRunning = true;
+            // Live input stays away from the players while the replay plays them.
+            Schlicht.Menu.Bootstraper.Instance.InControlAdaptor.ReplayPlayModeActive = true;
 
             Debug.Log("WaitForPlaying");
             Debug.Log("ExecuteActions");
             yield return StartCoroutine(ExecuteActions(data));
 
             ReplayIsRunning = false;
+            Schlicht.Menu.Bootstraper.Instance.InControlAdaptor.ReplayPlayModeActive = false;
 
             Debug.LogWarning("REPLAY Finished!");
             CurrentPlayingReplay = null;
@@ -89,7 +92,6 @@ namespace SelsaRio.InputHandling
         {
             YieldInstruction w8 = new WaitForEndOfFrame();
 
-            uint replayFrameCount = 0;
             uint frameIndex = 0;
 
             for (int i = 0; i < replay.Actions.Count;)
@@ -97,11 +99,9 @@ namespace SelsaRio.InputHandling
                 // For example, actions at frames 0, 0 and 2 fire the first two at frame 0, the
                 // third at frame 2, and nothing at frame 1. A frame that is never reached stops
                 // playback.
-                while (i < replay.Actions.Count && replayFrameCount == frameIndex)
+                while (i < replay.Actions.Count && replay.Actions[i].FrameCount == frameIndex)
                 {
                     GameActionValues action = replay.Actions[i];
-
-                    replayFrameCount = action.FrameCount;
 
                     TriggerPlayerMechanic(action.PlayerNr, action.GameAction, action.StickValue, action.ButtionValue);
 
@@ -119,6 +119,11 @@ namespace SelsaRio.InputHandling
             // PlayerNr must be less than the number of sets created for the mapping method: 1 for
             // single player, 2 otherwise.
             tempSchlichtAction = SchlichtActionSet.GetSchlichtAction(gameAction, SchlichtActionSets[playerNr]);
+            // The facade reads the action's state, so the recorded values are put into the action
+            // first.
+            tempSchlichtAction.PlayerAction.SetReplayValue(value);
+            if (tempSchlichtAction.TwoAxisAction != null)
+                tempSchlichtAction.TwoAxisAction.SetReplayValue(vector);
             _mechanicFacade.CheckPlayerMechanic(playerNr, tempSchlichtAction, vector, value, tempSchlichtAction.TwoAxisAction);
         }
 
