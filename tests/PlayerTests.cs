@@ -259,7 +259,7 @@ public class PlayerTests : PlayerLevelTest
         Assert.Contains(mine.SFX_TransferStart, Source(mine, "Vehicle").PlayedOneShots);
 
         Engine.RunFor(3);
-        // One point a frame until one more would leave no more than MinTransferHealth.
+        // One point at a time until one more would leave no more than MinTransferHealth.
         Assert.Equal(mine.MinTransferHealth + 1, mine.Health);
         Assert.Equal(200 - mine.Health, partner.Health);
         Assert.Equal(79, transfers);
