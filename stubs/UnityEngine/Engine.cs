@@ -63,6 +63,7 @@ namespace UnityEngine
             PlayerPrefs.DeleteAll();
             Random.Reset();
             Application.targetFrameRate = -1;
+            Application.platform = RuntimePlatform.LinuxPlayer;
             Screen.SetResolution(1920, 1080, true);
             SceneManager.ResetEvents();
             ResetHooks?.Invoke();
@@ -297,7 +298,7 @@ namespace UnityEngine
         internal static void ActivationChanged(GameObject go, bool nowActive)
         {
             if (go.m_Scene == null) return;
-            foreach (var g in go.transform.SelfAndDescendants().Where(g => g.m_ActiveSelf).ToList())
+            foreach (var g in go.transform.SelfAndDescendants().Where(g => g == go || g.m_ActiveSelf).ToList())
             {
                 if (g != go && !IsActivePath(g, go)) continue;
                 foreach (var c in g.Live.ToList())

@@ -91,7 +91,8 @@ namespace UnityEngine
             Directory.CreateDirectory(path);
             return path;
         }
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        /// <summary>LinuxPlayer; the host may set another player platform (the engine's reset restores it).</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isConsolePlatform => false;

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.EventSystems: EventSystem (the current one is the first enabled; it keeps
 // the selected object and tells its ISelectHandlers), the event data and the handler interfaces.
-// There is no pointer or input module: events reach handlers only through these calls.
+// There is no pointer: besides these calls, the only input event is submit, which the EventSystem
+// sends to the selected object's ISubmitHandlers when the "Submit" button goes down, as the scene's
+// standalone input module does.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,6 +10,7 @@ namespace UnityEngine.EventSystems
 {
     public interface ISelectHandler { void OnSelect(BaseEventData eventData); }
     public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface ISubmitHandler { void OnSubmit(BaseEventData eventData); }
 
     public class BaseEventData
     {
@@ -31,6 +34,13 @@ namespace UnityEngine.EventSystems
 
         void OnEnable() => s_Enabled.Add(this);
         void OnDisable() => s_Enabled.Remove(this);
+
+        void Update()
+        {
+            if (this != current || currentSelectedGameObject == null || !Input.GetButtonDown("Submit")) return;
+            foreach (var h in currentSelectedGameObject.GetComponents<ISubmitHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled))
+                h.OnSubmit(new BaseEventData(this));
+        }
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {

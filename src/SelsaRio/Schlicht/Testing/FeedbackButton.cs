@@ -11,7 +11,7 @@ namespace SelsaRio.Schlicht.Testing
     /// <summary>
     /// Tracks the position of a survey button and controls the survey UI
     /// </summary>
-    public class FeedbackButton : MonoBehaviour, ISelectHandler, IPointerClickHandler
+    public class FeedbackButton : MonoBehaviour, ISelectHandler, ISubmitHandler, IPointerClickHandler
     {
         /// <summary>
         /// Gates OnSubmit so one press sends only one answer within the cooldown.
