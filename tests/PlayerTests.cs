@@ -380,14 +380,10 @@ public class PlayerTests : PlayerLevelTest
     /// does with the actions it processes (it has no line for this one).</summary>
     static void TapExit()
     {
-        var exit = Bootstraper.Instance.InControlAdaptor.SchlichtActionSets[0].ExitVehicle;
-        for (int i = 0; i < 12; i++)
-        {
-            if (i == 0) Engine.Press(KeyCode.R);
-            if (i == 6) Engine.Release(KeyCode.R);
-            Engine.Step();
-            Bootstraper.Instance.MechanicFacade.CheckPlayerMechanic(0, exit, Vector2.zero, exit.PlayerAction.Value);
-        }
+        Engine.Press(KeyCode.R);
+        Engine.Step(6);
+        Engine.Release(KeyCode.R);
+        Engine.Step(6);
     }
 
     /// <summary>Steers the black player with W, A, S and D towards the target until done.</summary>

@@ -280,6 +280,7 @@ namespace SelsaRio.InputHandling
             executed = DelegatePlayerMechanic(PlayerNr, actionSet.Reflect, Vector2.zero, actionSet.Reflect.PlayerAction.Value);
             executed = DelegatePlayerMechanic(PlayerNr, actionSet.ReflectRotate, actionSet.ReflectRotate.TwoAxisAction.Value, 0f, actionSet.ReflectRotate.TwoAxisAction);
             executed = DelegatePlayerMechanic(PlayerNr, actionSet.Split, Vector2.zero, actionSet.Split.PlayerAction.Value);
+            executed = DelegatePlayerMechanic(PlayerNr, actionSet.ExitVehicle, Vector2.zero, actionSet.ExitVehicle.PlayerAction.Value);
             // Swap exists only in single-player mapping, because only SetSinglePlayerMapping sets
             // IsSinglePlayer.
             if (IsSinglePlayer)
