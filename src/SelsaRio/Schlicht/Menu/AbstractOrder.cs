@@ -410,7 +410,7 @@ namespace SelsaRio.Schlicht.Menu {
 		}
 		public void LoadPreviousLevel() {
 			string s = SceneManager.GetActiveScene().name;
-			CheckSpecialScene();
+			if (CheckSpecialScene()) { return; }
 			WorldModel world = GetWorld(s);
 			if (world == null) {
 				Debug.LogError("LoadPreviousLevel: Couldn't find World for sceneName " + s);
