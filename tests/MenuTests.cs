@@ -175,7 +175,6 @@ public abstract class MenuTest : EngineTest
     {
         Engine.Step(2);
         Assert.True(Engine.RunUntil(() => Current(m).RadialElements.All(e => e._cooled && !e.isTweening), 600));
-        Engine.RunFor(0.4f);
     }
 
     protected static void Move(MainMenu m, float x, float y = 0)
@@ -188,6 +187,7 @@ public abstract class MenuTest : EngineTest
     {
         m.Confirm();
         Settle(m);
+        Engine.RunFor(0.35f);
     }
 }
 
@@ -203,6 +203,7 @@ public class MenuTests : MenuTest
         Engine.Step();
         Engine.Release(key);
         Settle(m);
+        Engine.RunFor(0.35f);
     }
 
     [Fact]
@@ -316,6 +317,38 @@ public class MenuTests : MenuTest
         Assert.Equal("C_02_Cross", boot.ChallengeOrder.GetNextLevelName());
         order.LoadFirstLevelOfWorld(2);
         Assert.Equal("Story_W3_Intro", Scene);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void OptionsChangeShowAndSaveTheirSettings()
+    {
+        var m = OpenMenu();
+        var boot = Bootstraper.Instance;
+        var shown = new System.Collections.Generic.List<string>();
+        void Change(float up) { Move(m, 0, up); shown.Add(SettingsText.text); Move(m, 1); }
+        Move(m, 1);
+        Confirm(m);
+        Change(1);
+        Assert.True(boot.MusicControl.MainMixer.GetFloat("MusicVolume", out float db));
+        Assert.Equal(boot.MusicControl.GetDBValue(9), db);
+        Change(-1);
+        Change(1);
+        Change(-1);
+        Change(1);
+        Assert.Equal("TwinStickMode", SettingsText.text);
+        Move(m, 0, 1);
+        shown.Add(SettingsText.text);
+        Change(-1);
+        Assert.Equal(new[] { "9", "1600 x 900", "Windowed", "30", "Deutsch", "TwoPlayers", "TwinStickMode" }, shown);
+        Assert.Equal((1600, 900, false, 30), (Screen.width, Screen.height, Screen.fullScreen, Application.targetFrameRate));
+        Assert.Equal("Deutsch", boot.LocalizationManager.currentLangKey);
+        Assert.Equal(PlayerMode.TwinStickMode, boot.GameplayMode.PlayerMode);
+
+        var settings = Boot().SaveManager;
+        Engine.Step(2);
+        var s = settings.Settings;
+        Assert.Equal((9f, 1600, 900, false, 30, "Deutsch", (int)PlayerMode.TwinStickMode), (s.musicVolume, s.resolutionX, s.resolutionY, s.fullscreen, s.targetFPS, s.language, s.controlSheme));
         Assert.Empty(Engine.Errors);
     }
 }

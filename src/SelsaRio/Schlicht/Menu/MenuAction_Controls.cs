@@ -3,12 +3,12 @@ using UnityEngine;
 namespace SelsaRio.Schlicht.Menu
 {
   /// <summary>
-  /// Cycles the control scheme through the values 1 to 3, wrapping at both ends, and saves each
-  /// change.
+  /// Cycles the control scheme between TwoPlayers (2) and TwinStickMode (3), wrapping at both ends,
+  /// and saves each change.
   /// </summary>
   public class MenuAction_Controls : MenuAction
   {
-    int currSelection;
+    int currSelection = (int)PlayerMode.TwinStickMode;
 
     protected override void Awake()
     {
@@ -20,8 +20,7 @@ namespace SelsaRio.Schlicht.Menu
       base.Focus();
       showArrows(2);
 
-      // currSelection starts at 0, so the first focus applies scheme 0, which lies outside the
-      // range that ChangeUp and ChangeDown use.
+      // The first focus applies TwinStickMode, the scheme currSelection starts at.
       SetControllerSheme(currSelection);
     }
 
@@ -33,7 +32,7 @@ namespace SelsaRio.Schlicht.Menu
 
       if (currSelection > 3)
       {
-        currSelection = 1;
+        currSelection = 2;
       }
 
       SetControllerSheme(currSelection);
@@ -46,7 +45,7 @@ namespace SelsaRio.Schlicht.Menu
       base.ChangeDown();
       currSelection--;
 
-      if (currSelection < 1)
+      if (currSelection < 2)
       {
         currSelection = 3;
       }
