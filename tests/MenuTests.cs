@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using InControl;
+using SelsaRio.InputHandling;
 using SelsaRio.Schlicht.Localization;
 using SelsaRio.Schlicht.Menu;
 using SelsaRio.Schlicht.Menu.UI;
@@ -183,6 +185,13 @@ public abstract class MenuTest : EngineTest
         Settle(m);
     }
 
+    protected static void Back(MainMenu m)
+    {
+        m.Back();
+        Settle(m);
+        Engine.RunFor(0.35f);
+    }
+
     protected static void Confirm(MainMenu m)
     {
         m.Confirm();
@@ -349,6 +358,156 @@ public class MenuTests : MenuTest
         Engine.Step(2);
         var s = settings.Settings;
         Assert.Equal((9f, 1600, 900, false, 30, "Deutsch", (int)PlayerMode.TwinStickMode), (s.musicVolume, s.resolutionX, s.resolutionY, s.fullscreen, s.targetFPS, s.language, s.controlSheme));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ChallengesSetTheGameModeAndTheTeamPicksItsControls()
+    {
+        var m = OpenMenu(b =>
+        {
+            foreach (var c in new PlayerControls[] { b.InControlAdaptor.SoloControls, b.InControlAdaptor.Teamcontrols })
+            {
+                c.PossibleBlackPlayer = new[] { PlayerInput.SharedKeyboard, PlayerInput.Keyboard, PlayerInput.Controller };
+                c.PossibleWhitePlayer = new[] { PlayerInput.SharedKeyboard, PlayerInput.Controller, PlayerInput.Controller };
+                c.Sprites = new[] { Sprite.Create(null, default, default), Sprite.Create(null, default, default), null };
+            }
+        });
+        var boot = Bootstraper.Instance;
+        InputManager.AttachDevice(new NativeInputDevice("Pad"));
+        Move(m, 1);
+        Move(m, 1);
+        Confirm(m);
+        Assert.Equal(GameMode.ChallengeMode, boot.GameplayMode.GameMode);
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Dir, "DERU_SaveGames", "DERU_Challenge_Stats")));
+        Assert.Equal("Players_Menu", Current(m).name);
+        var sprite = GameObject.Find("SettingsSprite").GetComponent<SpriteRenderer>();
+        Assert.True(sprite.enabled);
+        Assert.Same(boot.InControlAdaptor.Teamcontrols.GetSprite(0), sprite.sprite);
+        Move(m, 0, -1);
+        Assert.Same(boot.InControlAdaptor.Teamcontrols.GetSprite(1), sprite.sprite);
+        Confirm(m);
+        var team = boot.InControlAdaptor.Teamcontrols;
+        Assert.Equal((PlayerInput.Keyboard, PlayerInput.Controller, PlayerMode.TwoPlayers), (team.CurrentBlackInput, team.CurrentWhiteInput, boot.GameplayMode.PlayerMode));
+        Assert.Equal("World_Menu", Current(m).name);
+        Back(m);
+        Confirm(m);
+        Move(m, 0, 1);
+        Confirm(m);
+        Assert.Equal((PlayerInput.SharedKeyboard, PlayerMode.TwinStickMode), (team.CurrentBlackInput, boot.GameplayMode.PlayerMode));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void PauseFreezesTheLevelAndItsMenuResumesRestartsOrQuits()
+    {
+        var m = OpenMenu();
+        var boot = Bootstraper.Instance;
+        Confirm(m);
+        Confirm(m);
+        Confirm(m);
+        Engine.RunFor(2);
+        var level = m.CurrentLevelControl;
+        int resets = 0;
+        level.onLevelReset += delay => resets++;
+        Assert.Equal(0.2f, boot.InControlAdaptor.CurrentLowerDeadZone);
+        Key(m, KeyCode.Escape);
+        Assert.True(m.IsPaused());
+        Assert.Equal("Pause_Menu", Current(m).name);
+        Assert.Equal((RigidbodyType2D.Static, true, 0.5f), (level.npcRigids[0].bodyType, boot.AchievementsManager.isPaused, boot.InControlAdaptor.CurrentLowerDeadZone));
+        Confirm(m);
+        Assert.False(m.IsPaused());
+        Assert.Equal((RigidbodyType2D.Dynamic, false, 0.2f), (level.npcRigids[0].bodyType, boot.AchievementsManager.isPaused, boot.InControlAdaptor.CurrentLowerDeadZone));
+        m.StoreOverlayPause();
+        Assert.True(m.IsPaused());
+        Move(m, 1);
+        Confirm(m);
+        Assert.False(m.IsPaused());
+        Assert.Equal(1, resets);
+        Assert.True(boot.StatsManager.CurrentMemoryStats.allRuns.Single().WasPlayerReset);
+        Key(m, KeyCode.Escape);
+        Move(m, 1);
+        Move(m, 1);
+        Confirm(m);
+        Assert.Equal(AbstractOrder.MainMenuScene_scenename, Scene);
+        Assert.False(m.IsPaused());
+        Assert.Equal("Start_Menu", Current(m).name);
+        var run = SaveManager.Instance.StoryStats.allRuns.Last();
+        Assert.Equal((Forest, true), (run.LevelName, run.WasPlayerQuit));
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Dir, "DERU_SaveGames", "DERU_Story_Stats")));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void StartLeadsToANewGameOnlyWhenAllIsCompleteErasingTheSaveUndoesItAndExitQuits()
+    {
+        var m = OpenMenu();
+        var sm = SaveManager.Instance;
+        sm.StoryProgression = sm.CompleteAllLevels(sm.StoryProgression);
+        Move(m, 1);
+        Move(m, -1);
+        Confirm(m);
+        Assert.Equal("NewGame_Menu", Current(m).name);
+        Assert.Equal(Forest, Point(m, "NewGame").LoadLevelName);
+        Back(m);
+        Move(m, 1);
+        Confirm(m);
+        Move(m, -1);
+        Move(m, -1);
+        Confirm(m);
+        Assert.Equal((LevelState.unlocked, LevelState.locked), (sm.StoryProgression.allLevels[Forest], sm.StoryProgression.allLevels[TeamPlay]));
+        Back(m);
+        Move(m, -1);
+        Confirm(m);
+        Assert.Equal("World_Menu", Current(m).name);
+        Back(m);
+        Move(m, -1);
+        Assert.False(Engine.QuitRequested);
+        Confirm(m);
+        Assert.True(Engine.QuitRequested);
+
+        Boot();
+        Engine.Step(2);
+        Assert.False(SaveManager.Instance.IsStoryLevelComplete(Forest));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AnIdleExhibitionPlaysTheTrailerAndItsEntryStartsTheFirstWorld()
+    {
+        var m = OpenMenu(b => { b.ExhibitionBuild = true; b.ExhibitionCountDown = 20; });
+        Assert.False(m.MenuLayers[0].transform.Find("Points/Exit").gameObject.activeSelf);
+        Move(m, -1);
+        Assert.Equal("Exhibition", Selected(m));
+        Confirm(m);
+        Assert.Equal(Forest, Scene);
+        Engine.RunFor(15);
+        Key(m, KeyCode.Escape);
+        Key(m, KeyCode.Escape);
+        Engine.RunFor(15);
+        Assert.Equal(Forest, Scene);
+        Engine.RunFor(6);
+        Assert.Equal(AbstractOrder.TrailerScene_scenename, Scene);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void FinishingAWorldReopensTheMenuOnTheNextWorldWhereverItsRingWasLeft()
+    {
+        var m = OpenMenu();
+        Confirm(m);
+        Move(m, 1);
+        Move(m, 1);
+        Assert.Equal("W2", Selected(m));
+        Back(m);
+        var order = Bootstraper.Instance.WorldOrder;
+        order.LoadLevel(Desert);
+        Engine.RunFor(2);
+        order.LoadNextLevel();
+        Engine.RunFor(5);
+        Assert.Equal(AbstractOrder.MainMenuScene_scenename, Scene);
+        Assert.Equal("World_Menu", Current(m).name);
+        Assert.Equal("W1", Selected(m));
         Assert.Empty(Engine.Errors);
     }
 }

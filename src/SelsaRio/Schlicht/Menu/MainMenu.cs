@@ -581,6 +581,10 @@ namespace SelsaRio.Schlicht.Menu
 			{
 				ActivateLayer(_pauseLayer, true, 0);
 			}
+			else
+			{
+				ActivateAllLayers(false);
+			}
 			CurrentLevelCamera.GetComponent<AudioListener>().enabled = !_isPause;
 			MainmenuCamera.gameObject.SetActive(_isPause);
 			_pauseTransparent.gameObject.SetActive(_isPause);
@@ -813,15 +817,33 @@ namespace SelsaRio.Schlicht.Menu
 		}
 
 		/// <summary>
-		/// nextWorld is not read; the world layer opens and moves one step from its current
-		/// selection.
+		/// The world layer opens and turns on, one step at a time, until the point of nextWorld
+		/// (named "W" and its number) is selected.
 		/// </summary>
 		public void FocusNewWorld(int nextWorld)
 		{
 			ActivateLayer(_worldsLayer, false);
-			MenuLayers[CurrentLayer].SelectNext();
+			StartCoroutine(SelectWorld(MenuLayers[CurrentLayer], "W" + nextWorld));
 			Bootstraper.Instance.MusicControl.MuteMusicLayers();
 			Bootstraper.Instance.MusicControl.FadeInMenuMusic();
+		}
+
+		private IEnumerator SelectWorld(RadialLayout layer, string pointName)
+		{
+			// A step is asked for again each frame until it has turned and cooled down, as a held
+			// direction does.
+			for (int i = 0; i < layer.RadialElements.Count && !layer.CurrentSelected.name.StartsWith(pointName); i++)
+			{
+				RadialElement from = layer.CurrentSelected;
+				while (layer.gameObject.activeInHierarchy && (layer.CurrentSelected == from || !layer.CurrentSelected._cooled))
+				{
+					if (layer.CurrentSelected == from)
+					{
+						layer.SelectNext();
+					}
+					yield return null;
+				}
+			}
 		}
 	}
 }
