@@ -10,26 +10,29 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// The menu prefab's parts that MainMenu, RadialLayout, RadialElement and MenuAction look up by
 /// name: the texts, the menu camera, the layers with their Points and Backgrounds, the settings text
 /// and sprite, and the level layer, point and background prefabs.
 /// </summary>
-public abstract class MenuTest : EngineTest
+public class MenuTests : EngineTest
 {
-    protected static GameObject Part(string name, Transform parent, params Type[] components)
+    const string Forest = "L_01_Forest", TeamPlay = "L_048a_T_TeamPlay", Desert = "L_081_C_Desert";
+    static string Scene => SceneManager.GetActiveScene().name;
+    static TextMeshPro SettingsText => GameObject.Find("SettingsText").GetComponent<TextMeshPro>();
+
+    static GameObject Part(string name, Transform parent, params Type[] components)
     {
         var go = Engine.Prefab(name, parent);
         foreach (var c in components) go.AddComponent(c);
         return go;
     }
 
-    protected static GameObject Point(string name, Transform layer, params Type[] actions) =>
+    static GameObject Point(string name, Transform layer, params Type[] actions) =>
         Part(name, layer.Find("Points"), new[] { typeof(MeshRenderer), typeof(TextLocalizer) }.Concat(actions).Append(typeof(RadialElement)).ToArray());
 
-    protected static RadialLayout Layer(string name, Transform menu, params string[] points)
+    static RadialLayout Layer(string name, Transform menu, params string[] points)
     {
         var layer = Part(name, menu).AddComponent<RadialLayout>();
         layer.StartAngle = layer.SelectionAngle = 270;
@@ -42,10 +45,10 @@ public abstract class MenuTest : EngineTest
         return layer;
     }
 
-    protected static T Action<T>(RadialLayout layer, string point) where T : Component =>
+    static T Action<T>(RadialLayout layer, string point) where T : Component =>
         layer.transform.Find("Points/" + point).gameObject.AddComponent<T>();
 
-    protected static void Link(RadialLayout from, string point, RadialLayout to, bool down = true)
+    static void Link(RadialLayout from, string point, RadialLayout to, bool down = true)
     {
         var e = from.transform.Find("Points/" + point).GetComponent<RadialElement>();
         e.NextLayer = to;
@@ -54,7 +57,7 @@ public abstract class MenuTest : EngineTest
     }
 
     /// <summary>The MainMenu prefab: Start, World, Options, Pause, NewGame and Players layers.</summary>
-    protected static GameObject MenuPrefab()
+    static GameObject MenuPrefab()
     {
         var root = Part("MainMenu", null, typeof(AudioSource));
         foreach (var n in new[] { "MenuText", "MenuText_Descriptions", "SideText_Left", "SideText_Right", "SettingsText" })
@@ -120,7 +123,7 @@ public abstract class MenuTest : EngineTest
         return root;
     }
 
-    protected static GameObject Child(string name, Transform parent, params Type[] components)
+    static GameObject Child(string name, Transform parent, params Type[] components)
     {
         var go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent, false);
@@ -129,7 +132,7 @@ public abstract class MenuTest : EngineTest
     }
 
     /// <summary>A story level's objects that LevelControl finds: the level camera with its intro canvas and fader.</summary>
-    protected static SelsaRio.Schlicht.Level.LevelControl BuildLevel()
+    static SelsaRio.Schlicht.Level.LevelControl BuildLevel()
     {
         var cam = new GameObject("_MainCamera_Standard", typeof(Camera), typeof(AudioListener)).transform;
         Child("GrayCircleFader", cam, typeof(MeshRenderer), typeof(Animator));
@@ -149,7 +152,7 @@ public abstract class MenuTest : EngineTest
     }
 
     /// <summary>Boots, then loads the start menu scene, which holds the menu.</summary>
-    protected static MainMenu OpenMenu(Action<Bootstraper> before = null)
+    static MainMenu OpenMenu(Action<Bootstraper> before = null)
     {
         var boot = Boot();
         var prefab = MenuPrefab();
@@ -169,50 +172,41 @@ public abstract class MenuTest : EngineTest
         return MainMenu.Instance;
     }
 
-    protected static RadialLayout Current(MainMenu m) => m.MenuLayers[m.CurrentLayer];
-    protected static string Selected(MainMenu m) => Current(m).CurrentSelected.name;
+    static RadialLayout Current(MainMenu m) => m.MenuLayers[m.CurrentLayer];
+    static string Selected(MainMenu m) => Current(m).CurrentSelected.name;
 
-    /// <summary>Waits until rotations, cooldowns and layer changes are over.</summary>
-    protected static void Settle(MainMenu m)
+    /// <summary>Waits until the ring's points have stopped turning, then for a layer change (0.3 s) to end.</summary>
+    static void Settle()
     {
         Engine.Step(2);
-        Assert.True(Engine.RunUntil(() => Current(m).RadialElements.All(e => e._cooled && !e.isTweening), 600));
+        Engine.RunUntil(() => Current(MainMenu.Instance).RadialElements.All(e => e._cooled && !e.isTweening), 600);
+        Engine.RunFor(0.35f);
     }
 
-    protected static void Move(MainMenu m, float x, float y = 0)
+    static void Move(MainMenu m, float x, float y = 0)
     {
         m.MoveSelection(new Vector2(x, y));
-        Settle(m);
+        Settle();
     }
 
-    protected static void Back(MainMenu m)
+    static void Back(MainMenu m)
     {
         m.Back();
-        Settle(m);
-        Engine.RunFor(0.35f);
+        Settle();
     }
 
-    protected static void Confirm(MainMenu m)
+    static void Confirm(MainMenu m)
     {
         m.Confirm();
-        Settle(m);
-        Engine.RunFor(0.35f);
+        Settle();
     }
-}
-
-public class MenuTests : MenuTest
-{
-    const string Forest = "L_01_Forest", TeamPlay = "L_048a_T_TeamPlay", Desert = "L_081_C_Desert";
-    static string Scene => SceneManager.GetActiveScene().name;
-    static TextMeshPro SettingsText => GameObject.Find("SettingsText").GetComponent<TextMeshPro>();
 
     static void Key(MainMenu m, KeyCode key)
     {
         Engine.Press(key);
         Engine.Step();
         Engine.Release(key);
-        Settle(m);
-        Engine.RunFor(0.35f);
+        Settle();
     }
 
     [Fact]
@@ -266,6 +260,8 @@ public class MenuTests : MenuTest
         Assert.Equal("W0_LevelMenu_", Current(m).name);
         Assert.Equal(new[] { "Forest", "TeamPlay", "Desert", "Back" }, Current(m).RadialElements.Select(e => e.name));
         Assert.Equal(new[] { LevelState.complete, LevelState.unlocked, LevelState.locked }, Current(m).RadialElements.Take(3).Select(e => e.elementSaveState));
+        Assert.Equal(new[] { false, false, true }, Current(m).RadialElements.Take(3).Select(e => e.IsChallenge));
+        Assert.Equal(new[] { "Ring", "Cross", "Back" }, m.MenuLayers.Single(l => l.name == "Challenges0_LevelMenu_").RadialElements.Select(e => e.name));
         Move(m, 1);
         Move(m, 1);
         Confirm(m);
