@@ -134,7 +134,7 @@ public class InputTests : EngineTest
 
     // A player core as its scene object holds it: the children its Awake looks up, and a vehicle.
     // The behaviour stays disabled, so it wakes but does not start (starting needs a whole level).
-    static PlayerControl Player(SchlichtColor color, Transform parent)
+    internal static PlayerControl Player(SchlichtColor color, Transform parent)
     {
         var go = new GameObject("Player");
         go.transform.SetParent(parent, false);

@@ -53,34 +53,6 @@ public class ReplayTests : EngineTest
 
     static InControlAdaptor Adaptor => Bootstraper.Instance.InControlAdaptor;
 
-    // A player core as its scene object holds it (as in InputTests): the children its Awake looks up, and a vehicle.
-    static PlayerControl Player(SchlichtColor color, Transform parent)
-    {
-        var go = new GameObject("Player");
-        go.transform.SetParent(parent, false);
-        go.AddComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezeRotation;
-        Transform Child(string name, Transform p) { var c = new GameObject(name); c.transform.SetParent(p, false); return c.transform; }
-        var core = Child("Core", go.transform);
-        var coreCollider = Child("Core_Collider", core).gameObject;
-        coreCollider.AddComponent<PlayerCoreVehicleControl>();
-        coreCollider.AddComponent<CircleCollider2D>();
-        Child("Damage_Collider", core).gameObject.AddComponent<CircleCollider2D>();
-        Child("RoundCore", core);
-        Child("QuadCore", core);
-        Child("pt_Steps", core).gameObject.AddComponent<ParticleSystem>();
-        var feedback = Child("Visual_Feedback", go.transform);
-        Child("pt_Parts", feedback).gameObject.AddComponent<ParticleSystem>();
-        Child("DeathFeedback", Child("Death", feedback)).gameObject.AddComponent<ParticleSystem>();
-        var vehicle = Child("Vehicle", go.transform).gameObject;
-        vehicle.SetActive(false);
-        var pc = go.AddComponent<PlayerControl>();
-        pc.enabled = false;
-        pc.Interactable_Color = color;
-        pc.Vehicle = vehicle.AddComponent<VehicleControl>();
-        pc.Vehicle.SplitUpPreviewParent = Child("SplitUp", vehicle.transform);
-        return pc;
-    }
-
     /// <summary>Boots on the keyboard and the given pads (keyboard alone plays twin-stick: the first layout black, the second white).</summary>
     static Bootstraper BootKeyboard(bool record, params InputDevice[] pads)
     {
@@ -105,8 +77,8 @@ public class ReplayTests : EngineTest
             s_LoadFrame = Time.frameCount;
             var root = new GameObject("Players");
             root.SetActive(false);
-            players.Add(Player(SchlichtColor.BLACK, root.transform));
-            players.Add(Player(SchlichtColor.WHITE, root.transform));
+            players.Add(InputTests.Player(SchlichtColor.BLACK, root.transform));
+            players.Add(InputTests.Player(SchlichtColor.WHITE, root.transform));
             root.SetActive(true);
             players[0].AvailableMechanics[typeof(MoveMechanic)] = new LogMove { Player = players[0] };
             players[0].AvailableMechanics[typeof(TransferMechanic)] = new LogTransfer { Player = players[0] };
