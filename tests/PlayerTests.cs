@@ -162,6 +162,11 @@ public abstract class PlayerLevelTest : EngineTest
         Node("LoadingSpinner", canvas, typeof(RectTransform));
     }
 
+    protected virtual string LevelScene => "L_01_Forest";
+
+    /// <summary>The level's control on its object (the challenge tests put their own there).</summary>
+    protected virtual SelsaRio.Schlicht.Menu.AbstractLevelControl AddLevelControl(GameObject lc) => Level = lc.AddComponent<LevelControl>();
+
     /// <summary>Boots, then loads a story level: black drives the given vehicle, white a transfer vehicle.</summary>
     protected void StartLevel(VehicleMechanic black, Action beforeLoad = null, Action<Transform> content = null)
     {
@@ -188,17 +193,17 @@ public abstract class PlayerLevelTest : EngineTest
             var lc = Node("LevelControl", root.transform, typeof(VisualCutSceneLogic));
             var cut = lc.GetComponent<VisualCutSceneLogic>();
             cut.IntroScreen = cut.IntroLevelNumber = cut.IntroLevelName = Transition(0.2f);
-            Level = lc.AddComponent<LevelControl>();
-            Level.Prefab_LevelBorder = Engine.Prefab("LevelBorder");
-            Level.Prefab_LevelBorder.AddComponent<BoxCollider2D>().isTrigger = true;
-            Level.Prefab_LevelBorder.AddComponent<LevelEdge>();
+            var control = AddLevelControl(lc);
+            control.Prefab_LevelBorder = Engine.Prefab("LevelBorder");
+            control.Prefab_LevelBorder.AddComponent<BoxCollider2D>().isTrigger = true;
+            control.Prefab_LevelBorder.AddComponent<LevelEdge>();
             Black = Player(SchlichtColor.BLACK, new Vector3(-3, 0, 0), Data(black), root.transform);
             White = Player(SchlichtColor.WHITE, new Vector3(3, 0, 0), Data(VehicleMechanic.Transfer), root.transform);
             content?.Invoke(root.transform);
             root.SetActive(true);
             foreach (Transform t in root.transform.Cast<Transform>().ToList()) t.SetParent(null, true);
         };
-        SceneManager.LoadScene("L_01_Forest");
+        SceneManager.LoadScene(LevelScene);
         // The intro: players appear after InitialLevelStartDelay and get control after their start-up.
         Assert.True(Engine.RunUntil(() => Time.time > 0.1f && Black.HasControl && White.HasControl && !Black.IsInvincible && !White.IsInvincible, 300));
     }

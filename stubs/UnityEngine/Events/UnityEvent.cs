@@ -8,6 +8,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    [System.Serializable]
     public class UnityEvent
     {
         readonly List<UnityAction> m_Listeners = new List<UnityAction>();

@@ -15,7 +15,7 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
 		public long ChallengeId = -1;
 		public string ChallengeName = string.Empty;
 		public string SceneName = string.Empty;
-		public float BestTime {get; set;}
+		public float BestTime {get; set;} = BestTimeDefault;
 
 		/// <summary>
 		/// SceneName must match a scene in the build settings.

@@ -171,12 +171,10 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
 			if(UseStreamCounters)
 			{
 				UnregisterOnStreams();
-				WhiteSeconds = 0;
-				BlackSeconds = 0;
 			}
 
-			// The finish effect only plays if its object is already active in the hierarchy.
-			if(FinishTimerEffect && FinishTimerEffect.gameObject.activeInHierarchy)
+			// The finish effect only plays while its parent (the timer canvas) is shown.
+			if(FinishTimerEffect && FinishTimerEffect.transform.parent.gameObject.activeInHierarchy)
 			{
 				FinishTimerEffect.gameObject.SetActive(true);
 				FinishTimerEffect.StartEffect();
@@ -191,7 +189,7 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
 			{
 				MainSeconds += Time.deltaTime;
 
-				if(StartTimerEffect && StartTimerEffect.gameObject.activeInHierarchy && !StartEffectShown)
+				if(StartTimerEffect && StartTimerEffect.transform.parent.gameObject.activeInHierarchy && !StartEffectShown)
 				{
 					// The start effect begins early enough to end as the countdown reaches zero.
 					if(MainSeconds + StartTimerEffect.LongestAnimationTime >= 0)

@@ -70,7 +70,7 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             StartCoroutine(DelayedCleaning(stream));
         }
         /// <summary>
-        /// Waits the max lifetime before destroying pooled objects
+        /// Waits the max lifetime before the stream goes back to the pool
         /// </summary>
         /// <param name="stream">The Stream that is returning</param>
         /// <returns></returns>
@@ -79,12 +79,8 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             if (!IsStreamFree(stream))
             {
                 // Waits one particle lifetime, read from the first child's system, so the emitted
-                // particles can fade before their child objects are destroyed.
+                // particles die out before the stream is used again.
                 yield return new WaitForSeconds(stream.transform.GetChild(0).GetComponent<ParticleSystem>().main.startLifetime.constant);
-                for (int i = 0; i < stream.transform.childCount; i++)
-                {
-                    Destroy(stream.transform.GetChild(i).gameObject);
-                }
             }
             // The stream is back in the pool only after cleaning, so it cannot be taken while its
             // old particles still exist.
