@@ -235,6 +235,7 @@ public class ChallengeTests : PlayerLevelTest
         Assert.True(Engine.RunUntil(() => options.gameObject.activeSelf, 600));
         Assert.False(Menu.transform.Find("TimerCanvas").gameObject.activeSelf);
         Assert.Equal(Shown(main), Result("ResultGrid/MainScore").text);
+        Assert.Matches(@"^\d\d:\d\d$", Result("ResultGrid/MainScore").text); // seconds and hundredths
         Assert.Equal(Shown(stream), Result("ResultGrid/BlackScore").text);
         Assert.Equal(Shown(0), Result("ResultGrid/WhiteScore").text);
         Assert.Equal(Shown(total), Result("BestGrid/TotalScore").text);

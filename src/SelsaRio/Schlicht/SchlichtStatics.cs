@@ -227,10 +227,11 @@ namespace SelsaRio.Schlicht
             else
             {
                 // Other formats fold minutes into seconds: 75.5 with "{0:000}.{1:000}" gives
-                // "075.500"; hours are dropped in both branches.
+                // "075.500", and the two-digit ones show hundredths ("{0:00}:{1:00}" gives
+                // "75:50"); hours are dropped in both branches.
                 return string.Format(format,
                                 Mathf.Abs(tempTimeSpan.Minutes * 60 + tempTimeSpan.Seconds),
-                                Mathf.Abs(tempTimeSpan.Milliseconds));
+                                Mathf.Abs(format.EndsWith("{1:00}") ? tempTimeSpan.Milliseconds / 10 : tempTimeSpan.Milliseconds));
             }
         }
 
