@@ -10,6 +10,11 @@ public class GateActivator : MonoBehaviour {
     public GameObject LevelControl;
     private bool GateActiv = false;
 
+    private void OnEnable()
+    {
+        ActivateGate();
+    }
+
     private void ActivateGate()
     {
         if (GateActiv == false)

@@ -287,7 +287,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
             if (StartEmissionDelay > 0)
             {
-                yield return this.StartCoroutine(PausableDelaytion(_emissionController));
+                yield return this.StartCoroutine(PausableDelaytion(_emissionController, StartEmissionDelay));
             }
 
             // Ends the coroutine when the controller reports Finished during either phase, so
@@ -335,16 +335,15 @@ namespace SelsaRio.Schlicht.Mechanics
         }
 
         /// <summary>
-        /// Rotation and movement also wait StartEmissionDelay, not their own StartRotationDelay or
-        /// StartMovementDelay. The wait does not advance while frozen.
+        /// Waits the given start delay. The wait does not advance while frozen.
         /// </summary>
-        private IEnumerator PausableDelaytion(CoroutineController controller)
+        private IEnumerator PausableDelaytion(CoroutineController controller, float delay)
         {
             YieldInstruction yFrame = new WaitForEndOfFrame();
-            if (StartEmissionDelay > 0)
+            if (delay > 0)
             {
                 isDelaying = true;
-                for (float i = 0; i < StartEmissionDelay; )
+                for (float i = 0; i < delay; )
                 {
 
                     if (!_freezePause)
@@ -390,9 +389,9 @@ namespace SelsaRio.Schlicht.Mechanics
         {
             OriginalPosition = this.transform.position;
 
-            if (StartEmissionDelay > 0)
+            if (StartMovementDelay > 0)
             {
-                yield return this.StartCoroutine(PausableDelaytion(_movementController));
+                yield return this.StartCoroutine(PausableDelaytion(_movementController, StartMovementDelay));
             }
 
             Vector3 toPos = this.transform.position + OffsetToPos;
@@ -405,9 +404,9 @@ namespace SelsaRio.Schlicht.Mechanics
 
             OriginalRotation = this.transform.rotation;
 
-            if (StartEmissionDelay > 0)
+            if (StartRotationDelay > 0)
             {
-                yield return this.StartCoroutine(PausableDelaytion(_rotationController));
+                yield return this.StartCoroutine(PausableDelaytion(_rotationController, StartRotationDelay));
             }
 
             while (true)
@@ -492,12 +491,12 @@ namespace SelsaRio.Schlicht.Mechanics
         }
 
         /// <summary>
-        /// Only systems still on the generic Gameplay_Stream layer are moved, so a second call does
-        /// nothing. Any colour other than WHITE gets the black layers.
+        /// Only systems on a stream layer (generic or coloured) are moved, so a new colour moves them
+        /// again. Any colour other than WHITE gets the black layers.
         /// </summary>
         public void ChangeLayerMagic(ParticleSystem sys)
         {
-            if (sys.gameObject.layer == LayerMask.NameToLayer("Gameplay_Stream"))
+            if (sys.gameObject.layer == LayerMask.NameToLayer("Gameplay_Stream") || sys.gameObject.layer == LayerMask.NameToLayer("Gameplay_Stream_W") || sys.gameObject.layer == LayerMask.NameToLayer("Gameplay_Stream_B"))
             {
                 sys.gameObject.layer = LayerMask.NameToLayer(StreamColor == SchlichtColor.WHITE ? "Gameplay_Stream_W" : "Gameplay_Stream_B");
                 this.ApplyGameplayBlockLayers(sys);

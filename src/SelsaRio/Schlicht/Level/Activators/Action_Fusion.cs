@@ -94,10 +94,9 @@ namespace SelsaRio.Schlicht.Level.Activators
         /// that tweens the speed to accelerate
         /// </summary>
         /// <param name="_value">This is the time value from iTween</param>
-        private void animspeedTween(int _value)
+        private void animspeedTween(float _value)
         {
-            // iTween passes the tweened value here, and the int parameter means the shader
-            // receives whole steps only.
+            // iTween passes the tweened value here.
             M_ColorBlob.SetFloat("_MaskSpeedV", _value);
         }
 

@@ -58,9 +58,9 @@ namespace SelsaRio.Schlicht.Level.Activators
 
         public override void Hit_Action_End()
         {
-            // Stopping the copy lets its remaining particles fade, and clearing the reference lets
-            // the next hit create a new copy.
-            hitObject.GetComponent<ParticleSystem>().Stop();
+            // Stopping the copy, if there is one, lets its remaining particles fade, and clearing the
+            // reference lets the next hit create a new copy.
+            if (hitObject) hitObject.GetComponent<ParticleSystem>().Stop();
             hitObject = null;
         }
 

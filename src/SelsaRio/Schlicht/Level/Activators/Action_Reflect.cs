@@ -76,9 +76,9 @@ namespace SelsaRio.Schlicht.Level.Activators
 
         public override void Hit_Action_End()
         {
-            // The copy is stopped so its particles fade out, and the reference is cleared before
-            // the next reflection.
-            hitObject.GetComponent<ParticleSystem>().Stop();
+            // A copy, if there is one, is stopped so its particles fade out, and the reference is
+            // cleared before the next reflection.
+            if (hitObject) hitObject.GetComponent<ParticleSystem>().Stop();
             hitObject = null;
         }
     }

@@ -124,15 +124,22 @@ namespace SelsaRio.Schlicht.Mechanics.Level
         }
 
         /// <summary>
-        /// Enter and leave handlers are bound here, but the colour-specific sound handlers are
-        /// bound in Init, so they are only removed in OnDisable by matching the current BothColors
-        /// value.
+        /// Enter and leave handlers and the sound handler that fits BothColors are bound here and
+        /// removed in OnDisable, so a gate enabled again plays its sounds again.
         /// </summary>
         protected virtual void OnEnable()
         {
             //Actions
             OnPlayerEnter += new OnPlayerEntersGate(this.PlayerEntersGate);
             OnPlayerLeave += new OnPlayerLeavesGate(this.PlayerLeavesGate);
+            if (BothColors)
+            {
+                OnBothInGate += new OnBothInGate(this.BothPlayInGateSFX);
+            }
+            else
+            {
+                OnSameColoredPlayerInGate += new OnSameColoredPlayerInGate(this.PlayInGateSFX);
+            }
         }
 
         protected virtual void OnDisable()
@@ -373,10 +380,6 @@ namespace SelsaRio.Schlicht.Mechanics.Level
             Init(false, color);
         }
 
-        /// <summary>
-        /// On the first run, handlers are added here, so calling this again without isRestart
-        /// subscribes the sound handlers twice.
-        /// </summary>
         protected void Init(bool isRestart, SchlichtColor color)
         {
             if (!isRestart)
@@ -385,11 +388,6 @@ namespace SelsaRio.Schlicht.Mechanics.Level
                 if (BothColors)
                 {
                     GateColor = SchlichtColor.OTHER;
-                    OnBothInGate += new OnBothInGate(BothPlayInGateSFX);
-                }
-                else
-                {
-                    OnSameColoredPlayerInGate += new OnSameColoredPlayerInGate(PlayInGateSFX);
                 }
 
                 // The object name is the model name plus a black or white suffix; every colour
