@@ -478,4 +478,107 @@ public class LevelTests : PlayerLevelTest
         Assert.InRange(Time.time - left, 6, 6.2f);
         Assert.Empty(Engine.Errors);
     }
+
+    /// <summary>The NPC vehicle prefab with the children VehicleControl and the creator look up, and its data.</summary>
+    static GameObject NpcPrefab(out VehicleData data)
+    {
+        var n = Engine.Prefab("NPC");
+        n.AddComponent<Rigidbody2D>().gravityScale = 0;
+        n.AddComponent<AudioSource>();
+        n.AddComponent<NPC_VehicleControl>();
+        Node("Vehicle_Model", n.transform, typeof(MeshRenderer), typeof(MeshFilter));
+        Node("pt_deathchroma", Node("Damage", Node("Visual_Feedback", n.transform).transform, typeof(ParticleSystem)).transform, typeof(ParticleSystem));
+        var core = Node("Core", n.transform, typeof(SpriteRenderer), typeof(NPCCore)).GetComponent<NPCCore>();
+        (core.Core, core.Col) = (new[] { new Sprite(), new Sprite() }, new[] { Color.black, Color.white });
+        data = ScriptableObject.CreateInstance<VehicleData>();
+        data.name = "NPC";
+        data.VehicleCollider = Engine.Prefab("NPCCollider");
+        data.VehicleCollider.AddComponent<CircleCollider2D>();
+        data.AlifeTransition = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
+        data.SFX_Death = Clip("Death");
+        return n;
+    }
+
+    [Fact]
+    public void NpcsAreSpawnedInIntervalsSteerToTheirTargetFleeAreStunnedAndReplacedWhenDead()
+    {
+        NPC_Creator creator = null;
+        NPC_Movement movement = null;
+        Transform target = null, fear = null;
+        float t0 = 0;
+        StartLevel(VehicleMechanic.Transfer, content: root =>
+        {
+            t0 = Time.time;
+            var go = Node("Creator", root, typeof(NPC_Movement), typeof(NPC_Creator));
+            go.transform.position = new Vector3(0, -3, 0);
+            creator = go.GetComponent<NPC_Creator>();
+            creator.NPC_Prefab = NpcPrefab(out creator.VehicleModel);
+            (creator.creationInterval, creator.maxNumberOfAgents, creator.canRestartAfterDeath, creator.randomHealthVariance) = (1.5f, 2, true, 0);
+            // One NPC is placed in the scene already.
+            var placed = Object.Instantiate(creator.NPC_Prefab, go.transform).GetComponent<NPC_VehicleControl>();
+            placed.VehicleModel = creator.VehicleModel;
+            placed.transform.localPosition = new Vector3(1, 0, 0);
+            movement = placed.movementCoordinator = go.GetComponent<NPC_Movement>();
+            target = Node("Target", root).transform;
+            target.position = new Vector3(0, -1, 0);
+            fear = Node("Fear", root).transform;
+            fear.position = new Vector3(8, -3, 0);
+            (movement.targetObject, movement.useRandomTargetOffset, movement.RandomDelayFromTo) = (target, true, new Vector2(1, 1));
+            (movement.Fear, movement.fearObject, movement.RandomFearRange, movement.RandomStun) = (true, fear.gameObject, new Vector2(2, 2), new Vector2(1, 1));
+        });
+        // The placed NPC waits its delay and steers to the target; the creator adds one NPC per interval.
+        Assert.Single(movement.MyNpcs);
+        Assert.True(movement.started);
+        // Paused near the target, it waits its delay again before it goes on.
+        Assert.True(Engine.RunUntil(() => !movement.started, 200));
+        float paused = Time.time;
+        Assert.True(Engine.RunUntil(() => movement.started, 200));
+        Assert.InRange(Time.time - paused, 0.99f, 1.1f);
+        Assert.Equal(2, movement.MyNpcs.Count);
+        Assert.True(Engine.RunUntil(() => movement.MyNpcs.Count > 2, 200));
+        Assert.InRange(Time.time - t0, 2.95f, 3.1f);
+        movement.pauseDistance = 0;
+        Engine.RunFor(1.6f);
+        Assert.Equal(3, movement.MyNpcs.Count);
+        Assert.Equal(3, movement.targetRandomOffset.Count);
+
+        // A fear object close to the first NPC drives them all away from it.
+        var n0 = movement.MyNpcs[0];
+        fear.position = n0.transform.position + Vector3.right;
+        float vx = n0.VehicleRigid.velocity.x;
+        Engine.Step(20);
+        Assert.True(n0.VehicleRigid.velocity.x < vx - 1);
+        fear.position = new Vector3(8, -3, 0);
+        // A moving player bumping into an NPC stuns them: no steering while stunned.
+        var n1 = movement.MyNpcs[1];
+        Engine.Press(KeyCode.D);
+        Engine.Step(20);
+        n1.transform.position = Black.transform.position + new Vector3(0.5f, 0, 0);
+        n1.VehicleRigid.velocity = Vector2.zero;
+        Engine.Step(1);
+        Engine.Release(KeyCode.D);
+        Assert.True(movement._isStunned);
+        var v = movement.MyNpcs.Select(n => n.VehicleRigid.velocity).ToArray();
+        Engine.Step(10);
+        Assert.Equal(v, movement.MyNpcs.Select(n => n.VehicleRigid.velocity));
+
+        // An NPC killed in a death zone: its core goes out, it leaves the coordinator with its offset,
+        // and the creator makes one new NPC after an interval.
+        var die = Node("Die", null, typeof(BoxCollider2D), typeof(NPCDieOnCol));
+        (die.GetComponent<BoxCollider2D>().isTrigger, die.GetComponent<NPCDieOnCol>().Death, die.transform.position) = (true, Engine.Prefab("Death"), new Vector3(7, 3, 0));
+        var offsets = movement.targetRandomOffset.ToList();
+        n1.transform.position = die.transform.position;
+        Engine.Step(2);
+        Assert.False(n1.IsAlive || n1.GetComponentInChildren<SpriteRenderer>().enabled);
+        offsets.RemoveAt(1);
+        Assert.Equal(offsets, movement.targetRandomOffset);
+        Assert.Equal(2, movement.MyNpcs.Count);
+        Assert.NotNull(GameObject.Find("Death(Clone)"));
+        Engine.RunFor(0.6f);
+        Assert.False(n1);
+        Assert.True(Engine.RunUntil(() => movement.MyNpcs.Count == 3, 200));
+        Engine.RunFor(3.2f);
+        Assert.Equal(3, movement.MyNpcs.Count);
+        Assert.Empty(Engine.Errors);
+    }
 }

@@ -55,11 +55,9 @@ namespace SelsaRio.Schlicht.Level
             movement = GetComponent<NPC_Movement>();
             if (createAtStart)
             {
-                // With both flags set, StartCreating runs twice and two creation coroutines run
-                // side by side, each spawning per interval.
                 StartCreating();
             }
-            if (createContinous)
+            else if (createContinous)
             {
                 StartCreating();
             }

@@ -50,6 +50,7 @@ namespace SelsaRio.Schlicht.Level
         float distanceToPlayer = 0;
 
         public bool started = false;
+        bool waiting;
 
         // Use this for initialization
         void Awake()
@@ -58,7 +59,7 @@ namespace SelsaRio.Schlicht.Level
 
             if (GetComponentInChildren<NPC_VehicleControl>())
             {
-                MyNpcs.Add(GetComponentInChildren<NPC_VehicleControl>());
+                AddNPC(GetComponentInChildren<NPC_VehicleControl>());
             }
 
         }
@@ -89,8 +90,10 @@ namespace SelsaRio.Schlicht.Level
             // Without NPCs or a target the coroutine ends at once and started stays false.
             if (MyNpcs.Count > 0 && targetObject)
             {
+                waiting = true;
                 yield return new WaitForSeconds(delay);
                 started = true;
+                waiting = false;
             }
         }
 
@@ -124,15 +127,15 @@ namespace SelsaRio.Schlicht.Level
                     // The loop stops for this physics step after removing, so the index shift
                     // cannot skip or overrun an entry; only one dead entry is cleared per step.
                     MyNpcs.RemoveAt(i);
+                    targetRandomOffset.RemoveAt(i);
                     return;
                 }
 
                 distanceToTarget = (targetObject.position - MyNpcs[i].transform.position).magnitude;
-                // While paused, a new StartMove begins on every physics step until started is set,
-                // and each waits its own delay.
+                // While paused, one StartMove at a time waits its delay until started is set.
                 if (!started)
                 {
-                    if (distanceToTarget > pauseDistance)
+                    if (distanceToTarget > pauseDistance && !waiting)
                     {
                         StartCoroutine(StartMove());
                     }
@@ -144,13 +147,6 @@ namespace SelsaRio.Schlicht.Level
                     // Fear only updates the nearest threat; the flee itself happens inside
                     // TargetUpdate.
                     FearUpdate();
-                }
-
-                if (targetObject != null)
-                {
-                    // TargetUpdate moves all NPCs each time, and it runs once per loop entry plus
-                    // again for live, unstunned ones, so force per step grows with the NPC count.
-                    TargetUpdate();
                 }
 
                 if (!_isStunned && MyNpcs[i].IsAlive)
@@ -177,6 +173,7 @@ namespace SelsaRio.Schlicht.Level
                 if (MyNpcs[i] == null)
                 {
                     MyNpcs.RemoveAt(i);
+                    targetRandomOffset.RemoveAt(i);
                     return;
                 }
                 // Inside FearDistance every NPC flees the threat nearest to the first NPC, not to

@@ -76,7 +76,11 @@ namespace SelsaRio.Schlicht.Level
 
         public override void Die()
         {
-
+            // Each collider of an NPC may report its death; like the base death, it is told once.
+            if (!IsAlive)
+            {
+                return;
+            }
             base.Die();
             // The core child is looked up at death, so an NPC without NPCCore fails here before
             // its creator is told.
@@ -86,9 +90,11 @@ namespace SelsaRio.Schlicht.Level
                 myCreator.Unregister(); 
             }
             SetVisible(false);
-            // Removes from MyNpcs only, leaving its entry in targetRandomOffset, so later NPCs
-            // take offsets from shifted indices.
-            movementCoordinator.MyNpcs.Remove(this);
+            // Removes its entry from MyNpcs and its offset from targetRandomOffset, keeping both
+            // lists in step.
+            int index = movementCoordinator.MyNpcs.IndexOf(this);
+            if (movementCoordinator.MyNpcs.Remove(this))
+                movementCoordinator.targetRandomOffset.RemoveAt(index);
         }
     }
 }
