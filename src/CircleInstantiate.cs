@@ -84,9 +84,9 @@ public class CircleInstantiate : MonoBehaviour
 
 		int count = 0;		
 
-		// Walks rings from r down to 1 and refills NPC positions in that order; the count check
-		// stops writes past the array.
-		for (int i = rings; i > 0; i--)
+		// Walks rings from r - 1 down to 0 (the rings Start laid out) and refills NPC positions in
+		// that order; the count check stops writes past the array.
+		for (int i = rings - 1; i >= 0; i--)
 		{
 			for (int j = 0; j < numberOfObjects[i]; j++)
 			{

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// Runs child particle systems fast for SpeedUpPeriod seconds, so a stream appears already filled
@@ -8,7 +9,6 @@ using System.Collections;
 public class StreamStartSpeedUp : MonoBehaviour
 {
 
-    float NormalSpeed;
     public float StartSpeedUp = 90;
     public float SpeedUpPeriod = 1;
 
@@ -19,26 +19,27 @@ public class StreamStartSpeedUp : MonoBehaviour
 
     IEnumerator SpeedUp()
     {
+        List<float> normalSpeeds = new List<float>();
         foreach (Transform child in transform)
         {
             if (child.GetComponent<ParticleSystem>())
             {
                 var main = child.GetComponent<ParticleSystem>().main;
-                // One shared field holds the last child's speed, and every child is restored to
-                // that value.
-                NormalSpeed = main.simulationSpeed;
+                // Each child's speed is kept in child order, so each gets its own back.
+                normalSpeeds.Add(main.simulationSpeed);
                 main.simulationSpeed = StartSpeedUp;
             }
         }
 
         yield return new WaitForSeconds(SpeedUpPeriod);
 
+        int i = 0;
         foreach (Transform child in transform)
         {
             if (child.GetComponent<ParticleSystem>())
             {
                 var main = child.GetComponent<ParticleSystem>().main;
-                main.simulationSpeed = NormalSpeed;
+                main.simulationSpeed = normalSpeeds[i++];
             }
         }
     }

@@ -581,4 +581,246 @@ public class LevelTests : PlayerLevelTest
         Assert.Equal(3, movement.MyNpcs.Count);
         Assert.Empty(Engine.Errors);
     }
+
+    static T Add<T>(string name, Transform parent, params Type[] more) where T : Component =>
+        Node(name, parent, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
+
+    [Fact]
+    public void SetPiecesRunOnTheirOwnByAnimationEventsAndOnStreams()
+    {
+        StreamStartSpeedUp speedUp = null;
+        BGSwapper swapper = null;
+        Animator anim = null, boss = null;
+        Rotator rotator = null;
+        ParticleDeactivator group = null;
+        AnimStreamManager manager = null;
+        LayerAnimControl layers = null;
+        UnityEngine.UI.Text number = null;
+        GameObject temporary = null;
+        StartLevel(VehicleMechanic.Transfer, content: root =>
+        {
+            speedUp = Add<StreamStartSpeedUp>("SpeedUp", root);
+            for (int i = 1; i <= 2; i++) { var m = Add<ParticleSystem>("pt", speedUp.transform).main; m.simulationSpeed = i; }
+            speedUp.SpeedUpPeriod = 2;
+            swapper = Add<BGSwapper>("BG", root);
+            swapper.BG = Enumerable.Range(0, 3).Select(i => Node("bg" + i, root)).ToArray();
+            (swapper.startDelay, swapper.waitDelay, swapper.DisableOnNext) = (2, 0.5f, true);
+            anim = Add<Animator>("Anim", root, typeof(AnimSetBool), typeof(AnimParameter), typeof(ChooseDummyGateAnim), typeof(LayerAnimControl));
+            (anim.GetComponent<AnimSetBool>().ParameterName, anim.GetComponent<AnimSetBool>().Value) = ("Open", true);
+            (anim.GetComponent<AnimParameter>().Parameter, anim.GetComponent<AnimParameter>().Value) = ("Stage", 4);
+            (anim.GetComponent<ChooseDummyGateAnim>().Name, anim.GetComponent<ChooseDummyGateAnim>().Active) = (new[] { "W", "B" }, new[] { false, true });
+            layers = anim.GetComponent<LayerAnimControl>();
+            (layers.WhiteParameter, layers.WhiteIndex, layers.BlackParameter, layers.BlackIndex) = ("White", new[] { 5, 6 }, "Black", new[] { 7, 8 });
+            boss = Add<Animator>("BossCamera", root, typeof(Camera), typeof(ChangeAnimParameter));
+            boss.tag = "MainCamera";
+            rotator = Add<Rotator>("Rotator", root);
+            (rotator.RotationTo, rotator.MoveTo, rotator.AnimationTime) = (new Vector3(0, 0, 3), new Vector3(2, 2, 0), 2);
+            group = Add<ParticleDeactivator>("StreamGroup", root);
+            var life = Add<ParticleSystem>("pt", group.transform).main;
+            life.startLifetime = new ParticleSystem.MinMaxCurve(100);
+            manager = Add<AnimStreamManager>("StreamManager", root);
+            manager.Streams = new[] { group.gameObject };
+            var texts = Add<TextCutscenes>("TextCutscenes", root);
+            foreach (var n in new[] { "text_worldname", "text_levelname", "text_levelnumber" }) number = Add<UnityEngine.UI.Text>(n, root);
+            var temp = Add<Utils.Behaviours.DestroyWithDelay>("Temporary", root);
+            (temporary, temp.Delay) = (temp.gameObject, 1.5f);
+        });
+        float Speed(int i) => speedUp.transform.GetChild(i).GetComponent<ParticleSystem>().main.simulationSpeed;
+        bool[] Shown() => swapper.BG.Select(b => b.activeSelf).ToArray();
+        var fader = GameObject.Find("GrayCircleFader").GetComponent<Renderer>().material;
+        // Set on start: the animator values, streams sped up, backgrounds hidden, titles fading.
+        Assert.Equal((true, 4, false, true), (anim.GetBool("Open"), anim.GetInteger("Stage"), anim.GetBool("W"), anim.GetBool("B")));
+        Assert.Equal((90f, 90f), (Speed(0), Speed(1)));
+        Assert.Equal(new[] { false, false, false }, Shown());
+        Assert.True(number.color.a < 1 && fader.GetFloat("_Opacity") < 1);
+        Assert.True(rotator.transform.position.x is > 0 and < 2);
+        Assert.True(temporary);
+        float z = rotator.transform.eulerAngles.z;
+        // Speed 5 degrees a physics step (50 a second) about the normalized axis.
+        Engine.Step(6);
+        Assert.InRange((rotator.transform.eulerAngles.z - z + 360) % 360, 19.9f, 30.1f);
+        Engine.RunFor(1);
+        Assert.Equal((1f, 2f), (Speed(0), Speed(1)));
+        Assert.Equal(new[] { true, false, false }, Shown());
+        Assert.Equal(new Vector3(2, 2, 0), rotator.transform.position);
+        Assert.False(temporary);
+        Engine.RunFor(0.5f);
+        Assert.Equal(new[] { false, true, false }, Shown());
+        Engine.RunFor(4);
+        Assert.Equal(new[] { false, false, true }, Shown());
+        Assert.True(number.color.a <= 0);
+        float opacity = fader.GetFloat("_Opacity");
+        Engine.Step(3);
+        Assert.Equal(opacity, fader.GetFloat("_Opacity"));
+        // Animation events: stream groups off and on, the boss level, the layer stages, their pause.
+        var pt = group.GetComponentInChildren<ParticleSystem>();
+        manager.DeactivateStream(0);
+        int count = pt.particleCount;
+        Engine.Step(30);
+        Assert.Equal(count, pt.particleCount);
+        manager.ActivateStream(0);
+        Engine.Step(30);
+        Assert.True(pt.particleCount > count);
+        boss.GetComponent<ChangeAnimParameter>().ChangeLevel(3);
+        Assert.Equal(3, boss.GetInteger("BossLevel"));
+        layers.UpdateLayerAnimation(1, 0);
+        Assert.Equal((6, 7), (anim.GetInteger("White"), anim.GetInteger("Black")));
+        layers.PauseLayerAnimation(true);
+        Assert.False(anim.enabled);
+
+        Assert.Empty(Engine.Errors);
+    }
+
+    static T Zone<T>(Transform root, Vector3 pos, params Type[] more) where T : Component
+    {
+        var z = Add<T>("Zone", root, more.Prepend(typeof(BoxCollider2D)).ToArray());
+        (z.transform.position, z.transform.localScale, z.GetComponent<BoxCollider2D>().isTrigger) = (pos, Vector3.one * 2, true);
+        return z;
+    }
+
+    [Fact]
+    public void SetPiecesReactToPlayersAndTheirInput()
+    {
+        AnimPlayerColTrigger stage = null;
+        NPCDeathCounter cage = null;
+        DistanceVal distance = null;
+        SetAsPlayerChild child = null;
+        AnimSetFloat mix = null;
+        LookToDirection look = null;
+        AnimInt count = null;
+        StartLevel(VehicleMechanic.Transfer, content: root =>
+        {
+            stage = Zone<AnimPlayerColTrigger>(root, new Vector3(-3, 0, 0), typeof(AnimPlayerColTriggerPlus), typeof(Animator));
+            (stage.Anim, stage.AnimParameter, stage.AnimDelay) = (stage.GetComponent<Animator>(), "Stage", 0.5f);
+            var plus = stage.GetComponent<AnimPlayerColTriggerPlus>();
+            (plus.Anim, plus.AnimParameter, plus.AnimDelay) = (new[] { stage.Anim }, "Plus", 1);
+            cage = Zone<NPCDeathCounter>(root, new Vector3(3, 0, 0), typeof(Animator));
+            (cage.HubAnim, cage.PlayerCanHit) = (cage.GetComponent<Animator>(), true);
+            Add<SetPlayerHitAnimTrue>("Rearm", root).Cage = new[] { cage.gameObject };
+            distance = Add<DistanceVal>("Distance", root, typeof(MeshRenderer));
+            (distance.Black, distance.White) = (Black.transform, White.transform);
+            child = Add<SetAsPlayerChild>("Child", root);
+            child.parent = Black.gameObject;
+            mix = Add<AnimSetFloat>("Mix", root, typeof(Animator));
+            (mix.anim, mix.floatParameter, mix.nameParameter) = (mix.GetComponent<Animator>(), 0.5f, "Mix");
+            look = Add<LookToDirection>("Look", root);
+            count = Add<AnimInt>("Count", root, typeof(Animator));
+            count.Parameter = "Count";
+            Add<Utils.Behaviours.ApplicationQuitController>("Quit", root);
+        });
+        // Staying in the zone steps the stages on after each delay; the cage counts one player hit until re-armed.
+        int stages = stage.Anim.GetInteger("Stage"), plusStages = stage.Anim.GetInteger("Plus");
+        Engine.RunFor(1);
+        Assert.Equal((stages + 2, plusStages + 1), (stage.Anim.GetInteger("Stage"), stage.Anim.GetInteger("Plus")));
+        void Bump() { White.transform.position += Vector3.up * 3; Engine.Step(3); White.transform.position -= Vector3.up * 3; Engine.Step(3); }
+        Assert.Equal(1, cage.HubAnim.GetInteger("PlayerHits"));
+        Bump();
+        Assert.Equal(1, cage.PlayerHits);
+        GameObject.Find("Rearm").GetComponent<SetPlayerHitAnimTrue>().SetPlayerHitOnTrue();
+        Bump();
+        Assert.Equal(2, cage.HubAnim.GetInteger("PlayerHits"));
+        // Distances to the players less the object's reach (1 + 1.5) go to the shader; the child rides the vehicle.
+        var m = distance.GetComponent<Renderer>().material;
+        Assert.Equal((0.5f, 0.5f), (m.GetFloat("_Scale1"), m.GetFloat("_Scale2")));
+        Assert.Equal((Black.Vehicle.transform, Vector3.zero), (child.transform.parent, child.transform.localPosition));
+        // Transfers by player 0 lower the float, by player 1 raise it; the look follows the stick.
+        Hold(10, KeyCode.Q);
+        Assert.Equal(0.39f, mix.anim.GetFloat("Mix"), 3);
+        Hold(10, KeyCode.RightShift);
+        Assert.Equal(0.5f, mix.anim.GetFloat("Mix"), 3);
+        Hold(30, KeyCode.D);
+        Assert.True(look.transform.forward.x > 0.9f);
+        Hold(2, KeyCode.Space);
+        Assert.Equal(1, count.GetComponent<Animator>().GetInteger("Count"));
+        Hold(2, KeyCode.Escape);
+        Assert.True(Engine.QuitRequested);
+        Assert.Empty(Engine.Errors);
+    }
+
+    static void Hold(int frames, KeyCode key)
+    {
+        Engine.Press(key);
+        Engine.Step(frames);
+        Engine.Release(key);
+        Engine.Step(2);
+    }
+
+    [Fact]
+    public void SetPiecesReactToNpcs()
+    {
+        NPC_Movement movement = null;
+        AnimPlayerNPCCol a = null, b = null;
+        NPCStayAnimTimer stay = null;
+        NPCDeathCounter cage = null;
+        CircleInstantiate circle = null;
+        StartLevel(VehicleMechanic.Transfer, content: root =>
+        {
+            var creator = Add<NPC_Creator>("Creator", root, typeof(NPC_Movement));
+            creator.NPC_Prefab = NpcPrefab(out creator.VehicleModel);
+            creator.NPC_Prefab.tag = "NPC";
+            creator.NPC_Prefab.AddComponent<ScaleNPCChild>().ChildScale = 0.4f;
+            (creator.creationInterval, creator.maxNumberOfAgents) = (0.5f, 1);
+            movement = creator.GetComponent<NPC_Movement>();
+            var story = Add<Animator>("Story", root, typeof(AnimStoryActivator));
+            a = Zone<AnimPlayerNPCCol>(root, new Vector3(-6, 3, 0), typeof(AudioSource));
+            b = Zone<AnimPlayerNPCCol>(root, new Vector3(-6, -3, 0));
+            a.Force = a.GetComponent<AudioSource>();
+            a.Force.clip = Clip("Force");
+            foreach (var (z, other) in new[] { (a, b), (b, a) }) (z.Anim, z.Parameter, z.otherStoryCollider) = (new[] { story }, "Story", other.gameObject);
+            story.GetComponent<AnimStoryActivator>().StoryCollider = new[] { a.gameObject, b.gameObject };
+            stay = Zone<NPCStayAnimTimer>(root, new Vector3(0, 3, 0), typeof(Animator));
+            (stay.StayNPC, stay.delay, stay.Anim, stay.ParameterName) = (creator.gameObject, 0.5f, stay.GetComponent<Animator>(), "Stayed");
+            cage = Zone<NPCDeathCounter>(root, new Vector3(6, 3, 0), typeof(Animator), typeof(SetHitAnimFalse));
+            cage.HubAnim = cage.GetComponent<Animator>();
+            var destroy = Add<DestroyNPCOnCol>("Destroy", root, typeof(BoxCollider2D));
+            (destroy.transform.position, destroy.Death) = (new Vector3(6, -3, 0), Engine.Prefab("Death"));
+            circle = Add<CircleInstantiate>("Circle", root);
+            circle.transform.position = new Vector3(0, -3, 0);
+            var shape = Engine.Prefab("Shape");
+            Node("0", shape.transform);
+            Node("1", shape.transform);
+            circle.prefab_triangle = circle.prefab_square = circle.prefab_circle = new[] { shape, shape };
+            (circle.rings, circle.numberOfObjects, circle.radius, circle.NPC) = (2, new[] { 2, 3 }, new[] { 1f, 2 }, new GameObject[5]);
+            Add<AnimNPCRing>("Rings", root).Object = new[] { circle.gameObject };
+        });
+        // The core takes a sprite and the creator's colour; the model child keeps its scale.
+        var npc = movement.MyNpcs.Single();
+        var core = npc.GetComponentInChildren<SpriteRenderer>();
+        Assert.True(core.color == Color.black && npc.GetComponentInChildren<NPCCore>().Core.Contains(core.sprite));
+        Assert.Equal(new Vector3(0.4f, 0.4f, 1), npc.transform.Find("Vehicle_Model").localScale);
+        void Put(Vector3 at) { npc.transform.position = at; Engine.Step(3); }
+        // The story colliders count an NPC only when armed, then disarm both.
+        Put(a.transform.position);
+        Put(Vector3.zero);
+        Assert.Equal(0, a.Anim[0].GetInteger("Story"));
+        GameObject.Find("Story").GetComponent<AnimStoryActivator>().ActivateStoryCollider();
+        Put(a.transform.position);
+        Assert.True(a.Force.isPlaying && !a.ActivateCollision && !b.ActivateCollision);
+        Put(b.transform.position);
+        Assert.Equal(1, a.Anim[0].GetInteger("Story"));
+        Put(stay.transform.position);
+        Assert.False(stay.Anim.GetBool("Stayed"));
+        Engine.RunFor(0.5f);
+        Assert.True(stay.Anim.GetBool("Stayed"));
+        // Each of the NPC's colliders counts as a hit on the cage; an animation event clears the hit.
+        Put(cage.transform.position);
+        Assert.True(cage.HubAnim.GetBool("Hit"));
+        Assert.Equal((4, 4), (cage.Hits, cage.HubAnim.GetInteger("Hits")));
+        cage.GetComponent<SetHitAnimFalse>().SetHitOnFalse();
+        Assert.False(cage.HubAnim.GetBool("Hit"));
+        // Destroyed on contact, the NPC leaves a death effect; the coordinator drops it with its offset.
+        Put(new Vector3(6, -3, 0));
+        Assert.False(npc);
+        Assert.NotNull(GameObject.Find("Death(Clone)"));
+        movement.targetObject = circle.transform;
+        Engine.Step(3);
+        Assert.Equal((0, 0), (movement.MyNpcs.Count, movement.targetRandomOffset.Count));
+
+        // Rings laid out at start, and again by the ring animation with the rings in reverse.
+        float R(int i) => (circle.NPC[i].transform.position - circle.transform.position).magnitude;
+        Assert.Equal(new[] { 1f, 1, 2, 2, 2 }, Enumerable.Range(0, 5).Select(i => (float)Math.Round(R(i), 3)));
+        GameObject.Find("Rings").GetComponent<AnimNPCRing>().AnimRing(2);
+        Assert.Equal(new[] { 2f, 2, 2, 1, 1 }, Enumerable.Range(0, 5).Select(i => (float)Math.Round(R(i), 3)));
+        Assert.Empty(Engine.Errors);
+    }
 }
