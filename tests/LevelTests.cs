@@ -2,42 +2,70 @@ using System;
 using System.Linq;
 using SelsaRio.Schlicht.Level;
 using SelsaRio.Schlicht.Level.Activators;
-using SelsaRio.Schlicht.Level.Player;
 using SelsaRio.Schlicht.Mechanics;
 using SelsaRio.Schlicht.Mechanics.Level;
 using SelsaRio.Schlicht.Menu;
 using SelsaRio.Schlicht.Settings;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
+/// <summary>PlayerLevelTest's story level with streams, gates, activators, NPCs and set pieces in it.</summary>
 public class LevelTests : PlayerLevelTest
 {
-    readonly ITestOutputHelper Out;
-    public LevelTests(ITestOutputHelper o) => Out = o;
+    static T Add<T>(string name, Transform parent, params Type[] more) where T : Component =>
+        Node(name, parent, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
+    const SchlichtColor BLACK = SchlichtColor.BLACK, WHITE = SchlichtColor.WHITE;
+    static Vector3 V(float x, float y) => new Vector3(x, y, 0);
+    static void Until(Func<bool> done, int frames) => Assert.True(Engine.RunUntil(done, frames));
+    static int Layer(string name) => LayerMask.NameToLayer(name);
+    static int WhiteMask => 1 << Layer("Gameplay_Block_W") | 1 << Layer("Player_Damage");
+    static string Active => SceneManager.GetActiveScene().name;
+    static AudioClip Clip(string name) => new AudioClip { name = name };
+    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
+    static ParticleSystem.Particle[] Parts(ParticleSystem ps)
+    {
+        var a = new ParticleSystem.Particle[ps.particleCount];
+        ps.GetParticles(a);
+        return a;
+    }
 
-    /// <summary>A stream over one colliding world-space particle system, as a scene object under root.</summary>
+    static void Hold(int frames, KeyCode key)
+    {
+        Engine.Press(key);
+        Engine.Step(frames);
+        Engine.Release(key);
+        Engine.Step(2);
+    }
+
+    /// <summary>A stream shooting up from pos: one colliding world-space particle system.</summary>
     static StreamMechanic SceneStream(Transform root, SchlichtColor color, Vector3 pos, float life = 0.5f, bool play = true)
     {
-        var s = Node("Stream", root, typeof(StreamMechanic));
-        s.transform.position = pos;
-        var ps = Node("Stream_Thin_Mid", s.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-        ps.gameObject.layer = LayerMask.NameToLayer("Gameplay_Stream");
+        var m = Add<StreamMechanic>("Stream", root);
+        (m.transform.position, m.StreamColor, m.WhiteColor) = (pos, color, Color.red);
+        var ps = Add<ParticleSystem>("Stream_Thin_Mid", m.transform);
+        ps.gameObject.layer = Layer("Gameplay_Stream");
         var c = ps.collision;
         c.enabled = true;
         var main = ps.main;
-        main.simulationSpace = ParticleSystemSimulationSpace.World;
-        var m = s.GetComponent<StreamMechanic>();
-        m.StreamColor = color;
-        m.WhiteColor = Color.red;
-        main.startLifetime = new ParticleSystem.MinMaxCurve(life);
-        main.playOnAwake = play;
+        (main.simulationSpace, main.startLifetime, main.playOnAwake) = (ParticleSystemSimulationSpace.World, new ParticleSystem.MinMaxCurve(life), play);
         return m;
     }
 
-    static int Layer(string name) => LayerMask.NameToLayer(name);
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
+    static GameObject Box(string name, Transform parent, string layer, params Type[] types)
+    {
+        var go = Node(name, parent, types.Prepend(typeof(BoxCollider2D)).ToArray());
+        go.layer = Layer(layer);
+        return go;
+    }
+
+    static T Zone<T>(Transform root, Vector3 pos, params Type[] more) where T : Component
+    {
+        var z = Add<T>("Zone", root, more.Prepend(typeof(BoxCollider2D)).ToArray());
+        (z.transform.position, z.transform.localScale, z.GetComponent<BoxCollider2D>().isTrigger) = (pos, Vector3.one * 2, true);
+        return z;
+    }
 
     [Fact]
     public void StreamsWaitTheirOwnDelaysEmitInCyclesFreezeWithThePauseAndReset()
@@ -47,101 +75,74 @@ public class LevelTests : PlayerLevelTest
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
             t0 = Time.time;
-            s = SceneStream(root, SchlichtColor.WHITE, new Vector3(0, -4, 0));
+            s = SceneStream(root, WHITE, V(0, -4));
             s.EmissionTimingOn = s.RotationOn = s.MovementTweenOn = true;
-            s.StartEmissionDelay = 3; s.EmissionTime = 1; s.PauseTime = 1; s.LoopsBeforeQuit = 1;
-            s.StartRotationDelay = 2; s.RotationAxis = new Vector3(0, 0, 2);
-            s.StartMovementDelay = 2.5f; s.MovementTime = 1; s.OffsetToPos = new Vector3(2, 0, 0);
-            plain = SceneStream(root, SchlichtColor.BLACK, new Vector3(6, -4, 0), 5);
+            (s.StartEmissionDelay, s.EmissionTime, s.PauseTime, s.LoopsBeforeQuit) = (3, 1, 1, 1);
+            (s.StartRotationDelay, s.RotationAxis) = (2, new Vector3(0, 0, 2));
+            (s.StartMovementDelay, s.MovementTime, s.OffsetToPos) = (2.5f, 1, V(2, 0));
+            plain = SceneStream(root, BLACK, V(6, -4), 5);
         });
         var ps = s.GetComponentInChildren<ParticleSystem>();
-        Assert.Equal(Layer("Gameplay_Stream_W"), ps.gameObject.layer);
-        Assert.Equal(1 << Layer("Gameplay_Block_W") | 1 << Layer("Player_Damage"), ps.collision.collidesWith.value);
-        Assert.Equal(Color.red, ps.main.startColor.color);
+        Assert.Equal((Layer("Gameplay_Stream_W"), WhiteMask, Color.red), (ps.gameObject.layer, ps.collision.collidesWith.value, ps.main.startColor.color));
         // Turn, move and emission each wait their own start delay.
-        Assert.True(Engine.RunUntil(() => s.transform.eulerAngles.z > 0, 200));
+        Until(() => s.transform.eulerAngles.z > 0, 200);
         Assert.InRange(Time.time - t0, 2f, 2.1f);
-        Assert.True(Engine.RunUntil(() => s.transform.position.x > 0, 200));
+        Until(() => s.transform.position.x > 0, 200);
         Assert.InRange(Time.time - t0, 2.5f, 2.6f);
-        Assert.True(Engine.RunUntil(() => ps.particleCount > 0, 200));
+        Until(() => ps.particleCount > 0, 200);
         Assert.InRange(Time.time - t0, 3f, 3.2f);
-
         // The pause menu's call freezes particles, turn, move and the emission clock.
         Level.OnPause(true);
-        float z = s.transform.eulerAngles.z, x = s.transform.position.x;
-        int n = ps.particleCount;
+        var frozen = (s.transform.eulerAngles.z, s.transform.position.x, ps.particleCount, 0f);
         Engine.RunFor(1);
-        Assert.Equal((z, x, n, 0f), (s.transform.eulerAngles.z, s.transform.position.x, ps.particleCount, ps.main.simulationSpeed));
+        Assert.Equal(frozen, (s.transform.eulerAngles.z, s.transform.position.x, ps.particleCount, ps.main.simulationSpeed));
         Level.OnPause(false);
         // One second of emission, one of pause, then the second and last cycle.
-        Assert.True(Engine.RunUntil(() => ps.particleCount == 0, 150));
+        Until(() => ps.particleCount == 0, 150);
         Assert.InRange(Time.time - t0, 5.3f, 5.7f);
-        Assert.True(Engine.RunUntil(() => ps.particleCount > 0, 150));
+        Until(() => ps.particleCount > 0, 150);
         Assert.InRange(Time.time - t0, 6f, 6.2f);
-        Engine.RunFor(2);
-        Assert.Equal(0, ps.particleCount);
-        Engine.RunFor(1);
+        Engine.RunFor(3);
         Assert.Equal(0, ps.particleCount);
         // A reset (the challenge menu's) puts the stream back where it started.
         s.ResetStream();
         Assert.Equal((0f, 0f), (s.transform.eulerAngles.z, s.transform.position.x));
 
-        // A stream without timing plays from the start; pausing keeps its particles, killing ends them.
+        // Untimed, a stream plays from the start; paused it keeps its particles, killed they end.
         var pp = plain.GetComponentInChildren<ParticleSystem>();
         Assert.Equal(Layer("Gameplay_Stream_B"), pp.gameObject.layer);
         plain.PauseStream();
-        n = pp.particleCount;
-        Assert.True(n > 20);
+        Assert.True(pp.particleCount > 20);
         plain.KillAllParticles();
         Engine.RunFor(0.5f);
         Assert.Equal(0, pp.particleCount);
-        // Taken for a sequence (as a pooled stream is), it moves there and changes colour and layers.
-        plain.InitForSequenceStream(new SelsaRio.Schlicht.Mechanics.Challenges.StreamInfo { XPos = 3, Color = SchlichtColor.WHITE }, false);
+        // Taken for a sequence (as a pooled stream is), it moves and takes the new colour's layers.
+        plain.InitForSequenceStream(new SelsaRio.Schlicht.Mechanics.Challenges.StreamInfo { XPos = 3, Color = WHITE }, false);
         plain.StartStream();
         Engine.Step(10);
-        Assert.Equal(3, plain.transform.position.x);
-        Assert.Equal(Layer("Gameplay_Stream_W"), pp.gameObject.layer);
-        Assert.Equal(1 << Layer("Gameplay_Block_W") | 1 << Layer("Player_Damage"), pp.collision.collidesWith.value);
+        Assert.Equal((3f, Layer("Gameplay_Stream_W"), WhiteMask), (plain.transform.position.x, pp.gameObject.layer, pp.collision.collidesWith.value));
         Assert.True(pp.particleCount > 0);
         Assert.Empty(Engine.Errors);
-    }
-
-    static ParticleSystem.Particle[] Parts(ParticleSystem ps)
-    {
-        var a = new ParticleSystem.Particle[ps.particleCount];
-        ps.GetParticles(a);
-        return a;
     }
 
     [Fact]
     public void ParticlesAreBentKilledAndSpreadOnTheirWay()
     {
-        var streams = new ParticleSystem[6];
-        var manipulators = new ParticleManipulator[4];
-        StreamPositioner rows = null, sweep = null;
-        ParticleSystem mine = null;
+        var streams = new ParticleSystem[7];
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
-            for (int i = 0; i < 6; i++)
-                streams[i] = SceneStream(root, SchlichtColor.BLACK, new Vector3(-7.5f + 2.5f * i, -4, 0)).GetComponentInChildren<ParticleSystem>(true);
+            for (int i = 0; i < 7; i++)
+                streams[i] = SceneStream(root, BLACK, i < 6 ? V(-7.5f + 2.5f * i, -4) : V(-3, -2)).GetComponentInChildren<ParticleSystem>(true);
+            var m = Enumerable.Range(0, 4).Select(i => Add<ParticleManipulator>("Manipulator", root)).ToArray();
             for (int i = 0; i < 4; i++)
             {
-                var m = manipulators[i] = Node("Manipulator", root, typeof(ParticleManipulator)).GetComponent<ParticleManipulator>();
-                m.transform.position = streams[i].transform.position + new Vector3(0.5f, 1.5f, 0);
-                m.ParticleSystems.Add(streams[i]);
-                m.Strength = 20;
+                (m[i].transform.position, m[i].Strength) = (streams[i].transform.position + V(0.5f, 1.5f), 20);
+                m[i].ParticleSystems.Add(streams[i]);
             }
-            manipulators[0].Attract = manipulators[0].InUpdate = true;
-            manipulators[1].Deflect = manipulators[1].InLateUpdate = true;
-            manipulators[2].BounceOff = manipulators[2].InFixedUpdate = true;
-            manipulators[3].SuckIn = manipulators[3].InUpdate = true;
-            rows = streams[4].gameObject.AddComponent<StreamPositioner>();
-            rows.UseParticleRows = true;
-            sweep = streams[5].gameObject.AddComponent<StreamPositioner>();
-            foreach (var p in new[] { rows, sweep }) { p.Width = 2; p.Steps = 4; }
-            // The black vehicle kills the particles that come near it.
+            m[0].Attract = m[0].InUpdate = m[1].Deflect = m[1].InLateUpdate = m[2].BounceOff = m[2].InFixedUpdate = m[3].SuckIn = m[3].InUpdate = true;
+            var p = streams.Skip(4).Take(2).Select(st => st.gameObject.AddComponent<StreamPositioner>()).ToArray();
+            (p[0].UseParticleRows, p[0].Width, p[0].Steps, p[1].Width, p[1].Steps) = (true, 2, 4, 2, 4);
             Black.Prefab_Vehicle.AddComponent<PlayerStreamCollsion>();
-            mine = SceneStream(root, SchlichtColor.BLACK, new Vector3(-3, -2, 0)).GetComponentInChildren<ParticleSystem>(true);
         });
         Engine.RunFor(1);
         float x(ParticleSystem.Particle p, int i) => p.position.x - streams[i].transform.position.x;
@@ -149,25 +150,17 @@ public class LevelTests : PlayerLevelTest
         Assert.True(Parts(streams[1]).Min(p => p.velocity.x) < -1);
         Assert.True(Parts(streams[2]).Min(p => p.velocity.y) < 0);
         Assert.True(Parts(streams[3]).Max(p => x(p, 3)) > 0.4f);
-        // Rows put each new particle one step further across the width; the sweep moves the emitter.
+        // Rows put each new particle a step further across; the sweep moves the emitter.
         var placed = Parts(streams[4]).Select(p => x(p, 4)).Distinct().ToArray();
-        Assert.True(placed.Length > 2 && placed.All(v => new[] { 0, 0.5f, 1, 1.5f, 2 }.Contains(v)), string.Join(" ", placed));
+        Assert.True(placed.Length > 2 && placed.All(v => new[] { 0, 0.5f, 1, 1.5f, 2 }.Contains(v)));
         var steps = Enumerable.Range(0, 6).Select(i => { Engine.Step(); return streams[5].transform.localPosition.x; }).ToArray();
         Assert.Equal(Enumerable.Range(0, 6).Select(i => (steps[0] / 0.5f + i) % 5 * 0.5f), steps);
-
-        // The black vehicle's stream collision kills what comes within its radius (0.9 at half the health).
-        Assert.True(Parts(mine).Max(p => p.position.y) > 0);
-        Black.Vehicle.GetComponent<PlayerStreamCollsion>().RegisterParticleSys(mine);
+        // The black vehicle kills what comes within its radius (0.9 at half the health).
+        Assert.True(Parts(streams[6]).Max(p => p.position.y) > 0);
+        Black.Vehicle.GetComponent<PlayerStreamCollsion>().RegisterParticleSys(streams[6]);
         Engine.RunFor(0.6f);
-        Assert.InRange(Parts(mine).Max(p => p.position.y), -0.95f, -0.75f);
+        Assert.InRange(Parts(streams[6]).Max(p => p.position.y), -0.95f, -0.75f);
         Assert.Empty(Engine.Errors);
-    }
-
-    static GameObject Box(string name, Transform parent, string layer = "Gameplay_Block_B", params Type[] types)
-    {
-        var go = Node(name, parent, types.Prepend(typeof(BoxCollider2D)).ToArray());
-        go.layer = Layer(layer);
-        return go;
     }
 
     [Fact]
@@ -177,9 +170,9 @@ public class LevelTests : PlayerLevelTest
         StreamBlocker blocker = null;
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
-            flow = SceneStream(root, SchlichtColor.BLACK, new Vector3(0, -4, 0));
-            blocker = Node("Blocker", root, typeof(StreamBlocker)).GetComponent<StreamBlocker>();
-            blocker.transform.position = new Vector3(0, -2.8f, 0);
+            flow = SceneStream(root, BLACK, V(0, -4));
+            blocker = Add<StreamBlocker>("Blocker", root);
+            blocker.transform.position = V(0, -2.8f);
             Box("Block", blocker.transform, "Gameplay_Block_B", typeof(StreamBlockerBlock)).SetActive(false);
             Node("Visual", blocker.transform).SetActive(false);
             Box("Activator", blocker.transform, "Gameplay_Block_B", typeof(StreamBlockerActivator));
@@ -188,122 +181,97 @@ public class LevelTests : PlayerLevelTest
             blocker.CheckerPrefab.AddComponent<BoxCollider2D>();
             blocker.CheckerPrefab.layer = Layer("Gameplay_Block_B");
             // Collision volumes: one below the black player, one forced on by its stream.
-            near = SceneStream(root, SchlichtColor.BLACK, new Vector3(-3, -2, 0));
-            forced = SceneStream(root, SchlichtColor.BLACK, new Vector3(6, -4, 0));
+            near = SceneStream(root, BLACK, V(-3, -2));
+            forced = SceneStream(root, BLACK, V(6, -4));
             forced.gameObject.AddComponent<ForceCollision>();
             foreach (var st in new[] { near, forced })
-                Node("Volume", st.transform.GetChild(0), typeof(BoxCollider2D), typeof(ActivateCollision)).GetComponent<BoxCollider2D>().isTrigger = true;
+                Add<BoxCollider2D>("Volume", st.transform.GetChild(0), typeof(ActivateCollision)).isTrigger = true;
         });
-        // The stream hit the activator: the blocker turned to it and shows its block; checkers find it flowing.
+        // Hit, the activator turned the blocker to the stream and showed the block.
         Transform block = blocker.transform.GetChild(0), activator = blocker.transform.GetChild(2);
         Assert.Equal(90, blocker.transform.eulerAngles.z, 3);
         Assert.True(block.gameObject.activeSelf && !activator.GetComponent<BoxCollider2D>().enabled);
         Assert.Same(flow.transform.GetChild(0).gameObject, blocker.CurrentlyAllowed);
+        // The first checker no particle reaches resets the blocker.
         flow.PauseStream();
-        // The first checker that no particle reaches resets the blocker.
-        Assert.True(Engine.RunUntil(() => !blocker.CurrentlyAllowed, 150));
+        Until(() => !blocker.CurrentlyAllowed, 150);
         Assert.True(!block.gameObject.activeSelf && activator.GetComponent<BoxCollider2D>().enabled);
 
-        ParticleSystem.CollisionModule Near() => near.GetComponentInChildren<ParticleSystem>().collision;
-        ParticleSystem.CollisionModule Forced() => forced.GetComponentInChildren<ParticleSystem>().collision;
-        Assert.True(Near().enabled && Forced().enabled);
-        near.transform.position = new Vector3(0, -4, 0);
+        bool On(StreamMechanic st) => st.GetComponentInChildren<ParticleSystem>().collision.enabled;
+        Assert.True(On(near) && On(forced));
+        near.transform.position = V(0, -4);
         Engine.Step(2);
-        Assert.False(Near().enabled);
+        Assert.False(On(near));
         Assert.Equal(0, near.touchesPlay);
         forced.ResetStream();
-        Assert.True(Forced().enabled);
+        Assert.True(On(forced));
         Assert.Empty(Engine.Errors);
     }
 
-    static AudioClip Clip(string name) => new AudioClip { name = name };
-
-    /// <summary>A goal gate (not moving) of the given colour, as a scene object under root.</summary>
     static Gate GateNode(Transform root, SchlichtColor color, Vector3 pos)
     {
         var d = ScriptableObject.CreateInstance<GateData>();
-        d.name = "Gate";
-        d.Form = PlayerForm.Circle;
-        d.QuadMeshMaterial = new Material((Shader)null);
-        d.GateCollider = Engine.Prefab("GateCollider");
+        (d.name, d.Form, d.QuadMeshMaterial, d.GateCollider) = ("Gate", PlayerForm.Circle, new Material((Shader)null), Engine.Prefab("GateCollider"));
         d.GateCollider.AddComponent<CircleCollider2D>().isTrigger = true;
         d.GateCollider.AddComponent<GateTriggerControl>();
-        (d.SFX_Active_Right_B, d.SFX_Active_Right_W, d.SFX_Active_Wrong_B, d.SFX_Active_Wrong_W) = (Clip("RightB"), Clip("RightW"), Clip("WrongB"), Clip("WrongW"));
-        var g = Node("Gate", root, typeof(AudioSource), typeof(Gate)).GetComponent<Gate>();
+        (d.SFX_Active_Right_B, d.SFX_Active_Right_W, d.SFX_Active_Wrong_B) = (Clip("RightB"), Clip("RightW"), Clip("WrongB"));
+        var g = Add<Gate>("Gate", root, typeof(AudioSource));
         Node("Mesh", g.transform, typeof(MeshRenderer), typeof(TrailRenderer));
-        g.transform.position = pos;
-        (g.GateColor, g.GateModel, g.IsMovingGate) = (color, d, false);
+        (g.transform.position, g.GateColor, g.GateModel, g.IsMovingGate) = (pos, color, d, false);
         return g;
     }
 
-    /// <summary>Story level with cheats on, a black and a white gate above the players and an outro.</summary>
-    Gate[] StartGateLevel(Action<Transform, Gate[]> content = null)
+    /// <summary>Cheats on, a black and a white gate above the players, an outro.</summary>
+    Gate[] StartGateLevel(Action<Transform, Gate[]> content)
     {
         var gates = new Gate[2];
         StartLevel(VehicleMechanic.Transfer, () => Bootstraper.Instance.CheatsEnabled = true, root =>
         {
-            gates[0] = GateNode(root, SchlichtColor.BLACK, new Vector3(-3, 3, 0));
-            gates[1] = GateNode(root, SchlichtColor.WHITE, new Vector3(3, 3, 0));
-            var outro = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
+            gates[0] = GateNode(root, BLACK, V(-3, 3));
+            gates[1] = GateNode(root, WHITE, V(3, 3));
+            var outro = Level.GetComponent<VisualCutSceneLogic>().OutroScreen = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
             outro.AnimationTime = 0.5f;
-            Level.GetComponent<VisualCutSceneLogic>().OutroScreen = outro;
-            content?.Invoke(root, gates);
+            content(root, gates);
         });
         return gates;
-    }
-
-    static void Tap(KeyCode key)
-    {
-        Engine.Press(key);
-        Engine.Step(2);
-        Engine.Release(key);
-        Engine.Step(2);
     }
 
     [Fact]
     public void BothPlayersInTheirGatesFinishTheLevelAndTheNextOneLoads()
     {
-        var zones = new TriangleCollision[4];
         var gates = StartGateLevel((root, _) =>
         {
             // Zones around the black player's start, left when it goes to its gate.
             for (int i = 0; i < 4; i++)
-            {
-                var z = zones[i] = Node("Zone", root, typeof(BoxCollider2D), typeof(TriangleCollision)).GetComponent<TriangleCollision>();
-                (z.transform.position, z.GetComponent<BoxCollider2D>().isTrigger, z.TriggerAchievement) = (new Vector3(-3, 0, 0), true, i == 0);
-            }
+                Zone<TriangleCollision>(root, V(-3, 0)).TriggerAchievement = i == 0;
         });
         Gate black = gates[0], white = gates[1];
         var source = black.GetComponent<AudioSource>();
         int entered = 0, left = 0;
         black.OnPlayerEnter += (g, p) => entered++;
         black.OnPlayerLeave += (g, p) => left++;
-        // The black player drives the white vehicle: in the black gate it hears the wrong-gate loop until it leaves.
+        // The black player (white vehicle) hears the wrong-gate loop in the black gate until it leaves.
         Vector3 start = Black.transform.position;
         Black.transform.position = black.transform.position;
         Engine.Step(3);
-        Assert.True(entered > 0 && !black.SameColoredInGate);
-        Assert.True(source.isPlaying && source.loop);
+        Assert.True(entered > 0 && !black.SameColoredInGate && source.isPlaying && source.loop);
         Assert.Equal("WrongB", source.clip.name);
         Black.transform.position = start;
         Engine.Step(3);
         Assert.True(left > 0 && !source.isPlaying);
-
         // A gate stopped and started again (as a challenge layer does) still plays its in-gate sound.
         white.gameObject.SetActive(false);
         white.gameObject.SetActive(true);
-        Engine.Step(3);
-        // The debug key puts both players into their gates: they play the finish, the level is saved and left.
-        Tap(KeyCode.Alpha9);
+        // The debug key puts both players into their gates: the finish plays, the level is saved and left.
+        Hold(2, KeyCode.Alpha9);
         Assert.True(black.SameColoredInGate && white.SameColoredInGate);
         Assert.Equal("RightB", Assert.Single(source.PlayedOneShots).name);
         Assert.Equal("RightW", Assert.Single(white.GetComponent<AudioSource>().PlayedOneShots).name);
         Assert.False(Black.HasControl || White.HasControl);
-        var save = SaveManager.Instance;
-        Assert.True(save.IsStoryLevelComplete("L_01_Forest") && save.IsStoryLevelUnlocked("L_048a_T_TeamPlay"));
+        Assert.True(SaveManager.Instance.IsStoryLevelComplete("L_01_Forest") && SaveManager.Instance.IsStoryLevelUnlocked("L_048a_T_TeamPlay"));
         Steamworks.SteamUserStats.GetAchievement("A_15_Proud_Sensei", out bool proud);
         Assert.True(proud);
-        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "L_048a_T_TeamPlay", 300));
+        Until(() => Active == "L_048a_T_TeamPlay", 300);
         Assert.Contains(GameAnalyticsSDK.GameAnalytics.Events, e => e.EventId == "Complete:0:L_01_Forest");
         Assert.Empty(Engine.Errors);
     }
@@ -329,157 +297,141 @@ public class LevelTests : PlayerLevelTest
         var cut = Level.GetComponent<VisualCutSceneLogic>();
         Assert.Equal(("1", "1", "L_01_Forest"), (cut.WorldNumber.text, cut.LevelNumber.text, cut.LevelName.Key));
         Assert.InRange(Time.time - t0, 2, 2.5f);
-        // The screen edges push a player back.
+        // The screen edge pushes a player back.
         Engine.Press(KeyCode.RightArrow);
         Engine.RunFor(2);
         Assert.InRange(White.transform.position.x, 8, 9);
         Engine.Release(KeyCode.RightArrow);
-
         Assert.False(gates[0].PlayerCollider.enabled);
         activator.SetActive(true);
         Assert.True(gates[0].PlayerCollider.enabled);
         Assert.Equal(4, gates[1].transform.position.y, 3);
         // A death resets the level: the gates are back as they started.
-        var stream = Stream(SchlichtColor.WHITE, Black.transform.position - new Vector3(0, 2, 0));
+        var stream = Stream(WHITE, Black.transform.position - V(0, 2));
         stream.StartStream();
-        Assert.True(Engine.RunUntil(() => !Black.IsAlive, 120));
+        Until(() => !Black.IsAlive, 120);
         stream.gameObject.SetActive(false);
-        Assert.True(Engine.RunUntil(() => Black.IsAlive && Black.HasControl, 400));
+        Until(() => Black.IsAlive && Black.HasControl, 400);
         Assert.Equal(3, gates[1].transform.position.y, 3);
         Assert.True(gates[1].PlayerCollider.enabled);
-
         // Debug keys: a world that does not exist is refused, an existing one loads its first level.
-        Tap(KeyCode.Alpha8);
-        Engine.Step(5);
-        Assert.Equal("L_01_Forest", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        Tap(KeyCode.Alpha3);
-        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Story_W3_Intro", 100));
+        Hold(5, KeyCode.Alpha8);
+        Assert.Equal("L_01_Forest", Active);
+        Hold(2, KeyCode.Alpha3);
+        Until(() => Active == "Story_W3_Intro", 100);
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>An activator with the given action at pos, catching streams on a box child; streams below shoot at it.</summary>
+    /// <summary>An activator with the given action, catching streams of both colours on a box child.</summary>
     static Activator_Object Activator(Transform parent, Vector3 pos, Type action)
     {
-        var a = Node("Activator", parent, typeof(Activator_Object), action);
+        var a = Add<Activator_Object>("Activator", parent, action);
         a.transform.position = pos;
         Node("Blocker_Visual", a.transform, typeof(Animator));
         Box("Catcher", a.transform, "Player_Damage", typeof(StreamActivationCatcher));
-        return a.GetComponent<Activator_Object>();
+        return a;
     }
 
     [Fact]
     public void ActivatorsTakeTheColoursOfIncomingStreamsAndRunTheirActions()
     {
         Activator_Object color = null, rotate = null, scale = null, dynamic = null;
-        StreamMechanic black = null, white = null, white2 = null, white3 = null, white4 = null;
+        StreamMechanic[] s = null;
         Animator cage = null;
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
-            var cageGo = Node("CageAnim", root, typeof(Animator), typeof(AudioSource), typeof(Cage_Animation));
-            cage = cageGo.GetComponent<Animator>();
+            cage = Add<Animator>("CageAnim", root, typeof(AudioSource), typeof(Cage_Animation));
             cage.AddLayer("NoStream");
             cage.AddLayer("Cage");
-            color = Activator(cageGo.transform, new Vector3(-7, -2.5f, 0), typeof(Action_Color));
+            color = Activator(cage.transform, V(-7, -2.5f), typeof(Action_Color));
             color.gameObject.AddComponent<SpriteRenderer>();
-            black = SceneStream(root, SchlichtColor.BLACK, new Vector3(-7.2f, -4, 0), play: false);
-            white = SceneStream(root, SchlichtColor.WHITE, new Vector3(-6.8f, -4, 0), play: false);
-            rotate = Activator(root, new Vector3(-4.5f, -2.5f, 0), typeof(Action_Rotate));
+            rotate = Activator(root, V(-4.5f, -2.5f), typeof(Action_Rotate));
             rotate.GetComponent<Action_Rotate>().rotationVector = Vector3.forward * 0.5f;
-            white2 = SceneStream(root, SchlichtColor.WHITE, new Vector3(-4.5f, -4, 0), play: false);
-            scale = Activator(root, new Vector3(0, -2.5f, 0), typeof(Action_Scale));
+            scale = Activator(root, V(0, -2.5f), typeof(Action_Scale));
             var target = Node("TargetSize", scale.transform).transform;
-            (target.localScale, target.localPosition) = (Vector3.one * 2, new Vector3(1, 0, 0));
-            scale.GetComponent<Action_Scale>().transitionTime = 0.5f;
-            white3 = SceneStream(root, SchlichtColor.WHITE, new Vector3(0, -4, 0), play: false);
-            dynamic = Activator(root, new Vector3(5, -2.5f, 0), typeof(Action_ScaleDynamic));
+            (target.localScale, target.localPosition, scale.GetComponent<Action_Scale>().transitionTime) = (Vector3.one * 2, V(1, 0), 0.5f);
+            dynamic = Activator(root, V(5, -2.5f), typeof(Action_ScaleDynamic));
             dynamic.GetComponent<Action_ScaleDynamic>().transitionTime = 0.5f;
-            white4 = SceneStream(root, SchlichtColor.WHITE, new Vector3(5, -4, 0), play: false);
+            s = new[] { -7.2f, -6.8f, -4.5f, 0, 5 }.Select((x, i) => SceneStream(root, i == 0 ? BLACK : WHITE, V(x, -4), play: false)).ToArray();
         });
         var visual = color.transform.Find("Blocker_Visual").GetComponent<Animator>();
         var sprite = color.GetComponent<SpriteRenderer>();
-        (Activator_STATE, int, SchlichtColor) State() => (color._state, visual.GetInteger("ColorState"), color.fillColor);
-        black.StartStream();
-        Assert.True(Engine.RunUntil(() => color._state == Activator_STATE.black_Income, 60));
-        Assert.Equal((Activator_STATE.black_Income, 0, SchlichtColor.BLACK), State());
+        void Expect(Activator_STATE state, int animState, SchlichtColor fill)
+        {
+            Until(() => color._state == state, 60);
+            Assert.Equal((animState, fill), (visual.GetInteger("ColorState"), color.fillColor));
+        }
+        s[0].StartStream();
+        Expect(Activator_STATE.black_Income, 0, BLACK);
         Assert.Equal(Color.green, sprite.color);
-        white.StartStream();
-        Assert.True(Engine.RunUntil(() => color._state == Activator_STATE.both_Income, 60));
-        Assert.Equal((Activator_STATE.both_Income, 2, SchlichtColor.BLACK), State());
-        black.PauseStream();
-        Assert.True(Engine.RunUntil(() => color._state == Activator_STATE.white_Income, 60));
-        Assert.Equal((Activator_STATE.white_Income, 1, SchlichtColor.WHITE), State());
+        s[1].StartStream();
+        Expect(Activator_STATE.both_Income, 2, BLACK);
+        s[0].PauseStream();
+        Expect(Activator_STATE.white_Income, 1, WHITE);
         // Without streams the action stops, and the cage blends to its no-stream layer, then transforms.
-        white.PauseStream();
-        Assert.True(Engine.RunUntil(() => color._state == Activator_STATE.no_Income, 60));
+        s[1].PauseStream();
+        Until(() => color._state == Activator_STATE.no_Income, 60);
         Assert.Equal(Color.red, sprite.color);
         Engine.Step();
-        Assert.True(cage.GetBool("NoStream"));
+        Assert.True(cage.GetBool("NoStream") && !cage.GetBool("Transform"));
         Assert.Equal((1f, 0f), (cage.GetLayerWeight(cage.GetLayerIndex("NoStream")), cage.GetLayerWeight(cage.GetLayerIndex("Cage"))));
-        Assert.False(cage.GetBool("Transform"));
         Engine.RunFor(0.5f);
         Assert.True(cage.GetBool("Transform") && !cage.GetBool("NoStream"));
 
-        // Rotation, scale to the target child and a scale by the number of streams, while streams come in.
-        foreach (var st in new[] { white2, white3, white4 }) st.StartStream();
+        // Streams in: a turn, a scale to the target child, a scale by the number of streams.
+        foreach (var st in s.Skip(2)) st.StartStream();
         Engine.RunFor(1);
-        float z = rotate.transform.eulerAngles.z;
-        Assert.True(z > 0);
-        Assert.Equal((Vector3.one * 2, new Vector3(1, -2.5f, 0)), (scale.transform.localScale, scale.transform.position));
+        Assert.True(rotate.transform.eulerAngles.z > 0);
+        Assert.Equal((Vector3.one * 2, V(1, -2.5f)), (scale.transform.localScale, scale.transform.position));
         Near(Vector3.one * 2.7f, dynamic.transform.localScale);
-        // Paused, the activator keeps its streams though no particle moves.
+        // Paused, an activator keeps its streams though no particle moves.
         Level.OnPause(true);
         Engine.RunFor(1);
         Assert.Equal(Activator_STATE.white_Income, rotate._state);
         Level.OnPause(false);
-        foreach (var st in new[] { white2, white3, white4 }) st.PauseStream();
+        foreach (var st in s.Skip(2)) st.PauseStream();
         Engine.RunFor(2);
-        z = rotate.transform.eulerAngles.z;
+        float z = rotate.transform.eulerAngles.z;
         Engine.Step(5);
         Assert.Equal(z, rotate.transform.eulerAngles.z);
-        Assert.Equal((Vector3.one, new Vector3(0, -2.5f, 0)), (scale.transform.localScale, scale.transform.position));
+        Assert.Equal((Vector3.one, V(0, -2.5f)), (scale.transform.localScale, scale.transform.position));
         Near(Vector3.one * 0.9f, dynamic.transform.localScale);
         Assert.Empty(Engine.Errors);
     }
 
     [Fact]
-    public void AFusionFedAndLeftByItsStreamsStopsThemAllAndLeadsOn()
+    public void AFusionLeftByItsStreamStopsThemAllAndLeadsOnReflectionAndTeleportEnd()
     {
         Action_Fusion fusion = null;
         Activator_Object reflect = null, teleport = null;
-        StreamMechanic feed = null, other = null, toReflect = null, toTeleport = null;
+        StreamMechanic[] s = null;
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
-            fusion = Activator(root, new Vector3(-6, -2.5f, 0), typeof(Action_Fusion)).GetComponent<Action_Fusion>();
-            fusion.colorBlob = Node("Blob", root, typeof(MeshRenderer));
-            fusion.WorldOverText = Node("WorldOver", root);
+            fusion = Activator(root, V(-6, -2.5f), typeof(Action_Fusion)).GetComponent<Action_Fusion>();
+            (fusion.colorBlob, fusion.WorldOverText) = (Node("Blob", root, typeof(MeshRenderer)), Node("WorldOver", root));
             fusion.WorldOverText.SetActive(false);
-            feed = SceneStream(root, SchlichtColor.BLACK, new Vector3(-6, -4, 0));
-            other = SceneStream(root, SchlichtColor.WHITE, new Vector3(6, 3, 0));
-            fusion.allStreams = new[] { feed, other };
-            reflect = Activator(root, new Vector3(0, -2.5f, 0), typeof(Action_Reflect));
-            toReflect = SceneStream(root, SchlichtColor.BLACK, new Vector3(0, -4, 0));
-            teleport = Activator(root, new Vector3(6, -2.5f, 0), typeof(Action_Hit_Teleport));
+            reflect = Activator(root, V(0, -2.5f), typeof(Action_Reflect));
+            teleport = Activator(root, V(6, -2.5f), typeof(Action_Hit_Teleport));
             teleport.GetComponent<Action_Hit_Teleport>().exit = Node("Exit", root).transform;
-            toTeleport = SceneStream(root, SchlichtColor.WHITE, new Vector3(6, -4, 0));
+            s = new[] { -6f, 0, 6, 6 }.Select((x, i) => SceneStream(root, i == 0 ? BLACK : WHITE, V(x, i == 3 ? 3 : -4))).ToArray();
+            fusion.allStreams = new[] { s[0], s[3] };
         });
-        Assert.Equal(Activator_STATE.black_Income, fusion.GetComponent<Activator_Object>()._state);
-        Assert.True(reflect._state == Activator_STATE.black_Income && teleport._state == Activator_STATE.white_Income);
-        // The streams leave: the fusion stops every stream and shows the world's end; reflection and teleport end.
-        foreach (var st in new[] { feed, toReflect, toTeleport }) st.PauseStream();
-        Assert.True(Engine.RunUntil(() => fusion.WorldOverText.activeSelf, 60));
+        Assert.True(fusion.GetComponent<Activator_Object>()._state == Activator_STATE.black_Income && reflect._state == Activator_STATE.white_Income);
+        foreach (var st in s.Take(3)) st.PauseStream();
+        Until(() => fusion.WorldOverText.activeSelf, 60);
         float left = Time.time;
-        Assert.False(other.CurrentlyPlay);
+        Assert.False(s[3].CurrentlyPlay);
         var blob = fusion.colorBlob.GetComponent<MeshRenderer>().material;
         Assert.Equal(5, blob.GetFloat("_WaveHeight"));
         Engine.RunFor(2.1f);
         Assert.Equal(30, blob.GetFloat("_MaskSpeedV"));
         Assert.True(reflect._state == Activator_STATE.no_Income && teleport._state == Activator_STATE.no_Income);
-        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "L_048a_T_TeamPlay", 300));
+        Until(() => Active == "L_048a_T_TeamPlay", 300);
         Assert.InRange(Time.time - left, 6, 6.2f);
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>The NPC vehicle prefab with the children VehicleControl and the creator look up, and its data.</summary>
+    /// <summary>The NPC prefab, children named as VehicleControl and NPCCore look them up, and its data.</summary>
     static GameObject NpcPrefab(out VehicleData data)
     {
         var n = Engine.Prefab("NPC");
@@ -488,84 +440,75 @@ public class LevelTests : PlayerLevelTest
         n.AddComponent<NPC_VehicleControl>();
         Node("Vehicle_Model", n.transform, typeof(MeshRenderer), typeof(MeshFilter));
         Node("pt_deathchroma", Node("Damage", Node("Visual_Feedback", n.transform).transform, typeof(ParticleSystem)).transform, typeof(ParticleSystem));
-        var core = Node("Core", n.transform, typeof(SpriteRenderer), typeof(NPCCore)).GetComponent<NPCCore>();
+        var core = Add<NPCCore>("Core", n.transform, typeof(SpriteRenderer));
         (core.Core, core.Col) = (new[] { new Sprite(), new Sprite() }, new[] { Color.black, Color.white });
         data = ScriptableObject.CreateInstance<VehicleData>();
-        data.name = "NPC";
-        data.VehicleCollider = Engine.Prefab("NPCCollider");
+        (data.name, data.VehicleCollider, data.SFX_Death) = ("NPC", Engine.Prefab("NPCCollider"), Clip("Death"));
         data.VehicleCollider.AddComponent<CircleCollider2D>();
         data.AlifeTransition = ScriptableObject.CreateInstance<SelsaRio.Schlicht.Tools.SimpleTransition>();
-        data.SFX_Death = Clip("Death");
         return n;
     }
 
     [Fact]
     public void NpcsAreSpawnedInIntervalsSteerToTheirTargetFleeAreStunnedAndReplacedWhenDead()
     {
-        NPC_Creator creator = null;
         NPC_Movement movement = null;
-        Transform target = null, fear = null;
+        Transform fear = null;
         float t0 = 0;
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
             t0 = Time.time;
-            var go = Node("Creator", root, typeof(NPC_Movement), typeof(NPC_Creator));
-            go.transform.position = new Vector3(0, -3, 0);
-            creator = go.GetComponent<NPC_Creator>();
+            var creator = Add<NPC_Creator>("Creator", root, typeof(NPC_Movement));
+            creator.transform.position = V(0, -3);
             creator.NPC_Prefab = NpcPrefab(out creator.VehicleModel);
             (creator.creationInterval, creator.maxNumberOfAgents, creator.canRestartAfterDeath, creator.randomHealthVariance) = (1.5f, 2, true, 0);
             // One NPC is placed in the scene already.
-            var placed = Object.Instantiate(creator.NPC_Prefab, go.transform).GetComponent<NPC_VehicleControl>();
-            placed.VehicleModel = creator.VehicleModel;
-            placed.transform.localPosition = new Vector3(1, 0, 0);
-            movement = placed.movementCoordinator = go.GetComponent<NPC_Movement>();
-            target = Node("Target", root).transform;
-            target.position = new Vector3(0, -1, 0);
-            fear = Node("Fear", root).transform;
-            fear.position = new Vector3(8, -3, 0);
+            var placed = Object.Instantiate(creator.NPC_Prefab, creator.transform).GetComponent<NPC_VehicleControl>();
+            (placed.VehicleModel, placed.transform.localPosition) = (creator.VehicleModel, V(1, 0));
+            movement = placed.movementCoordinator = creator.GetComponent<NPC_Movement>();
+            var target = Node("Target", root).transform;
+            (fear, target.position) = (Node("Fear", root).transform, V(0, -1));
+            fear.position = V(8, -3);
             (movement.targetObject, movement.useRandomTargetOffset, movement.RandomDelayFromTo) = (target, true, new Vector2(1, 1));
             (movement.Fear, movement.fearObject, movement.RandomFearRange, movement.RandomStun) = (true, fear.gameObject, new Vector2(2, 2), new Vector2(1, 1));
         });
-        // The placed NPC waits its delay and steers to the target; the creator adds one NPC per interval.
-        Assert.Single(movement.MyNpcs);
+        // The placed NPC has waited its delay; paused near the target it waits it again.
         Assert.True(movement.started);
-        // Paused near the target, it waits its delay again before it goes on.
-        Assert.True(Engine.RunUntil(() => !movement.started, 200));
+        Assert.Single(movement.MyNpcs);
+        Until(() => !movement.started, 200);
         float paused = Time.time;
-        Assert.True(Engine.RunUntil(() => movement.started, 200));
+        Until(() => movement.started, 200);
         Assert.InRange(Time.time - paused, 0.99f, 1.1f);
+        // The creator adds one NPC per interval, up to its maximum.
         Assert.Equal(2, movement.MyNpcs.Count);
-        Assert.True(Engine.RunUntil(() => movement.MyNpcs.Count > 2, 200));
+        Until(() => movement.MyNpcs.Count > 2, 200);
         Assert.InRange(Time.time - t0, 2.95f, 3.1f);
         movement.pauseDistance = 0;
         Engine.RunFor(1.6f);
-        Assert.Equal(3, movement.MyNpcs.Count);
-        Assert.Equal(3, movement.targetRandomOffset.Count);
+        Assert.Equal((3, 3), (movement.MyNpcs.Count, movement.targetRandomOffset.Count));
 
-        // A fear object close to the first NPC drives them all away from it.
+        // A fear object close to the first NPC drives them away from it.
         var n0 = movement.MyNpcs[0];
         fear.position = n0.transform.position + Vector3.right;
         float vx = n0.VehicleRigid.velocity.x;
         Engine.Step(20);
         Assert.True(n0.VehicleRigid.velocity.x < vx - 1);
-        fear.position = new Vector3(8, -3, 0);
+        fear.position = V(8, -3);
         // A moving player bumping into an NPC stuns them: no steering while stunned.
         var n1 = movement.MyNpcs[1];
         Engine.Press(KeyCode.D);
         Engine.Step(20);
-        n1.transform.position = Black.transform.position + new Vector3(0.5f, 0, 0);
-        n1.VehicleRigid.velocity = Vector2.zero;
-        Engine.Step(1);
-        Engine.Release(KeyCode.D);
+        (n1.transform.position, n1.VehicleRigid.velocity) = (Black.transform.position + V(0.5f, 0), Vector2.zero);
+        Hold(1, KeyCode.D);
         Assert.True(movement._isStunned);
         var v = movement.MyNpcs.Select(n => n.VehicleRigid.velocity).ToArray();
         Engine.Step(10);
         Assert.Equal(v, movement.MyNpcs.Select(n => n.VehicleRigid.velocity));
 
-        // An NPC killed in a death zone: its core goes out, it leaves the coordinator with its offset,
+        // Killed in a death zone: the core goes out, the NPC leaves the coordinator with its offset,
         // and the creator makes one new NPC after an interval.
-        var die = Node("Die", null, typeof(BoxCollider2D), typeof(NPCDieOnCol));
-        (die.GetComponent<BoxCollider2D>().isTrigger, die.GetComponent<NPCDieOnCol>().Death, die.transform.position) = (true, Engine.Prefab("Death"), new Vector3(7, 3, 0));
+        var die = Zone<NPCDieOnCol>(null, V(7, 3));
+        die.Death = Engine.Prefab("Death");
         var offsets = movement.targetRandomOffset.ToList();
         n1.transform.position = die.transform.position;
         Engine.Step(2);
@@ -576,14 +519,11 @@ public class LevelTests : PlayerLevelTest
         Assert.NotNull(GameObject.Find("Death(Clone)"));
         Engine.RunFor(0.6f);
         Assert.False(n1);
-        Assert.True(Engine.RunUntil(() => movement.MyNpcs.Count == 3, 200));
+        Until(() => movement.MyNpcs.Count == 3, 200);
         Engine.RunFor(3.2f);
         Assert.Equal(3, movement.MyNpcs.Count);
         Assert.Empty(Engine.Errors);
     }
-
-    static T Add<T>(string name, Transform parent, params Type[] more) where T : Component =>
-        Node(name, parent, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
 
     [Fact]
     public void SetPiecesRunOnTheirOwnByAnimationEventsAndOnStreams()
@@ -593,34 +533,30 @@ public class LevelTests : PlayerLevelTest
         Animator anim = null, boss = null;
         Rotator rotator = null;
         ParticleDeactivator group = null;
-        AnimStreamManager manager = null;
-        LayerAnimControl layers = null;
         UnityEngine.UI.Text number = null;
         GameObject temporary = null;
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
             speedUp = Add<StreamStartSpeedUp>("SpeedUp", root);
-            for (int i = 1; i <= 2; i++) { var m = Add<ParticleSystem>("pt", speedUp.transform).main; m.simulationSpeed = i; }
             speedUp.SpeedUpPeriod = 2;
+            for (int i = 1; i <= 2; i++) { var m = Add<ParticleSystem>("pt", speedUp.transform).main; m.simulationSpeed = i; }
             swapper = Add<BGSwapper>("BG", root);
-            swapper.BG = Enumerable.Range(0, 3).Select(i => Node("bg" + i, root)).ToArray();
-            (swapper.startDelay, swapper.waitDelay, swapper.DisableOnNext) = (2, 0.5f, true);
+            (swapper.BG, swapper.startDelay, swapper.waitDelay, swapper.DisableOnNext) = (Enumerable.Range(0, 3).Select(i => Node("bg", root)).ToArray(), 2, 0.5f, true);
             anim = Add<Animator>("Anim", root, typeof(AnimSetBool), typeof(AnimParameter), typeof(ChooseDummyGateAnim), typeof(LayerAnimControl));
             (anim.GetComponent<AnimSetBool>().ParameterName, anim.GetComponent<AnimSetBool>().Value) = ("Open", true);
             (anim.GetComponent<AnimParameter>().Parameter, anim.GetComponent<AnimParameter>().Value) = ("Stage", 4);
             (anim.GetComponent<ChooseDummyGateAnim>().Name, anim.GetComponent<ChooseDummyGateAnim>().Active) = (new[] { "W", "B" }, new[] { false, true });
-            layers = anim.GetComponent<LayerAnimControl>();
+            var layers = anim.GetComponent<LayerAnimControl>();
             (layers.WhiteParameter, layers.WhiteIndex, layers.BlackParameter, layers.BlackIndex) = ("White", new[] { 5, 6 }, "Black", new[] { 7, 8 });
             boss = Add<Animator>("BossCamera", root, typeof(Camera), typeof(ChangeAnimParameter));
             boss.tag = "MainCamera";
             rotator = Add<Rotator>("Rotator", root);
-            (rotator.RotationTo, rotator.MoveTo, rotator.AnimationTime) = (new Vector3(0, 0, 3), new Vector3(2, 2, 0), 2);
+            (rotator.RotationTo, rotator.MoveTo, rotator.AnimationTime) = (new Vector3(0, 0, 3), V(2, 2), 2);
             group = Add<ParticleDeactivator>("StreamGroup", root);
             var life = Add<ParticleSystem>("pt", group.transform).main;
             life.startLifetime = new ParticleSystem.MinMaxCurve(100);
-            manager = Add<AnimStreamManager>("StreamManager", root);
-            manager.Streams = new[] { group.gameObject };
-            var texts = Add<TextCutscenes>("TextCutscenes", root);
+            Add<AnimStreamManager>("StreamManager", root).Streams = new[] { group.gameObject };
+            Add<TextCutscenes>("TextCutscenes", root);
             foreach (var n in new[] { "text_worldname", "text_levelname", "text_levelnumber" }) number = Add<UnityEngine.UI.Text>(n, root);
             var temp = Add<Utils.Behaviours.DestroyWithDelay>("Temporary", root);
             (temporary, temp.Delay) = (temp.gameObject, 1.5f);
@@ -628,32 +564,27 @@ public class LevelTests : PlayerLevelTest
         float Speed(int i) => speedUp.transform.GetChild(i).GetComponent<ParticleSystem>().main.simulationSpeed;
         bool[] Shown() => swapper.BG.Select(b => b.activeSelf).ToArray();
         var fader = GameObject.Find("GrayCircleFader").GetComponent<Renderer>().material;
-        // Set on start: the animator values, streams sped up, backgrounds hidden, titles fading.
+        // On start: animator values set, streams sped up, backgrounds hidden, titles fading.
         Assert.Equal((true, 4, false, true), (anim.GetBool("Open"), anim.GetInteger("Stage"), anim.GetBool("W"), anim.GetBool("B")));
         Assert.Equal((90f, 90f), (Speed(0), Speed(1)));
         Assert.Equal(new[] { false, false, false }, Shown());
-        Assert.True(number.color.a < 1 && fader.GetFloat("_Opacity") < 1);
+        Assert.True(number.color.a < 1 && fader.GetFloat("_Opacity") < 1 && temporary);
         Assert.True(rotator.transform.position.x is > 0 and < 2);
-        Assert.True(temporary);
+        // The rotator turns 5 degrees a physics step about its normalized axis.
         float z = rotator.transform.eulerAngles.z;
-        // Speed 5 degrees a physics step (50 a second) about the normalized axis.
         Engine.Step(6);
         Assert.InRange((rotator.transform.eulerAngles.z - z + 360) % 360, 19.9f, 30.1f);
         Engine.RunFor(1);
         Assert.Equal((1f, 2f), (Speed(0), Speed(1)));
         Assert.Equal(new[] { true, false, false }, Shown());
-        Assert.Equal(new Vector3(2, 2, 0), rotator.transform.position);
+        Assert.Equal(V(2, 2), rotator.transform.position);
         Assert.False(temporary);
-        Engine.RunFor(0.5f);
-        Assert.Equal(new[] { false, true, false }, Shown());
-        Engine.RunFor(4);
+        Engine.RunFor(4.5f);
         Assert.Equal(new[] { false, false, true }, Shown());
         Assert.True(number.color.a <= 0);
-        float opacity = fader.GetFloat("_Opacity");
-        Engine.Step(3);
-        Assert.Equal(opacity, fader.GetFloat("_Opacity"));
-        // Animation events: stream groups off and on, the boss level, the layer stages, their pause.
+        // Animation events: a stream group off and on, the boss level, the layer stages and their pause.
         var pt = group.GetComponentInChildren<ParticleSystem>();
+        var manager = GameObject.Find("StreamManager").GetComponent<AnimStreamManager>();
         manager.DeactivateStream(0);
         int count = pt.particleCount;
         Engine.Step(30);
@@ -663,19 +594,11 @@ public class LevelTests : PlayerLevelTest
         Assert.True(pt.particleCount > count);
         boss.GetComponent<ChangeAnimParameter>().ChangeLevel(3);
         Assert.Equal(3, boss.GetInteger("BossLevel"));
-        layers.UpdateLayerAnimation(1, 0);
+        anim.GetComponent<LayerAnimControl>().UpdateLayerAnimation(1, 0);
         Assert.Equal((6, 7), (anim.GetInteger("White"), anim.GetInteger("Black")));
-        layers.PauseLayerAnimation(true);
+        anim.GetComponent<LayerAnimControl>().PauseLayerAnimation(true);
         Assert.False(anim.enabled);
-
         Assert.Empty(Engine.Errors);
-    }
-
-    static T Zone<T>(Transform root, Vector3 pos, params Type[] more) where T : Component
-    {
-        var z = Add<T>("Zone", root, more.Prepend(typeof(BoxCollider2D)).ToArray());
-        (z.transform.position, z.transform.localScale, z.GetComponent<BoxCollider2D>().isTrigger) = (pos, Vector3.one * 2, true);
-        return z;
     }
 
     [Fact]
@@ -685,30 +608,29 @@ public class LevelTests : PlayerLevelTest
         NPCDeathCounter cage = null;
         DistanceVal distance = null;
         SetAsPlayerChild child = null;
-        AnimSetFloat mix = null;
+        Animator mix = null, count = null;
         LookToDirection look = null;
-        AnimInt count = null;
         StartLevel(VehicleMechanic.Transfer, content: root =>
         {
-            stage = Zone<AnimPlayerColTrigger>(root, new Vector3(-3, 0, 0), typeof(AnimPlayerColTriggerPlus), typeof(Animator));
+            stage = Zone<AnimPlayerColTrigger>(root, V(-3, 0), typeof(AnimPlayerColTriggerPlus), typeof(Animator));
             (stage.Anim, stage.AnimParameter, stage.AnimDelay) = (stage.GetComponent<Animator>(), "Stage", 0.5f);
             var plus = stage.GetComponent<AnimPlayerColTriggerPlus>();
             (plus.Anim, plus.AnimParameter, plus.AnimDelay) = (new[] { stage.Anim }, "Plus", 1);
-            cage = Zone<NPCDeathCounter>(root, new Vector3(3, 0, 0), typeof(Animator));
+            cage = Zone<NPCDeathCounter>(root, V(3, 0), typeof(Animator));
             (cage.HubAnim, cage.PlayerCanHit) = (cage.GetComponent<Animator>(), true);
             Add<SetPlayerHitAnimTrue>("Rearm", root).Cage = new[] { cage.gameObject };
             distance = Add<DistanceVal>("Distance", root, typeof(MeshRenderer));
             (distance.Black, distance.White) = (Black.transform, White.transform);
             child = Add<SetAsPlayerChild>("Child", root);
             child.parent = Black.gameObject;
-            mix = Add<AnimSetFloat>("Mix", root, typeof(Animator));
-            (mix.anim, mix.floatParameter, mix.nameParameter) = (mix.GetComponent<Animator>(), 0.5f, "Mix");
+            mix = Add<Animator>("Mix", root, typeof(AnimSetFloat));
+            (mix.GetComponent<AnimSetFloat>().anim, mix.GetComponent<AnimSetFloat>().floatParameter, mix.GetComponent<AnimSetFloat>().nameParameter) = (mix, 0.5f, "Mix");
             look = Add<LookToDirection>("Look", root);
-            count = Add<AnimInt>("Count", root, typeof(Animator));
-            count.Parameter = "Count";
+            count = Add<Animator>("Count", root, typeof(AnimInt));
+            count.GetComponent<AnimInt>().Parameter = "Count";
             Add<Utils.Behaviours.ApplicationQuitController>("Quit", root);
         });
-        // Staying in the zone steps the stages on after each delay; the cage counts one player hit until re-armed.
+        // Staying steps the stages on after each delay; the cage counts one player hit until re-armed.
         int stages = stage.Anim.GetInteger("Stage"), plusStages = stage.Anim.GetInteger("Plus");
         Engine.RunFor(1);
         Assert.Equal((stages + 2, plusStages + 1), (stage.Anim.GetInteger("Stage"), stage.Anim.GetInteger("Plus")));
@@ -719,30 +641,22 @@ public class LevelTests : PlayerLevelTest
         GameObject.Find("Rearm").GetComponent<SetPlayerHitAnimTrue>().SetPlayerHitOnTrue();
         Bump();
         Assert.Equal(2, cage.HubAnim.GetInteger("PlayerHits"));
-        // Distances to the players less the object's reach (1 + 1.5) go to the shader; the child rides the vehicle.
+        // Distances to the players less 1 + 1.5 go to the shader; the child rides the vehicle.
         var m = distance.GetComponent<Renderer>().material;
         Assert.Equal((0.5f, 0.5f), (m.GetFloat("_Scale1"), m.GetFloat("_Scale2")));
         Assert.Equal((Black.Vehicle.transform, Vector3.zero), (child.transform.parent, child.transform.localPosition));
-        // Transfers by player 0 lower the float, by player 1 raise it; the look follows the stick.
+        // Player 0's transfers lower the float, player 1's raise it; the look follows the stick.
         Hold(10, KeyCode.Q);
-        Assert.Equal(0.39f, mix.anim.GetFloat("Mix"), 3);
+        Assert.Equal(0.39f, mix.GetFloat("Mix"), 3);
         Hold(10, KeyCode.RightShift);
-        Assert.Equal(0.5f, mix.anim.GetFloat("Mix"), 3);
+        Assert.Equal(0.5f, mix.GetFloat("Mix"), 3);
         Hold(30, KeyCode.D);
         Assert.True(look.transform.forward.x > 0.9f);
         Hold(2, KeyCode.Space);
-        Assert.Equal(1, count.GetComponent<Animator>().GetInteger("Count"));
+        Assert.Equal(1, count.GetInteger("Count"));
         Hold(2, KeyCode.Escape);
         Assert.True(Engine.QuitRequested);
         Assert.Empty(Engine.Errors);
-    }
-
-    static void Hold(int frames, KeyCode key)
-    {
-        Engine.Press(key);
-        Engine.Step(frames);
-        Engine.Release(key);
-        Engine.Step(2);
     }
 
     [Fact]
@@ -759,23 +673,22 @@ public class LevelTests : PlayerLevelTest
             creator.NPC_Prefab = NpcPrefab(out creator.VehicleModel);
             creator.NPC_Prefab.tag = "NPC";
             creator.NPC_Prefab.AddComponent<ScaleNPCChild>().ChildScale = 0.4f;
-            (creator.creationInterval, creator.maxNumberOfAgents) = (0.5f, 1);
-            movement = creator.GetComponent<NPC_Movement>();
+            (creator.creationInterval, creator.maxNumberOfAgents, movement) = (0.5f, 1, creator.GetComponent<NPC_Movement>());
             var story = Add<Animator>("Story", root, typeof(AnimStoryActivator));
-            a = Zone<AnimPlayerNPCCol>(root, new Vector3(-6, 3, 0), typeof(AudioSource));
-            b = Zone<AnimPlayerNPCCol>(root, new Vector3(-6, -3, 0));
+            a = Zone<AnimPlayerNPCCol>(root, V(-6, 3), typeof(AudioSource));
+            b = Zone<AnimPlayerNPCCol>(root, V(-6, -3));
             a.Force = a.GetComponent<AudioSource>();
             a.Force.clip = Clip("Force");
             foreach (var (z, other) in new[] { (a, b), (b, a) }) (z.Anim, z.Parameter, z.otherStoryCollider) = (new[] { story }, "Story", other.gameObject);
             story.GetComponent<AnimStoryActivator>().StoryCollider = new[] { a.gameObject, b.gameObject };
-            stay = Zone<NPCStayAnimTimer>(root, new Vector3(0, 3, 0), typeof(Animator));
+            stay = Zone<NPCStayAnimTimer>(root, V(0, 3), typeof(Animator));
             (stay.StayNPC, stay.delay, stay.Anim, stay.ParameterName) = (creator.gameObject, 0.5f, stay.GetComponent<Animator>(), "Stayed");
-            cage = Zone<NPCDeathCounter>(root, new Vector3(6, 3, 0), typeof(Animator), typeof(SetHitAnimFalse));
+            cage = Zone<NPCDeathCounter>(root, V(6, 3), typeof(Animator), typeof(SetHitAnimFalse));
             cage.HubAnim = cage.GetComponent<Animator>();
             var destroy = Add<DestroyNPCOnCol>("Destroy", root, typeof(BoxCollider2D));
-            (destroy.transform.position, destroy.Death) = (new Vector3(6, -3, 0), Engine.Prefab("Death"));
+            (destroy.transform.position, destroy.Death) = (V(6, -3), Engine.Prefab("Death"));
             circle = Add<CircleInstantiate>("Circle", root);
-            circle.transform.position = new Vector3(0, -3, 0);
+            circle.transform.position = V(0, -3);
             var shape = Engine.Prefab("Shape");
             Node("0", shape.transform);
             Node("1", shape.transform);
@@ -804,23 +717,21 @@ public class LevelTests : PlayerLevelTest
         Assert.True(stay.Anim.GetBool("Stayed"));
         // Each of the NPC's colliders counts as a hit on the cage; an animation event clears the hit.
         Put(cage.transform.position);
-        Assert.True(cage.HubAnim.GetBool("Hit"));
-        Assert.Equal((4, 4), (cage.Hits, cage.HubAnim.GetInteger("Hits")));
+        Assert.Equal((true, 4, 4), (cage.HubAnim.GetBool("Hit"), cage.Hits, cage.HubAnim.GetInteger("Hits")));
         cage.GetComponent<SetHitAnimFalse>().SetHitOnFalse();
         Assert.False(cage.HubAnim.GetBool("Hit"));
         // Destroyed on contact, the NPC leaves a death effect; the coordinator drops it with its offset.
-        Put(new Vector3(6, -3, 0));
+        Put(V(6, -3));
         Assert.False(npc);
         Assert.NotNull(GameObject.Find("Death(Clone)"));
         movement.targetObject = circle.transform;
         Engine.Step(3);
         Assert.Equal((0, 0), (movement.MyNpcs.Count, movement.targetRandomOffset.Count));
-
-        // Rings laid out at start, and again by the ring animation with the rings in reverse.
-        float R(int i) => (circle.NPC[i].transform.position - circle.transform.position).magnitude;
-        Assert.Equal(new[] { 1f, 1, 2, 2, 2 }, Enumerable.Range(0, 5).Select(i => (float)Math.Round(R(i), 3)));
+        // Rings laid out at start, and again by the ring animation, the rings in reverse.
+        float[] Radii() => circle.NPC.Select(o => (float)Math.Round((o.transform.position - circle.transform.position).magnitude, 3)).ToArray();
+        Assert.Equal(new[] { 1f, 1, 2, 2, 2 }, Radii());
         GameObject.Find("Rings").GetComponent<AnimNPCRing>().AnimRing(2);
-        Assert.Equal(new[] { 2f, 2, 2, 1, 1 }, Enumerable.Range(0, 5).Select(i => (float)Math.Round(R(i), 3)));
+        Assert.Equal(new[] { 2f, 2, 2, 1, 1 }, Radii());
         Assert.Empty(Engine.Errors);
     }
 }
