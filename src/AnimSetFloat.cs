@@ -18,7 +18,7 @@ public class AnimSetFloat : MonoBehaviour {
 		Bootstraper.Instance.InControlAdaptor.onTransferAction += ChangeFloat;
 	}
 
-	public void OnDestory() {
+	public void OnDestroy() {
 		Bootstraper.Instance.InControlAdaptor.onTransferAction -= ChangeFloat;
 	}
 

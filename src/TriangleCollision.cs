@@ -35,7 +35,7 @@ public class TriangleCollision : MonoBehaviour
         }
     }
 
-    private void OnDestory()
+    private void OnDestroy()
     {
         if (lvlControl)
         {

@@ -67,7 +67,7 @@ namespace SelsaRio.Schlicht.Localization
 			Bootstraper.Instance.InControlAdaptor.onDevicesChanged -= UpdateControllerMode;	
 		}
 
-		void OnDestory ()
+		void OnDestroy ()
 		{
 			Bootstraper.Instance.InControlAdaptor.onDevicesChanged -= UpdateControllerMode;	
 		}
