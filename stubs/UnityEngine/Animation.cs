@@ -43,8 +43,6 @@ namespace UnityEngine
             m_Clips.Add(clip);
             return m_Layers.Count - 1;
         }
-        /// <summary>Host API: the clip the given layer is playing now (null for none).</summary>
-        public void SetCurrentClip(int layerIndex, AnimationClip clip) => m_Clips[layerIndex] = clip;
 
         public void SetBool(string name, bool value) => m_Bools[name] = value;
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out var v) && v;

@@ -180,7 +180,7 @@ namespace UnityEngine
                 if (!b.gameObject.activeInHierarchy) continue;
                 foreach (var inv in b.m_Invokes.Where(i => i.Time <= Time.time).ToList())
                 {
-                    if (inv.Repeat > 0) inv.Time += inv.Repeat; else b.m_Invokes.Remove(inv);
+                    b.m_Invokes.Remove(inv);
                     Send(b, inv.Method, null, false);
                 }
             }
@@ -189,9 +189,8 @@ namespace UnityEngine
         internal sealed class Invocation
         {
             public readonly string Method;
-            public float Time;
-            public readonly float Repeat;
-            public Invocation(string method, float time, float repeat) { Method = method; Time = time; Repeat = repeat; }
+            public readonly float Time;
+            public Invocation(string method, float time) { Method = method; Time = time; }
         }
 
         static void Guard(Action a)
@@ -617,8 +616,6 @@ namespace UnityEngine
 
         internal static Scene ActiveScene => new Scene(s_Active);
         internal static Scene SceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(s => s.name == name && s.isLoaded));
-        internal static int SceneCount => s_Scenes.Count;
-        internal static Scene SceneAt(int i) => new Scene(s_Scenes[i]);
         internal static GameObject[] Roots(SceneData s) => SceneObjects().Where(g => g.m_Scene == s && g.transform.parent == null).ToArray();
 
         internal static bool SetActive(SceneData s)
@@ -717,7 +714,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress { get; private set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
 
         internal void Advance()
         {
@@ -734,7 +730,6 @@ namespace UnityEngine
             m_Activate?.Invoke();
             progress = 1f;
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 }

@@ -47,10 +47,6 @@ namespace UnityEngine
             if (obj) Engine.QueueDestroy(obj, t);
         }
         public static void DestroyObject(Object obj) => Destroy(obj, 0f);
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj) Engine.DestroyNow(obj);
-        }
         public static void DontDestroyOnLoad(Object target) => Engine.KeepOnLoad(target);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
@@ -88,7 +84,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
         public SceneManagement.Scene scene => new SceneManagement.Scene(m_Scene);
 
         public void SetActive(bool value)
@@ -133,7 +128,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => Live.FirstOrDefault(type.IsInstanceOfType);
-        public Component GetComponent(string type) => Live.FirstOrDefault(c => c.GetType().Name == type);
         public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
         public Component[] GetComponents(Type type) => Live.Where(type.IsInstanceOfType).ToArray();
 
@@ -215,8 +209,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
         internal readonly List<Engine.Invocation> m_Invokes = new List<Engine.Invocation>();
 
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
@@ -229,13 +221,10 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopCoroutine(routine); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in m_Coroutines.Where(c => c.m_Routine == routine).ToList()) Engine.StopCoroutine(c); }
         public void StopCoroutine(string methodName) { foreach (var c in m_Coroutines.Where(c => c.m_MethodName == methodName).ToList()) Engine.StopCoroutine(c); }
-        public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToList()) Engine.StopCoroutine(c); }
 
-        public void Invoke(string methodName, float time) => m_Invokes.Add(new Engine.Invocation(methodName, Time.time + time, -1));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => m_Invokes.Add(new Engine.Invocation(methodName, Time.time + time, repeatRate));
+        public void Invoke(string methodName, float time) => m_Invokes.Add(new Engine.Invocation(methodName, Time.time + time));
         public void CancelInvoke() => m_Invokes.Clear();
         public void CancelInvoke(string methodName) => m_Invokes.RemoveAll(i => i.Method == methodName);
-        public bool IsInvoking(string methodName) => m_Invokes.Any(i => i.Method == methodName);
     }
 
     public class ScriptableObject : Object

@@ -63,7 +63,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out var v) ? v : default;
         public void SetTexture(string name, Texture value) => m_Textures[name] = value;
-        public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out var v) ? v : null;
     }
 
     public class Renderer : Component

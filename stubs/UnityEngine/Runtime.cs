@@ -156,11 +156,8 @@ namespace UnityEngine
         public static bool HasKey(string key) => s_Values.ContainsKey(key);
         public static int GetInt(string key, int def = 0) => s_Values.TryGetValue(key, out var v) && v is int i ? i : def;
         public static float GetFloat(string key, float def = 0) => s_Values.TryGetValue(key, out var v) && v is float f ? f : def;
-        public static string GetString(string key, string def = "") => s_Values.TryGetValue(key, out var v) && v is string s ? s : def;
         public static void SetInt(string key, int value) => s_Values[key] = value;
         public static void SetFloat(string key, float value) => s_Values[key] = value;
-        public static void SetString(string key, string value) => s_Values[key] = value;
-        public static void DeleteKey(string key) => s_Values.Remove(key);
         public static void DeleteAll() => s_Values.Clear();
         // Kept in memory for the run: there is nothing to flush.
         public static void Save() { }

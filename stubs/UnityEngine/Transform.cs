@@ -37,7 +37,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Add(this);
         }
-        public int GetSiblingIndex() => m_Parent?.m_Children.IndexOf(this) ?? 0;
 
         public Vector3 position
         {
@@ -77,7 +76,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
             else rotation = q * rotation;
         }
-        public void Translate(Vector3 t) => position += rotation * t;
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -128,9 +126,5 @@ namespace UnityEngine
         }
     }
 
-    public class RectTransform : Transform
-    {
-        public Vector2 sizeDelta;
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-    }
+    public class RectTransform : Transform { }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine.SceneManagement
         // Scenes come from asset bundles, which Unity gives no build index.
         public int buildIndex => -1;
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
-        public bool IsValid() => m_Data != null;
-        public GameObject[] GetRootGameObjects() => m_Data == null ? new GameObject[0] : Engine.Roots(m_Data);
         public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
         public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -43,8 +41,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static int sceneCount => Engine.SceneCount;
-        public static Scene GetSceneAt(int index) => Engine.SceneAt(index);
         public static Scene GetActiveScene() => Engine.ActiveScene;
         public static Scene GetSceneByName(string name) => Engine.SceneByName(name);
         public static bool SetActiveScene(Scene scene) => Engine.SetActive(scene.m_Data);
