@@ -414,7 +414,8 @@ public class MenuTests : EngineTest
         Confirm(m);
         Assert.False(m.IsPaused());
         Assert.Equal((RigidbodyType2D.Dynamic, false, 0.2f), (level.npcRigids[0].bodyType, boot.AchievementsManager.isPaused, boot.InControlAdaptor.CurrentLowerDeadZone));
-        m.StoreOverlayPause();
+        Steamworks.SteamFriends.ActivateGameOverlay("Friends"); // the player opens the Steam overlay
+        Engine.Step();
         Assert.True(m.IsPaused());
         Move(m, 1);
         Confirm(m);

@@ -5,8 +5,8 @@
 // steam_appid.txt in the working directory, as Steam reads it outside the client, else DefaultAppId.
 // The stand-in app defines an achievement for every API name asked about unless the host names the
 // app's achievements with SteamUserStats.DefineAchievements; the others fail as on Steam. An
-// achievement's display name is its API name; it has no description or icon. There is no overlay,
-// so GameOverlayActivated_t is never posted.
+// achievement's display name is its API name; it has no description or icon. The overlay draws
+// nothing: SteamFriends.ActivateGameOverlay (the player opening it) only posts GameOverlayActivated_t.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -119,6 +119,12 @@ namespace Steamworks
                 catch (Exception e) { Engine.Fail(e); }
             }
         }
+    }
+
+    public static class SteamFriends
+    {
+        public static void ActivateGameOverlay(string dialog) =>
+            SteamAPI.Post(() => SteamAPI.Dispatch(new GameOverlayActivated_t { m_bActive = 1 }));
     }
 
     public static class SteamUtils
