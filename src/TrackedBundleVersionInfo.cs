@@ -13,11 +13,6 @@ public class TrackedBundleVersionInfo
         this.index = index;
     }
 
-    public override string ToString()
-    {
-        return version;
-    }
-
     private static int Compare(string a, string b)
     {
         string[] pa = (a ?? "").Split('.');

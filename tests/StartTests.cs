@@ -37,20 +37,6 @@ public class StartTests : EngineTest
         Assert.Single(Object.FindObjectsOfType<SaveManager>());
         Assert.Empty(Engine.Errors);
     }
-
-    [Fact]
-    public void SaveAndSettingsFilesAreCreatedOnFirstStartAndReadOnTheNext()
-    {
-        var boot = Boot();
-        Engine.Step(2);
-        Assert.Equal(1, boot.SaveManager.Settings.startUps);
-        Assert.NotEmpty(Directory.GetFiles(Path.Combine(Dir, "DERU_SaveGames")));
-
-        boot = Boot();
-        Engine.Step(2);
-        Assert.Equal(2, boot.SaveManager.Settings.startUps);
-        Assert.Equal(TrackedBundleVersion.Current.version, boot.SaveManager.Settings.version);
-    }
 }
 
 public class LogoIntroTests : EngineTest

@@ -125,18 +125,18 @@ namespace UnityEngine
             {
                 Time.BeginFixed();
                 s_FixedSteps++;
-                foreach (var b in Behaviours()) if (Ready(b)) Send(b, "FixedUpdate", null, false);
+                foreach (var b in Behaviours()) if (Ready(b)) Send(b, "FixedUpdate");
                 foreach (var c in Components()) if (!c.m_Destroyed) Guard(c.EngineFixedUpdate);
                 Physics2D.EngineStep();
                 ResumeCoroutines(Phase.Fixed);
                 Time.EndFixed();
             }
             RunStarts();
-            foreach (var b in Behaviours()) if (Ready(b)) Send(b, "Update", null, false);
+            foreach (var b in Behaviours()) if (Ready(b)) Send(b, "Update");
             foreach (var c in Components()) if (!c.m_Destroyed) Guard(c.EngineUpdate);
             ResumeCoroutines(Phase.Update);
             RunInvokes();
-            foreach (var b in Behaviours()) if (Ready(b)) Send(b, "LateUpdate", null, false);
+            foreach (var b in Behaviours()) if (Ready(b)) Send(b, "LateUpdate");
             ResumeCoroutines(Phase.EndOfFrame);
             foreach (var t in s_TimedDestroy.Where(t => t.time <= Time.time).ToList())
             {
@@ -169,7 +169,7 @@ namespace UnityEngine
                 if (!b.m_Started && b.m_Awoken && b.isActiveAndEnabled && !Doomed(b))
                 {
                     b.m_Started = true;
-                    Send(b, "Start", null, false);
+                    Send(b, "Start");
                 }
         }
 
@@ -181,7 +181,7 @@ namespace UnityEngine
                 foreach (var inv in b.m_Invokes.Where(i => i.Time <= Time.time).ToList())
                 {
                     b.m_Invokes.Remove(inv);
-                    Send(b, inv.Method, null, false);
+                    Send(b, inv.Method);
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a message by name (private ones too); false if the target has no such method.</summary>
-        public static bool Send(Object target, string method, object value, bool withValue)
+        internal static bool Send(Object target, string method, object value = null)
         {
             var m = FindMethod(target.GetType(), method);
             if (m == null) return false;
@@ -272,12 +272,12 @@ namespace UnityEngine
         {
             if (c.m_Awoken || c.m_Destroyed) return;
             c.m_Awoken = true;
-            if (c is MonoBehaviour) Send(c, "Awake", null, false);
+            if (c is MonoBehaviour) Send(c, "Awake");
         }
 
         static void Enable(Component c)
         {
-            if (c is MonoBehaviour b && b.m_Enabled && !b.m_Destroyed) Send(b, "OnEnable", null, false);
+            if (c is MonoBehaviour b && b.m_Enabled && !b.m_Destroyed) Send(b, "OnEnable");
         }
 
         internal static void ComponentAdded(Component c)
@@ -291,7 +291,7 @@ namespace UnityEngine
         internal static void EnabledChanged(Behaviour b)
         {
             if (!b.m_Awoken || b.m_GameObject == null || !b.m_GameObject.activeInHierarchy || b.m_GameObject.m_Scene == null) return;
-            Send(b, b.m_Enabled ? "OnEnable" : "OnDisable", null, false);
+            Send(b, b.m_Enabled ? "OnEnable" : "OnDisable");
         }
 
         internal static void ActivationChanged(GameObject go, bool nowActive)
@@ -309,7 +309,7 @@ namespace UnityEngine
                     }
                     else if (c is MonoBehaviour b)
                     {
-                        if (b.m_Awoken && b.m_Enabled) Send(b, "OnDisable", null, false);
+                        if (b.m_Awoken && b.m_Enabled) Send(b, "OnDisable");
                         foreach (var co in b.m_Coroutines.ToList()) StopCoroutine(co);
                     }
                 }
@@ -383,9 +383,9 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour b)
             {
-                if (disable && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy) Send(b, "OnDisable", null, false);
+                if (disable && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy) Send(b, "OnDisable");
                 foreach (var co in b.m_Coroutines.ToList()) StopCoroutine(co);
-                if (b.m_Awoken && b.gameObject.m_Scene != null) Send(b, "OnDestroy", null, false);
+                if (b.m_Awoken && b.gameObject.m_Scene != null) Send(b, "OnDestroy");
             }
             c.m_Destroyed = true;
         }
@@ -403,8 +403,8 @@ namespace UnityEngine
                 map[original] = copy;
                 CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
-                Send(copy, "Awake", null, false);
-                Send(copy, "OnEnable", null, false);
+                Send(copy, "Awake");
+                Send(copy, "OnEnable");
                 return copy;
             }
             var pairs = new List<(Component from, Component to)>();

@@ -152,7 +152,7 @@ namespace UnityEngine
         {
             bool received = false;
             foreach (var c in Live.OfType<MonoBehaviour>().ToList())
-                received |= Engine.Send(c, methodName, value, true);
+                received |= Engine.Send(c, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
@@ -235,8 +235,8 @@ namespace UnityEngine
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             Engine.InitSerialized(so);
             so.name = "";
-            Engine.Send(so, "Awake", null, false);
-            Engine.Send(so, "OnEnable", null, false);
+            Engine.Send(so, "Awake");
+            Engine.Send(so, "OnEnable");
             return so;
         }
     }

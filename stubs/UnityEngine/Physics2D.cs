@@ -283,7 +283,7 @@ namespace UnityEngine
         {
             if (!go || !go.activeInHierarchy) return;
             foreach (var b in go.GetComponents<MonoBehaviour>())
-                if (b) Engine.Send(b, message, value, true);
+                if (b) Engine.Send(b, message, value);
         }
 
         static bool Overlap(Collider2D a, Collider2D b)
