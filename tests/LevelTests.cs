@@ -352,7 +352,7 @@ public class LevelTests : PlayerLevelTest
             (target.localScale, target.localPosition, scale.GetComponent<Action_Scale>().transitionTime) = (Vector3.one * 2, V(1, 0), 0.5f);
             dynamic = Activator(root, V(5, -2.5f), typeof(Action_ScaleDynamic));
             dynamic.GetComponent<Action_ScaleDynamic>().transitionTime = 0.5f;
-            s = new[] { -7.2f, -6.8f, -4.5f, 0, 5 }.Select((x, i) => SceneStream(root, i == 0 ? BLACK : WHITE, V(x, -4), play: false)).ToArray();
+            s = new[] { -7.2f, -6.8f, -4.5f, 0, 5, -4.3f }.Select((x, i) => SceneStream(root, i == 0 ? BLACK : WHITE, V(x, -4), play: false)).ToArray();
         });
         var visual = color.transform.Find("Blocker_Visual").GetComponent<Animator>();
         var sprite = color.GetComponent<SpriteRenderer>();
@@ -378,10 +378,14 @@ public class LevelTests : PlayerLevelTest
         Engine.RunFor(0.5f);
         Assert.True(cage.GetBool("Transform") && !cage.GetBool("NoStream"));
 
-        // Streams in: a turn, a scale to the target child, a scale by the number of streams.
+        // Streams in: a turn at one speed however many streams hit it, a scale to the target child,
+        // a scale by the number of streams.
         foreach (var st in s.Skip(2)) st.StartStream();
         Engine.RunFor(1);
-        Assert.True(rotate.transform.eulerAngles.z > 0);
+        float z = rotate.transform.eulerAngles.z;
+        Engine.Step(10);
+        Assert.Equal(2, rotate._hittingStreams.Count);
+        Assert.Equal(30, (rotate.transform.eulerAngles.z - z + 360) % 360, 3);
         Assert.Equal((Vector3.one * 2, V(1, -2.5f)), (scale.transform.localScale, scale.transform.position));
         Near(Vector3.one * 2.7f, dynamic.transform.localScale);
         // Paused, an activator keeps its streams though no particle moves.
@@ -391,7 +395,7 @@ public class LevelTests : PlayerLevelTest
         Level.OnPause(false);
         foreach (var st in s.Skip(2)) st.PauseStream();
         Engine.RunFor(2);
-        float z = rotate.transform.eulerAngles.z;
+        z = rotate.transform.eulerAngles.z;
         Engine.Step(5);
         Assert.Equal(z, rotate.transform.eulerAngles.z);
         Assert.Equal((Vector3.one, V(0, -2.5f)), (scale.transform.localScale, scale.transform.position));
@@ -410,21 +414,40 @@ public class LevelTests : PlayerLevelTest
             fusion = Activator(root, V(-6, -2.5f), typeof(Action_Fusion)).GetComponent<Action_Fusion>();
             (fusion.colorBlob, fusion.WorldOverText) = (Node("Blob", root, typeof(MeshRenderer)), Node("WorldOver", root));
             fusion.WorldOverText.SetActive(false);
+            (fusion.blackVortex, fusion.whiteVortex) = (Node("BlackVortex", root, typeof(Rotator)), Node("WhiteVortex", root, typeof(Rotator)));
             reflect = Activator(root, V(0, -2.5f), typeof(Action_Reflect));
             teleport = Activator(root, V(6, -2.5f), typeof(Action_Hit_Teleport));
             teleport.GetComponent<Action_Hit_Teleport>().exit = Node("Exit", root).transform;
-            s = new[] { -6f, 0, 6, 6 }.Select((x, i) => SceneStream(root, i == 0 ? BLACK : WHITE, V(x, i == 3 ? 3 : -4))).ToArray();
+            s = new[] { -6f, 0, 6, 6, -5.8f }.Select((x, i) => SceneStream(root, i == 0 ? BLACK : WHITE, V(x, i == 3 ? 3 : -4), play: i < 4)).ToArray();
             fusion.allStreams = new[] { s[0], s[3] };
         });
         Assert.True(fusion.GetComponent<Activator_Object>()._state == Activator_STATE.black_Income && reflect._state == Activator_STATE.white_Income);
+        // Each colour that starts hitting the fusion spins its vortex and lowers the blob's waves by 2.
+        var blob = fusion.colorBlob.GetComponent<MeshRenderer>().material;
+        Rotator black = fusion.blackVortex.GetComponent<Rotator>(), white = fusion.whiteVortex.GetComponent<Rotator>();
+        Assert.Equal(-2, blob.GetFloat("_WaveHeight"));
+        s[4].StartStream();
+        Until(() => blob.GetFloat("_WaveHeight") == -4, 60);
+        // A colour that stops stills its vortex and raises the waves again.
+        s[4].PauseStream();
+        Until(() => !white.enabled, 60);
+        Assert.Equal((true, -2f), (black.enabled, blob.GetFloat("_WaveHeight")));
+        // Hits reach the actions: a copy reflected down off the catcher, a copy out of the exit.
+        var copies = new[] { reflect.GetComponent<Action_Reflect>().hitObject, teleport.GetComponent<Action_Hit_Teleport>().hitObject };
+        Assert.True(copies.All(c => c.GetComponent<ParticleSystem>().isPlaying));
+        Near(V(0, -3), copies[0].transform.position);
+        Assert.Equal(180, copies[0].transform.eulerAngles.z, 3);
+        Near(teleport.GetComponent<Action_Hit_Teleport>().exit.position, copies[1].transform.position);
         foreach (var st in s.Take(3)) st.PauseStream();
         Until(() => fusion.WorldOverText.activeSelf, 60);
         float left = Time.time;
         Assert.False(s[3].CurrentlyPlay);
-        var blob = fusion.colorBlob.GetComponent<MeshRenderer>().material;
-        Assert.Equal(5, blob.GetFloat("_WaveHeight"));
+        Assert.Equal((5f, false), (blob.GetFloat("_WaveHeight"), black.enabled));
         Engine.RunFor(2.1f);
+        // The copies stopped with their streams and are gone; the black vortex turned back to its angle.
+        Assert.True(copies.All(c => !c));
         Assert.Equal(30, blob.GetFloat("_MaskSpeedV"));
+        Assert.Equal(75, fusion.blackVortex.transform.eulerAngles.z, 3);
         Assert.True(reflect._state == Activator_STATE.no_Income && teleport._state == Activator_STATE.no_Income);
         Until(() => Active == "L_048a_T_TeamPlay", 300);
         Assert.InRange(Time.time - left, 6, 6.2f);
@@ -486,13 +509,19 @@ public class LevelTests : PlayerLevelTest
         movement.pauseDistance = 0;
         Engine.RunFor(1.6f);
         Assert.Equal((3, 3), (movement.MyNpcs.Count, movement.targetRandomOffset.Count));
+        // Each NPC is steered once a physics step, by a force per mass of 120 times its gap to its spot.
+        var n0 = movement.MyNpcs[0];
+        n0.VehicleRigid.velocity = Vector2.zero;
+        var gap = (Vector2)(movement.targetObject.position - n0.transform.position) + movement.targetRandomOffset[0] * movement.randomOffsetMax;
+        float step = Time.fixedTime;
+        Until(() => Time.fixedTime > step, 3);
+        Near(gap * 120 * Time.fixedDeltaTime * Time.fixedDeltaTime, n0.VehicleRigid.velocity);
 
         // A fear object close to the first NPC drives them away from it.
-        var n0 = movement.MyNpcs[0];
         fear.position = n0.transform.position + Vector3.right;
         float vx = n0.VehicleRigid.velocity.x;
         Engine.Step(20);
-        Assert.True(n0.VehicleRigid.velocity.x < vx - 1);
+        Assert.True(n0.VehicleRigid.velocity.x < vx - 0.5f);
         fear.position = V(8, -3);
         // A moving player bumping into an NPC stuns them: no steering while stunned.
         var n1 = movement.MyNpcs[1];

@@ -155,7 +155,7 @@ namespace SelsaRio.Schlicht.Level
 
                     if (targetObject != null)
                     {
-                        TargetUpdate();
+                        TargetUpdate(i);
                     }
                     if (distanceToTarget < pauseDistance)
                     {
@@ -166,53 +166,50 @@ namespace SelsaRio.Schlicht.Level
 
         }
 
-        void TargetUpdate()
+        void TargetUpdate(int i)
         {
-            for (int i = 0; i < MyNpcs.Count; i++)
+            if (MyNpcs[i] == null)
             {
-                if (MyNpcs[i] == null)
+                MyNpcs.RemoveAt(i);
+                targetRandomOffset.RemoveAt(i);
+                return;
+            }
+            // Inside FearDistance every NPC flees the threat nearest to the first NPC, not to
+            // itself.
+            if (NearestPlayer != null && distanceToPlayer < FearDistance)
+            {
+
+                var relativeDirectionToPlayer = NearestPlayer.position - MyNpcs[i].transform.position;
+
+                // Force scales with distance, mass and fixedDeltaTime; at a 0.02 step a 2-unit
+                // gap and mass 0.1 give 0.48.
+                var moveForce = relativeDirectionToPlayer * MyNpcs[i].VehicleRigid.mass * 120f * Time.fixedDeltaTime;
+
+                MyNpcs[i].VehicleRigid.AddForce(-moveForce);
+
+                // Speed is capped at 6.93 units per second after the push, so distant targets
+                // do not pull the NPC ever faster.
+                MyNpcs[i].VehicleRigid.velocity = Vector2.ClampMagnitude(MyNpcs[i].VehicleRigid.velocity, 6.93f);
+            }
+            else
+            {
+
+                Vector2 ConstantDestination = (Vector2)targetObject.position;
+
+                Vector2 agentPosition = (Vector2)MyNpcs[i].transform.position;
+                if (useRandomTargetOffset)
                 {
-                    MyNpcs.RemoveAt(i);
-                    targetRandomOffset.RemoveAt(i);
-                    return;
+                    // targetRandomOffset is indexed in step with MyNpcs, so every NPC added
+                    // outside AddNPC leaves the lists out of step.
+                    ConstantDestination += targetRandomOffset[i] * randomOffsetMax;
                 }
-                // Inside FearDistance every NPC flees the threat nearest to the first NPC, not to
-                // itself.
-                if (NearestPlayer != null && distanceToPlayer < FearDistance)
-                {
+                Vector3 direction = ConstantDestination - agentPosition;
 
-                    var relativeDirectionToPlayer = NearestPlayer.position - MyNpcs[i].transform.position;
+                var moveForce = direction * MyNpcs[i].VehicleRigid.mass * 120f * Time.fixedDeltaTime;
 
-                    // Force scales with distance, mass and fixedDeltaTime; at a 0.02 step a 2-unit
-                    // gap and mass 0.1 give 0.48.
-                    var moveForce = relativeDirectionToPlayer * MyNpcs[i].VehicleRigid.mass * 120f * Time.fixedDeltaTime;
+                MyNpcs[i].VehicleRigid.AddForce(moveForce);
 
-                    MyNpcs[i].VehicleRigid.AddForce(-moveForce);
-
-                    // Speed is capped at 6.93 units per second after the push, so distant targets
-                    // do not pull the NPC ever faster.
-                    MyNpcs[i].VehicleRigid.velocity = Vector2.ClampMagnitude(MyNpcs[i].VehicleRigid.velocity, 6.93f);
-                }
-                else
-                {
-
-                    Vector2 ConstantDestination = (Vector2)targetObject.position;
-
-                    Vector2 agentPosition = (Vector2)MyNpcs[i].transform.position;
-                    if (useRandomTargetOffset)
-                    {
-                        // targetRandomOffset is indexed in step with MyNpcs, so every NPC added
-                        // outside AddNPC leaves the lists out of step.
-                        ConstantDestination += targetRandomOffset[i] * randomOffsetMax;
-                    }
-                    Vector3 direction = ConstantDestination - agentPosition;
-
-                    var moveForce = direction * MyNpcs[i].VehicleRigid.mass * 120f * Time.fixedDeltaTime;
-
-                    MyNpcs[i].VehicleRigid.AddForce(moveForce);
-
-                    MyNpcs[i].VehicleRigid.velocity = Vector2.ClampMagnitude(MyNpcs[i].VehicleRigid.velocity, 6.93f);
-                }
+                MyNpcs[i].VehicleRigid.velocity = Vector2.ClampMagnitude(MyNpcs[i].VehicleRigid.velocity, 6.93f);
             }
 
         }

@@ -46,9 +46,9 @@ namespace SelsaRio.Schlicht.Level.Activators
         /// </summary>
         public override void Start_Action()
         {
-            // Calling this twice without a stop starts a second coroutine, and the first one can
-            // no longer be stopped through this field.
-            rotationRoutine = StartCoroutine(RotationUpdate());
+            // A running rotation is not started again, so the one in this field is the only one.
+            if (rotationRoutine == null)
+                rotationRoutine = StartCoroutine(RotationUpdate());
         }
 
         /// <summary>

@@ -46,6 +46,11 @@ namespace SelsaRio.Schlicht.Level.Activators {
         /// dynamically update all registered streams
         /// </summary>
         private List<float> _hitStreamsTimeSinceHit = new List<float>();
+
+        /// <summary>
+        /// The number of black and white streams at the last update
+        /// </summary>
+        private int _blackStreams, _whiteStreams;
         public bool paused;
 
         /// <summary>
@@ -193,7 +198,8 @@ namespace SelsaRio.Schlicht.Level.Activators {
         /// </summary>
         /// <param name="_streamMechanic">The particle system</param>
         /// <param name="_hitObject">The collider object</param>
-        public void RegisterSystem(ParticleSystem _streamMechanic, GameObject _hitObject)
+        /// <param name="_collisionEvent">The hit's collision, handed on to the action</param>
+        public void RegisterSystem(ParticleSystem _streamMechanic, GameObject _hitObject, ParticleCollisionEvent _collisionEvent)
         {
             if (_hittingStreams.Contains(_streamMechanic))
             {
@@ -210,6 +216,7 @@ namespace SelsaRio.Schlicht.Level.Activators {
                 // together.
                 UpdateSystems();
             }
+            linkedAction.Hit_Action(_streamMechanic.gameObject, _hitObject, _collisionEvent);
         }
 
         /// <summary>
@@ -238,6 +245,7 @@ namespace SelsaRio.Schlicht.Level.Activators {
             if (_hittingStreams.Count == 0 && _state != Activator_STATE.no_Income)
             {
                 _state = Activator_STATE.no_Income;
+                UpdateColors(0, 0);
                 linkedAction.Stop_Action();
                 ChangeVisuals();
                 return;
@@ -268,9 +276,27 @@ namespace SelsaRio.Schlicht.Level.Activators {
 
             _state = state;
             ChangeVisuals();
+            UpdateColors(black, white);
             // The action receives the current stream count, which Action_ScaleDynamic uses as its
             // step index.
             linkedAction.Start_Action(_hittingStreams.Count);
+        }
+
+        /// <summary>
+        /// Call the action's support hooks when black or white streams start or stop hitting
+        /// </summary>
+        private void UpdateColors(int black, int white)
+        {
+            if (_blackStreams == 0 && black > 0)
+                linkedAction.BlackStart();
+            else if (_blackStreams > 0 && black == 0)
+                linkedAction.BlackStop();
+            if (_whiteStreams == 0 && white > 0)
+                linkedAction.WhiteStart();
+            else if (_whiteStreams > 0 && white == 0)
+                linkedAction.WhiteStop();
+            _blackStreams = black;
+            _whiteStreams = white;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SelsaRio.Schlicht.Mechanics;
 using SelsaRio.Schlicht.Level.Player;
 using UnityEngine;
@@ -11,6 +12,7 @@ namespace SelsaRio.Schlicht.Level.Activators
     public class StreamActivationCatcher : MonoBehaviour
     {
         private Activator_Object _parent;
+        private List<ParticleCollisionEvent> _collisionEvents = new List<ParticleCollisionEvent>();
 
         private void Start()
         {
@@ -28,8 +30,9 @@ namespace SelsaRio.Schlicht.Level.Activators
                 if (_particle != null)
                 {
                     // Collisions arrive repeatedly while a stream keeps hitting, which keeps its
-                    // timer below the timeout.
-                    _parent.RegisterSystem(_particle, gameObject);
+                    // timer below the timeout. Each hit goes on with its first collision event.
+                    _particle.GetCollisionEvents(gameObject, _collisionEvents);
+                    _parent.RegisterSystem(_particle, gameObject, _collisionEvents[0]);
                 }
             }
         }
