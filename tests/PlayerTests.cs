@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using InControl;
 using SelsaRio.Schlicht.Level;
 using SelsaRio.Schlicht.Level.Activators;
 using SelsaRio.Schlicht.Level.Player;
@@ -213,6 +214,18 @@ public class PlayerTests : PlayerLevelTest
 {
     static AudioSource Source(VehicleControl v, string group) => v.GetComponents<AudioSource>().First(a => a.outputAudioMixerGroup.name == group);
 
+    /// <summary>Two pads in two-player mode, black on the first; rumble on.</summary>
+    (NativeInputDevice, NativeInputDevice) TwoPads()
+    {
+        NativeInputDevice black = new NativeInputDevice("Pad0"), white = new NativeInputDevice("Pad1");
+        InputManager.AttachDevice(black);
+        InputManager.AttachDevice(white);
+        Bootstraper.Instance.InControlAdaptor.SetDeviceMapping(PlayerMode.TwoPlayers);
+        Rumble.allowRumble = true;
+        Rumble.DefaultEasing = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+        return (black, white);
+    }
+
     [Fact]
     public void MoveKeysPushThePlayersAtTheSpeedOfTheirHealthAndIdleDragStopsThem()
     {
@@ -244,20 +257,19 @@ public class PlayerTests : PlayerLevelTest
     public void TransferKeyMovesHealthToThePartnerDownToTheMinimum()
     {
         StartLevel(VehicleMechanic.Transfer);
-        var pad = new InControl.NativeInputDevice("Pad");
-        Rumble.allowRumble = true;
-        Rumble.NID0 = pad;
-        Rumble.DefaultEasing = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+        var (pad, partnerPad) = TwoPads();
         int transfers = 0;
-        float rumble = 0;
+        float rumble = 0, partnerRumble = 0;
         Black.onPlayerTransfer += p => transfers++;
         VehicleControl mine = Black.Vehicle, partner = White.Vehicle;
         var sender = mine.transform.Find("Visual_Feedback/Transfer/Sender/pt").GetComponent<ParticleSystem>();
         var receiver = partner.transform.Find("Visual_Feedback/Transfer/Receiver/pt").GetComponent<ParticleSystem>();
-        Engine.Press(KeyCode.Q);
+        pad.GetControl(InputControlType.Action1).SetValue(1);
         float end = Time.time + 1;
-        Engine.RunUntil(() => { rumble = Math.Max(rumble, pad.LeftMotor); return Time.time > end; });
+        Engine.RunUntil(() => { rumble = Math.Max(rumble, pad.LeftMotor); partnerRumble = Math.Max(partnerRumble, partnerPad.LeftMotor); return Time.time > end; });
+        // The player's own pad rumbles, not the partner's.
         Assert.True(rumble > 0);
+        Assert.Equal(0, partnerRumble);
         Assert.True(sender.emission.enabled && sender.particleCount > 0);
         Assert.True(receiver.emission.enabled && receiver.particleCount > 0);
         Assert.True(mine.MechanicSource.isPlaying);
@@ -271,7 +283,7 @@ public class PlayerTests : PlayerLevelTest
         Assert.False(mine.MechanicSource.isPlaying);
         Assert.Contains(mine.SFX_TransferEnd, Source(mine, "Vehicle").PlayedOneShots);
 
-        Engine.Release(KeyCode.Q);
+        pad.GetControl(InputControlType.Action1).SetValue(0);
         Engine.RunFor(0.3f);
         Assert.False(sender.emission.enabled);
         Assert.Empty(Engine.Errors);
@@ -330,6 +342,18 @@ public class PlayerTests : PlayerLevelTest
         Assert.Equal(100, mine.Health);
         Assert.Contains(mine.VehicleModel.SFX_BlockedLocation, mechanics);
         Assert.Equal(1, splits);
+
+        // On two pads, the press and the release rumble the player's own pad, not the partner's.
+        var (pad, partnerPad) = TwoPads();
+        var split = pad.GetControl(InputControlType.Action4);
+        split.SetValue(1);
+        Engine.Step(6);
+        Assert.True(pad.LeftMotor > 0);
+        Engine.Step(6);
+        split.SetValue(0);
+        Engine.Step(3);
+        Assert.True(pad.LeftMotor > 0);
+        Assert.Equal(0, partnerPad.LeftMotor);
         Assert.Empty(Engine.Errors);
     }
 
@@ -427,6 +451,13 @@ public class PlayerTests : PlayerLevelTest
         Engine.RunFor(1);
         Assert.True(vehicle.CanEnterVehicle);
 
+        // A hit on the vehicle left behind: its own rigidbody takes the mass of its health.
+        var hit = Stream(SchlichtColor.WHITE, vehicle.transform.position - new Vector3(0, 2, 0));
+        hit.StartStream();
+        Assert.True(Engine.RunUntil(() => { hit.transform.position = vehicle.transform.position - new Vector3(0, 2, 0); return vehicle.Health < 100; }, 60));
+        hit.gameObject.SetActive(false);
+        Assert.Equal(Mathf.Lerp(0.5f, 10, vehicle.Health / 100), vehicle.VehicleRigid.mass, 4);
+
         Assert.True(DriveTo(vehicle.transform, () => Black.Vehicle));
         Assert.Same(vehicle, Black.Vehicle);
         Assert.Same(Black.transform, vehicle.transform.parent);
@@ -452,13 +483,16 @@ public class PlayerTests : PlayerLevelTest
         Assert.Equal(0, Black.PlayerRigid.angularVelocity);
         Assert.Equal(RigidbodyConstraints2D.FreezeRotation, Black.PlayerRigid.constraints);
 
+        // At scale 1 only the very thin side stream is shown.
+        var reflector = Black.Vehicle.Reflector;
+        var side = Assert.Single(reflector.Sides);
+        Assert.Equal(3, side.linkedStreams.Count);
+        Assert.Equal(StreamWidthPreset.VERY_THIN, Assert.Single(side.linkedStreams, s => s.gameObject.activeSelf).WidthPreset);
+
         // The partner's transfer grows the vehicle past scale 1: the thin side streams take over.
         Engine.Press(KeyCode.RightShift);
         Assert.True(Engine.RunUntil(() => Black.Vehicle.Health >= 110, 100));
         Engine.Release(KeyCode.RightShift);
-        var reflector = Black.Vehicle.Reflector;
-        var side = Assert.Single(reflector.Sides);
-        Assert.Equal(3, side.linkedStreams.Count);
         var shown = Assert.Single(side.linkedStreams, s => s.gameObject.activeSelf);
         Assert.Equal(StreamWidthPreset.THIN, shown.WidthPreset);
         Assert.Equal(SchlichtColor.BLACK, shown.StreamColor);
@@ -536,6 +570,13 @@ public class PlayerTests : PlayerLevelTest
         Assert.False(mine.transform.Find("Visual_Feedback/DeathW").gameObject.activeSelf);
         Assert.Equal(1, Level.DeathCount);
         Assert.Equal(1, Level.WhiteDeathCount);
+
+        // The new run counts the time in a stream once a frame, as the first did.
+        Stream(SchlichtColor.BLACK, start - new Vector3(0, 2, 0)).StartStream();
+        Assert.True(Engine.RunUntil(() => Level.whiteStreamTime > 0, 60));
+        float counted = Level.whiteStreamTime;
+        Engine.Step(10);
+        Assert.Equal(counted + 10 * Time.deltaTime, Level.whiteStreamTime, 4);
         Assert.Empty(Engine.Errors);
     }
 
@@ -553,6 +594,12 @@ public class PlayerTests : PlayerLevelTest
         Assert.False(White.IsAlive);
         Assert.True(Engine.RunUntil(() => restart, 90));
         Assert.Equal(1, Level.WhiteDeathCount);
+        // The run's death has the colour of black's vehicle, as it would in the vehicle.
+        var run = Assert.Single(Bootstraper.Instance.StatsManager.CurrentMemoryStats.allRuns);
+        Assert.Equal((int)SchlichtColor.WHITE, run.PlayerDeath);
+        // The new run begins with black still out of its vehicle.
+        Assert.True(Engine.RunUntil(() => Black.HasControl && White.HasControl && !Black.IsInvincible, 300));
+        Assert.Null(Black.Vehicle);
         Assert.Empty(Engine.Errors);
     }
 

@@ -966,10 +966,11 @@ namespace SelsaRio.Schlicht.Level
 
         protected virtual void UpdateMass()
         {
-            if (IsNPC || IsClone)
+            if (IsNPC || IsClone || !PlayerOwner)
             {
                 // Mass follows health linearly between 0.5 and 10. Example: ratio 0.5 gives 0.5 +
-                // 9.5 * 0.5 = 5.25. Clones and NPCs keep their own rigidbody.
+                // 9.5 * 0.5 = 5.25. Clones, NPCs and a vehicle with no owner have their own
+                // rigidbody.
                 VehicleRigid.mass = Mathf.Lerp(_minMass, _maxMass, _HealthRatio);
             }
             else
@@ -1108,7 +1109,7 @@ namespace SelsaRio.Schlicht.Level
             _tempPartSys = other.GetComponent<ParticleSystem>();
             _tempPartSys.GetCollisionEvents(transform.root.gameObject, _tempCollisionEvents);
 
-            if (!IsClone && !IsNPC)
+            if (!IsClone && !IsNPC && PlayerOwner)
             {
                 RumbleController.Instance.RumbleSetRumble("InStream", PlayerOwner.Interactable_Color);
             }

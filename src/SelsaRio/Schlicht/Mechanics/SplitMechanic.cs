@@ -26,7 +26,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
         if (!vibrated)
         {
-          if (Player.Vehicle.Interactable_Color == SchlichtColor.WHITE)
+          if (Player.Interactable_Color == SchlichtColor.WHITE)
           {
             RumbleController.Instance.RumbleSetRumble("SplitPressed", SchlichtColor.WHITE);
           } else
@@ -106,7 +106,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
         if (vibrated)
         {
-          if (Player.Vehicle.Interactable_Color == SchlichtColor.WHITE)
+          if (Player.Interactable_Color == SchlichtColor.WHITE)
           {
             RumbleController.Instance.RumbleSetRumble("SplitReleased", SchlichtColor.WHITE);
           } else

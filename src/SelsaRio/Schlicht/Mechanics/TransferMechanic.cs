@@ -21,7 +21,7 @@ namespace SelsaRio.Schlicht.Mechanics
         {
           Player.TransferIsPressed(FloatValue);
           Player.Vehicle.SFX_Update_Transfer();
-          if (Player.Vehicle.Interactable_Color == SchlichtColor.WHITE)
+          if (Player.Interactable_Color == SchlichtColor.WHITE)
           {
             RumbleController.Instance.RumbleSetRumble("Transfer", SchlichtColor.WHITE);
           } else

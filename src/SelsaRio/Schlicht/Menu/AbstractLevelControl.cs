@@ -1028,8 +1028,8 @@ namespace SelsaRio.Schlicht.Menu
 
         /// <summary>
         /// Only the first death within doubleDeathCooldown ends the stats run, so both players
-        /// dying together are logged once. The run is attributed to the colour of the first player
-        /// who died.
+        /// dying together are logged once. The run is attributed to the vehicle colour of the first
+        /// player who died, the opposite of its core's, with or without the vehicle.
         /// </summary>
         private void PlayerDied(PlayerControl player)
         {
@@ -1039,7 +1039,7 @@ namespace SelsaRio.Schlicht.Menu
                 if (Bootstraper.Instance.StatsManager)
                 {
                     PlayerMode pm = Bootstraper.Instance.GameplayMode.PlayerMode;
-                    Bootstraper.Instance.StatsManager.EndLevelRun(WorldOrder.GetCurrentLevelName(), whiteStreamTime, blackStreamTime, pm, player.Vehicle ? player.Vehicle.Interactable_Color : player.Interactable_Color, false, false);
+                    Bootstraper.Instance.StatsManager.EndLevelRun(WorldOrder.GetCurrentLevelName(), whiteStreamTime, blackStreamTime, pm, player.Vehicle ? player.Vehicle.Interactable_Color : (player.Interactable_Color == SchlichtColor.BLACK ? SchlichtColor.WHITE : SchlichtColor.BLACK), false, false);
                 }
                 trackedOneDeath = true;
                 StartCoroutine(DelayedMethodCall(doubleDeathCooldown, () => { trackedOneDeath = false; }));
@@ -1067,8 +1067,14 @@ namespace SelsaRio.Schlicht.Menu
         {
             for(int i = 0; i < PlayersInScene.Length; i++)
             {
-                PlayersInScene[i].Vehicle.onInOtherStream += StreamCount;
-                PlayersInScene[i].Vehicle.onOtherStreamLeft += StreamLeft;
+                // Removed first, so each run leaves one registration per vehicle.
+                if (PlayersInScene[i].Vehicle)
+                {
+                    PlayersInScene[i].Vehicle.onInOtherStream -= StreamCount;
+                    PlayersInScene[i].Vehicle.onInOtherStream += StreamCount;
+                    PlayersInScene[i].Vehicle.onOtherStreamLeft -= StreamLeft;
+                    PlayersInScene[i].Vehicle.onOtherStreamLeft += StreamLeft;
+                }
             }
         }
 

@@ -32,10 +32,10 @@ namespace SelsaRio.Schlicht.Level.Player
         private readonly string GO_CATCHER_PREFIX = "Catcher_";
 
         /// <summary>
-        /// Starts at VERY_THIN, so a first call with VERY_THIN does nothing and leaves every stream
-        /// in its created state.
+        /// Starts at VERY_THICK, which no size maps to, so the first call after Start always
+        /// switches.
         /// </summary>
-        private StreamWidthPreset _lastWidth = StreamWidthPreset.VERY_THIN;
+        private StreamWidthPreset _lastWidth = StreamWidthPreset.VERY_THICK;
 
         private VehicleControl vehicle;
 
@@ -226,11 +226,12 @@ namespace SelsaRio.Schlicht.Level.Player
 
         /// <summary>
         /// Activates only the streams whose WidthPreset equals the width and deactivates all others
-        /// on every side. Repeated calls with the same width return early.
+        /// on every side. Repeated calls with the same width, and calls before Start has built the
+        /// streams, return early.
         /// </summary>
         private void SwitchStreamMechanic(StreamWidthPreset width)
         {
-            if (width == _lastWidth)
+            if (width == _lastWidth || Sides.Count == 0)
             {
                 return;
             }
