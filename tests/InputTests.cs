@@ -111,10 +111,12 @@ public class InputTests : EngineTest
         a.SoloControls.CurrentBlackInput = a.SoloControls.CurrentWhiteInput = a.SoloControls.AvailableBlackControls[0];
         Assert.True(a.IsSharedControllerActive);
 
-        // Unplugging both pads leaves the keyboard.
+        // Unplugging both pads leaves the keyboard; with the shared pad chosen, twin-stick falls back to it.
+        a.SetDeviceMapping(PlayerMode.TwinStickMode);
         InputManager.DetachDevice(pad1);
         InputManager.DetachDevice(pad2);
         Assert.Same(keyboard, a.PlayerDevices.Single().Device);
+        Assert.Equal(new[] { keyboard, keyboard }, a.SchlichtActionSets.Select(s => s.Device));
         a.AutoSetDeviceMapping();
         Assert.Equal("TwinStickMode SK=True SC=False TC=False KC=False", Flags(a));
         Assert.Empty(Engine.Errors);

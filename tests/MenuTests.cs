@@ -224,6 +224,10 @@ public class MenuTests : EngineTest
         Assert.StartsWith("Move0", sounds.Last().name);
         Key(m, KeyCode.D);
         Key(m, KeyCode.D);
+        Key(m, KeyCode.D);
+        // Right turns push the points clockwise one after another and keep them 50° apart, as left turns do.
+        Assert.Equal(new[] { 170f, 220f, 270f, 60f, 120f }, Current(m).RadialElements.Select(e => e.Angle));
+        Key(m, KeyCode.A);
         Assert.Equal("Options", Selected(m));
         Key(m, KeyCode.Space);
         Assert.Equal("Options_Menu", Current(m).name);
@@ -256,6 +260,7 @@ public class MenuTests : EngineTest
         Confirm(m);
         Assert.Equal("World_Menu", Current(m).name);
         Move(m, -1);
+        Assert.Equal(new[] { 270f, 320f, 10f, 60f, 110f, 160f, 210f }, Current(m).RadialElements.Select(e => e.Angle));   // the left turn back undoes the right one
         Confirm(m);
         Assert.Equal("W0_LevelMenu_", Current(m).name);
         Assert.Equal(new[] { "Forest", "TeamPlay", "Desert", "Back" }, Current(m).RadialElements.Select(e => e.name));
@@ -344,16 +349,23 @@ public class MenuTests : EngineTest
         Assert.Equal("TwinStickMode", SettingsText.text);
         Move(m, 0, 1);
         shown.Add(SettingsText.text);
-        Change(-1);
-        Assert.Equal(new[] { "9", "1600 x 900", "Windowed", "30", "Deutsch", "TwoPlayers", "TwinStickMode" }, shown);
+        Move(m, 0, -1);
+        shown.Add(SettingsText.text);
+        Change(1);
+        Assert.Equal(new[] { "9", "1600 x 900", "Windowed", "30", "Deutsch", "TwoPlayers", "TwinStickMode", "TwoPlayers" }, shown);
         Assert.Equal((1600, 900, false, 30), (Screen.width, Screen.height, Screen.fullScreen, Application.targetFrameRate));
         Assert.Equal("Deutsch", boot.LocalizationManager.currentLangKey);
-        Assert.Equal(PlayerMode.TwinStickMode, boot.GameplayMode.PlayerMode);
+        Assert.Equal(PlayerMode.TwoPlayers, boot.GameplayMode.PlayerMode);
 
-        var settings = Boot().SaveManager;
-        Engine.Step(2);
-        var s = settings.Settings;
-        Assert.Equal((9f, 1600, 900, false, 30, "Deutsch", (int)PlayerMode.TwinStickMode), (s.musicVolume, s.resolutionX, s.resolutionY, s.fullscreen, s.targetFPS, s.language, s.controlSheme));
+        // A restart: passing over the options shows the saved values and keeps them.
+        m = OpenMenu();
+        Move(m, 1);
+        Confirm(m);
+        for (int i = 0; i < 5; i++) Move(m, 1);
+        Assert.Equal("TwoPlayers", SettingsText.text);
+        Move(m, 1);
+        var s = SaveManager.Instance.Settings;
+        Assert.Equal((9f, 1600, 900, false, 30, "Deutsch", (int)PlayerMode.TwoPlayers), (s.musicVolume, s.resolutionX, s.resolutionY, s.fullscreen, s.targetFPS, s.language, s.controlSheme));
         Assert.Empty(Engine.Errors);
     }
 

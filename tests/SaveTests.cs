@@ -315,6 +315,13 @@ public class SaveTests : EngineTest
 
         sm = Start();
         Assert.Equal(2, sm.Settings.startUps);
+
+        // A new settings file beside a finished story is of this version: no old migration undoes a level.
+        sm.StoryProgression = sm.CompleteAllLevels(sm.StoryProgression);
+        sm.SaveStoryProgressToFile();
+        File.WriteAllBytes(Path.Combine(SaveDir, "DERU_Settings"), new byte[] { 0, 1, 2, 3 });
+        sm = Start();
+        Assert.All(sm.StoryProgression.allLevels.Values, s => Assert.Equal(LevelState.complete, s));
     }
 
     [Fact]

@@ -799,7 +799,7 @@ namespace SelsaRio.InputHandling
                 if (checkForKeyboard&&device.Keyboard|| !checkForKeyboard&&!device.Keyboard)
                     return device;
             }
-            return null;
+            return PlayerDevices[0];
         }
 
         #region Platform Specific Differences

@@ -20,7 +20,12 @@ namespace SelsaRio.Schlicht.Menu
       base.Focus();
       showArrows(2);
 
-      // The first focus applies TwinStickMode, the scheme currSelection starts at.
+      // The saved scheme is shown and kept; none saved yet (a new settings file) gives TwinStickMode.
+      int savedSheme = Settings.SaveManager.Instance.Settings.controlSheme;
+      if (savedSheme >= 2 && savedSheme <= 3)
+      {
+        currSelection = savedSheme;
+      }
       SetControllerSheme(currSelection);
     }
 

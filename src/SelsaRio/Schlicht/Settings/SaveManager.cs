@@ -175,6 +175,8 @@ namespace SelsaRio.Schlicht.Settings
                 newSettings = Activator.CreateInstance(typeof(Settings)) as Settings;
                 // A first start keeps the system language that Localization picked.
                 newSettings.language = Localization.Localization.Instance.currentLangKey;
+                // A settings file made by this version is of this version, so no old migration runs.
+                newSettings.version = TrackedBundleVersion.Current.version;
                 newSettings = EnsureResultionRatio(newSettings, desiredAspectRatio);
                 settingsChanged = true;
                 Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersitentPath);

@@ -68,6 +68,7 @@ namespace SelsaRio.Schlicht.Menu.UI
         public Color WorldColor;
         
         private float _angle;
+        private bool _clockwise;
 
         YieldInstruction cooldownYield;
         TextLocalizer textLoc;
@@ -141,7 +142,7 @@ namespace SelsaRio.Schlicht.Menu.UI
 
         private void UpdateNeighbourhood()
         {
-            if (LeftNeighbour && LeftNeighbour.isActiveAndEnabled)
+            if (LeftNeighbour && LeftNeighbour.isActiveAndEnabled && !_clockwise)
             {
                 if (_angle < 0)
                 {
@@ -154,16 +155,17 @@ namespace SelsaRio.Schlicht.Menu.UI
                 }
 
                 // The left neighbour moves when closer than three quarters of the spacing, the
-                // right one at half; a selected neighbour is never pushed.
+                // right one at half; a point pushes only on the side it last turned to, so one
+                // that was pushed never pushes back, and a selected neighbour is never pushed.
                 if (Mathf.Abs(DiffLNeighbour) < AngleBetweenNeighbours * 0.75f && !LeftNeighbour.selected)
                 {
                     LeftNeighbour.MoveAwayFromNeighbour(_angle, false);
                 }
             }
 
-            if (RightNeighbour && RightNeighbour.isActiveAndEnabled)
+            if (RightNeighbour && RightNeighbour.isActiveAndEnabled && _clockwise)
             {
-                DiffRNeighbour = (int)(RightNeighbour.Angle - _angle);
+                DiffRNeighbour = (int)(_angle - RightNeighbour.Angle);
                 // Clamped, then lifted by 360 if still negative, so the gap measures clockwise
                 // from here to the right neighbour.
                 DiffRNeighbour = (int)ClampAngle(DiffRNeighbour);
@@ -201,6 +203,7 @@ namespace SelsaRio.Schlicht.Menu.UI
             if (!isTweening && _cooled)
             {
                 _cooled = false;
+                _clockwise = clockwise;
 
                 if (clockwise && toAngle > Angle)
                 {
