@@ -188,9 +188,12 @@ public class AudioTests : EngineTest
         Assert.False(music.exitFromMenu);
 
         music.MusicOrder.GetWorldFading(1).BasisLayers[0].AudioLayer = new AudioClip { name = "W1", length = 60 };
+        Engine.RunFor(2.1f); // world 0's fades end before the challenge mutes the layers
         SceneManager.LoadScene("C_01_Ring");
         Engine.Step();
         Assert.Equal("W1", music.GetComponent<AudioSource>().clip.name);
+        Engine.RunFor(2.1f); // then world 1's first-level layers fade in
+        Assert.Equal(1f, Vol(music.TransitionMixer, "BasisVolume"));
         Assert.Empty(Engine.Errors);
     }
 

@@ -55,6 +55,7 @@ public class ChallengeTests : PlayerLevelTest
         Node("Background", e.transform, RT, typeof(Image));
         var effect = e.AddComponent<UITextEffect>();
         effect.FadeTransition = Transition(0.5f);
+        effect.HideAfterEffect = false; // up until the timer resets it
         return effect;
     }
 
@@ -110,7 +111,6 @@ public class ChallengeTests : PlayerLevelTest
         Timer.WhiteStreamTimer = TimerGroup("White", canvas);
         Timer.BlackStreamTimer = TimerGroup("Black", canvas);
         Timer.StartTimerEffect = Effect("Start", canvas);
-        Timer.StartTimerEffect.HideAfterEffect = false;
         Timer.FinishTimerEffect = Effect("Finish", canvas);
         Menu = lc.AddComponent<ChallengeIngameMenuControl>();
         Menu.ChallengeTimer = Timer;
@@ -152,6 +152,15 @@ public class ChallengeTests : PlayerLevelTest
 
     (int, int) AnimIndices => (Layers.GetComponent<Animator>().GetInteger("White"), Layers.GetComponent<Animator>().GetInteger("Black"));
 
+    /// <summary>A key pressed for a frame and let go.</summary>
+    static void Key(KeyCode key)
+    {
+        Engine.Press(key);
+        Engine.Step();
+        Engine.Release(key);
+        Engine.Step();
+    }
+
     static bool Active(params Gate[] gates) => gates.All(g => g.gameObject.activeSelf);
 
     [Fact]
@@ -165,8 +174,16 @@ public class ChallengeTests : PlayerLevelTest
         Assert.False(w1.gameObject.activeSelf || w2.gameObject.activeSelf || b1.gameObject.activeSelf);
         Assert.Equal((10, 20), AnimIndices);
 
-        // The gate flies to the next layer's gate, then goes back and hides while that one starts.
+        // The pause menu's restart while the gate flies: it starts over from its place.
         Vector3 start = w0.transform.position;
+        Enter(w0);
+        Assert.True(Engine.RunUntil(() => w0.transform.position != start, 60));
+        Menu.ResetLevelMenu();
+        Assert.True(Engine.RunUntil(() => Active(w0, b0) && Black.HasControl, 300));
+        Engine.RunFor(1);
+        Assert.Equal(start, w0.transform.position);
+
+        // The gate flies to the next layer's gate, then goes back and hides while that one starts.
         Enter(w0);
         Assert.True(Engine.RunUntil(() => w0.transform.position == w1.transform.position, 120));
         Assert.Equal((11, 20), AnimIndices);
@@ -181,13 +198,12 @@ public class ChallengeTests : PlayerLevelTest
         Assert.False(w1.gameObject.activeSelf);
         Engine.RunFor(2);
         Assert.False(w2.gameObject.activeSelf);
-        Enter(b0);
-        float arrived = Time.time;
-        Assert.True(Engine.RunUntil(() => Active(w2, b1), 200));
-        Assert.True(Time.time - arrived > 1); // the pause time, counted from the second chain's arrival
-        Assert.Equal((13, 22), AnimIndices);
 
-        // The pause menu's restart: both chains start at their first layers again.
+        // A restart within the pause time: both chains start at their first layers again and the pauses
+        // wait for each other anew.
+        Enter(b0);
+        Assert.True(Engine.RunUntil(() => Layers.LastBlackGate == null, 60));
+        Engine.RunFor(0.5f);
         Menu.ResetLevelMenu();
         Assert.True(Engine.RunUntil(() => Active(w0, b0), 200));
         Assert.False(w2.gameObject.activeSelf || b1.gameObject.activeSelf);
@@ -196,6 +212,14 @@ public class ChallengeTests : PlayerLevelTest
         Enter(w0);
         Assert.True(Engine.RunUntil(() => w1.gameObject.activeSelf, 200));
         Assert.Equal((11, 20), AnimIndices);
+        Enter(w1);
+        Engine.RunFor(2);
+        Assert.False(w2.gameObject.activeSelf);
+        Enter(b0);
+        float arrived = Time.time;
+        Assert.True(Engine.RunUntil(() => Active(w2, b1), 200));
+        Assert.True(Time.time - arrived > 1); // the pause time, counted from the second chain's arrival
+        Assert.Equal((13, 22), AnimIndices);
         Assert.Empty(Engine.Errors);
     }
 
@@ -242,11 +266,13 @@ public class ChallengeTests : PlayerLevelTest
         Assert.Equal(Shown(total), Result("BestGrid/BestScore").text);
         Assert.Equal(Vector3.one * 1.5f, Result("BestGrid/BestScore").rectTransform.localScale);
 
-        // Retry starts over: the count-in covers the reset time and the players' spawn.
+        // Retry, by the menu's confirm key, starts over: the count-in covers the reset time and the players'
+        // spawn; the finish pop-up goes.
         Assert.Equal("Retry", options.GetSelectedElement().name);
-        options.GetSelectedElement().ChooseElement();
+        Key(KeyCode.Return);
         Engine.Step(3);
         Assert.True(Timer.IsRunning);
+        Assert.False(Timer.FinishTimerEffect.gameObject.activeSelf);
         Assert.InRange(Timer.MainSeconds, -(Menu.ResetTime + 0.2f), -Menu.ResetTime);
         Assert.Equal("- ", Timer.MainTimerUI.transform.Find("Prefix").GetComponent<Text>().text);
         Assert.True(Engine.RunUntil(() => Active(w, b) && Black.HasControl && White.HasControl, 300));
@@ -260,10 +286,12 @@ public class ChallengeTests : PlayerLevelTest
         Assert.False(Layers.IsNewBestTime);
         Assert.Equal(total, Challenge.BestTime);
         Assert.Equal(Shown(total), Result("BestGrid/BestScore").text);
+        Assert.Equal(Vector3.one, Result("BestGrid/BestScore").rectTransform.localScale);
 
-        // Back goes to the challenge menu.
-        options.IncreaseSelection();
-        options.GetSelectedElement().ChooseElement();
+        // Down, then confirm: Back goes to the challenge menu.
+        Key(KeyCode.DownArrow);
+        Assert.Equal("Back", options.GetSelectedElement().name);
+        Key(KeyCode.Return);
         Engine.Step(2);
         Assert.Equal(AbstractOrder.ChallengeMenuScene_scenename, SceneManager.GetActiveScene().name);
         Assert.Empty(Engine.Errors);
@@ -390,7 +418,7 @@ public class ChallengeTests : PlayerLevelTest
     {
         var c = ScriptableObject.CreateInstance<Challenge>();
         c.ChallengeName = name;
-        c.SceneName = "C_02_Cross";
+        c.SceneName = "C_" + name;
         if (best > 0) c.BestTime = best;
         return c;
     }
@@ -417,11 +445,15 @@ public class ChallengeTests : PlayerLevelTest
         Assert.Equal("Best Time: \nNo Best Time yet!", Info(0));
         Assert.Equal("Best Time: \n075.500", Info(2));
 
-        // Shown, the first entry is selected; stepping on skips the unavailable one.
+        // Shown, the first entry is selected; the menu's up and down keys step over the unavailable one.
         foreach (var g in new BaseUIGroup[] { challenges, modes, players }) g.SetVisible(true);
         Assert.Same(entries[0], challenges.GetSelectedElement());
         Assert.False(entries[1].IsActive);
-        challenges.IncreaseSelection();
+        Key(KeyCode.DownArrow);
+        Assert.Same(entries[2], challenges.GetSelectedElement());
+        Key(KeyCode.UpArrow);
+        Assert.Same(entries[0], challenges.GetSelectedElement());
+        Key(KeyCode.UpArrow);
         Assert.Same(entries[2], challenges.GetSelectedElement());
         Assert.Equal(challenges.SelectedColor, entries[2].UIText.color);
         modes.IncreaseSelection();
@@ -430,9 +462,9 @@ public class ChallengeTests : PlayerLevelTest
         Assert.Equal(PlayerMode.TwoPlayers, players.GetSelectedMode());
         Assert.Equal(players.ChoosenColor, players.GetSelectedElement().UIText.color);
 
-        challenges.GetSelectedElement().ChooseElement();
+        Key(KeyCode.Return);
         Engine.Step(2);
-        Assert.Equal("C_02_Cross", SceneManager.GetActiveScene().name);
+        Assert.Equal("C_Cross", SceneManager.GetActiveScene().name);
         Assert.Empty(Engine.Errors);
     }
 }

@@ -221,6 +221,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopCoroutine(routine); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in m_Coroutines.Where(c => c.m_Routine == routine).ToList()) Engine.StopCoroutine(c); }
         public void StopCoroutine(string methodName) { foreach (var c in m_Coroutines.Where(c => c.m_MethodName == methodName).ToList()) Engine.StopCoroutine(c); }
+        public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToList()) Engine.StopCoroutine(c); }
 
         public void Invoke(string methodName, float time) => m_Invokes.Add(new Engine.Invocation(methodName, Time.time + time));
         public void CancelInvoke() => m_Invokes.Clear();

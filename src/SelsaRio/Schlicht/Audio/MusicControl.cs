@@ -526,11 +526,12 @@ namespace SelsaRio.Schlicht.Audio
         }
 
         /// <summary>
-        /// Always plays the music set for world 1.
+        /// Always plays the music set for world 1, with the layers of its first level faded in.
         /// </summary>
         public void PlayChallengeMusic()
         {
             CheckPlayMusic(1);
+            CheckFadeLayers(1, 0, CheckFadeIn);
         }
     }
 }

@@ -37,8 +37,8 @@ namespace SelsaRio.Schlicht.Level {
 		private bool _MenuReset;
 
 		/// <summary>
-		/// Scale applied to the best-time text when this run set a new best time; it is not reset
-		/// to one afterwards.
+		/// Scale applied to the best-time text when this run set a new best time; a run without
+		/// one puts it back to one.
 		/// </summary>
 		private float BestTimeScaleFactor = 1.5f;
 
@@ -260,6 +260,7 @@ namespace SelsaRio.Schlicht.Level {
 				BestScore.rectTransform.localScale = Vector3.one * BestTimeScaleFactor;
 			} else {
 				BestScore.color = NormalTextColor;
+				BestScore.rectTransform.localScale = Vector3.one;
 			}
 
 			yield return StartCoroutine(FillUpScore(BestScore, LayerControl.Challenge.BestTime, fillUpTime));

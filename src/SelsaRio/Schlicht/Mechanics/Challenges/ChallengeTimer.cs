@@ -73,7 +73,7 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
 			if(FinishTimerEffect && FinishedEffectShown)
 			{
 				FinishTimerEffect.Reset();
-				StartTimerEffect.gameObject.SetActive(false);
+				FinishTimerEffect.gameObject.SetActive(false);
 			}
 			FinishedEffectShown = false;
 		}

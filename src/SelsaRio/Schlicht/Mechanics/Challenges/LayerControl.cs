@@ -149,7 +149,13 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             // Ignores reset requests while a restart coroutine is still waiting, so two
             // overlapping restarts cannot start layers twice.
             if (!_IsResetting)
+            {
+                // The old run's pause waits and gate moves end here, with the pause count they
+                // kept.
+                StopAllCoroutines();
+                _WaitingPauseLayers = 0;
                 StartCoroutine(RestartChallenge(resetDelay));
+            }
         }
 
 

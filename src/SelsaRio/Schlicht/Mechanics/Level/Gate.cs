@@ -346,10 +346,11 @@ namespace SelsaRio.Schlicht.Mechanics.Level
 
         /// <summary>
         /// Returns the gate to its start state with the player collider off; it stays off until
-        /// StartGate runs again.
+        /// StartGate runs again. A move still under way is stopped, so it cannot carry the gate off.
         /// </summary>
         public void ResetGate()
         {
+            iTween.Stop(gameObject);
             transform.localScale = _OriginalScale;
             transform.position = _StartPosition;
             BothInGate = false;

@@ -50,6 +50,20 @@ namespace SelsaRio.Schlicht.Menu.UI
             _ElementSelection = -1;
         }
 
+        void Update()
+        {
+            // Shown command and challenge groups (result screen, challenge menu) read the menu keys here.
+            if (!IsActive || !(this is CommandGroup || this is ChallengeGroup))
+                return;
+            var actions = Bootstraper.Instance.InControlAdaptor.GetMenuActionSet();
+            if (actions.Up.PlayerAction.WasPressed)
+                DecreaseSelection();
+            else if (actions.Down.PlayerAction.WasPressed)
+                IncreaseSelection();
+            else if (actions.Menu_Confirm.WasReleased)
+                GetSelectedElement().ChooseElement();
+        }
+
         protected virtual void LoadReferences()
         {
             childs = transform.GetComponentsInChildren<BaseUIElement>();
