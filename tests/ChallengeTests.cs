@@ -152,15 +152,6 @@ public class ChallengeTests : PlayerLevelTest
 
     (int, int) AnimIndices => (Layers.GetComponent<Animator>().GetInteger("White"), Layers.GetComponent<Animator>().GetInteger("Black"));
 
-    /// <summary>A key pressed for a frame and let go.</summary>
-    static void Key(KeyCode key)
-    {
-        Engine.Press(key);
-        Engine.Step();
-        Engine.Release(key);
-        Engine.Step();
-    }
-
     static bool Active(params Gate[] gates) => gates.All(g => g.gameObject.activeSelf);
 
     [Fact]
@@ -269,7 +260,7 @@ public class ChallengeTests : PlayerLevelTest
         // Retry, by the menu's confirm key, starts over: the count-in covers the reset time and the players'
         // spawn; the finish pop-up goes.
         Assert.Equal("Retry", options.GetSelectedElement().name);
-        Key(KeyCode.Return);
+        Tap(KeyCode.Return);
         Engine.Step(3);
         Assert.True(Timer.IsRunning);
         Assert.False(Timer.FinishTimerEffect.gameObject.activeSelf);
@@ -289,9 +280,9 @@ public class ChallengeTests : PlayerLevelTest
         Assert.Equal(Vector3.one, Result("BestGrid/BestScore").rectTransform.localScale);
 
         // Down, then confirm: Back goes to the challenge menu.
-        Key(KeyCode.DownArrow);
+        Tap(KeyCode.DownArrow);
         Assert.Equal("Back", options.GetSelectedElement().name);
-        Key(KeyCode.Return);
+        Tap(KeyCode.Return);
         Engine.Step(2);
         Assert.Equal(AbstractOrder.ChallengeMenuScene_scenename, SceneManager.GetActiveScene().name);
         Assert.Empty(Engine.Errors);
@@ -449,11 +440,11 @@ public class ChallengeTests : PlayerLevelTest
         foreach (var g in new BaseUIGroup[] { challenges, modes, players }) g.SetVisible(true);
         Assert.Same(entries[0], challenges.GetSelectedElement());
         Assert.False(entries[1].IsActive);
-        Key(KeyCode.DownArrow);
+        Tap(KeyCode.DownArrow);
         Assert.Same(entries[2], challenges.GetSelectedElement());
-        Key(KeyCode.UpArrow);
+        Tap(KeyCode.UpArrow);
         Assert.Same(entries[0], challenges.GetSelectedElement());
-        Key(KeyCode.UpArrow);
+        Tap(KeyCode.UpArrow);
         Assert.Same(entries[2], challenges.GetSelectedElement());
         Assert.Equal(challenges.SelectedColor, entries[2].UIText.color);
         modes.IncreaseSelection();
@@ -462,7 +453,7 @@ public class ChallengeTests : PlayerLevelTest
         Assert.Equal(PlayerMode.TwoPlayers, players.GetSelectedMode());
         Assert.Equal(players.ChoosenColor, players.GetSelectedElement().UIText.color);
 
-        Key(KeyCode.Return);
+        Tap(KeyCode.Return);
         Engine.Step(2);
         Assert.Equal("C_Cross", SceneManager.GetActiveScene().name);
         Assert.Empty(Engine.Errors);

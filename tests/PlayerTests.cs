@@ -26,6 +26,19 @@ public abstract class PlayerLevelTest : EngineTest
     protected LevelControl Level;
     protected RumbleController Rumble;
 
+    protected static void Hold(int frames, params KeyCode[] keys)
+    {
+        foreach (var k in keys) Engine.Press(k);
+        Engine.Step(frames);
+        foreach (var k in keys) Engine.Release(k);
+    }
+
+    protected static void Tap(KeyCode key)
+    {
+        Hold(6, key);
+        Engine.Step(6);
+    }
+
     protected static GameObject Node(string name, Transform parent, params Type[] types)
     {
         // Built inside a prefab or an inactive scene root, so nothing wakes before it is complete.
@@ -287,19 +300,6 @@ public class PlayerTests : PlayerLevelTest
         Engine.RunFor(0.3f);
         Assert.False(sender.emission.enabled);
         Assert.Empty(Engine.Errors);
-    }
-
-    static void Hold(int frames, params KeyCode[] keys)
-    {
-        foreach (var k in keys) Engine.Press(k);
-        Engine.Step(frames);
-        foreach (var k in keys) Engine.Release(k);
-    }
-
-    static void Tap(KeyCode key)
-    {
-        Hold(6, key);
-        Engine.Step(6);
     }
 
     static VehicleControl[] Clones() => Object.FindObjectsOfType<VehicleControl>().Where(v => v.IsClone).ToArray();
