@@ -671,7 +671,6 @@ namespace UnityEngine
                 s.isLoaded = false;
                 s_Scenes.Remove(s);
                 if (s_Active == s) s_Active = s_Scenes.FirstOrDefault();
-                SceneManager.RaiseUnloaded(new Scene(s));
             };
             s_AsyncOps.Add(op);
             return op;

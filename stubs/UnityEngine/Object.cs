@@ -224,8 +224,6 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToList()) Engine.StopCoroutine(c); }
 
         public void Invoke(string methodName, float time) => m_Invokes.Add(new Engine.Invocation(methodName, Time.time + time));
-        public void CancelInvoke() => m_Invokes.Clear();
-        public void CancelInvoke(string methodName) => m_Invokes.RemoveAll(i => i.Method == methodName);
     }
 
     public class ScriptableObject : Object

@@ -147,7 +147,6 @@ namespace UnityEngine
         public static int antiAliasing { get; set; }
         public static int qualityLevel { get; private set; }
         public static void SetQualityLevel(int index) => qualityLevel = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => qualityLevel = index;
     }
 
     public static class PlayerPrefs

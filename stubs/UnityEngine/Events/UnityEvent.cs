@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_Listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => m_Listeners.Remove(call);
         public void Invoke() { foreach (var l in m_Listeners.ToArray()) l(); }
     }
 
@@ -21,7 +20,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => m_Listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Listeners.Remove(call);
         public void Invoke(T0 arg) { foreach (var l in m_Listeners.ToArray()) l(arg); }
     }
 }

@@ -25,18 +25,16 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
-        internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; }
+        internal static void ResetEvents() { sceneLoaded = null; }
         // Like the engine, a handler that throws is logged and the others still run.
         internal static void RaiseLoaded(Scene s, LoadSceneMode mode) => Raise(sceneLoaded, s, mode);
-        internal static void RaiseUnloaded(Scene s) => Raise(sceneUnloaded, s, null);
 
         static void Raise(Delegate handlers, Scene s, object mode)
         {
             foreach (var h in handlers?.GetInvocationList() ?? new Delegate[0])
             {
-                try { h.DynamicInvoke(mode == null ? new object[] { s } : new[] { s, mode }); }
+                try { h.DynamicInvoke(s, mode); }
                 catch (Exception e) { Engine.Fail(e); }
             }
         }
