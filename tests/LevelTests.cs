@@ -107,6 +107,12 @@ public class LevelTests : PlayerLevelTest
         // A reset (the challenge menu's) puts the stream back where it started.
         s.ResetStream();
         Assert.Equal((0f, 0f), (s.transform.eulerAngles.z, s.transform.position.x));
+        // Started again as a layer stream that turns and moves without timing, it emits at once.
+        s.EmissionTimingOn = false;
+        s.InitForLayerStream(WHITE);
+        s.StartStream();
+        Engine.Step(10);
+        Assert.True(ps.particleCount > 0);
 
         // Untimed, a stream plays from the start; paused it keeps its particles, killed they end.
         var pp = plain.GetComponentInChildren<ParticleSystem>();

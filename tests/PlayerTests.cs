@@ -325,7 +325,11 @@ public class PlayerTests : PlayerLevelTest
         var mechanics = mine.MechanicSource.PlayedOneShots;
         Assert.Contains(mine.VehicleModel.SFX_DropCube, mechanics);
 
-        // A press next to the clone takes it back.
+        // Paused, a press next to the clone leaves it; then a press takes it back.
+        Level.OnPause(true);
+        Tap(KeyCode.F);
+        Level.OnPause(false);
+        Assert.Single(Clones());
         Tap(KeyCode.F);
         Assert.Empty(Clones());
         Assert.Equal(100, mine.Health);
@@ -448,6 +452,10 @@ public class PlayerTests : PlayerLevelTest
         Assert.NotEqual(Vector2.zero, vehicle.VehicleRigid.velocity);
         Assert.True(Engine.RunUntil(() => !Black.Vehicle, 60));
         Assert.True(Black.CoreCollider.enabled);
+        // A split given by the level does nothing without a vehicle.
+        Make<LevelMechanicControl>().AddMechanic = "SplitMechanic";
+        Tap(KeyCode.F);
+        Assert.Empty(Engine.Errors);
         Engine.RunFor(1);
         Assert.True(vehicle.CanEnterVehicle);
 

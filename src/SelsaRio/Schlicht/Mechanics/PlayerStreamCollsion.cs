@@ -29,8 +29,8 @@ namespace SelsaRio.Schlicht.Mechanics
     private ParticleSystem.Particle[] parts;
 
     /// <summary>
-    /// Removes the handlers that Awake and OnEnable added, so a disabled object no longer gets
-    /// health events or particle callbacks.
+    /// Removes the handlers that OnEnable added, so a disabled object no longer gets health events
+    /// or particle callbacks.
     /// </summary>
     public void OnDisable()
     {
@@ -41,6 +41,8 @@ namespace SelsaRio.Schlicht.Mechanics
 
     public void OnEnable()
     {
+      Vehicle.onGainHealth += UpdateRadius;
+      Vehicle.onLoseHealth += UpdateRadius;
       OnParticleInRange += SetLifeTimeToZero;
     }
 
@@ -63,13 +65,11 @@ namespace SelsaRio.Schlicht.Mechanics
 
     /// <summary>
     /// The component must sit on the same object as a VehicleControl, otherwise Vehicle is null and
-    /// the subscriptions below fail.
+    /// the subscriptions in OnEnable fail.
     /// </summary>
     protected void Awake()
     {
       Vehicle = gameObject.GetComponent<Schlicht.Level.VehicleControl>();
-      Vehicle.onGainHealth += UpdateRadius;
-      Vehicle.onLoseHealth += UpdateRadius;
     }
 
     protected void Start()

@@ -69,6 +69,11 @@ namespace SelsaRio.Schlicht.Mechanics
     /// </summary>
     public override void ExecuteOnPressed()
     {
+      if (!Player.HasControl || !Player.Vehicle)
+      {
+        return;
+      }
+
       Transform gObj;
       // The search radius is half the vehicle's x scale plus the pickup radius, e.g. a scale of 1
       // and a radius of 0.5 give 1.0.
@@ -118,7 +123,7 @@ namespace SelsaRio.Schlicht.Mechanics
         }
       } else
       {
-        if (!Player.Vehicle.CanSplitVehicle)
+        if (Player.Vehicle && !Player.Vehicle.CanSplitVehicle)
         {
           Player.SplitUpOnReleaseBlocked();
         }

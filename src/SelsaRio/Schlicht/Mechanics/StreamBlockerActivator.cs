@@ -14,9 +14,8 @@ namespace SelsaRio.Schlicht.Mechanics
         {
             GetComponent<BoxCollider2D>().enabled = false;
             Vector3 diff = transform.position - other.transform.position;
-            // Vector3.Angle is unsigned degrees in 0..180, so hits from below and above give the
-            // same rotation.
-            float rad = Vector3.Angle(Vector3.right, diff);
+            // Signed degrees, so hits from below and from above turn the blocker opposite ways.
+            float rad = Mathf.Atan2(diff.y, diff.x) * Mathf.Rad2Deg;
             transform.parent.transform.rotation = Quaternion.Euler(0, 0, rad);
 
             Activate();

@@ -172,8 +172,8 @@ namespace SelsaRio.Schlicht.Mechanics
         }
 
         /// <summary>
-        /// When no timing, rotation or movement is enabled, the particles simply start playing.
-        /// Otherwise emission is left to the coroutines.
+        /// Rotation and movement run in their coroutines. Without emission timing the particles
+        /// simply start playing; with it, emission is left to its coroutine.
         /// </summary>
         public void StartStream()
         {
@@ -181,7 +181,7 @@ namespace SelsaRio.Schlicht.Mechanics
             {
                 StartStreamMechanics();
             }
-            else
+            if (!EmissionTimingOn)
             {
                 StreamManipluation.PlayParticles();
             }
@@ -357,7 +357,11 @@ namespace SelsaRio.Schlicht.Mechanics
                     }
                     yield return yFrame;
                 }
-                isDelaying = false;
+                // A delay whose stream was reset leaves isDelaying to the restarted one.
+                if (controller.state != CoroutineState.Finished)
+                {
+                    isDelaying = false;
+                }
             }
         }
 

@@ -119,9 +119,6 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
                 FinishedDelay = ChallengeTimer.FinishTimerEffect.LongestAnimationTime;
             }
 
-            // Subscribed here and removed in OnDisable, so a re-enabled object does not stay
-            // listening to a menu it left.
-            ChallengeMenu.onLevelReset += ResetChallenge;
             StartChallenge();
 
         }
@@ -136,6 +133,12 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             }
         }
 #endregion
+
+        //Subscribed on enable and removed on disable, so a re-enabled object takes resets again.
+        protected void OnEnable()
+        {
+            ChallengeMenu.onLevelReset += ResetChallenge;
+        }
 
         //Initialize on disable
         protected void OnDisable()
