@@ -113,17 +113,14 @@ public class MenuAction : MonoBehaviour
   }
 
   /// <summary>
-  /// The arrows are only shown when there are at least two choices; the final branch always decides
-  /// the result.
+  /// The arrows are only shown on the focused entry, and only when there are at least two choices.
   /// </summary>
   protected void showArrows(int amountOfChoices)
   {
     if (!HasFocus)
     {
       setArrows(false);
-    }
-
-    if (amountOfChoices > 1)
+    } else if (amountOfChoices > 1)
     {
       setArrows(true);
     } else

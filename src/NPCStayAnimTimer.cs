@@ -29,7 +29,7 @@ public class NPCStayAnimTimer : MonoBehaviour
 		// Fires once only; the timer is never reset, so time from separate overlaps adds up.
 		if(triggerAction == false)
 		{
-			if (col.transform.parent.parent.name != null && col.transform.parent.parent.name == StayNPC.transform.name)
+			if (col.transform.parent != null && col.transform.parent.parent != null && col.transform.parent.parent.name == StayNPC.transform.name)
 			{
 				// Stay callbacks run once per physics step, so fixedDeltaTime measures overlap
 				// time.

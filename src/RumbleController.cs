@@ -136,11 +136,13 @@ public class RumbleController : MonoBehaviour
     /// </summary>
     private IEnumerator RumbleRoutine(float strength, AnimationCurve easing, NativeInputDevice NIP, SchlichtColor playerColor, float duration)
     {
-        if (NIP == NID0)
+        // The slot is kept, so its flag is freed even when the devices change meanwhile.
+        bool slot0 = NIP == NID0, slot1 = !slot0 && NIP == NID1;
+        if (slot0)
         {
             nid0Rumbling = true;
         }
-        else if (NIP == NID1)
+        else if (slot1)
         {
             nid1Rumbling = true;
         }
@@ -176,11 +178,11 @@ public class RumbleController : MonoBehaviour
         // frame this one stops.
         yield return null;
 
-        if (NIP == NID0)
+        if (slot0)
         {
             nid0Rumbling = false;
         }
-        else if (NIP == NID1)
+        else if (slot1)
         {
             nid1Rumbling = false;
         }

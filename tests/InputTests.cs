@@ -108,6 +108,10 @@ public class InputTests : EngineTest
         a.AutoSetDeviceMapping();
         Assert.Equal(new InputDevice[] { pad1, pad2 }, a.SchlichtActionSets.Select(s => s.Device));
         Assert.Equal("TwoPlayers SK=False SC=False TC=True KC=False", Flags(a));
+        // Each kept scheme is offered, though not in its asset's first slot; a null second entry counts as one device.
+        Assert.Equal((PlayerInput.SharedController, PlayerInput.Controller), (a.SoloControls.GetAvailablePlayerInput(true, 0), a.Teamcontrols.GetAvailablePlayerInput(false, 0)));
+        a.Teamcontrols.UpdateControls(new List<PlayerDevice> { a.PlayerDevices[0], null });
+        Assert.Equal(new[] { PlayerInput.SharedController }, a.Teamcontrols.GetAvailableInput(true));
         a.SoloControls.CurrentBlackInput = a.SoloControls.CurrentWhiteInput = a.SoloControls.AvailableBlackControls[0];
         Assert.True(a.IsSharedControllerActive);
 

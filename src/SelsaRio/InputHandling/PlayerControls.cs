@@ -65,21 +65,21 @@ namespace SelsaRio.InputHandling
         /// <param name="black">If the method should return the list of possible blackPlayer or white.</param>
         public List<PlayerInput> GetAvailableInput(bool black)
         {
-            // Slot i is added only when AvailableControls[i] is true and the colour's list reaches
-            // i. After SetMixedControls removes entries, later slots line up by position, not by
-            // their original index.
+            // Each enabled slot takes the colour's next entry, as the lists keep only the schemes
+            // left after UpdateControls removes entries; once a list runs out, later slots add
+            // nothing.
             List<PlayerInput> returnList = new List<PlayerInput>(AvailableControls.Count);
             for (int i = 0; i < AvailableControls.Count; i++)
             {
                 if (AvailableControls[i])
                 {
-                    if (black && i < AvailableBlackControls.Count)
+                    if (black && returnList.Count < AvailableBlackControls.Count)
                     {
-                        returnList.Add(AvailableBlackControls[i]);
+                        returnList.Add(AvailableBlackControls[returnList.Count]);
                     }
-                    else if (!black && i < AvailableWhiteControls.Count)
+                    else if (!black && returnList.Count < AvailableWhiteControls.Count)
                     {
-                        returnList.Add(AvailableWhiteControls[i]);
+                        returnList.Add(AvailableWhiteControls[returnList.Count]);
                     }
                 }
             }
@@ -174,7 +174,7 @@ namespace SelsaRio.InputHandling
                 //Check for mixed controls
                 foreach (PlayerDevice item in inControlDevices)
                 {
-                    if (item.Keyboard == true)
+                    if (item != null && item.Keyboard == true)
                     {
                         touchedMixedControls = true;
                         break;

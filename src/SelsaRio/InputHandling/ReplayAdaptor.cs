@@ -97,8 +97,7 @@ namespace SelsaRio.InputHandling
             for (int i = 0; i < replay.Actions.Count;)
             {
                 // For example, actions at frames 0, 0 and 2 fire the first two at frame 0, the
-                // third at frame 2, and nothing at frame 1. A frame that is never reached stops
-                // playback.
+                // third at frame 2, and nothing at frame 1.
                 while (i < replay.Actions.Count && replay.Actions[i].FrameCount == frameIndex)
                 {
                     GameActionValues action = replay.Actions[i];
