@@ -326,6 +326,10 @@ public class ChallengeTests : PlayerLevelTest
         Assert.False(Menu.transform.Find("TimerCanvas").GetComponent<Canvas>().enabled);
         Assert.False(Menu.transform.Find("ResultCanvas").GetComponent<Canvas>().enabled);
         Assert.False(Timer.StartTimerEffect.gameObject.activeSelf);
+        // A reset keeps it hidden.
+        Menu.ResetLevelMenu();
+        Engine.Step(3);
+        Assert.False(Menu.transform.Find("TimerCanvas").gameObject.activeSelf);
         Enter(white[0].LayerGate);
         Enter(black[0].LayerGate);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name != Scene, 600));

@@ -400,6 +400,15 @@ public class LevelTests : PlayerLevelTest
         Assert.Equal(z, rotate.transform.eulerAngles.z);
         Assert.Equal((Vector3.one, V(0, -2.5f)), (scale.transform.localScale, scale.transform.position));
         Near(Vector3.one * 0.9f, dynamic.transform.localScale);
+        // Touching an activator hurts only a vehicle whose colour differs from its fill (white).
+        foreach (var p in new[] { Black, White })
+        {
+            var at = p.transform.position;
+            p.transform.position = rotate.transform.position;
+            Engine.Step(2);
+            p.transform.position = at;
+        }
+        Assert.True(Black.Vehicle.Health == 100 && White.Vehicle.Health < 100);
         Assert.Empty(Engine.Errors);
     }
 
@@ -449,6 +458,16 @@ public class LevelTests : PlayerLevelTest
         Assert.Equal(30, blob.GetFloat("_MaskSpeedV"));
         Assert.Equal(75, fusion.blackVortex.transform.eulerAngles.z, 3);
         Assert.True(reflect._state == Activator_STATE.no_Income && teleport._state == Activator_STATE.no_Income);
+        // The reflector's stream coming back is reflected again; with a second stream there, both
+        // leaving end the reflection.
+        var second = Stream(WHITE, V(0.3f, -4));
+        s[1].StartStream();
+        Until(() => reflect.GetComponent<Action_Reflect>().hitObject != null, 60);
+        second.StartStream();
+        Until(() => reflect._hittingStreams.Count == 2, 60);
+        s[1].PauseStream();
+        second.PauseStream();
+        Until(() => reflect._state == Activator_STATE.no_Income, 60);
         Until(() => Active == "L_048a_T_TeamPlay", 300);
         Assert.InRange(Time.time - left, 6, 6.2f);
         Assert.Empty(Engine.Errors);

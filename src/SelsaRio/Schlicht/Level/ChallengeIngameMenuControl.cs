@@ -157,7 +157,7 @@ namespace SelsaRio.Schlicht.Level {
 
 			ActivateMenuInput(false);
 			ActivateResultCanvas(false);
-			ActivateTimerCanvas(true);
+			ActivateTimerCanvas(Bootstraper.Instance.GameplayMode.GameMode == GameMode.ChallengeMode);
 
 			// Only a retry from the result menu sets this flag, so the result canvas is rebuilt
 			// only after a finished run.

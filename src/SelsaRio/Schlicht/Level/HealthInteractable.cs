@@ -228,9 +228,8 @@ namespace SelsaRio.Schlicht.Level {
 			get {
 				return _IsVisible;
 			}
-			// Any assignment sets visible to true; it can never be turned back to false.
 			set {
-				_IsVisible = true;
+				_IsVisible = value;
 			}
 		}
 	}

@@ -62,6 +62,7 @@ namespace SelsaRio.Schlicht.Level
         /// </summary>
         public void EmitSubparticles()
         {
+            ParticleResetCount = 0;
             PlayStopParticles(true);
         }
         /// <summary>
@@ -147,9 +148,8 @@ namespace SelsaRio.Schlicht.Level
         /// <returns></returns>
         private IEnumerator ParticleCoolingdown()
         {
-            // Counts only while emitting; ParticleResetCount is not cleared by
-            // PlayStopParticles(true), so a new input does not restart the timer and emission can
-            // stop sooner than ParticleResetTime after it.
+            // Counts only while emitting; each input restarts the count, so emission stops
+            // ParticleResetTime after the last input.
             while (true)
             {
                 if (this.ParticlesAreEmitting)

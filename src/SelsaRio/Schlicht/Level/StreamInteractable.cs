@@ -168,7 +168,7 @@ namespace SelsaRio.Schlicht.Level
         {
             // Advances the timer in fixed-step amounts on a fixed-step wait. For example, with a
             // 0.02 s step the object leaves the stream after 8 ticks, about 0.16 s without a hit.
-            YieldInstruction tick = new WaitForSeconds(Time.fixedDeltaTime);
+            YieldInstruction tick = new WaitForFixedUpdate();
             // The loop ends once this object has been destroyed.
             while (this)
             {

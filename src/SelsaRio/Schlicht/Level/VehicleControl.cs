@@ -1186,7 +1186,7 @@ namespace SelsaRio.Schlicht.Level
             //System that lets the timer only count one second for each frame, because this method is sometimes invoked by multiple particles in one frame.
             diff = Time.frameCount - lastFrameCount;
             if (diff <= 10.0F)
-                inOtherSteamTime += (Mathf.Max(1.0f, diff)) * Time.deltaTime;
+                inOtherSteamTime += diff * Time.deltaTime;
             lastFrameCount = Time.frameCount;
         }
 

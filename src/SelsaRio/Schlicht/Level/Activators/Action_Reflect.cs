@@ -76,10 +76,11 @@ namespace SelsaRio.Schlicht.Level.Activators
 
         public override void Hit_Action_End()
         {
-            // A copy, if there is one, is stopped so its particles fade out, and the reference is
-            // cleared before the next reflection.
+            // A copy, if there is one, is stopped so its particles fade out, and the reference and
+            // the registry are cleared before the next reflection.
             if (hitObject) hitObject.GetComponent<ParticleSystem>().Stop();
             hitObject = null;
+            registeredSystems.Clear();
         }
     }
 }

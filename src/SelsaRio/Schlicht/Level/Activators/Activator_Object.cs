@@ -131,9 +131,9 @@ namespace SelsaRio.Schlicht.Level.Activators {
         {
             if (noDamage)
                 return;
-            // Damage happens when the vehicle matches the fill colour or when both colours hit at
-            // once; a vehicle of the other colour is not hurt.
-            if (fillColor == _vehicle.Interactable_Color || _state == Activator_STATE.both_Income)
+            // Damage happens when the vehicle differs from the fill colour or when both colours hit
+            // at once; a vehicle of the fill colour is not hurt.
+            if (fillColor != _vehicle.Interactable_Color || _state == Activator_STATE.both_Income)
             {
                 _vehicle.Health -= 10;
             }
@@ -151,13 +151,11 @@ namespace SelsaRio.Schlicht.Level.Activators {
                 if (transform.parent.name == "CageAnim")
                 {
                     CageAnim = transform.parent.gameObject;
-                    StartCoroutine(CageAnimationDelay());
                 }
                 else
                     CageAnim = gameObject;
 
-                // This branch only runs when the parent was taken as the cage, so the delay
-                // coroutine is started a second time for it.
+                // The delay coroutine is started once, only when the parent was taken as the cage.
                 if (CageAnim != gameObject)
                 {
                     StartCoroutine(CageAnimationDelay());

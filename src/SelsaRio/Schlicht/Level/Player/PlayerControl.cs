@@ -1094,10 +1094,10 @@ namespace SelsaRio.Schlicht.Level.Player {
         #region Pause
         public override void OnPause(bool _state)
         {
-            // HasControl also requires an active object, so an inactive core keeps its stored
-            // velocity. Pausing twice in a row overwrites the stored velocity with zero.
+            // The pause state itself chooses the branch, so an inactive core gets its stored
+            // velocity back too. Pausing twice in a row overwrites the stored velocity with zero.
             _HasControl = !_state;
-            if (!HasControl)
+            if (_state)
             {
                 oldVelocity = PlayerRigid.velocity;
                 PlayerRigid.velocity = Vector2.zero;
