@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using InControl;
 using SelsaRio.Schlicht.Menu;
 using SelsaRio.Schlicht.Mechanics;
@@ -261,6 +263,9 @@ public class SaveTests : EngineTest
         sm = Start();
         sm.LoadStats(GameMode.StoryMode);
         Assert.Equal((4, 3), (sm.StoryStats.allRuns.Count, sm.StoryStats.bestRunId));
+        sm.StoryStats.Remove(Forest);   // a run before the best one goes: the same run stays best
+        Assert.Equal((3, 2), (sm.StoryStats.allRuns.Count, sm.StoryStats.bestRunId));
+        Assert.True(sm.StoryStats.GetBestRun().WasPlayerQuit);
     }
 
     [Fact]
@@ -299,6 +304,14 @@ public class SaveTests : EngineTest
         Assert.Equal(LevelState.unlocked, State(sm, TeamPlay));
     }
 
+    /// <summary>A type no save file holds: it counts how often the formatter builds one.</summary>
+    [Serializable]
+    class NotASave
+    {
+        public static int Built;
+        [OnDeserialized] void Done(StreamingContext context) => Built++;
+    }
+
     [Fact]
     public void UnreadableSaveFilesAreReplacedByFreshOnes()
     {
@@ -315,6 +328,13 @@ public class SaveTests : EngineTest
 
         sm = Start();
         Assert.Equal(2, sm.Settings.startUps);
+
+        // A settings file holding another type is refused before any object of that type is built.
+        using (var file = File.Create(Path.Combine(SaveDir, "DERU_Settings")))
+            new BinaryFormatter().Serialize(file, new NotASave());
+        sm = Start();
+        Assert.Equal(0, NotASave.Built);
+        Assert.Equal(1, sm.Settings.startUps);
 
         // A new settings file beside a finished story is of this version: no old migration undoes a level.
         sm.StoryProgression = sm.CompleteAllLevels(sm.StoryProgression);

@@ -214,6 +214,18 @@ public class TestingToolsTests : EngineTest
         Assert.EndsWith("'.\nBitte schick uns die ZIP-Datei daneben.", m.Report.BugFeedbackUI.text);
         Assert.StartsWith("Fehlerbericht gespeichert in: '", m.Report.BugFeedbackUI.text);
         Assert.Equal(Color.white, m.Report.BugFeedbackUI.color);
+
+        // A macOS player keeps its log in the home folder's Library/Logs/Unity.
+        string home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", Dir);
+        Application.platform = RuntimePlatform.OSXPlayer;
+        Directory.CreateDirectory(Path.Combine(Dir, "Library", "Logs", "Unity"));
+        File.WriteAllText(Path.Combine(Dir, "Library", "Logs", "Unity", "Player.log"), "mac log");
+        Tap(KeyCode.D);
+        Tap(KeyCode.D);
+        Tap(KeyCode.Space);
+        Environment.SetEnvironmentVariable("HOME", home);
+        Assert.Equal("mac log", File.ReadAllText(Directory.GetFiles("Bugs", "Player.log", SearchOption.AllDirectories).Single()));
         Assert.Empty(Engine.Errors);
     }
 
@@ -227,6 +239,7 @@ public class TestingToolsTests : EngineTest
         Tap(KeyCode.F5, 0.1f);
         var shot = Directory.GetFiles("Screenshots").Single();
         Assert.Matches(@"^Game_\d{18}\.png$", Path.GetFileName(shot));
+        Assert.Equal("00:01 05 :", SchlichtStatics.GetTimeOnly(65000));   // the same clock helpers show milliseconds as elapsed time
         Assert.Equal(new[] { 640, 360 }, PngSize(shot));
         Assert.Equal(640, SchlichtStatics.CurrentInstantScreenshot.width);
         Tap(KeyCode.Print, 0.1f); // Print alone takes none

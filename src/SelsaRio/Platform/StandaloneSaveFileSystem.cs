@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
+using SelsaRio.Schlicht.Menu;
+using SelsaRio.Schlicht.Settings;
 
 namespace SelsaRio.Platform
 {
@@ -79,7 +83,7 @@ namespace SelsaRio.Platform
                 {
                     using (FileStream fs = File.OpenRead(completePath))
                     {
-                        BinaryFormatter formatter = new BinaryFormatter();
+                        BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveFileBinder() };
                         object obj = formatter.Deserialize(fs);
                         data = System.Convert.ChangeType(obj, typeof(T)) as T;
                         fs.Close();
@@ -108,5 +112,27 @@ namespace SelsaRio.Platform
             return data;
         }
 
+        /// <summary>
+        /// Admits only the types the save files hold, so an edited save file can't make the
+        /// formatter build an object of any other type.
+        /// </summary>
+        class SaveFileBinder : SerializationBinder
+        {
+            static readonly HashSet<Type> _saveTypes = new HashSet<Type>
+            {
+                typeof(LevelProgress), typeof(Dictionary<string, LevelState>), typeof(KeyValuePair<string, LevelState>), typeof(LevelState),
+                typeof(Dictionary<string, PlayerMode>), typeof(KeyValuePair<string, PlayerMode>), typeof(PlayerMode),
+                Type.GetType("System.Collections.Generic.GenericEqualityComparer`1[System.String]"),
+                typeof(Settings), typeof(LevelStats), typeof(List<LevelRun>), typeof(LevelRun)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !_saveTypes.Contains(type))
+                    throw new SerializationException("Not a save file type: " + typeName + ", " + assemblyName);
+                return type;
+            }
+        }
     }
 }

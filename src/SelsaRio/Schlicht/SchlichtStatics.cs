@@ -96,7 +96,7 @@ namespace SelsaRio.Schlicht
         /// <summary>
         /// Used for GUI display, pretty formatting.
         /// </summary>
-        public static readonly string timeOnlyFormat = "hh:mm ss :";
+        public static readonly string timeOnlyFormat = "HH:mm ss :";
 
         public static Texture2D CurrentInstantScreenshot;
         #endregion
@@ -357,7 +357,9 @@ namespace SelsaRio.Schlicht
             // Apply uploads the read pixels so the texture is usable in rendering, not just
             // encoding.
             screenShot.Apply();
-            // Replaced on each capture; earlier textures are not destroyed here.
+            // Replaced on each capture; the earlier texture is destroyed.
+            if (CurrentInstantScreenshot)
+                UnityEngine.Object.Destroy(CurrentInstantScreenshot);
             CurrentInstantScreenshot = screenShot;
 
             if (saveToDisk)
@@ -409,15 +411,14 @@ namespace SelsaRio.Schlicht
         /// </summary>
         public static string GetTimeOnly(DateTime value)
         {
-            // Uses a 12-hour clock without AM/PM, so 13:05 and 01:05 look the same.
             return value.ToString(timeOnlyFormat);
         }
 
         public static DateTime getTimeFromMilliseconds(double millis)
         {
-            // Treats the value as an OLE Automation date (days since 1899-12-30), not
-            // milliseconds: 1.5 gives noon on 1899-12-31.
-            return DateTime.FromOADate(millis);
+            // The milliseconds are counted from midnight of day one, so the time of day is the
+            // elapsed time: 65000 gives 00:01:05.
+            return new DateTime().AddMilliseconds(millis);
         }
         #endregion
     }

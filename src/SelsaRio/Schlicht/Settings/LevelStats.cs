@@ -78,6 +78,10 @@ namespace SelsaRio.Schlicht.Settings
             if (toRemove != null)
             {
                 allRuns.Remove(toRemove);
+                // The best run is kept by index, so it is chosen again from the runs left.
+                var left = new LevelStats { allRuns = allRuns };
+                Reset();
+                CopyRuns(left);
             }
         }
 

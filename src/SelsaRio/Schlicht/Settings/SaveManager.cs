@@ -645,12 +645,11 @@ namespace SelsaRio.Schlicht.Settings
                 if (progression.allLevelsPlayMode == null)
                     progression.allLevelsPlayMode = new Dictionary<string, PlayerMode>();
                 // Keys are copied with ToList so the loop does not depend on the live key
-                // collection. Add throws if a key is already in allLevelsPlayMode. The catch below
-                // then returns false and saveFormat stays 1.1, so the migration is tried again on
-                // the next start.
+                // collection. A level that already has a play mode keeps it.
                 foreach (var key in progression.allLevels.Keys.ToList()/*previous version 1.1 didn't convert correctly*/)
                 {
-                    progression.allLevelsPlayMode.Add(key, PlayerMode.None);
+                    if (!progression.allLevelsPlayMode.ContainsKey(key))
+                        progression.allLevelsPlayMode.Add(key, PlayerMode.None);
                 }
                 // This must stay after the loop, so that a failed loop leaves the old format
                 // number and the file is not marked as migrated.

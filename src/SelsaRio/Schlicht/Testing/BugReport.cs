@@ -141,7 +141,9 @@ namespace SelsaRio.Schlicht.Testing
         public void TakeBugScreenshot()
         {
             // Sized from ButRenderTexture but read from BugCamera.targetTexture, so the two must
-            // be the same texture or at least the same size.
+            // be the same texture or at least the same size. The earlier screenshot is destroyed.
+            if (currentScreenshot)
+                Destroy(currentScreenshot);
             currentScreenshot = new Texture2D(ButRenderTexture.width, ButRenderTexture.height);
             // The previously active render target is saved and restored after ReadPixels, so other
             // rendering is not redirected.
@@ -161,7 +163,10 @@ namespace SelsaRio.Schlicht.Testing
         /// <param name="screenshot"></param>
         public void UpdateScreenshot(Texture2D screenshot)
         {
-            // Pivot (0,0) places the sprite's origin at its bottom-left corner.
+            // Pivot (0,0) places the sprite's origin at its bottom-left corner. The earlier sprite
+            // is destroyed.
+            if (ScreenshotSprite)
+                Destroy(ScreenshotSprite);
             ScreenshotSprite = Sprite.Create(screenshot, new Rect(0f, 0f, screenshot.width, screenshot.height), new Vector2(0f, 0f));
             ScreenshotUI.sprite = ScreenshotSprite;
         }
@@ -270,8 +275,7 @@ namespace SelsaRio.Schlicht.Testing
             else if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
             {
                 pathFileCopy = bugFolder + Path.DirectorySeparatorChar + "Player.log";
-                // The "~" is not expanded by File.Exists, so this literal path is checked as-is.
-                fileToCopy = @"~" + Path.DirectorySeparatorChar + "Library" + Path.DirectorySeparatorChar + "Logs" + Path.DirectorySeparatorChar + "Unity" +
+                fileToCopy = Environment.GetEnvironmentVariable("HOME") + Path.DirectorySeparatorChar + "Library" + Path.DirectorySeparatorChar + "Logs" + Path.DirectorySeparatorChar + "Unity" +
                          Path.DirectorySeparatorChar + "Player.log";
             }
             //if the logfile exists, copy it to the given path and return the path
