@@ -426,10 +426,11 @@ public class ChallengeTests : PlayerLevelTest
         var modes = Group<GameModeGroup, GameModeUIElement>("Modes", e => e.ChooseableMode = GameMode.StoryMode, e => e.ChooseableMode = GameMode.ChallengeMode);
         var players = Group<PlayerModeGroup, PlayerModeUIElement>("Players",
             e => e.ChooseableMode = PlayerMode.TwinStickMode, e => e.ChooseableMode = PlayerMode.Both, e => e.ChooseableMode = PlayerMode.TwoPlayers);
+        var single = Group<ChallengeGroup, ChallengeUIElement>("Single", e => e.Challenge = ring);
         var entries = challenges.GetComponentsInChildren<ChallengeUIElement>(true);
         challenges.UnavailableElements.Add(entries[1]);
         players.UnavailableElements.Add(players.GetComponentsInChildren<PlayerModeUIElement>(true)[1]);
-        foreach (var g in new BaseUIGroup[] { challenges, modes, players }) g.gameObject.SetActive(true);
+        foreach (var g in new BaseUIGroup[] { challenges, modes, players, single }) g.gameObject.SetActive(true);
 
         string Info(int i) => entries[i].transform.Find("Info").GetComponent<Text>().text;
         Assert.Equal("Ring", entries[0].UIText.text);
@@ -437,7 +438,7 @@ public class ChallengeTests : PlayerLevelTest
         Assert.Equal("Best Time: \n075.500", Info(2));
 
         // Shown, the first entry is selected; the menu's up and down keys step over the unavailable one.
-        foreach (var g in new BaseUIGroup[] { challenges, modes, players }) g.SetVisible(true);
+        foreach (var g in new BaseUIGroup[] { challenges, modes, players, single }) g.SetVisible(true);
         Assert.Same(entries[0], challenges.GetSelectedElement());
         Assert.False(entries[1].IsActive);
         Tap(KeyCode.DownArrow);
@@ -447,6 +448,9 @@ public class ChallengeTests : PlayerLevelTest
         Tap(KeyCode.UpArrow);
         Assert.Same(entries[2], challenges.GetSelectedElement());
         Assert.Equal(challenges.SelectedColor, entries[2].UIText.color);
+        // A list of one keeps its entry selected as the cursor wraps onto it.
+        Assert.NotNull(single.GetSelectedElement());
+        single.SetVisible(false);
         modes.IncreaseSelection();
         players.IncreaseSelection();
         Assert.Equal(GameMode.ChallengeMode, modes.GetSelectedMode());

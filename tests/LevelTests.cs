@@ -285,6 +285,7 @@ public class LevelTests : PlayerLevelTest
         {
             t0 = Time.time;
             Level.InitialLevelStartDelay = 2;
+            Level.GetComponent<VisualCutSceneLogic>().IntroLevelNumber = null;
             // The black gate opens on a story event; the white one moves up.
             g[0].IsStoryGate = true;
             activator = Node("GateActivator", root, typeof(GateActivator));

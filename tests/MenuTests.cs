@@ -242,6 +242,15 @@ public class MenuTests : EngineTest
         Assert.Equal("Start_Menu", Current(m).name);
         Assert.Equal("Back", sounds.Last().name);
         Assert.Equal("", SettingsText.text);
+        // A left turn from above 270 to a smaller angle runs up through 360; one ending just below 360 pushes its left neighbour past 0.
+        var (options, challenges) = (Point(m, "Options"), Point(m, "Challenges"));
+        challenges.StartCoroutine(challenges.RotateAnimation(20, 0.3f, false));
+        Engine.Step(3);
+        Assert.InRange(challenges.Angle, 321, 359);
+        Settle();
+        options.StartCoroutine(options.RotateAnimation(350, 0.3f, false));
+        Settle();
+        Assert.Equal(new[] { 220f, 350f, 70f, 110f, 170f }, Current(m).RadialElements.Select(e => e.Angle));
         Assert.Empty(Engine.Errors);
     }
 
@@ -290,6 +299,8 @@ public class MenuTests : EngineTest
         order.LoadNextLevel();
         Assert.Equal(TeamPlay, Scene);
         order.LoadPreviousLevel();
+        Assert.Equal(Forest, Scene);
+        order.LoadPreviousLevel();   // nothing comes before the first level
         Assert.Equal(Forest, Scene);
         order.LoadLevel(Desert);
         Assert.True(order.IsStoryChallenge);

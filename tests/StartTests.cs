@@ -13,6 +13,7 @@ public class StartTests : EngineTest
     public void BootCreatesEachServiceOnceKeepsThemAndRoutesSceneLoads()
     {
         var boot = Boot();
+        boot.ChallengeOrder = null;   // challenge mode locked
         Engine.Step(2);
         var services = new Object[] { boot.InControlManager, boot.InControlAdaptor, boot.ReplayAdaptor, boot.MusicControl, boot.SfxControl,
             boot.LocalizationManager, boot.SaveManager, boot.StatsManager, boot.AchievementsManager };
@@ -27,6 +28,14 @@ public class StartTests : EngineTest
         string ingame = null, menu = null;
         boot.OnIngameSceneLoaded += (name, index) => ingame = name;
         boot.OnMenuSceneLoaded += (name, index) => menu = name;
+        // Scenes holding their own bootstrap: the copy hears the load before it is gone.
+        Engine.SceneContent = scene =>
+        {
+            var copy = new GameObject("Bootstraper");
+            copy.SetActive(false);
+            copy.AddComponent<Bootstraper>().WorldOrder = boot.WorldOrder;
+            copy.SetActive(true);
+        };
         SceneManager.LoadScene("L_01_Forest");
         Engine.Step();
         Assert.Equal("L_01_Forest", ingame);
@@ -115,6 +124,7 @@ public class LogoIntroTests : EngineTest
 
         Assert.Equal((int)MainMenu.Anim_Phase.TitleScreenFadeOut, logo.Anim.GetInteger("Phase"));
         Assert.Equal(1000f, logo.Top.transform.localPosition.y, 1);
+        Assert.True(logo.GARDERIOLogo.activeSelf);
         Assert.Equal(AbstractOrder.MainMenuScene_scenename, SceneManager.GetActiveScene().name);
         Engine.Step(2);
         Assert.False(logo);
@@ -152,6 +162,9 @@ public class AssetBundleTests : EngineTest
         boot.WorldOrder.LoadLevel("L_01_Forest");
         Engine.Step();
         Assert.Equal("L_01_Forest", SceneManager.GetActiveScene().name);
+        boot.WorldOrder.LoadLevel("L_048a_T_TeamPlay");
+        Engine.Step();
+        Assert.Equal("L_048a_T_TeamPlay", SceneManager.GetActiveScene().name);
     }
 
     [Fact]

@@ -70,6 +70,7 @@ namespace SelsaRio.Schlicht.Localization
 		void OnDestroy ()
 		{
 			Bootstraper.Instance.InControlAdaptor.onDevicesChanged -= UpdateControllerMode;	
+			Localization.Instance.OnLanguageUpdate -= UpdateText;
 		}
 		
 		public void UpdateControllerMode(InControlAdaptor adapter)

@@ -331,6 +331,7 @@ namespace SelsaRio.Schlicht.Menu {
 				bundles = Bootstraper.Instance.AssetBundleLoader.ChallengeAssetBundles;
 			}
 			foreach (AssetBundle bundle in bundles) {
+				if (bundle == null) { continue; }
 				scenePaths = bundle.GetAllScenePaths();
 				foreach (string scenePath in scenePaths) {
 					if (scenePath.Contains(levelname)) {
@@ -419,7 +420,9 @@ namespace SelsaRio.Schlicht.Menu {
 			
 				if (string.IsNullOrEmpty(levelName)) {
 					int nextWorld = GetPreviousWorld(Worlds.IndexOf(world));
-					LoadFirstLevelOfWorld(nextWorld);
+					if (nextWorld != -1) {
+						LoadFirstLevelOfWorld(nextWorld);
+					}
 				} else {
 					SceneManager.LoadScene(levelName);
 				}

@@ -168,7 +168,7 @@ namespace SelsaRio.Schlicht.Menu {
             if (WorldOrder.BundleToLoadFrom == null)
             {
             }
-            if (ChallengeOrder.BundleToLoadFrom == null)
+            if (ChallengeOrder && ChallengeOrder.BundleToLoadFrom == null)
             {
             }
         }
@@ -398,7 +398,10 @@ namespace SelsaRio.Schlicht.Menu {
                 CheckPlayingMenuMusic();
 				
             }
-			AchievementsManager.LevelReachedAchievements (levelName);
+			if (AchievementsManager)
+			{
+				AchievementsManager.LevelReachedAchievements (levelName);
+			}
 			// The main menu is created during an ingame scene only when no menu exists and is
 			// flagged as created there.
 			if (MainMenu == null && MainMenu.Instance == null)

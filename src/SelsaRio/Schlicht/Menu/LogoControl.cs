@@ -183,7 +183,6 @@ namespace SelsaRio.Schlicht.Menu {
 			PressKeyBoard.gameObject.SetActive(false);
 			KeyboardContollerRecommend.SetActive(false);
 			PressKeyControllers.gameObject.SetActive(false);
-			GARDERIOLogo.gameObject.SetActive(false);
 			Bootstraper.Instance.MusicControl.FadeInTitleMusic();
 
 			Anim.SetInteger(AnimParameter, (int) Anim_Phase.TitleScreenFadeOut);

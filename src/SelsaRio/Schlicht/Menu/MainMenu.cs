@@ -689,6 +689,8 @@ namespace SelsaRio.Schlicht.Menu
 
 		private IEnumerator ChangeLayer(RadialLayout newLayer, bool down)
 		{
+			MenuLayers[CurrentLayer].LayerUnFocus();
+			ActivateLayer(newLayer, down);
 			if (down)
 			{
 				SFX_MenuEnter();
@@ -697,8 +699,6 @@ namespace SelsaRio.Schlicht.Menu
 			{
 				SFX_MenuExit();
 			}
-			MenuLayers[CurrentLayer].LayerUnFocus();
-			ActivateLayer(newLayer, down);
 			yield return new WaitForSeconds(0.2f);
 		}
 

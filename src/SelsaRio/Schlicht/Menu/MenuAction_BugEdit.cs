@@ -45,7 +45,6 @@ namespace SelsaRio.Schlicht.Menu
 
       if (BugTextInput)
       {
-        base.UnFocus();
         BugTextInput.DeactivateInputField();
         BugTextInput.interactable = false;
 

@@ -33,6 +33,9 @@ namespace SelsaRio.Schlicht.Menu {
             solo = Bootstraper.Instance.InControlAdaptor.SoloControls;
             team = Bootstraper.Instance.InControlAdaptor.Teamcontrols;
         }
+        private void OnDestroy () {
+            Bootstraper.Instance.InControlAdaptor.onPlayerControlsUpdate -= ControlsUpdated;
+        }
 
         /// <summary>
         /// Both lists are indexed with the same SelectedInput, so the black and white lists are

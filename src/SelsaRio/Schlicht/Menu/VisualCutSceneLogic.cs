@@ -87,6 +87,7 @@ namespace SelsaRio.Schlicht.Menu
             }
             else
             {
+                this.LevelNumber.text = string.Empty;
                 this.WorldName.text = string.Empty;
                 this.WorldNumber.text = string.Empty;
             }
@@ -163,7 +164,6 @@ namespace SelsaRio.Schlicht.Menu
         }
         public void IntroTransitionWithTutorial(GameObject tutorial , SimpleTransition transition)
         {
-            this.PlayIntroSFX();
             StartCoroutine(StackIntroTransitionWithTutorial(tutorial, transition));
         }
 
@@ -196,7 +196,8 @@ namespace SelsaRio.Schlicht.Menu
             }
             StartCoroutine(DelayedAnimatorValue(IntroScreen.DelayTime, "StartLvl", true, 0.5f));
             StartCoroutine(IntroStartLevelWithSFX(IntroScreen.AnimationTime, "StartLvl", true, 0.5f));
-            StartCoroutine(TransitionMethod(IntroLevelNumber, IntroLevelNumber.From, IntroLevelNumber.To, SetLevelNumberAplha));
+            if (IntroLevelNumber)
+                StartCoroutine(TransitionMethod(IntroLevelNumber, IntroLevelNumber.From, IntroLevelNumber.To, SetLevelNumberAplha));
             StartCoroutine(TransitionMethod(IntroLevelName, IntroLevelName.From, IntroLevelName.To, SetLevelNameAplha));
             yield return new WaitForSeconds(tranisitionTimeLevelName);
         }

@@ -139,10 +139,10 @@ namespace SelsaRio.Schlicht.Menu.UI
 
         private void SelectCurrentElement()
         {
-            // The new entry is selected first; when the cursor did not move, the following
-            // deselect clears it again.
-            childs[_ElementSelection].IsSelected = true;
+            // The last entry is cleared first, so an entry the cursor wraps back onto stays
+            // selected.
             DeselectLastElement();
+            childs[_ElementSelection].IsSelected = true;
         }
         
         public BaseUIElement GetSelectedElement()

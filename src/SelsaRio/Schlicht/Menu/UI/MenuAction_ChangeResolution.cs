@@ -39,10 +39,9 @@ namespace SelsaRio.Schlicht.Menu.UI
           Resolution lastEntry = filtered[i - 1];
           // This only merges neighbouring entries of the same size, keeping the highest refresh
           // rate; e.g. 1920x1080 at 60 and then at 144 become a single entry at 144.
-          if (lastEntry.width == res.width && lastEntry.height == res.height &&
-            res.refreshRate > lastEntry.refreshRate)
+          if (lastEntry.width == res.width && lastEntry.height == res.height)
           {
-            lastEntry.refreshRate = res.refreshRate;
+            lastEntry.refreshRate = Math.Max(lastEntry.refreshRate, res.refreshRate);
             filtered[i - 1] = lastEntry;
 
             newRes = false;

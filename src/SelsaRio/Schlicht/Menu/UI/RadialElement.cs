@@ -144,11 +144,11 @@ namespace SelsaRio.Schlicht.Menu.UI
         {
             if (LeftNeighbour && LeftNeighbour.isActiveAndEnabled && !_clockwise)
             {
-                if (_angle < 0)
+                if (_angle > LeftNeighbour.Angle)
                 {
-                    // For negative angles, adding 360 keeps the gap positive; e.g. angle -10 and
-                    // neighbour 340 give 10.
-                    DiffLNeighbour = (int)(360 + _angle - LeftNeighbour.Angle);
+                    // The ring wraps between the two, so this angle counts below zero; e.g. angle
+                    // 350 and neighbour 10 give -20.
+                    DiffLNeighbour = (int)(_angle - 360 - LeftNeighbour.Angle);
                 }
                 else {
                     DiffLNeighbour = (int)(_angle - LeftNeighbour.Angle);
@@ -215,9 +215,8 @@ namespace SelsaRio.Schlicht.Menu.UI
                 if (!clockwise && Angle > 270 && toAngle < Angle)
                 {
                     // Shifts a high angle below zero first so a counter-clockwise step does not
-                    // tween the long way round. The setter clamps, so this holds only for angles
-                    // above 360.
-                    Angle -= 360f;
+                    // tween the long way round; the field is set, as the setter would clamp it back.
+                    _angle -= 360f;
                 }
 
                 if(OnRotationStart != null)
