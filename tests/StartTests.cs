@@ -120,11 +120,12 @@ public class LogoIntroTests : EngineTest
         Engine.Press(KeyCode.Space);
         Engine.Step(2);
         Engine.Release(KeyCode.Space);
+        Engine.Step(2);
+        Assert.True(logo.GARDERIOLogo.activeSelf);
         Engine.RunFor(2f);
 
         Assert.Equal((int)MainMenu.Anim_Phase.TitleScreenFadeOut, logo.Anim.GetInteger("Phase"));
         Assert.Equal(1000f, logo.Top.transform.localPosition.y, 1);
-        Assert.True(logo.GARDERIOLogo.activeSelf);
         Assert.Equal(AbstractOrder.MainMenuScene_scenename, SceneManager.GetActiveScene().name);
         Engine.Step(2);
         Assert.False(logo);

@@ -195,6 +195,8 @@ namespace SelsaRio.Schlicht.Menu {
 			StartCoroutine(TransitionMethod(TitleScreenFadeOut, SetCircleAlpha));
 			yield return StartCoroutine(TransitionMethod(TitleScreenFadeOut, SetGARDERIOLogoAlpha));
 			yield return StartCoroutine(MoveUpTransition(1000));
+			// The logo is hidden once its fade-out and move have been shown.
+			GARDERIOLogo.gameObject.SetActive(false);
 		}
 
 		private IEnumerator MoveUpTransition(float yTo) {
