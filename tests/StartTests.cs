@@ -13,6 +13,7 @@ public class StartTests : EngineTest
     public void BootCreatesEachServiceOnceKeepsThemAndRoutesSceneLoads()
     {
         var boot = Boot();
+        boot.ChallengeOrder = null;   // challenge mode locked
         Engine.Step(2);
         var services = new Object[] { boot.InControlManager, boot.InControlAdaptor, boot.ReplayAdaptor, boot.MusicControl, boot.SfxControl,
             boot.LocalizationManager, boot.SaveManager, boot.StatsManager, boot.AchievementsManager };
@@ -27,6 +28,14 @@ public class StartTests : EngineTest
         string ingame = null, menu = null;
         boot.OnIngameSceneLoaded += (name, index) => ingame = name;
         boot.OnMenuSceneLoaded += (name, index) => menu = name;
+        // Scenes holding their own bootstrap: the copy hears the load before it is gone.
+        Engine.SceneContent = scene =>
+        {
+            var copy = new GameObject("Bootstraper");
+            copy.SetActive(false);
+            copy.AddComponent<Bootstraper>().WorldOrder = boot.WorldOrder;
+            copy.SetActive(true);
+        };
         SceneManager.LoadScene("L_01_Forest");
         Engine.Step();
         Assert.Equal("L_01_Forest", ingame);
@@ -111,6 +120,8 @@ public class LogoIntroTests : EngineTest
         Engine.Press(KeyCode.Space);
         Engine.Step(2);
         Engine.Release(KeyCode.Space);
+        Engine.Step(2);
+        Assert.True(logo.GARDERIOLogo.activeSelf);
         Engine.RunFor(2f);
 
         Assert.Equal((int)MainMenu.Anim_Phase.TitleScreenFadeOut, logo.Anim.GetInteger("Phase"));
@@ -152,6 +163,9 @@ public class AssetBundleTests : EngineTest
         boot.WorldOrder.LoadLevel("L_01_Forest");
         Engine.Step();
         Assert.Equal("L_01_Forest", SceneManager.GetActiveScene().name);
+        boot.WorldOrder.LoadLevel("L_048a_T_TeamPlay");
+        Engine.Step();
+        Assert.Equal("L_048a_T_TeamPlay", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
