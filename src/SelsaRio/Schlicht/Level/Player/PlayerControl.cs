@@ -301,7 +301,7 @@ namespace SelsaRio.Schlicht.Level.Player {
         {
             // Both vehicles must exist, because DoTransfer writes to this vehicle and the
             // partner's vehicle without checking them.
-            get { return HasControl && IsAlive && (bool)Vehicle && (bool)OtherPlayer && (bool)OtherPlayer.Vehicle; }
+            get { return HasControl && IsAlive && Vehicle && OtherPlayer && OtherPlayer.Vehicle; }
         }
 
         /// <summary>
@@ -330,7 +330,7 @@ namespace SelsaRio.Schlicht.Level.Player {
             // With a vehicle, speed depends only on the shared health ratio: ratio 1 gives 2.75,
             // ratio 0.5 gives 13.875, ratio 0 gives 25. Without a vehicle it is 25 times
             // MovementMultiplier, so a multiplier of 0.4 gives 10.
-            return (bool)Vehicle ? Mathf.Lerp(_minMoveSpeed, _maxMoveSpeed, (1f - Vehicle.BothPlayerHealthRatio)) : _coreMovementSpeed * MovementMultiplier;
+            return Vehicle ? Mathf.Lerp(_minMoveSpeed, _maxMoveSpeed, (1f - Vehicle.BothPlayerHealthRatio)) : _coreMovementSpeed * MovementMultiplier;
         }
         /// <summary>
         /// Gets the maximum velocity.
@@ -366,7 +366,7 @@ namespace SelsaRio.Schlicht.Level.Player {
 
         public void SetVisible(bool visible)
         {
-            if ((bool)Vehicle)
+            if (Vehicle)
             {
                 Vehicle.SetVisible(visible);
             }
@@ -477,7 +477,7 @@ namespace SelsaRio.Schlicht.Level.Player {
             // Colliders are switched off before shrinking so the vanishing core no longer
             // collides.
             ActivateColliders(false);
-            if ((bool)Vehicle)
+            if (Vehicle)
                 Vehicle.ActivateVehicleColliders(false);
 
             // Shrinking takes 0.675 s. Particles burst 0.405 s in and the routine ends 0.27 s
@@ -590,7 +590,7 @@ namespace SelsaRio.Schlicht.Level.Player {
 
             SetVisible(false);
             ActivateColliders(false);
-            if ((bool)Vehicle)
+            if (Vehicle)
                 Vehicle.Die();
 
             yield return new WaitForSeconds(resetTime);
@@ -626,7 +626,7 @@ namespace SelsaRio.Schlicht.Level.Player {
         public override void OnParticleCollision(GameObject other)
         {
             // Inside a vehicle, particle damage goes to the vehicle instead of the core.
-            if ((bool)Vehicle)
+            if (Vehicle)
             {
                 Vehicle.OnParticleCollision(other);
             }
@@ -710,7 +710,7 @@ namespace SelsaRio.Schlicht.Level.Player {
                 }
 
                 DoTransfer();
-                if ((bool)Vehicle)
+                if (Vehicle)
                 {
                     // Move sound runs at full strength above 1.6. Below that it scales linearly,
                     // so 0.8 gives 0.5. Under 0.01 it stops.
@@ -836,7 +836,7 @@ namespace SelsaRio.Schlicht.Level.Player {
         {
             // On death a core leaves its vehicle only where the level does not require one from
             // the start.
-            if (!VehicleAtStartNeeded && (bool)Vehicle)
+            if (!VehicleAtStartNeeded && Vehicle)
             {
                 ExitVehicle(false);
             }
@@ -858,7 +858,7 @@ namespace SelsaRio.Schlicht.Level.Player {
 
             // A vehicle is created only on first start. On restart the core keeps whatever vehicle
             // it has.
-            if (!isRestart && VehicleAtStartNeeded && !(bool)Vehicle)
+            if (!isRestart && VehicleAtStartNeeded && !Vehicle)
             {
                 EnterVehicle(CreateVehicle());
             }
@@ -871,7 +871,7 @@ namespace SelsaRio.Schlicht.Level.Player {
                 SetVisible(true);
 
             #region ANIMATION
-            if ((bool)Vehicle)
+            if (Vehicle)
             {
                 EnqueAnimation(
                     StartupWithVehicleAnimation(
@@ -895,7 +895,7 @@ namespace SelsaRio.Schlicht.Level.Player {
         }
         protected virtual VehicleControl CreateVehicle()
         {
-            GameObject tempVehicleObject = Instantiate(Prefab_Vehicle, transform.position, Prefab_Vehicle.transform.rotation) as GameObject;
+            GameObject tempVehicleObject = Instantiate(Prefab_Vehicle, transform.position, Prefab_Vehicle.transform.rotation);
             VehicleControl tempVehicleControl = tempVehicleObject.GetComponent<VehicleControl>();
             Vehicle = tempVehicleControl;
             // The spawned vehicle always takes the opposite color of its core.
@@ -914,7 +914,7 @@ namespace SelsaRio.Schlicht.Level.Player {
             // WhiteDeathCount and a White core's death raises BlackDeathCount.
             if (IsAlive)
             {
-                if ((bool)Vehicle && (bool)Vehicle.CollisionControl && Vehicle.CollisionControl.intimacyCooling && !Vehicle.CollisionControl.intimacyCooled)
+                if (Vehicle && Vehicle.CollisionControl && Vehicle.CollisionControl.intimacyCooling && !Vehicle.CollisionControl.intimacyCooled)
                 {
                     Bootstraper.Instance.AchievementsManager.UnlockAchievement(Settings.Achievement.A_21_Apology);
                 }
