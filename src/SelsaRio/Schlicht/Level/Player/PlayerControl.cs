@@ -982,7 +982,7 @@ namespace SelsaRio.Schlicht.Level.Player {
             // White.
             PlayerModel = Interactable_Color == SchlichtColor.BLACK ? Resources.Load("Levels/BlackPlayer") as PlayerModel : Resources.Load("Levels/WhitePlayer") as PlayerModel;
             gameObject.name = Interactable_Color == SchlichtColor.BLACK ? "Player" + VehicleControl.BLACK_SUBFIX : "Player" + VehicleControl.WHITE_SUBFIX;
-            Player_Number = (PlayerNumber)(Interactable_Color == SchlichtColor.BLACK ? 0 : 1);
+            Player_Number = Interactable_Color == SchlichtColor.BLACK ? PlayerNumber.BlackPlayerNr_0 : PlayerNumber.WhitePlayerNr_1;
             LoadAudioSources();
         }
         private void LoadAudioSources()
