@@ -114,7 +114,7 @@ namespace SelsaRio.Schlicht.Level
         {
             if (DirectScaling && AdjustingReference)
             {
-                this.ScaleToRefernce();
+                this.ScaleToReference();
             }
 
             if (PlayerControl)
@@ -138,7 +138,7 @@ namespace SelsaRio.Schlicht.Level
         /// <summary>
         /// Sets the local scale to the same as the assigned refernce transform.
         /// </summary>
-        private void ScaleToRefernce()
+        private void ScaleToReference()
         {
             this.transform.localScale = AdjustingReference.localScale;
         }

@@ -141,7 +141,7 @@ namespace SelsaRio.Schlicht.Level
         private float SplitPositionCheckRadius = 0.25f;
 
         private float diff;
-        private float inOtherSteamTime = 0f;
+        private float inOtherStreamTime = 0f;
         private float lastFrameCount;
 
         Vector2 oldVelocity;
@@ -482,7 +482,7 @@ namespace SelsaRio.Schlicht.Level
                 Color shadowColor = Interactable_Color == SchlichtColor.WHITE ? VehicleWhite : VehicleBlack;
 
                 InitializeVisualFeedback();
-                InitalizeColors(vehicleColor, shadowColor);
+                InitializeColors(vehicleColor, shadowColor);
                 if (!IsNPC)
                 {
                     LoadAudioSources();
@@ -558,7 +558,7 @@ namespace SelsaRio.Schlicht.Level
         /// </summary>
         /// <param name="vehicleColor"></param>
         /// <param name="shadowColor"></param>
-        private void InitalizeColors(Color vehicleColor, Color shadowColor)
+        private void InitializeColors(Color vehicleColor, Color shadowColor)
         {
             // OTHER-coloured vehicles use the NPC materials instead of a tint.
             if (Interactable_Color == SchlichtColor.OTHER)
@@ -1175,18 +1175,18 @@ namespace SelsaRio.Schlicht.Level
         {
             if (!IsClone && !IsNPC)
             {
-                SmoothInOtherSteamCouting();
+                SmoothInOtherStreamCounting();
                 SFX_InStream_Start();
             }
         }
 
-        private void SmoothInOtherSteamCouting()
+        private void SmoothInOtherStreamCounting()
         {
 
             //System that lets the timer only count one second for each frame, because this method is sometimes invoked by multiple particles in one frame.
             diff = Time.frameCount - lastFrameCount;
             if (diff <= 10.0F)
-                inOtherSteamTime += diff * Time.deltaTime;
+                inOtherStreamTime += diff * Time.deltaTime;
             lastFrameCount = Time.frameCount;
         }
 
