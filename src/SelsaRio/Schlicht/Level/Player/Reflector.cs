@@ -143,19 +143,19 @@ namespace SelsaRio.Schlicht.Level.Player
                 }
 
                 // The yOffset of 0 puts the stream exactly at the triangle's position.
-                StreamMechanic stram = CreateStreamMechanic(triangleGO,0);
-                stram.StreamColor = streamColor;
-                stram.WidthPreset = widthPreset;
-                stram.PauseStream();
+                StreamMechanic stream = CreateStreamMechanic(triangleGO,0);
+                stream.StreamColor = streamColor;
+                stream.WidthPreset = widthPreset;
+                stream.PauseStream();
                 // Strips the clone prefix so the stream's name is its own suffix.
-                stram.gameObject.name = stram.gameObject.name.Replace("EmptyStream(Clone)_", string.Empty);
-                stram.transform.rotation = triangleGO.transform.rotation; //reset rotation of empty child
+                stream.gameObject.name = stream.gameObject.name.Replace("EmptyStream(Clone)_", string.Empty);
+                stream.transform.rotation = triangleGO.transform.rotation; //reset rotation of empty child
 
                 // The position is taken from the triangle's parent, the direct child of this
                 // reflector.
-                LinkStream(stram, parent, linkedPosition);
+                LinkStream(stream, parent, linkedPosition);
 
-                triangleGO.GetComponent<Action_PlayParticles>().linkedStreams.Add(stram);
+                triangleGO.GetComponent<Action_PlayParticles>().linkedStreams.Add(stream);
 
             }
             
