@@ -86,7 +86,7 @@ namespace SelsaRio.Schlicht.Level
         public AudioClip SFX_TransferStart;
         public AudioClip SFX_TransferEnd;
 
-        private SfxControl sfxControll;
+        private SfxControl sfxControl;
         #endregion
 
         #region Mass & Scale
@@ -395,7 +395,7 @@ namespace SelsaRio.Schlicht.Level
                 }
             }
 
-            sfxControll = GameObject.Find("_SfxControl(Clone)").GetComponent<SfxControl>();
+            sfxControl = GameObject.Find("_SfxControl(Clone)").GetComponent<SfxControl>();
         }
 
         private void DisableForClone()
@@ -1529,7 +1529,7 @@ namespace SelsaRio.Schlicht.Level
         {
             try
             {
-                sfxControll.PlayChime(bouncedWithNpc);
+                sfxControl.PlayChime(bouncedWithNpc);
             }
             catch (System.Exception e)
             {

@@ -23,7 +23,7 @@ namespace SelsaRio.Schlicht.Level.Activators
         public virtual void Start_Action() { }
         public virtual void Stop_Action() { }
 
-        public virtual void Hit_Action(GameObject _particle, GameObject _hitObject, ParticleCollisionEvent _collisionDataa) { }
+        public virtual void Hit_Action(GameObject _particle, GameObject _hitObject, ParticleCollisionEvent _collisionData) { }
         public virtual void Hit_Action_End() { }
 
         #endregion

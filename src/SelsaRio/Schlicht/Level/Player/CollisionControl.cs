@@ -14,7 +14,7 @@ namespace SelsaRio.Schlicht.Level.Player
         public bool intimacyCooled = false;
         public bool intimacyCooling = false;
 
-        private float intiamcyCoolCount = 0f;
+        private float intimacyCoolCount = 0f;
         public float intiamcyCoolTime = 0.5f;
 
 
@@ -38,8 +38,8 @@ namespace SelsaRio.Schlicht.Level.Player
                 }
                 else
                 {
-                    intiamcyCoolCount += Time.deltaTime;
-                    if (intiamcyCoolCount >= intiamcyCoolTime)
+                    intimacyCoolCount += Time.deltaTime;
+                    if (intimacyCoolCount >= intiamcyCoolTime)
                     {
                         intimacyCooled = true;
                     }
@@ -49,7 +49,7 @@ namespace SelsaRio.Schlicht.Level.Player
 
         private void ResetIntimacyCooling()
         {
-            intiamcyCoolCount = 0f;
+            intimacyCoolCount = 0f;
         }
 
         private void StartCoolingIntimacy()
