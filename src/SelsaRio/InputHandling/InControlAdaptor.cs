@@ -171,17 +171,17 @@ namespace SelsaRio.InputHandling
         /// </summary>
         protected override void CheckDeviceFound()
         {
-            foreach (var item in InputManager.Devices)
+            foreach (var device in InputManager.Devices)
             {
-                Debug.Log(" Devices found " + item + " Meta: " + item.Meta + " IsSupportedOnThisPlatform " + item.IsSupportedOnThisPlatform);
+                Debug.Log(" Devices found " + device + " Meta: " + device.Meta + " IsSupportedOnThisPlatform " + device.IsSupportedOnThisPlatform);
             }
             if (InputManager.Devices.Count <= 1)
             {
                 if (PlayerDevices.Count > 0)
                 {
-                    foreach (PlayerDevice item in PlayerDevices)
+                    foreach (PlayerDevice playerDevice in PlayerDevices)
                     {
-                        if (item.Keyboard)
+                        if (playerDevice.Keyboard)
                             return;
                     }
                 }
@@ -192,12 +192,12 @@ namespace SelsaRio.InputHandling
                 int number = 0;
                 if (InputManager.Devices.Count > 0)
                     number = 1;
-                PlayerDevice dr = new PlayerDevice(number, new UnityInputDevice(new DERUKeyboardProfile()));
-                dr.Keyboard = true;
-                AddPlayerDevice(dr);
+                PlayerDevice keyboardDevice = new PlayerDevice(number, new UnityInputDevice(new DERUKeyboardProfile()));
+                keyboardDevice.Keyboard = true;
+                AddPlayerDevice(keyboardDevice);
                 // The device is attached to InputManager as well as added to PlayerDevices, so it
                 // is polled like a detected device.
-                InputManager.AttachDevice(dr.Device);
+                InputManager.AttachDevice(keyboardDevice.Device);
             }
         }
 
@@ -291,18 +291,18 @@ namespace SelsaRio.InputHandling
         {
             if (OnAnyButton != null)
             {
-                bool tempExe = false;
+                bool anyReleased = false;
                 foreach (PlayerAction action in actionSet.Actions)
                 {
                     // Releases are checked rather than presses, so a held button fires only once,
                     // when it is let go.
                     if (action.WasReleased)
                     {
-                        tempExe = true;
+                        anyReleased = true;
                         break;
                     }
                 }
-                if (tempExe)
+                if (anyReleased)
                     OnAnyButton(new PlayerDevice(PlayerNr, actionSet.Device));
             }
         }
@@ -459,30 +459,30 @@ namespace SelsaRio.InputHandling
             // can only use two devices at a time
             if (PlayerDevices.Count > 2)
             {
-                PlayerDevice pD = null;
+                PlayerDevice keyboardDevice = null;
 
                 if (keyBoard)
-                    pD = playerDevice;
+                    keyboardDevice = playerDevice;
 
-                if (pD == null)
+                if (keyboardDevice == null)
                 {
-                    foreach (PlayerDevice item in PlayerDevices)
+                    foreach (PlayerDevice entry in PlayerDevices)
                     {
-                        if (item.Keyboard)
+                        if (entry.Keyboard)
                         {
-                            pD = item;
+                            keyboardDevice = entry;
                             break;
                         }
                     }
                 }
 
                 // if keyboard is not attached. removing last added controller
-                if (pD != null)
+                if (keyboardDevice != null)
                 {
-                    RemovePlayerDevice(pD.Device);
+                    RemovePlayerDevice(keyboardDevice.Device);
                 } else
                     RemovePlayerDevice(PlayerDevices[PlayerDevices.Count - 1].Device);
-                return pD;
+                return keyboardDevice;
             }
 
             return playerDevice;
@@ -496,10 +496,10 @@ namespace SelsaRio.InputHandling
         {
             if (PlayerDevices.Count >= 2 && PlayerDevices[0].Keyboard && !PlayerDevices[1].Keyboard)
             {
-                PlayerDevice dr = PlayerDevices[0];
-                PlayerDevice dr2 = PlayerDevices[1];
-                PlayerDevices[0] = new PlayerDevice(0, dr2.Device);
-                PlayerDevices[1] = new PlayerDevice(1, dr.Device);
+                PlayerDevice keyboardDevice = PlayerDevices[0];
+                PlayerDevice controllerDevice = PlayerDevices[1];
+                PlayerDevices[0] = new PlayerDevice(0, controllerDevice.Device);
+                PlayerDevices[1] = new PlayerDevice(1, keyboardDevice.Device);
                 PlayerDevices[1].Keyboard = true;
             }
         }
@@ -513,14 +513,14 @@ namespace SelsaRio.InputHandling
             bool found = PlayerDevices.Contains(playerDevice);
             if (!found)
             {
-                int num = GetFreeIndex();
-                if (num >= 0)
+                int freeIndex = GetFreeIndex();
+                if (freeIndex >= 0)
                 {
-                    PlayerDevices.RemoveAt(num);
+                    PlayerDevices.RemoveAt(freeIndex);
                 }
                 else
                 {
-                    num = PlayerDevices.Count;
+                    freeIndex = PlayerDevices.Count;
                 }
                 PlayerDevices.Insert(PlayerDevices.Count, playerDevice);
             }
@@ -556,18 +556,18 @@ namespace SelsaRio.InputHandling
         /// </summary>
         private void RemovePlayerDevice(InputDevice device)
         {
-            int num = -1;
+            int deviceIndex = -1;
             for (int i = 0; i < PlayerDevices.Count; i++)
             {
                 if (PlayerDevices[i].Device == device)
                 {
-                    num = i;
+                    deviceIndex = i;
                     break;
                 }
             }
-            if (num != -1)
+            if (deviceIndex != -1)
             {
-                PlayerDevices.RemoveAt(num);
+                PlayerDevices.RemoveAt(deviceIndex);
             }
             CheckKeyboardControllerSwap();
             for (int i = 0; i < PlayerDevices.Count; i++)
