@@ -159,17 +159,17 @@ namespace SelsaRio.InputHandling
         /// The parameter is a file path, not a folder. Read errors propagate, and parse errors are
         /// logged and then rethrown.
         /// </summary>
-        public static ReplayData LoadReplayFromJSON(string folderPath)
+        public static ReplayData LoadReplayFromJSON(string filePath)
         {
             ReplayData data = null;
-            string JSON = File.ReadAllText(folderPath);
+            string JSON = File.ReadAllText(filePath);
             try
             {
                 data = JsonUtility.FromJson<ReplayData>(JSON);
             }
             catch (Exception ex)
             {
-                Debug.LogError("LoadReplay folderPath: " + folderPath + " Error: " + ex.Message);
+                Debug.LogError("LoadReplay folderPath: " + filePath + " Error: " + ex.Message);
                 throw ex;
             }
             return data;
@@ -213,11 +213,11 @@ namespace SelsaRio.InputHandling
         {
             List<string> replayList = GetReplayList();
             List<ReplayData> dataList = new List<ReplayData>();
-            foreach (string item in replayList)
+            foreach (string replayPath in replayList)
             {
                 try
                 {
-                    dataList.Add(LoadReplayFromJSON(item));
+                    dataList.Add(LoadReplayFromJSON(replayPath));
                 }
                 catch (Exception ex)
                 {

@@ -37,26 +37,26 @@ namespace SelsaRio.InputHandling
 
         private void PrintAvailables()
         {
-            string s = this.GetType().FullName + " get avail. input ";
+            string availableText = this.GetType().FullName + " get avail. input ";
             // IndexOf gives the first match, so a repeated value prints that first index again and
             // not its own position.
             foreach (bool p in AvailableControls)
             {
-                s += AvailableControls.IndexOf(p) + " " + p + " ";
+                availableText += AvailableControls.IndexOf(p) + " " + p + " ";
             }
 
-            string s2 = " get avail. input B ";
+            string blackText = " get avail. input B ";
             foreach (PlayerInput p in AvailableBlackControls)
             {
-                s2 += AvailableBlackControls.IndexOf(p) + " " + p + " ";
+                blackText += AvailableBlackControls.IndexOf(p) + " " + p + " ";
             }
 
-            string s3 = " get avail. input W ";
+            string whiteText = " get avail. input W ";
             foreach (PlayerInput p in AvailableWhiteControls)
             {
-                s3 += AvailableWhiteControls.IndexOf(p) + " " + p + " ";
+                whiteText += AvailableWhiteControls.IndexOf(p) + " " + p + " ";
             }
-            Debug.Log(s + s2 + s3);
+            Debug.Log(availableText + blackText + whiteText);
         }
 
         /// <summary>
@@ -172,9 +172,9 @@ namespace SelsaRio.InputHandling
 
                 bool touchedMixedControls = false;
                 //Check for mixed controls
-                foreach (PlayerDevice item in inControlDevices)
+                foreach (PlayerDevice device in inControlDevices)
                 {
-                    if (item != null && item.Keyboard == true)
+                    if (device != null && device.Keyboard == true)
                     {
                         touchedMixedControls = true;
                         break;
