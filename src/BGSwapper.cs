@@ -25,10 +25,10 @@ public class BGSwapper : MonoBehaviour
 			BG[i].gameObject.SetActive (false);
 		}
 		
-		StartCoroutine(StratDelay(startDelay));
+		StartCoroutine(StartDelay(startDelay));
 	}
 	
-	IEnumerator StratDelay(float startDelay)
+	IEnumerator StartDelay(float startDelay)
 	{
 		yield return new WaitForSeconds(startDelay);
 
