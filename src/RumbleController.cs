@@ -84,14 +84,14 @@ public class RumbleController : MonoBehaviour
         Rumble(strength, DefaultEasing, duration, nid, playerColor);
     }
 
-    public void RumbleSetRumble(string RumbleSetLable, SchlichtColor playerColor)
+    public void RumbleSetRumble(string rumbleSetLabel, SchlichtColor playerColor)
     {
         if (!allowRumble)
             return;
 
        var nid = getNID(playerColor);
 
-        RumbleSet rumbleSet = RumbleSets.Find(set => set.Lable == RumbleSetLable);
+        RumbleSet rumbleSet = RumbleSets.Find(set => set.Lable == rumbleSetLabel);
 
         if (rumbleSet != null)
             Rumble(rumbleSet.Strength, rumbleSet.RumbleEasing, rumbleSet.Duration, nid, playerColor);
@@ -132,12 +132,12 @@ public class RumbleController : MonoBehaviour
 
     /// <summary>
     /// Strength ramps from 0 to the given strength following the curve over the duration. For
-    /// example, duration 0.5 at t 0.25 gives login 0.5, and f comes from the curve at that point.
+    /// example, duration 0.5 at t 0.25 gives progress 0.5, and f comes from the curve at that point.
     /// </summary>
-    private IEnumerator RumbleRoutine(float strength, AnimationCurve easing, NativeInputDevice NIP, SchlichtColor playerColor, float duration)
+    private IEnumerator RumbleRoutine(float strength, AnimationCurve easing, NativeInputDevice device, SchlichtColor playerColor, float duration)
     {
         // The slot is kept, so its flag is freed even when the devices change meanwhile.
-        bool slot0 = NIP == NID0, slot1 = !slot0 && NIP == NID1;
+        bool slot0 = device == NID0, slot1 = !slot0 && device == NID1;
         if (slot0)
         {
             nid0Rumbling = true;
@@ -150,28 +150,28 @@ public class RumbleController : MonoBehaviour
         float lM = 0;
         float rM = 0;
 
-        if (NIP != null)
+        if (device != null)
         {
             // Clears any vibration left over before the ramp begins.
-            NIP.Vibrate(0, 0);
+            device.Vibrate(0, 0);
 
             float t = 0;
             while (t < duration)
             {
-                float login = Mathf.InverseLerp(0f, duration, t);
-                float f = Utils.Ease.GetEase(easing, login, 0, 1);
+                float progress = Mathf.InverseLerp(0f, duration, t);
+                float f = Utils.Ease.GetEase(easing, progress, 0, 1);
 
                 lM = Mathf.Lerp(0, strength, f);
                 rM = Mathf.Lerp(0, strength, f);
 
-                NIP.Vibrate(lM, rM);
+                device.Vibrate(lM, rM);
 
                 yield return null;
 
                 t += Time.deltaTime;
             }
 
-            NIP.Vibrate(0, 0);
+            device.Vibrate(0, 0);
         }
 
         // Waits one more frame before freeing the device, so a new rumble cannot start in the same
