@@ -43,20 +43,20 @@ public class CircleInstantiate : MonoBehaviour
 				{
 					prefab_triangle[i].transform.position = finalpos;
 
-					NPC[count] = Instantiate (prefab_triangle[i], finalpos, Quaternion.identity) as GameObject;
+					NPC[count] = Instantiate (prefab_triangle[i], finalpos, Quaternion.identity);
 				}
 
 				if (f == 1)
 				{
 					prefab_square[i].transform.position = finalpos;
 
-					NPC[count] = Instantiate (prefab_square[i], finalpos, Quaternion.identity) as GameObject;
+					NPC[count] = Instantiate (prefab_square[i], finalpos, Quaternion.identity);
 				}
 				if (f == 2)
 				{
 					prefab_circle[i].transform.position = finalpos;
 
-					NPC[count] = Instantiate (prefab_circle[i], finalpos, Quaternion.identity) as GameObject;
+					NPC[count] = Instantiate (prefab_circle[i], finalpos, Quaternion.identity);
 				}
 
 				// Keeps the spawned object's second child, so each prefab needs at least two
