@@ -22,8 +22,7 @@ public class GetVersionFromTrackingCode : MonoBehaviour
     private void Start()
     {
         // Shows the enum name as is, e.g. "BETA".
-        string currentPhase =  CurrentProjectPhase.ToString();
-        display.text = currentPhase;
+        display.text = CurrentProjectPhase.ToString();
 
     }
 }

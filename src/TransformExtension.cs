@@ -7,7 +7,6 @@ public static class TransformExtension
     /// </summary>
     public static long PositionToLong(this Transform trans)
     {
-        long value = 0;
         long x, y;
 
         // Example: (3.7, -2.1) gives 3*100 + (-3) = 297, since floor(-2.1) is -3.
@@ -15,8 +14,6 @@ public static class TransformExtension
         y = Mathf.FloorToInt(trans.position.y);
 
 
-        value = x + y;
-
-        return value;
+        return x + y;
     }
 }

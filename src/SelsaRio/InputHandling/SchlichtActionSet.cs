@@ -189,8 +189,7 @@ namespace SelsaRio.InputHandling
 
         protected SchlichtAction CreateSchlichtAction(string name, Type Mechanic)
         {
-            SchlichtAction sA = new SchlichtAction(CreatePlayerAction(name), Mechanic);
-            return sA;
+            return new SchlichtAction(CreatePlayerAction(name), Mechanic);
         }
 
         /// <summary>
