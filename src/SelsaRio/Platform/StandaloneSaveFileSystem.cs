@@ -14,7 +14,7 @@ namespace SelsaRio.Platform
     {
         private bool _saveDataInitialized;
         private string _folderName = string.Empty;
-        private string _presistentDataPath = Application.persistentDataPath;
+        private string _persistentDataPath = Application.persistentDataPath;
 
 
         public StandaloneSaveFileSystem(string folderName)
@@ -34,7 +34,7 @@ namespace SelsaRio.Platform
 
         public bool WriteFile<T>(string fileName, T data, bool usePersitentPath) where T : class
         {
-            string folderPath = usePersitentPath ? System.IO.Path.Combine(_presistentDataPath, _folderName) : _folderName;
+            string folderPath = usePersitentPath ? System.IO.Path.Combine(_persistentDataPath, _folderName) : _folderName;
             try
             {
                 if (!this._saveDataInitialized || usePersitentPath)
@@ -74,7 +74,7 @@ namespace SelsaRio.Platform
 
         public T ReadFile<T>(string fileName, bool usePersitentPath) where T : class
         {
-            string folderPath = usePersitentPath ? System.IO.Path.Combine(_presistentDataPath, _folderName) : _folderName;
+            string folderPath = usePersitentPath ? System.IO.Path.Combine(_persistentDataPath, _folderName) : _folderName;
             T data = null;
             try
             {
@@ -84,8 +84,8 @@ namespace SelsaRio.Platform
                     using (FileStream fs = File.OpenRead(completePath))
                     {
                         BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveFileBinder() };
-                        object obj = formatter.Deserialize(fs);
-                        data = System.Convert.ChangeType(obj, typeof(T)) as T;
+                        object deserialized = formatter.Deserialize(fs);
+                        data = System.Convert.ChangeType(deserialized, typeof(T)) as T;
                         fs.Close();
                     }
                 }

@@ -54,8 +54,7 @@ namespace SelsaRio.Platform
                     RequestedStats = true;
                     return;
                 }
-                bool OnRequestSat = SteamUserStats.RequestCurrentStats();
-                RequestedStats = OnRequestSat;
+                RequestedStats = SteamUserStats.RequestCurrentStats();
             }
         }
 
@@ -104,9 +103,9 @@ namespace SelsaRio.Platform
                     tempDisplayName = Steamworks.SteamUserStats.GetAchievementDisplayAttribute(tempAchievementId, "name");
                     tempDescription = Steamworks.SteamUserStats.GetAchievementDisplayAttribute(tempAchievementId, "desc");
                     tempIconNumber = Steamworks.SteamUserStats.GetAchievementIcon(tempAchievementId);
-                    AchievementInfo temp = new AchievementInfo(achievement, tempDisplayName, tempDescription, tempIconNumber, achieved);
-                    AchievementInfos.Add(temp);
-                    if (temp.Achieved)
+                    AchievementInfo info = new AchievementInfo(achievement, tempDisplayName, tempDescription, tempIconNumber, achieved);
+                    AchievementInfos.Add(info);
+                    if (info.Achieved)
                     {
                         foundAchievements++;
                     }
