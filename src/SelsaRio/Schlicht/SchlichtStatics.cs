@@ -87,7 +87,7 @@ namespace SelsaRio.Schlicht
         /// <summary>
         /// Screenshot file extension; GetScreenshotFilePath forces every path to end with it.
         /// </summary>
-        private static string extention = ".png";
+        private static string extension = ".png";
 
         /// <summary>
         /// Used for filenames. Must be fileame and filesystem friendly.
@@ -124,15 +124,15 @@ namespace SelsaRio.Schlicht
         }
         #endregion
         /// <summary>
-        /// Returns the first direct child whose name contains the text anywhere, despite the
-        /// parameter name; grandchildren are not searched and null means no match.
+        /// Returns the first direct child whose name contains namePart anywhere; grandchildren are
+        /// not searched and null means no match.
         /// </summary>
-        public static GameObject GetChildWhichNameContains(this GameObject go, string startsWith)
+        public static GameObject GetChildWhichNameContains(this GameObject go, string namePart)
         {
 
             for (tempI = 0; tempI < go.transform.childCount; tempI++)
             {
-                if (go.transform.GetChild(tempI).name.Contains(startsWith))
+                if (go.transform.GetChild(tempI).name.Contains(namePart))
                 {
                     return go.transform.GetChild(tempI).gameObject;
                 }
@@ -146,18 +146,18 @@ namespace SelsaRio.Schlicht
         /// </summary>
         public static void EnableColliders<T>(this GameObject go, bool enable) where T :Collider
         {
-            var collider = go.GetComponents<T>();
-            for (tempI = 0; tempI < collider.Length; tempI++)
+            var colliders = go.GetComponents<T>();
+            for (tempI = 0; tempI < colliders.Length; tempI++)
             {
-                collider[tempI].enabled = enable;                
+                colliders[tempI].enabled = enable;                
             }
         }
         public static void Enable2DColliders<T>(this GameObject go, bool enable) where T : Collider2D
         {
-            var collider = go.GetComponents<T>();
-            for (tempI = 0; tempI < collider.Length; tempI++)
+            var colliders = go.GetComponents<T>();
+            for (tempI = 0; tempI < colliders.Length; tempI++)
             {
-                collider[tempI].enabled = enable;
+                colliders[tempI].enabled = enable;
             }
         }
 
@@ -176,9 +176,9 @@ namespace SelsaRio.Schlicht
             // Layer 5 tests bit 32 of the mask value.
             return (mask.value & (1 << layer)) > 0;
         }
-        public static bool IsInLayerMask(this LayerMask mask, GameObject obj)
+        public static bool IsInLayerMask(this LayerMask mask, GameObject go)
         {
-            return (mask.value & (1 << obj.layer)) > 0;
+            return (mask.value & (1 << go.layer)) > 0;
         }
 
         public static Color GetColorAlpha(Color col, float alpha)
@@ -195,8 +195,7 @@ namespace SelsaRio.Schlicht
             float mult = Mathf.Pow(10f, digits);
 
             //15.9368 => 1593.68 => 1593 => 15.93
-            float result = (int)(number * mult) / mult;
-            return result;
+            return (int)(number * mult) / mult;
         }
 
         /// <summary>
@@ -298,23 +297,23 @@ namespace SelsaRio.Schlicht
             {
                 prefix = prefix + "_";
             }
-            string name = Application.productName + "_" + prefix + timeStamp + extention;
+            string name = Application.productName + "_" + prefix + timeStamp + extension;
             string file = screenDir + Path.DirectorySeparatorChar + name;
 
             // Text after the last dot in the product name would count as an extension and get
             // replaced.
             if (Path.HasExtension(file))
             {
-                if (Path.GetExtension(file) != extention)
+                if (Path.GetExtension(file) != extension)
                 {
-                    file = Path.ChangeExtension(file, extention);
+                    file = Path.ChangeExtension(file, extension);
                 }
             }
             else
             {
-                if (!file.EndsWith(extention))
+                if (!file.EndsWith(extension))
                 {
-                    file += extention;
+                    file += extension;
                 }
             }
 
