@@ -107,13 +107,13 @@ namespace SelsaRio.Schlicht.Audio
         public void OnEnable()
         {
             Bootstraper.Instance.OnIngameSceneLoaded += OnIngameSceneLoaded;
-            Bootstraper.Instance.OnMenuSceneLoaded += OnMenueSceneLoaded;
+            Bootstraper.Instance.OnMenuSceneLoaded += OnMenuSceneLoaded;
         }
 
         public void OnDisable()
         {
             Bootstraper.Instance.OnIngameSceneLoaded -= OnIngameSceneLoaded;
-            Bootstraper.Instance.OnMenuSceneLoaded -= OnMenueSceneLoaded;
+            Bootstraper.Instance.OnMenuSceneLoaded -= OnMenuSceneLoaded;
         }
 
         protected override void LoadReferences()
@@ -122,8 +122,8 @@ namespace SelsaRio.Schlicht.Audio
             VolumeParameterName = "MusicVolume";            
             // Order of the AudioSource components matters: sources are indexed by the integer
             // value of MusicLayerChannels. Indices 5 and 6 are used for the title music.
-            AudioSource[] s = GetComponents<AudioSource>();
-            foreach (AudioSource src in s) LayerSources.Add(src);
+            AudioSource[] sources = GetComponents<AudioSource>();
+            foreach (AudioSource src in sources) LayerSources.Add(src);
 
             // Mixer parameter names are the channel name plus "Volume". Renaming an enum member
             // breaks the exposed mixer parameter it maps to.
@@ -172,8 +172,8 @@ namespace SelsaRio.Schlicht.Audio
         /// </summary>
         public void LoadMenuAudio()
         {
-            OverwriteAndPlayClip(LayerSources[6], MusicOrder.TitleMusicAtmo);
-            OverwriteAndPlayClip(LayerSources[5], MusicOrder.TitleMusic);
+            OverwriteAndPlayClip(LayerSources[(int)MusicLayerChannels.MenuAtmo], MusicOrder.TitleMusicAtmo);
+            OverwriteAndPlayClip(LayerSources[(int)MusicLayerChannels.MenuMusic], MusicOrder.TitleMusic);
         }
 
         public void FadeInTitleAtmo()
@@ -463,7 +463,7 @@ namespace SelsaRio.Schlicht.Audio
         }
         #endregion
 
-        void OnMenueSceneLoaded(string levelName, int level)
+        void OnMenuSceneLoaded(string levelName, int level)
         {
             MuteMusicLayers();
             float MenuGroupValue;
@@ -484,7 +484,7 @@ namespace SelsaRio.Schlicht.Audio
 
             // World music restarts on a world's first level, or when source 0 (Basis) has stopped.
             // Other levels continue the running music.
-            if (WorldOrder.IsFirstLvlOfWorld(levelName) || !LayerSources[0].isPlaying)
+            if (WorldOrder.IsFirstLvlOfWorld(levelName) || !LayerSources[(int)MusicLayerChannels.Basis].isPlaying)
             {
                 CheckPlayMusic(worldNumber);
             }           

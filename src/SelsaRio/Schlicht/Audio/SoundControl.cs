@@ -40,8 +40,8 @@ namespace SelsaRio.Schlicht.Audio
             // Builds 11 entries, volume 0 to 10. For example, i=0 gives 20*log10(0.001) = -60.
             for (int i = 0; i <= 10; i++)
             {
-                float dbwert = Mathf.Lerp(dbRange.x, dbRange.y, i * 0.1f);
-                float db = 20 * Mathf.Log10(dbwert);
+                float gain = Mathf.Lerp(dbRange.x, dbRange.y, i * 0.1f);
+                float db = 20 * Mathf.Log10(gain);
                 dbValues.Add(db);
             }
         }
