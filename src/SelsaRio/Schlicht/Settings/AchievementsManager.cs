@@ -155,7 +155,7 @@ namespace SelsaRio.Schlicht.Settings
                         break;
                     case "Story_W5_Outro_B":
                         UnlockAchievement(Achievement.A_14_Boss);
-                        CheckFullGameTimeAchivement();
+                        CheckFullGameTimeAchievement();
                         break;
 
                     //komode
@@ -184,7 +184,7 @@ namespace SelsaRio.Schlicht.Settings
             ResetAfterLevelComplete();
         }
 
-        private void CheckFullGameTimeAchivement()
+        private void CheckFullGameTimeAchievement()
         {
             StartCoroutine(CheckTotalTimeAchievement());
         }
@@ -271,7 +271,7 @@ namespace SelsaRio.Schlicht.Settings
             try
             {
                 deathCountPerLevel++;
-                if (playerDies == 0)
+                if (playerDies == (int)Mechanics.SchlichtColor.BLACK)
                 {
                     blackDeaths++;
                 }
@@ -424,10 +424,10 @@ namespace SelsaRio.Schlicht.Settings
         private bool IsAchievementAchieved(Achievement achievement, out bool canNotCheck)
         {
             canNotCheck = false;
-            var achie = Bootstraper.Instance.PlatformChanger.GetAchievement(achievement);
-            if (achie != null)
+            var info = Bootstraper.Instance.PlatformChanger.GetAchievement(achievement);
+            if (info != null)
             {
-                return achie.Achieved;
+                return info.Achieved;
             }
 
             //stop pingpong between check achievement
@@ -461,8 +461,8 @@ namespace SelsaRio.Schlicht.Settings
             for (int index = 0; index < worldModels.Count; index++)
             {
                 // Stops at the first incomplete world; all worlds must be complete to go on.
-                var worldZero = Bootstraper.Instance.SaveManager.CheckForWorldCompleted(index);
-                if (worldZero == false)
+                var isWorldCompleted = Bootstraper.Instance.SaveManager.CheckForWorldCompleted(index);
+                if (isWorldCompleted == false)
                 {
                     isUncomplete = true;
                     break;

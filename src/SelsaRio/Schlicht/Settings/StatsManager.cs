@@ -91,9 +91,9 @@ namespace SelsaRio.Schlicht.Settings
 
             // Every buffered run is sent again on each finish until SaveLevelRuns clears the
             // buffer, so SaveLevelRuns should follow this call.
-            foreach (var item in CurrentMemoryStats.allRuns)
+            foreach (var run in CurrentMemoryStats.allRuns)
             {
-                TrackLevelRun(item);
+                TrackLevelRun(run);
             }
         }
 
