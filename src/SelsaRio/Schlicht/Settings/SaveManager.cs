@@ -70,7 +70,7 @@ namespace SelsaRio.Schlicht.Settings
 			StoryProgression = InitializeProgression(StoryProgression, _StoryProgressionFileName);
 			ChallengeProgression = InitializeProgression(ChallengeProgression, _ChallengeProgressionFileName);
 
-            Settings = InitialzeSettings();
+            Settings = InitializeSettings();
             // This is only counted in memory here. ApplySettings started below writes it to the
             // settings file.
             Settings.startUps++;
@@ -163,7 +163,7 @@ namespace SelsaRio.Schlicht.Settings
             return progress;
         }
 
-        Settings InitialzeSettings()
+        Settings InitializeSettings()
         {
             Settings newSettings = LoadFromFile<Settings>(_SettingsFileName, _usePersitentPath);
             
@@ -177,7 +177,7 @@ namespace SelsaRio.Schlicht.Settings
                 newSettings.language = Localization.Localization.Instance.currentLangKey;
                 // A settings file made by this version is of this version, so no old migration runs.
                 newSettings.version = TrackedBundleVersion.Current.version;
-                newSettings = EnsureResultionRatio(newSettings, desiredAspectRatio);
+                newSettings = EnsureResolutionRatio(newSettings, desiredAspectRatio);
                 settingsChanged = true;
                 Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersitentPath);
             }
@@ -189,7 +189,7 @@ namespace SelsaRio.Schlicht.Settings
                 // as 16/9 and passes, while 1366/768 is about 1.7786 and forces a new resolution.
                 if (width/height != desiredAspectRatio)
                 {
-                    newSettings = EnsureResultionRatio(newSettings, desiredAspectRatio);
+                    newSettings = EnsureResolutionRatio(newSettings, desiredAspectRatio);
                     Debug.Log("Ensured the aspectRatio " + desiredAspectRatio + " with existing settings");
                     settingsChanged = true;
                 }
@@ -226,7 +226,7 @@ namespace SelsaRio.Schlicht.Settings
             return newSettings;
         }
 
-        Settings EnsureResultionRatio(Settings settings, float aspectRatio)
+        Settings EnsureResolutionRatio(Settings settings, float aspectRatio)
         {
             //Make sure resolution has correct aspect ratio...
             float width = Screen.currentResolution.width;
@@ -242,7 +242,7 @@ namespace SelsaRio.Schlicht.Settings
                 Array.Reverse(resolutions);
                 foreach (Resolution resolution in resolutions)
                 {
-                    float aRatio = (float) resolution.width/(float) resolution.height;
+                    float aRatio = (float) resolution.width/resolution.height;
                     if (aRatio == aspectRatio)
                     {
                         aspectSetResolution = resolution;
@@ -385,9 +385,9 @@ namespace SelsaRio.Schlicht.Settings
             return newProgress;
         }
 
-        private LevelProgress UnlockAllLevelsFromWorld(WorldModel w, LevelProgress progress)
+        private LevelProgress UnlockAllLevelsFromWorld(WorldModel world, LevelProgress progress)
         {
-            foreach (LevelModel level in w.Levels)
+            foreach (LevelModel level in world.Levels)
             {
                 // Removing and then adding lets the unlock overwrite any earlier state without the
                 // duplicate-key exception that Add throws.
@@ -598,21 +598,21 @@ namespace SelsaRio.Schlicht.Settings
         {
 	        AbstractOrder order = Bootstraper.Instance.WorldOrder;
 	        var lvls = order.Worlds[0].Levels;
-	        // Despite the variable name, this is index 0, the first level of Worlds[0]. It is
-	        // forced to unlocked without any check.
-	        var lastW0LvlName = lvls[0].LevelName;
+	        // This is index 0, the first level of Worlds[0]. It is forced to unlocked without any
+	        // check.
+	        var firstW0LvlName = lvls[0].LevelName;
 	        
 	        //unlock first level of story mode
-	        if (StoryProgression.allLevels.ContainsKey(lastW0LvlName))
-		        StoryProgression.allLevels.Remove(lastW0LvlName);
+	        if (StoryProgression.allLevels.ContainsKey(firstW0LvlName))
+		        StoryProgression.allLevels.Remove(firstW0LvlName);
 	        
 	        // Removing and then adding gives the same result as an indexer set. Add alone would
 	        // throw when the key already exists.
-	        StoryProgression.allLevels.Add(lastW0LvlName, LevelState.unlocked);
+	        StoryProgression.allLevels.Add(firstW0LvlName, LevelState.unlocked);
 	        
 			bool isUnlocked = true;
 			
-			Debug.Log("unlocked lastW0LvlName: " + lastW0LvlName + " " + isUnlocked);
+			Debug.Log("unlocked firstW0LvlName: " + firstW0LvlName + " " + isUnlocked);
 
 	        
 	        if (Bootstraper.Instance.ExhibitionBuild)
@@ -714,14 +714,14 @@ namespace SelsaRio.Schlicht.Settings
                 //0.9: (0.9.2: ChallengeWorld added)
 	            for (int i = 0; i < order.Worlds.Count; i++)
 		        {
-			        WorldModel w = order.Worlds[i];
+			        WorldModel world = order.Worlds[i];
 
                     //loop through all existingLevels in the world
-			        for (int j = 0; j < w.Levels.Count; j++)
+			        for (int j = 0; j < world.Levels.Count; j++)
 				        {
-                                LevelModel l = w.Levels[j];
+                                LevelModel level = world.Levels[j];
                                 //0.9: changed from UnlockedWorldLevels
-                        if (progress.allLevels.ContainsKey(l.LevelName) == false)
+                        if (progress.allLevels.ContainsKey(level.LevelName) == false)
 					        {
 						        //if first level of the new world is found
 						        if (j == 0)
@@ -735,12 +735,12 @@ namespace SelsaRio.Schlicht.Settings
 								        if (progress.allLevels.TryGetValue(lastPreWLvl.LevelName, out LevelState state))
 								        {
 									        if (state == LevelState.complete)
-										        lvlsToUnlock.Add(l.LevelName);
+										        lvlsToUnlock.Add(level.LevelName);
 								        }
 							        }
 						        }
-						        if (!lvlsToUnlock.Contains(l.LevelName))
-							        lvlsToAdd.Add(l.LevelName);
+						        if (!lvlsToUnlock.Contains(level.LevelName))
+							        lvlsToAdd.Add(level.LevelName);
 					        }
 				        }
 		        }
@@ -916,10 +916,10 @@ namespace SelsaRio.Schlicht.Settings
         void ValidateSave(LevelProgress progression)
         {
             //check if the initial level is unlocked, if not unlock it
-            var fLvlName = Bootstraper.Instance.WorldOrder.Worlds[0].Levels[0].LevelName;
+            var firstLevelName = Bootstraper.Instance.WorldOrder.Worlds[0].Levels[0].LevelName;
             // The indexer adds the key if it is missing and overwrites it otherwise, so this works
             // for both new and existing saves.
-            progression.allLevels[fLvlName] = LevelState.unlocked;
+            progression.allLevels[firstLevelName] = LevelState.unlocked;
         }
 
         #endregion
@@ -952,23 +952,23 @@ namespace SelsaRio.Schlicht.Settings
             {
                 // The keys are copied first, because assigning to the dictionary while enumerating
                 // its Keys would throw.
-                foreach (var item in StoryProgression.allLevelsPlayMode.Keys.ToList())
+                foreach (var levelName in StoryProgression.allLevelsPlayMode.Keys.ToList())
                 {
-                    StoryProgression.allLevelsPlayMode[item] = PlayerMode.TwinStickMode;
+                    StoryProgression.allLevelsPlayMode[levelName] = PlayerMode.TwinStickMode;
                 }
             } 
             if (Input.GetKeyDown(KeyCode.R) && StoryProgression.allLevelsPlayMode != null)
             {
-                foreach (var item in StoryProgression.allLevelsPlayMode.Keys.ToList())
+                foreach (var levelName in StoryProgression.allLevelsPlayMode.Keys.ToList())
                 {
-                    StoryProgression.allLevelsPlayMode[item] = PlayerMode.TwoPlayers;
+                    StoryProgression.allLevelsPlayMode[levelName] = PlayerMode.TwoPlayers;
                 }
             }
             if (Input.GetKeyDown(KeyCode.Z) && StoryProgression.allLevelsPlayMode != null)
             {
-                foreach (var item in StoryProgression.allLevelsPlayMode.Keys.ToList())
+                foreach (var levelName in StoryProgression.allLevelsPlayMode.Keys.ToList())
                 {
-                    StoryProgression.allLevelsPlayMode[item] = PlayerMode.Both;
+                    StoryProgression.allLevelsPlayMode[levelName] = PlayerMode.Both;
                 }
             }
 			if (Input.GetKeyDown(KeyCode.C))
