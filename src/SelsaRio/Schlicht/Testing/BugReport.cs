@@ -197,16 +197,16 @@ namespace SelsaRio.Schlicht.Testing
             {
                 // Assumes something is already selected; a null currentSelectedGameObject throws.
                 Selectable current = system.currentSelectedGameObject.GetComponent<Selectable>();
-                Selectable selecteable = current.FindSelectableOnDown();
+                Selectable selectable = current.FindSelectableOnDown();
 
                 // Positive y means up; the down neighbour is looked up first and replaced when
                 // moving up.
                 if (axis.y > 0)
-                    selecteable = current.FindSelectableOnUp();
+                    selectable = current.FindSelectableOnUp();
 
-                if (selecteable != null)
+                if (selectable != null)
                 {
-                    TMP_InputField inputfield = selecteable.GetComponent<TMP_InputField>();
+                    TMP_InputField inputfield = selectable.GetComponent<TMP_InputField>();
 
                     if (inputfield != null)
                     {
@@ -215,7 +215,7 @@ namespace SelsaRio.Schlicht.Testing
                         inputfield.OnPointerClick(new PointerEventData(system));
                     }
 
-                    Button button = selecteable.GetComponent<Button>();
+                    Button button = selectable.GetComponent<Button>();
                     if (button != null)
                     {
                         system.SetSelectedGameObject(button.gameObject, new BaseEventData(system));

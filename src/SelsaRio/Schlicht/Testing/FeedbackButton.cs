@@ -28,7 +28,7 @@ namespace SelsaRio.Schlicht.Testing
         /// </summary>
         public int IndexPos;
         public bool IsRating = false;
-        private Transform parentObj;
+        private Transform parentTransform;
         [HideInInspector]
         public Sprite UnselectedRating;
         [HideInInspector]
@@ -36,7 +36,7 @@ namespace SelsaRio.Schlicht.Testing
 
         private void Start()
         {
-            parentObj = gameObject.transform.parent;
+            parentTransform = gameObject.transform.parent;
             if (IsRating)
             {
                 // Rating sprites are read from the FeedbackCanvas at the scene root, so rating
@@ -65,20 +65,20 @@ namespace SelsaRio.Schlicht.Testing
         /// <param name="eventData"></param>
         public void OnSelect(BaseEventData eventData)
         {
-            if (IsRating && parentObj && FeedbackCanvas.instance.SurveyVisible)
+            if (IsRating && parentTransform && FeedbackCanvas.instance.SurveyVisible)
             {
                 //lights up ratings up to the current selected
                 for (int i = 0; i <= IndexPos; i++)
                 {
                     // Indices up to IndexPos inclusive are lit, e.g. IndexPos 2 lights children 0,
                     // 1 and 2.
-                    parentObj.GetChild(i).gameObject.GetComponent<Image>().sprite = SelectedRating;
+                    parentTransform.GetChild(i).gameObject.GetComponent<Image>().sprite = SelectedRating;
                 }
 
                 //darkens ratings above selected
-                for (int i = IndexPos +1; i < parentObj.childCount; i++)
+                for (int i = IndexPos +1; i < parentTransform.childCount; i++)
                 {
-                    parentObj.GetChild(i).gameObject.GetComponent<Image>().sprite = UnselectedRating;
+                    parentTransform.GetChild(i).gameObject.GetComponent<Image>().sprite = UnselectedRating;
                 }
             }
         }
