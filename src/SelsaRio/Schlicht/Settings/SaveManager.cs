@@ -37,7 +37,7 @@ namespace SelsaRio.Schlicht.Settings
 
         PlatformSaveChanger _platformSaveChanger;
 
-        bool _usePersitentPath;
+        bool _usePersistentPath;
 
         public static SaveManager Instance
         {
@@ -65,7 +65,7 @@ namespace SelsaRio.Schlicht.Settings
             _platformSaveChanger = new PlatformSaveChanger(_SaveGamesFolderName);
             // This must be read before any LoadFromFile or SaveToFile call, because they all take
             // this flag. A missing key gives 0, which means false.
-            _usePersitentPath =  GetUsePresistentDataPath();
+            _usePersistentPath =  GetUsePersistentDataPath();
 			
 			StoryProgression = InitializeProgression(StoryProgression, _StoryProgressionFileName);
 			ChallengeProgression = InitializeProgression(ChallengeProgression, _ChallengeProgressionFileName);
@@ -82,24 +82,24 @@ namespace SelsaRio.Schlicht.Settings
             // This runs after the loads and the first saves, so a switch to the persistent path
             // made by the fallback in SaveToFile or LoadFromFile is stored in PlayerPrefs and
             // reused on the next start.
-            SetUsePresistentDataPath(_usePersitentPath);
+            SetUsePersistentDataPath(_usePersistentPath);
         }
 
-        bool GetUsePresistentDataPath()
+        bool GetUsePersistentDataPath()
         {
             try
             {
-                int usePresistentDataPathInt = PlayerPrefs.GetInt("usePresistentDataPath");
-                return usePresistentDataPathInt == 1;
+                int usePersistentDataPathInt = PlayerPrefs.GetInt("usePresistentDataPath");
+                return usePersistentDataPathInt == 1;
             }
             catch (Exception e)
             {
-                Debug.LogWarning("GetUsePresistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
+                Debug.LogWarning("GetUsePersistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
                 return false;
             }
         }
 
-        void SetUsePresistentDataPath(bool useIt)
+        void SetUsePersistentDataPath(bool useIt)
         {
             try
             {
@@ -107,18 +107,18 @@ namespace SelsaRio.Schlicht.Settings
             }
             catch (Exception e)
             {
-                Debug.LogWarning("SetUsePresistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
+                Debug.LogWarning("SetUsePersistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
             }
         }
 
         LevelProgress InitializeProgression(LevelProgress progress, string fileName)
         {
-            progress = LoadFromFile<LevelProgress>(fileName, _usePersitentPath);
+            progress = LoadFromFile<LevelProgress>(fileName, _usePersistentPath);
             if (progress == null)
             {
                 progress = CreateBlankSaveFile();
-                SaveToFile(fileName, progress, _usePersitentPath);
-                Debug.Log("Created blank LevelProgress file for " + fileName + " usePresistentDataPath " + _usePersitentPath);
+                SaveToFile(fileName, progress, _usePersistentPath);
+                Debug.Log("Created blank LevelProgress file for " + fileName + " usePresistentDataPath " + _usePersistentPath);
             }
 
             if (Bootstraper.Instance.ExhibitionBuild)
@@ -142,7 +142,7 @@ namespace SelsaRio.Schlicht.Settings
 
             if (somethingChanged)
             {
-                SaveToFile(fileName, progress, _usePersitentPath);
+                SaveToFile(fileName, progress, _usePersistentPath);
             }
 
             try
@@ -152,7 +152,7 @@ namespace SelsaRio.Schlicht.Settings
                 progressInfo += "allLevels.Count " + progress.allLevels.Count + " \n";
                 progressInfo += "allLevelsPlayMode.Count " + progress.allLevelsPlayMode.Count + " \n";
                 progressInfo += "saveFormat " + progress.saveFormat + " \n";
-                progressInfo += "usePresistentDataPath " + _usePersitentPath + " \n";
+                progressInfo += "usePresistentDataPath " + _usePersistentPath + " \n";
                 Debug.Log(progressInfo);
             }
             catch (Exception)
@@ -165,7 +165,7 @@ namespace SelsaRio.Schlicht.Settings
 
         Settings InitializeSettings()
         {
-            Settings newSettings = LoadFromFile<Settings>(_SettingsFileName, _usePersitentPath);
+            Settings newSettings = LoadFromFile<Settings>(_SettingsFileName, _usePersistentPath);
             
             float desiredAspectRatio = 16.0f / 9.0f;
             bool settingsChanged = false;
@@ -179,7 +179,7 @@ namespace SelsaRio.Schlicht.Settings
                 newSettings.version = TrackedBundleVersion.Current.version;
                 newSettings = EnsureResolutionRatio(newSettings, desiredAspectRatio);
                 settingsChanged = true;
-                Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersitentPath);
+                Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersistentPath);
             }
             else
             {
@@ -197,7 +197,7 @@ namespace SelsaRio.Schlicht.Settings
 
             if (settingsChanged)
             {
-                SaveToFile(_SettingsFileName, newSettings, _usePersitentPath);
+                SaveToFile(_SettingsFileName, newSettings, _usePersistentPath);
             }
 
             try
@@ -215,7 +215,7 @@ namespace SelsaRio.Schlicht.Settings
                 settingsInfo += "targetFPS " + newSettings.targetFPS + " \n";
                 settingsInfo += "version " + newSettings.version + " \n";
                 settingsInfo += "verisonMigrated " + newSettings.verisonMigrated + " \n";
-                settingsInfo += "usePresistentDataPath " + _usePersitentPath + " \n";
+                settingsInfo += "usePresistentDataPath " + _usePersistentPath + " \n";
                 Debug.Log(settingsInfo);
             }
             catch (Exception)
@@ -345,13 +345,13 @@ namespace SelsaRio.Schlicht.Settings
         //0.9: changed to _usePresistentDataPath
         public void SaveStoryProgressToFile()
         {
-            SaveToFile(_StoryProgressionFileName, StoryProgression, _usePersitentPath);
+            SaveToFile(_StoryProgressionFileName, StoryProgression, _usePersistentPath);
         }
         
         //0.9: changed to userpresistentDataPath
         public void SaveChallengeProgressToFile()
         {
-            SaveToFile(_ChallengeProgressionFileName, ChallengeProgression, _usePersitentPath);
+            SaveToFile(_ChallengeProgressionFileName, ChallengeProgression, _usePersistentPath);
         }
 
         public LevelProgress CompleteAllLevels(LevelProgress progression)
@@ -500,7 +500,7 @@ namespace SelsaRio.Schlicht.Settings
 
             // Every call writes the settings file, including calls with all flags false. This is
             // how startUps and the migration version reach the disk.
-            SaveToFile(_SettingsFileName, Settings, _usePersitentPath);
+            SaveToFile(_SettingsFileName, Settings, _usePersistentPath);
         }
 
         void CheckVersionMigration()
@@ -787,7 +787,7 @@ namespace SelsaRio.Schlicht.Settings
             //that means modes can't/shouldn't be overwritten...
 			stats.CopyRuns(statsToSave); //advanced "adding" (you can't override all other levels)
 
-			SaveToFile(fileName, stats, _usePersitentPath);
+			SaveToFile(fileName, stats, _usePersistentPath);
 		}
 		
 		void GetStatsAndFileName(GameMode mode, out string fileName, out LevelStats stats)
@@ -824,12 +824,12 @@ namespace SelsaRio.Schlicht.Settings
 				return;
 			}
 			
-			stats = LoadFromFile<LevelStats>(fileName, _usePersitentPath);
+			stats = LoadFromFile<LevelStats>(fileName, _usePersistentPath);
 			if (stats == null)
 			{
 				stats = Activator.CreateInstance(typeof(LevelStats)) as LevelStats;
-				SaveToFile(fileName, stats, _usePersitentPath);
-				Debug.Log("Created blank LevelStats file for " + fileName + " usePresistentDataPath " + _usePersitentPath);
+				SaveToFile(fileName, stats, _usePersistentPath);
+				Debug.Log("Created blank LevelStats file for " + fileName + " usePresistentDataPath " + _usePersistentPath);
 			}
 
 			StoryStats = (mode == GameMode.StoryMode) ? stats : StoryStats;
@@ -841,24 +841,24 @@ namespace SelsaRio.Schlicht.Settings
 
 		//0.9.3: from androidStudio build: had to use this try catch, since the apk was installed on a google drive, so the input was not allowed
 		//make the data persistent or try again with default persistentDataPath
-		void SaveToFile<T>(string fileName, T data, bool usePresistentDataPath) where T : class
+		void SaveToFile<T>(string fileName, T data, bool usePersistentDataPath) where T : class
 		{
 			try
 			{
-				_platformSaveChanger.WriteFile(fileName, data, usePresistentDataPath);
+				_platformSaveChanger.WriteFile(fileName, data, usePersistentDataPath);
 			}
 			catch (UnauthorizedAccessException)
 			{
 				// The fallback happens only once. It flips the shared field, so every later load
 				// and save in this session uses the persistent data path too.
-				if (_usePersitentPath == false)
+				if (_usePersistentPath == false)
 				{
 					//swap to default persistentDataPath
-					_usePersitentPath = true;
+					_usePersistentPath = true;
 
 					try
 					{
-						_platformSaveChanger.WriteFile(fileName, data, _usePersitentPath);
+						_platformSaveChanger.WriteFile(fileName, data, _usePersistentPath);
 					}
 					catch (UnauthorizedAccessException e)
 					{
@@ -876,13 +876,13 @@ namespace SelsaRio.Schlicht.Settings
 		/// This returns null when the file cannot be read after the fallback. Exceptions other than
 		/// UnauthorizedAccessException reach the caller.
 		/// </summary>
-		T LoadFromFile<T>(string fileName, bool usePresistentDataPath) where T : class
+		T LoadFromFile<T>(string fileName, bool usePersistentDataPath) where T : class
 		{
 			T data = default(T);
 
 			try
 			{
-				data = _platformSaveChanger.ReadFile<T>(fileName, usePresistentDataPath);
+				data = _platformSaveChanger.ReadFile<T>(fileName, usePersistentDataPath);
 			}
 			catch (UnauthorizedAccessException)
 			{
@@ -890,14 +890,14 @@ namespace SelsaRio.Schlicht.Settings
 				 * Couldn't write or read file with selected persitentDataPath log
 				 * retry with default persitentDataPath
 				 */
-				if (_usePersitentPath == false)
+				if (_usePersistentPath == false)
 				{
 					//swap to default persistentDataPath
-					_usePersitentPath = true;
+					_usePersistentPath = true;
 
 					try
 					{
-						data = _platformSaveChanger.ReadFile<T>(fileName, _usePersitentPath);
+						data = _platformSaveChanger.ReadFile<T>(fileName, _usePersistentPath);
 					}
 					catch (UnauthorizedAccessException e)
 					{
