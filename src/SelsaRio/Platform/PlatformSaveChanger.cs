@@ -9,12 +9,12 @@ namespace SelsaRio.Platform
         {
             fileSystem = new StandaloneSaveFileSystem(folderName);
         }
-        public bool WriteFile<T>(string fileName, T data , bool usePersitentPath) where T : class
+        public bool WriteFile<T>(string fileName, T data , bool usePersistentPath) where T : class
         {
             bool success = false;
             if (fileSystem != null)
             {
-                success = fileSystem.WriteFile(fileName, data, usePersitentPath);
+                success = fileSystem.WriteFile(fileName, data, usePersistentPath);
             }
             else
             {
@@ -22,12 +22,12 @@ namespace SelsaRio.Platform
             }
             return success;
         }
-        public T ReadFile<T>(string fileName, bool usePersitentPath) where T : class
+        public T ReadFile<T>(string fileName, bool usePersistentPath) where T : class
         {
             T data = null;
             if (fileSystem != null)
             {
-                data = fileSystem.ReadFile<T>(fileName, usePersitentPath);
+                data = fileSystem.ReadFile<T>(fileName, usePersistentPath);
             }
             else
             {

@@ -32,12 +32,12 @@ namespace SelsaRio.Platform
             this._saveDataInitialized = true;
         }
 
-        public bool WriteFile<T>(string fileName, T data, bool usePersitentPath) where T : class
+        public bool WriteFile<T>(string fileName, T data, bool usePersistentPath) where T : class
         {
-            string folderPath = usePersitentPath ? System.IO.Path.Combine(_persistentDataPath, _folderName) : _folderName;
+            string folderPath = usePersistentPath ? System.IO.Path.Combine(_persistentDataPath, _folderName) : _folderName;
             try
             {
-                if (!this._saveDataInitialized || usePersitentPath)
+                if (!this._saveDataInitialized || usePersistentPath)
                 {
                     this.InitSaveData(folderPath);
                 }
@@ -72,9 +72,9 @@ namespace SelsaRio.Platform
             return true;
         }
 
-        public T ReadFile<T>(string fileName, bool usePersitentPath) where T : class
+        public T ReadFile<T>(string fileName, bool usePersistentPath) where T : class
         {
-            string folderPath = usePersitentPath ? System.IO.Path.Combine(_persistentDataPath, _folderName) : _folderName;
+            string folderPath = usePersistentPath ? System.IO.Path.Combine(_persistentDataPath, _folderName) : _folderName;
             T data = null;
             try
             {
