@@ -68,12 +68,12 @@ namespace SelsaRio.Platform
                 return id;
             }
             string key = keys[index];
-            int oppositeId = SwitchIds[key];
+            int switchId = SwitchIds[key];
             if (UseDesktop)
             {
                 return DesktopIds[key];
             }
-            return oppositeId;
+            return switchId;
         }
     }
 }

@@ -466,12 +466,12 @@ namespace SelsaRio.Schlicht.Audio
         void OnMenuSceneLoaded(string levelName, int level)
         {
             MuteMusicLayers();
-            float MenuGroupValue;
-            TransitionMixer.GetFloat(MenuGroupVolume, out MenuGroupValue);
+            float menuGroupValue;
+            TransitionMixer.GetFloat(MenuGroupVolume, out menuGroupValue);
 
             // Fades the menu in only if the group is muted. Values near -80 dB count as muted, so
             // returning from the menu does not fade it again.
-            if (MenuGroupValue < -79f)
+            if (menuGroupValue < -79f)
             {
                 FadeInMenuMusic();
             }
