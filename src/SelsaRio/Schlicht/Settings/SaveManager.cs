@@ -37,7 +37,7 @@ namespace SelsaRio.Schlicht.Settings
 
         PlatformSaveChanger _platformSaveChanger;
 
-        bool _usePersitentPath;
+        bool _usePersistentPath;
 
         public static SaveManager Instance
         {
@@ -65,12 +65,12 @@ namespace SelsaRio.Schlicht.Settings
             _platformSaveChanger = new PlatformSaveChanger(_SaveGamesFolderName);
             // This must be read before any LoadFromFile or SaveToFile call, because they all take
             // this flag. A missing key gives 0, which means false.
-            _usePersitentPath =  GetUsePresistentDataPath();
+            _usePersistentPath =  GetUsePersistentDataPath();
 			
 			StoryProgression = InitializeProgression(StoryProgression, _StoryProgressionFileName);
 			ChallengeProgression = InitializeProgression(ChallengeProgression, _ChallengeProgressionFileName);
 
-            Settings = InitialzeSettings();
+            Settings = InitializeSettings();
             // This is only counted in memory here. ApplySettings started below writes it to the
             // settings file.
             Settings.startUps++;
@@ -82,24 +82,24 @@ namespace SelsaRio.Schlicht.Settings
             // This runs after the loads and the first saves, so a switch to the persistent path
             // made by the fallback in SaveToFile or LoadFromFile is stored in PlayerPrefs and
             // reused on the next start.
-            SetUsePresistentDataPath(_usePersitentPath);
+            SetUsePersistentDataPath(_usePersistentPath);
         }
 
-        bool GetUsePresistentDataPath()
+        bool GetUsePersistentDataPath()
         {
             try
             {
-                int usePresistentDataPathInt = PlayerPrefs.GetInt("usePresistentDataPath");
-                return usePresistentDataPathInt == 1;
+                int usePersistentDataPathInt = PlayerPrefs.GetInt("usePresistentDataPath");
+                return usePersistentDataPathInt == 1;
             }
             catch (Exception e)
             {
-                Debug.LogWarning("GetUsePresistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
+                Debug.LogWarning("GetUsePersistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
                 return false;
             }
         }
 
-        void SetUsePresistentDataPath(bool useIt)
+        void SetUsePersistentDataPath(bool useIt)
         {
             try
             {
@@ -107,18 +107,18 @@ namespace SelsaRio.Schlicht.Settings
             }
             catch (Exception e)
             {
-                Debug.LogWarning("SetUsePresistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
+                Debug.LogWarning("SetUsePersistentDataPath Error: " + e + " msg: " + e.Message + " stack: " + e.StackTrace);
             }
         }
 
         LevelProgress InitializeProgression(LevelProgress progress, string fileName)
         {
-            progress = LoadFromFile<LevelProgress>(fileName, _usePersitentPath);
+            progress = LoadFromFile<LevelProgress>(fileName, _usePersistentPath);
             if (progress == null)
             {
                 progress = CreateBlankSaveFile();
-                SaveToFile(fileName, progress, _usePersitentPath);
-                Debug.Log("Created blank LevelProgress file for " + fileName + " usePresistentDataPath " + _usePersitentPath);
+                SaveToFile(fileName, progress, _usePersistentPath);
+                Debug.Log("Created blank LevelProgress file for " + fileName + " usePresistentDataPath " + _usePersistentPath);
             }
 
             if (Bootstraper.Instance.ExhibitionBuild)
@@ -142,7 +142,7 @@ namespace SelsaRio.Schlicht.Settings
 
             if (somethingChanged)
             {
-                SaveToFile(fileName, progress, _usePersitentPath);
+                SaveToFile(fileName, progress, _usePersistentPath);
             }
 
             try
@@ -152,7 +152,7 @@ namespace SelsaRio.Schlicht.Settings
                 progressInfo += "allLevels.Count " + progress.allLevels.Count + " \n";
                 progressInfo += "allLevelsPlayMode.Count " + progress.allLevelsPlayMode.Count + " \n";
                 progressInfo += "saveFormat " + progress.saveFormat + " \n";
-                progressInfo += "usePresistentDataPath " + _usePersitentPath + " \n";
+                progressInfo += "usePresistentDataPath " + _usePersistentPath + " \n";
                 Debug.Log(progressInfo);
             }
             catch (Exception)
@@ -163,9 +163,9 @@ namespace SelsaRio.Schlicht.Settings
             return progress;
         }
 
-        Settings InitialzeSettings()
+        Settings InitializeSettings()
         {
-            Settings newSettings = LoadFromFile<Settings>(_SettingsFileName, _usePersitentPath);
+            Settings newSettings = LoadFromFile<Settings>(_SettingsFileName, _usePersistentPath);
             
             float desiredAspectRatio = 16.0f / 9.0f;
             bool settingsChanged = false;
@@ -177,9 +177,9 @@ namespace SelsaRio.Schlicht.Settings
                 newSettings.language = Localization.Localization.Instance.currentLangKey;
                 // A settings file made by this version is of this version, so no old migration runs.
                 newSettings.version = TrackedBundleVersion.Current.version;
-                newSettings = EnsureResultionRatio(newSettings, desiredAspectRatio);
+                newSettings = EnsureResolutionRatio(newSettings, desiredAspectRatio);
                 settingsChanged = true;
-                Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersitentPath);
+                Debug.Log("Created blank Settings file for DERU_Settings usePresistentDataPath " + _usePersistentPath);
             }
             else
             {
@@ -189,7 +189,7 @@ namespace SelsaRio.Schlicht.Settings
                 // as 16/9 and passes, while 1366/768 is about 1.7786 and forces a new resolution.
                 if (width/height != desiredAspectRatio)
                 {
-                    newSettings = EnsureResultionRatio(newSettings, desiredAspectRatio);
+                    newSettings = EnsureResolutionRatio(newSettings, desiredAspectRatio);
                     Debug.Log("Ensured the aspectRatio " + desiredAspectRatio + " with existing settings");
                     settingsChanged = true;
                 }
@@ -197,7 +197,7 @@ namespace SelsaRio.Schlicht.Settings
 
             if (settingsChanged)
             {
-                SaveToFile(_SettingsFileName, newSettings, _usePersitentPath);
+                SaveToFile(_SettingsFileName, newSettings, _usePersistentPath);
             }
 
             try
@@ -215,7 +215,7 @@ namespace SelsaRio.Schlicht.Settings
                 settingsInfo += "targetFPS " + newSettings.targetFPS + " \n";
                 settingsInfo += "version " + newSettings.version + " \n";
                 settingsInfo += "verisonMigrated " + newSettings.verisonMigrated + " \n";
-                settingsInfo += "usePresistentDataPath " + _usePersitentPath + " \n";
+                settingsInfo += "usePresistentDataPath " + _usePersistentPath + " \n";
                 Debug.Log(settingsInfo);
             }
             catch (Exception)
@@ -226,7 +226,7 @@ namespace SelsaRio.Schlicht.Settings
             return newSettings;
         }
 
-        Settings EnsureResultionRatio(Settings settings, float aspectRatio)
+        Settings EnsureResolutionRatio(Settings settings, float aspectRatio)
         {
             //Make sure resolution has correct aspect ratio...
             float width = Screen.currentResolution.width;
@@ -242,7 +242,7 @@ namespace SelsaRio.Schlicht.Settings
                 Array.Reverse(resolutions);
                 foreach (Resolution resolution in resolutions)
                 {
-                    float aRatio = (float) resolution.width/(float) resolution.height;
+                    float aRatio = (float) resolution.width/resolution.height;
                     if (aRatio == aspectRatio)
                     {
                         aspectSetResolution = resolution;
@@ -345,13 +345,13 @@ namespace SelsaRio.Schlicht.Settings
         //0.9: changed to _usePresistentDataPath
         public void SaveStoryProgressToFile()
         {
-            SaveToFile(_StoryProgressionFileName, StoryProgression, _usePersitentPath);
+            SaveToFile(_StoryProgressionFileName, StoryProgression, _usePersistentPath);
         }
         
         //0.9: changed to userpresistentDataPath
         public void SaveChallengeProgressToFile()
         {
-            SaveToFile(_ChallengeProgressionFileName, ChallengeProgression, _usePersitentPath);
+            SaveToFile(_ChallengeProgressionFileName, ChallengeProgression, _usePersistentPath);
         }
 
         public LevelProgress CompleteAllLevels(LevelProgress progression)
@@ -385,9 +385,9 @@ namespace SelsaRio.Schlicht.Settings
             return newProgress;
         }
 
-        private LevelProgress UnlockAllLevelsFromWorld(WorldModel w, LevelProgress progress)
+        private LevelProgress UnlockAllLevelsFromWorld(WorldModel world, LevelProgress progress)
         {
-            foreach (LevelModel level in w.Levels)
+            foreach (LevelModel level in world.Levels)
             {
                 // Removing and then adding lets the unlock overwrite any earlier state without the
                 // duplicate-key exception that Add throws.
@@ -500,7 +500,7 @@ namespace SelsaRio.Schlicht.Settings
 
             // Every call writes the settings file, including calls with all flags false. This is
             // how startUps and the migration version reach the disk.
-            SaveToFile(_SettingsFileName, Settings, _usePersitentPath);
+            SaveToFile(_SettingsFileName, Settings, _usePersistentPath);
         }
 
         void CheckVersionMigration()
@@ -598,21 +598,21 @@ namespace SelsaRio.Schlicht.Settings
         {
 	        AbstractOrder order = Bootstraper.Instance.WorldOrder;
 	        var lvls = order.Worlds[0].Levels;
-	        // Despite the variable name, this is index 0, the first level of Worlds[0]. It is
-	        // forced to unlocked without any check.
-	        var lastW0LvlName = lvls[0].LevelName;
+	        // This is index 0, the first level of Worlds[0]. It is forced to unlocked without any
+	        // check.
+	        var firstW0LvlName = lvls[0].LevelName;
 	        
 	        //unlock first level of story mode
-	        if (StoryProgression.allLevels.ContainsKey(lastW0LvlName))
-		        StoryProgression.allLevels.Remove(lastW0LvlName);
+	        if (StoryProgression.allLevels.ContainsKey(firstW0LvlName))
+		        StoryProgression.allLevels.Remove(firstW0LvlName);
 	        
 	        // Removing and then adding gives the same result as an indexer set. Add alone would
 	        // throw when the key already exists.
-	        StoryProgression.allLevels.Add(lastW0LvlName, LevelState.unlocked);
+	        StoryProgression.allLevels.Add(firstW0LvlName, LevelState.unlocked);
 	        
 			bool isUnlocked = true;
 			
-			Debug.Log("unlocked lastW0LvlName: " + lastW0LvlName + " " + isUnlocked);
+			Debug.Log("unlocked firstW0LvlName: " + firstW0LvlName + " " + isUnlocked);
 
 	        
 	        if (Bootstraper.Instance.ExhibitionBuild)
@@ -714,14 +714,14 @@ namespace SelsaRio.Schlicht.Settings
                 //0.9: (0.9.2: ChallengeWorld added)
 	            for (int i = 0; i < order.Worlds.Count; i++)
 		        {
-			        WorldModel w = order.Worlds[i];
+			        WorldModel world = order.Worlds[i];
 
                     //loop through all existingLevels in the world
-			        for (int j = 0; j < w.Levels.Count; j++)
+			        for (int j = 0; j < world.Levels.Count; j++)
 				        {
-                                LevelModel l = w.Levels[j];
+                                LevelModel level = world.Levels[j];
                                 //0.9: changed from UnlockedWorldLevels
-                        if (progress.allLevels.ContainsKey(l.LevelName) == false)
+                        if (progress.allLevels.ContainsKey(level.LevelName) == false)
 					        {
 						        //if first level of the new world is found
 						        if (j == 0)
@@ -735,12 +735,12 @@ namespace SelsaRio.Schlicht.Settings
 								        if (progress.allLevels.TryGetValue(lastPreWLvl.LevelName, out LevelState state))
 								        {
 									        if (state == LevelState.complete)
-										        lvlsToUnlock.Add(l.LevelName);
+										        lvlsToUnlock.Add(level.LevelName);
 								        }
 							        }
 						        }
-						        if (!lvlsToUnlock.Contains(l.LevelName))
-							        lvlsToAdd.Add(l.LevelName);
+						        if (!lvlsToUnlock.Contains(level.LevelName))
+							        lvlsToAdd.Add(level.LevelName);
 					        }
 				        }
 		        }
@@ -787,7 +787,7 @@ namespace SelsaRio.Schlicht.Settings
             //that means modes can't/shouldn't be overwritten...
 			stats.CopyRuns(statsToSave); //advanced "adding" (you can't override all other levels)
 
-			SaveToFile(fileName, stats, _usePersitentPath);
+			SaveToFile(fileName, stats, _usePersistentPath);
 		}
 		
 		void GetStatsAndFileName(GameMode mode, out string fileName, out LevelStats stats)
@@ -824,12 +824,12 @@ namespace SelsaRio.Schlicht.Settings
 				return;
 			}
 			
-			stats = LoadFromFile<LevelStats>(fileName, _usePersitentPath);
+			stats = LoadFromFile<LevelStats>(fileName, _usePersistentPath);
 			if (stats == null)
 			{
 				stats = Activator.CreateInstance(typeof(LevelStats)) as LevelStats;
-				SaveToFile(fileName, stats, _usePersitentPath);
-				Debug.Log("Created blank LevelStats file for " + fileName + " usePresistentDataPath " + _usePersitentPath);
+				SaveToFile(fileName, stats, _usePersistentPath);
+				Debug.Log("Created blank LevelStats file for " + fileName + " usePresistentDataPath " + _usePersistentPath);
 			}
 
 			StoryStats = (mode == GameMode.StoryMode) ? stats : StoryStats;
@@ -841,24 +841,24 @@ namespace SelsaRio.Schlicht.Settings
 
 		//0.9.3: from androidStudio build: had to use this try catch, since the apk was installed on a google drive, so the input was not allowed
 		//make the data persistent or try again with default persistentDataPath
-		void SaveToFile<T>(string fileName, T data, bool usePresistentDataPath) where T : class
+		void SaveToFile<T>(string fileName, T data, bool usePersistentDataPath) where T : class
 		{
 			try
 			{
-				_platformSaveChanger.WriteFile(fileName, data, usePresistentDataPath);
+				_platformSaveChanger.WriteFile(fileName, data, usePersistentDataPath);
 			}
 			catch (UnauthorizedAccessException)
 			{
 				// The fallback happens only once. It flips the shared field, so every later load
 				// and save in this session uses the persistent data path too.
-				if (_usePersitentPath == false)
+				if (_usePersistentPath == false)
 				{
 					//swap to default persistentDataPath
-					_usePersitentPath = true;
+					_usePersistentPath = true;
 
 					try
 					{
-						_platformSaveChanger.WriteFile(fileName, data, _usePersitentPath);
+						_platformSaveChanger.WriteFile(fileName, data, _usePersistentPath);
 					}
 					catch (UnauthorizedAccessException e)
 					{
@@ -876,13 +876,13 @@ namespace SelsaRio.Schlicht.Settings
 		/// This returns null when the file cannot be read after the fallback. Exceptions other than
 		/// UnauthorizedAccessException reach the caller.
 		/// </summary>
-		T LoadFromFile<T>(string fileName, bool usePresistentDataPath) where T : class
+		T LoadFromFile<T>(string fileName, bool usePersistentDataPath) where T : class
 		{
 			T data = default(T);
 
 			try
 			{
-				data = _platformSaveChanger.ReadFile<T>(fileName, usePresistentDataPath);
+				data = _platformSaveChanger.ReadFile<T>(fileName, usePersistentDataPath);
 			}
 			catch (UnauthorizedAccessException)
 			{
@@ -890,14 +890,14 @@ namespace SelsaRio.Schlicht.Settings
 				 * Couldn't write or read file with selected persitentDataPath log
 				 * retry with default persitentDataPath
 				 */
-				if (_usePersitentPath == false)
+				if (_usePersistentPath == false)
 				{
 					//swap to default persistentDataPath
-					_usePersitentPath = true;
+					_usePersistentPath = true;
 
 					try
 					{
-						data = _platformSaveChanger.ReadFile<T>(fileName, _usePersitentPath);
+						data = _platformSaveChanger.ReadFile<T>(fileName, _usePersistentPath);
 					}
 					catch (UnauthorizedAccessException e)
 					{
@@ -916,10 +916,10 @@ namespace SelsaRio.Schlicht.Settings
         void ValidateSave(LevelProgress progression)
         {
             //check if the initial level is unlocked, if not unlock it
-            var fLvlName = Bootstraper.Instance.WorldOrder.Worlds[0].Levels[0].LevelName;
+            var firstLevelName = Bootstraper.Instance.WorldOrder.Worlds[0].Levels[0].LevelName;
             // The indexer adds the key if it is missing and overwrites it otherwise, so this works
             // for both new and existing saves.
-            progression.allLevels[fLvlName] = LevelState.unlocked;
+            progression.allLevels[firstLevelName] = LevelState.unlocked;
         }
 
         #endregion
@@ -952,23 +952,23 @@ namespace SelsaRio.Schlicht.Settings
             {
                 // The keys are copied first, because assigning to the dictionary while enumerating
                 // its Keys would throw.
-                foreach (var item in StoryProgression.allLevelsPlayMode.Keys.ToList())
+                foreach (var levelName in StoryProgression.allLevelsPlayMode.Keys.ToList())
                 {
-                    StoryProgression.allLevelsPlayMode[item] = PlayerMode.TwinStickMode;
+                    StoryProgression.allLevelsPlayMode[levelName] = PlayerMode.TwinStickMode;
                 }
             } 
             if (Input.GetKeyDown(KeyCode.R) && StoryProgression.allLevelsPlayMode != null)
             {
-                foreach (var item in StoryProgression.allLevelsPlayMode.Keys.ToList())
+                foreach (var levelName in StoryProgression.allLevelsPlayMode.Keys.ToList())
                 {
-                    StoryProgression.allLevelsPlayMode[item] = PlayerMode.TwoPlayers;
+                    StoryProgression.allLevelsPlayMode[levelName] = PlayerMode.TwoPlayers;
                 }
             }
             if (Input.GetKeyDown(KeyCode.Z) && StoryProgression.allLevelsPlayMode != null)
             {
-                foreach (var item in StoryProgression.allLevelsPlayMode.Keys.ToList())
+                foreach (var levelName in StoryProgression.allLevelsPlayMode.Keys.ToList())
                 {
-                    StoryProgression.allLevelsPlayMode[item] = PlayerMode.Both;
+                    StoryProgression.allLevelsPlayMode[levelName] = PlayerMode.Both;
                 }
             }
 			if (Input.GetKeyDown(KeyCode.C))
