@@ -248,7 +248,7 @@ namespace SelsaRio.Schlicht.Mechanics
         /// </summary>
         private void StopStreamMechanics()
         {
-            StopCoroutine("PausableDelaytion");
+            StopCoroutine("PausableDelay");
 
             isDelaying = false;
 
@@ -287,7 +287,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
             if (StartEmissionDelay > 0)
             {
-                yield return this.StartCoroutine(PausableDelaytion(_emissionController, StartEmissionDelay));
+                yield return this.StartCoroutine(PausableDelay(_emissionController, StartEmissionDelay));
             }
 
             // Ends the coroutine when the controller reports Finished during either phase, so
@@ -337,7 +337,7 @@ namespace SelsaRio.Schlicht.Mechanics
         /// <summary>
         /// Waits the given start delay. The wait does not advance while frozen.
         /// </summary>
-        private IEnumerator PausableDelaytion(CoroutineController controller, float delay)
+        private IEnumerator PausableDelay(CoroutineController controller, float delay)
         {
             YieldInstruction yFrame = new WaitForEndOfFrame();
             if (delay > 0)
@@ -395,7 +395,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
             if (StartMovementDelay > 0)
             {
-                yield return this.StartCoroutine(PausableDelaytion(_movementController, StartMovementDelay));
+                yield return this.StartCoroutine(PausableDelay(_movementController, StartMovementDelay));
             }
 
             Vector3 toPos = this.transform.position + OffsetToPos;
@@ -404,13 +404,13 @@ namespace SelsaRio.Schlicht.Mechanics
 
         private IEnumerator Rotation()
         {
-            YieldInstruction yPauseTime = new WaitForEndOfFrame();
+            YieldInstruction yFrame = new WaitForEndOfFrame();
 
             OriginalRotation = this.transform.rotation;
 
             if (StartRotationDelay > 0)
             {
-                yield return this.StartCoroutine(PausableDelaytion(_rotationController, StartRotationDelay));
+                yield return this.StartCoroutine(PausableDelay(_rotationController, StartRotationDelay));
             }
 
             while (true)
@@ -422,7 +422,7 @@ namespace SelsaRio.Schlicht.Mechanics
                     break;
                 }
 
-                yield return yPauseTime;
+                yield return yFrame;
             }
         }
         #endregion StreamMechanics
