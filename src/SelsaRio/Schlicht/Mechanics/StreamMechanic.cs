@@ -469,8 +469,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
         public float GetStreamScreenLifetime()
         {
-            float length = 8.0f;
-            return length;
+            return 8.0f;
         }
 
         /// <summary>
@@ -609,9 +608,7 @@ namespace SelsaRio.Schlicht.Mechanics
         public static float RoundFloat(float number, int digits)
         {
             float multiple = Mathf.Pow(10, digits);
-            float rounded = ((int)(number * multiple)) / multiple;
-
-            return rounded;
+            return ((int)(number * multiple)) / multiple;
         }
     }
 }
