@@ -175,16 +175,16 @@ namespace SelsaRio.Schlicht.Mechanics
             }
             else if (UseMesh)
             {
-                this.ManipluateMesh();
+                this.ManipulateMesh();
             }
             else
             {
-                this.ManipluateTransform();
+                this.ManipulateTransform();
             }
         }
 
         #region MeshLogic
-        private void ManipluateMesh()
+        private void ManipulateMesh()
         {
 
         }
@@ -195,7 +195,7 @@ namespace SelsaRio.Schlicht.Mechanics
         /// Moves the emitter one step per frame and wraps after Steps, so emission sweeps across
         /// Width in Steps + 1 frames.
         /// </summary>
-        private void ManipluateTransform()
+        private void ManipulateTransform()
         {
             transform.localPosition = new Vector3(originalX + temp_step * Width / Steps,
                                                            transform.localPosition.y, transform.localPosition.z);
