@@ -74,15 +74,15 @@ namespace SelsaRio.Schlicht.Mechanics
         return;
       }
 
-      Transform gObj;
+      Transform nearClone;
       // The search radius is half the vehicle's x scale plus the pickup radius, e.g. a scale of 1
       // and a radius of 0.5 give 1.0.
-      gObj = getNearClone(Player.Vehicle.transform.localScale.x * 0.5f + Player.Vehicle.SplitpickupRadius);
+      nearClone = getNearClone(Player.Vehicle.transform.localScale.x * 0.5f + Player.Vehicle.SplitpickupRadius);
 
-      if (gObj != null)
+      if (nearClone != null)
       {
         allowSplit = false;
-        Player.Vehicle.SplitIn(gObj);
+        Player.Vehicle.SplitIn(nearClone);
         Player.Vehicle.SFX_Pickup_Cube();
       } else if (Player.HasControl && Player.Vehicle &&
         Player.Vehicle.CanSplitVehicle && allowSplit)
