@@ -347,20 +347,20 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
         /// </summary>
         private void StopAllLayers(bool including = true)
         {
-            int count = 0;
+            int firstIndex = 0;
             if (!including)
-                count = 1;
-            for (int i = count; i < WhiteGateLayers.Length; i++)
+                firstIndex = 1;
+            for (int i = firstIndex; i < WhiteGateLayers.Length; i++)
             {
                 var layer = WhiteGateLayers[i];
                 StopLayer(layer, StartCoroutineNextWhiteLayer);
             }
             if (including)
-                count = 0;
+                firstIndex = 0;
             else
-                count = 1;
+                firstIndex = 1;
 
-            for (int i = count; i < BlackGateLayers.Length; i++)
+            for (int i = firstIndex; i < BlackGateLayers.Length; i++)
             {
                 var layer = BlackGateLayers[i];
                 StopLayer(layer, StartCoroutineNextBlackLayer);
@@ -458,7 +458,7 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
 
             if (pauseLayer.DestoryLayersBefore)
             {
-                DestoryLayersBeforePause(layers, index, startNextLayerFunc);
+                DestroyLayersBeforePause(layers, index, startNextLayerFunc);
             }
 
 
@@ -482,7 +482,7 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             _WaitingPauseLayers = 0;
         }
 
-        private void DestoryLayersBeforePause(AbstractLayer[] layers, int pauseLayerIndex, OnSameColoredPlayerInGate startNextLayerFunc)
+        private void DestroyLayersBeforePause(AbstractLayer[] layers, int pauseLayerIndex, OnSameColoredPlayerInGate startNextLayerFunc)
         {
             // Goes back from the layer just before the pause and stops at the nearest earlier
             // pause layer, so only the current section is removed.
