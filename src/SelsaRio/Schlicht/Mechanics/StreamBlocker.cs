@@ -35,7 +35,7 @@ namespace SelsaRio.Schlicht.Mechanics
 
         void Start()
         {
-            StartCoroutine(Intervall(streamFlowCheckRate));
+            StartCoroutine(Interval(streamFlowCheckRate));
         }
 
         /// <summary>
@@ -53,12 +53,12 @@ namespace SelsaRio.Schlicht.Mechanics
         {
         }
 
-        private IEnumerator Intervall(float intervallTime) {
+        private IEnumerator Interval(float intervalTime) {
             // The loop stops once the component is disabled and does not restart when it is
             // enabled again.
             while (this.enabled) {
                 CheckFlow();
-                yield return new WaitForSeconds (intervallTime);
+                yield return new WaitForSeconds (intervalTime);
             }
         }
 

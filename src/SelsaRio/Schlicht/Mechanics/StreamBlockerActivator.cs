@@ -15,8 +15,8 @@ namespace SelsaRio.Schlicht.Mechanics
             GetComponent<BoxCollider2D>().enabled = false;
             Vector3 diff = transform.position - other.transform.position;
             // Signed degrees, so hits from below and from above turn the blocker opposite ways.
-            float rad = Mathf.Atan2(diff.y, diff.x) * Mathf.Rad2Deg;
-            transform.parent.transform.rotation = Quaternion.Euler(0, 0, rad);
+            float angle = Mathf.Atan2(diff.y, diff.x) * Mathf.Rad2Deg;
+            transform.parent.transform.rotation = Quaternion.Euler(0, 0, angle);
 
             Activate();
         }

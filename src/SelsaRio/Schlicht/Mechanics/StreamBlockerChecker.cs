@@ -4,7 +4,7 @@ namespace SelsaRio.Schlicht.Mechanics
 {
     public class StreamBlockerChecker : MonoBehaviour
     {
-        float i = 0;
+        float elapsedTime = 0;
         GameObject flow;
         public float lifetime = 100;
 
@@ -16,8 +16,8 @@ namespace SelsaRio.Schlicht.Mechanics
         // Update is called once per frame
         void Update()
         {
-            i += Time.deltaTime;
-            if (i <= lifetime) {
+            elapsedTime += Time.deltaTime;
+            if (elapsedTime <= lifetime) {
             }
         }
 
@@ -38,8 +38,8 @@ namespace SelsaRio.Schlicht.Mechanics
         void OnDestroy()
         {
             //check the flow
-            StreamBlocker info = transform.parent.gameObject.GetComponent<StreamBlocker>();
-            info.CurrentlyAllowed = flow;
+            StreamBlocker blocker = transform.parent.gameObject.GetComponent<StreamBlocker>();
+            blocker.CurrentlyAllowed = flow;
 
         }
     }
