@@ -330,9 +330,9 @@ namespace SelsaRio.Schlicht.Mechanics.Level
             }
             else
             {
-                int i = (GateColor == SchlichtColor.BLACK) ? 0 : 1;
-                Black = (i == 0) ? true : false;
-                Renderer.material.SetInt("_Color", i);
+                int colorValue = (GateColor == SchlichtColor.BLACK) ? 0 : 1;
+                Black = colorValue == 0;
+                Renderer.material.SetInt("_Color", colorValue);
                 if (trailRenderer)
                 {
                     trailRenderer.colorGradient = Black ? blackGradient : whiteGradient;
@@ -418,12 +418,12 @@ namespace SelsaRio.Schlicht.Mechanics.Level
             // StartGate runs.
             if (!PlayerCollider)
             {
-                GameObject vCPrefab = Instantiate(data.GateCollider) as GameObject;
-                vCPrefab.transform.parent = transform;
-                vCPrefab.transform.localPosition = Vector3.zero;
-                vCPrefab.name = "Player_Coll";
+                GameObject colliderObject = Instantiate(data.GateCollider);
+                colliderObject.transform.parent = transform;
+                colliderObject.transform.localPosition = Vector3.zero;
+                colliderObject.name = "Player_Coll";
 
-                PlayerCollider = vCPrefab.GetComponent<Collider2D>();
+                PlayerCollider = colliderObject.GetComponent<Collider2D>();
                 PlayerCollider.GetComponent<GateTriggerControl>().Gate = this;
                 PlayerCollider.enabled = false;
             }
@@ -501,8 +501,7 @@ namespace SelsaRio.Schlicht.Mechanics.Level
 
         IEnumerator StoryGateDelay()
         {
-            float timeDelay = spawnDelay;
-            yield return new WaitForSeconds(timeDelay);
+            yield return new WaitForSeconds(spawnDelay);
             StartGate();
             yield break;
         }
