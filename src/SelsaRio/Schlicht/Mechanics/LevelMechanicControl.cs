@@ -11,18 +11,18 @@ namespace SelsaRio.Schlicht.Mechanics
 
         /// <summary>
         /// AddMechanic must name a PlayerMechanic type in this namespace; surrounding whitespace is
-        /// trimmed, and an unknown name leaves t null so CreateInstance throws.
+        /// trimmed, and an unknown name leaves mechanicType null so CreateInstance throws.
         /// </summary>
         void Start()
         {
-            Type t = Type.GetType("SelsaRio.Schlicht.Mechanics." + AddMechanic.Trim());
+            Type mechanicType = Type.GetType("SelsaRio.Schlicht.Mechanics." + AddMechanic.Trim());
 
-            PlayerMechanic mech = (PlayerMechanic) Activator.CreateInstance(t);
+            PlayerMechanic mech = (PlayerMechanic) Activator.CreateInstance(mechanicType);
 
             // This only reaches players that exist when Start runs.
-            var p = GameObject.FindObjectsOfType<PlayerControl>();
+            var players = GameObject.FindObjectsOfType<PlayerControl>();
 
-            foreach (PlayerControl pc in p)
+            foreach (PlayerControl pc in players)
             {
                 pc.AddMechanic(mech.GetType());
             }
