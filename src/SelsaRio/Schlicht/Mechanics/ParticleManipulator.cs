@@ -67,7 +67,7 @@ namespace SelsaRio.Schlicht.Mechanics
         /// Provides player with attractor velocity.
         /// </summary>
         /// <returns></returns>
-        public static Vector3 GetAttractorVelcoity()
+        public static Vector3 GetAttractorVelocity()
         {
             return Vector3.zero;
         }

@@ -16,7 +16,7 @@ namespace SelsaRio.Schlicht.Mechanics
         private ParticleSystem.Particle[] _particles;
         private List<ParticleSystem> _particleSystems;
 
-        private IEnumerator _roationRoutine;
+        private IEnumerator _rotationRoutine;
         private IEnumerator _moveRoutine;
 
         public StreamManipulation(StreamMechanic mechanic)
@@ -128,14 +128,14 @@ namespace SelsaRio.Schlicht.Mechanics
         /// </summary>
         public IEnumerator KillParticlesOverTime(float howLongToKillAll)
         {
-            YieldInstruction w8 = new WaitForEndOfFrame();
+            YieldInstruction endOfFrame = new WaitForEndOfFrame();
             for (float i = 0; i < howLongToKillAll; i += Time.deltaTime)
             {
                 for (_j = 0; _j < _particleSystems.Count; _j++)
                 {
                     KillParticles(_particleSystems[_j]);
                 }
-                yield return w8;
+                yield return endOfFrame;
             }
         }
 
