@@ -67,10 +67,10 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             foreach (var streamInfo in group.StreamInfos)
             {
                 // The pool grows whenever it is empty, so this call always returns a stream.
-                StreamMechanic temp = Pool.GetPoolObject().GetComponent<StreamMechanic>();
-                temp.InitForSequenceStream(streamInfo, false);
-                temp.StartStream();
-                currentActive.Add(temp);
+                StreamMechanic pooledStream = Pool.GetPoolObject().GetComponent<StreamMechanic>();
+                pooledStream.InitForSequenceStream(streamInfo, false);
+                pooledStream.StartStream();
+                currentActive.Add(pooledStream);
             }
             yield return new WaitForSeconds(group.Duration);
             foreach (var stream in currentActive)

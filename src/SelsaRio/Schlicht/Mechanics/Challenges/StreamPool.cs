@@ -28,16 +28,16 @@ namespace SelsaRio.Schlicht.Mechanics.Challenges
             pool = new List<StreamMechanic>(howMany);
             for (int i = 0; i < howMany; i++)
             {
-                GameObject temp = GameObject.Instantiate(StreamPrefab,
+                GameObject streamObject = GameObject.Instantiate(StreamPrefab,
                     Vector3.zero, Quaternion.identity);
 
-                temp.name = StreamPrefab.name + "_" + i.ToString();
-                temp.transform.parent = transform;
-                StreamMechanic script = temp.GetComponent<StreamMechanic>();
+                streamObject.name = StreamPrefab.name + "_" + i.ToString();
+                streamObject.transform.parent = transform;
+                StreamMechanic stream = streamObject.GetComponent<StreamMechanic>();
                 // Pooled streams start paused, so a new stream gives off nothing until it is
                 // started.
-                script.PauseStream();
-                pool.Add(script);
+                stream.PauseStream();
+                pool.Add(stream);
             }
         }
         /// <summary>
