@@ -369,12 +369,12 @@ namespace SelsaRio.Schlicht.Mechanics
         /// Must set CurrentlyPlay before the loop, because StartStopSimulationSys reads it to pick
         /// speed 0 or 1.
         /// </summary>
-        public void FreezePause(bool _state)
+        public void FreezePause(bool frozen)
         {
-            CurrentlyPlay = !_state;
+            CurrentlyPlay = !frozen;
             DoForEveryParticleSys(this.gameObject, StreamManipluation.StartStopSimulationSys);
 
-            _freezePause = _state;
+            _freezePause = frozen;
 
             if (MovementTweenOn)
             {
