@@ -116,13 +116,13 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// Picks one of four clips and rerolls until it differs from the last one, so the same
 			// move sound never plays twice in a row.
-			int num = Random.Range(0, 4);
-			while (num == oldMoveID)
+			int moveClipIndex = Random.Range(0, 4);
+			while (moveClipIndex == oldMoveID)
 			{
-				num = Random.Range(0, 4);
+				moveClipIndex = Random.Range(0, 4);
 			}
-			menuAudioSource.PlayOneShot(Menu_Move[MoveLayer].layerMove[num]);
-			oldMoveID = num;
+			menuAudioSource.PlayOneShot(Menu_Move[MoveLayer].layerMove[moveClipIndex]);
+			oldMoveID = moveClipIndex;
 		}
 
 		public void SFX_MenuLevelLocked()
@@ -257,16 +257,16 @@ namespace SelsaRio.Schlicht.Menu
 				// Only one RadialLayout per direct child is collected, and MenuLayers order
 				// follows child order; CurrentLayer indices depend on it.
 				radialLayout = base.transform.GetChild(i).GetComponentInChildren<RadialLayout>();
-				if ((bool)radialLayout)
+				if (radialLayout)
 				{
 					if (radialLayout.name == "Start_Menu")
 					{
-						GameObject gameObject = radialLayout.transform.Find("Points/Exit").gameObject;
+						GameObject exitPoint = radialLayout.transform.Find("Points/Exit").gameObject;
 						// The exit point's visibility is only changed when its action is enabled;
 						// a disabled exit keeps its state.
-						if (!gameObject.GetComponent<MenuAction_Exit>().IsDisabled())
+						if (!exitPoint.GetComponent<MenuAction_Exit>().IsDisabled())
 						{
-							gameObject.SetActive(!Bootstraper.Instance.ExhibitionBuild);
+							exitPoint.SetActive(!Bootstraper.Instance.ExhibitionBuild);
 						}
 					}
 					radialLayout.MenuText = MenuText;
@@ -278,15 +278,15 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void SetupIngameReferences()
 		{
-			GameObject gameObject = GameObject.Find(Bootstraper.Instance.LevelCamera);
-			if ((bool)gameObject)
+			GameObject levelCameraObject = GameObject.Find(Bootstraper.Instance.LevelCamera);
+			if (levelCameraObject)
 			{
-				CurrentLevelCamera = gameObject.GetComponent<Camera>();
+				CurrentLevelCamera = levelCameraObject.GetComponent<Camera>();
 			}
-			GameObject gameObject2 = GameObject.Find(Bootstraper.Instance.LevelControl);
-			if ((bool)gameObject2)
+			GameObject levelControlObject = GameObject.Find(Bootstraper.Instance.LevelControl);
+			if (levelControlObject)
 			{
-				CurrentLevelControl = gameObject2.GetComponent<AbstractLevelControl>();
+				CurrentLevelControl = levelControlObject.GetComponent<AbstractLevelControl>();
 			}
 			else
 			{
@@ -298,27 +298,27 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void SetupWorldLayers()
 		{
-			RadialLayout component = GetLayer("World_Menu").GetComponent<RadialLayout>();
-			Transform transform = component.transform.Find("Points");
-			Transform transform2 = component.transform.Find("Backgrounds");
+			RadialLayout worldLayer = GetLayer("World_Menu").GetComponent<RadialLayout>();
+			Transform points = worldLayer.transform.Find("Points");
+			Transform backgrounds = worldLayer.transform.Find("Backgrounds");
 			RadialElement radialElement = null;
-			int num = 0;
-			int num2 = 0;
-			for (int i = 0; i < transform.childCount; i++)
+			int challengeIndex = 0;
+			int storyWorldIndex = 0;
+			for (int i = 0; i < points.childCount; i++)
 			{
-				radialElement = transform.GetChild(i).GetComponent<RadialElement>();
+				radialElement = points.GetChild(i).GetComponent<RadialElement>();
 				// Backgrounds must have at least as many children as Points, matched by index, to
 				// read each world's colour.
-				MeshRenderer component2 = transform2.GetChild(i).GetComponent<MeshRenderer>();
-				Color color = component2.material.GetColor("_Color3");
-				radialElement.WorldColor = color;
+				MeshRenderer backgroundRenderer = backgrounds.GetChild(i).GetComponent<MeshRenderer>();
+				Color worldColor = backgroundRenderer.material.GetColor("_Color3");
+				radialElement.WorldColor = worldColor;
 				radialElement.SetElementStyle(radialElement.elementStyle);
 				// Points named "W…" and "CM…" get separate counters, so story world n and
 				// challenge n index their own order lists.
 				if (radialElement.name.StartsWith("W"))
 				{
-					CreateStoryLayers(component, num2, radialElement);
-					num2++;
+					CreateStoryLayers(worldLayer, storyWorldIndex, radialElement);
+					storyWorldIndex++;
 				}
 				else if (radialElement.name.StartsWith("CM"))
 				{
@@ -330,8 +330,8 @@ namespace SelsaRio.Schlicht.Menu
 					}
 					else
 					{
-						CreateChallengeLayers(component, num, radialElement);
-						num++;
+						CreateChallengeLayers(worldLayer, challengeIndex, radialElement);
+						challengeIndex++;
 					}
 				}
 			}
@@ -343,9 +343,9 @@ namespace SelsaRio.Schlicht.Menu
 			// getting an empty layer.
 			if (worldIndex < order.Worlds.Count && order.Worlds[worldIndex].Levels.Count > 0)
 			{
-				string text = "W" + worldIndex + "_LevelMenu_" + order.Worlds[worldIndex].WorldName;
+				string layerName = "W" + worldIndex + "_LevelMenu_" + order.Worlds[worldIndex].WorldName;
 				worldPoint.ParentLayer = worldLayer;
-				worldPoint.NextLayer = CreateLevelLayer(text, order.Worlds[worldIndex], worldLayer, worldIndex, worldPoint.WorldColor);
+				worldPoint.NextLayer = CreateLevelLayer(layerName, order.Worlds[worldIndex], worldLayer, worldIndex, worldPoint.WorldColor);
 				worldPoint.NextIsDown = true;
 			}
 			else
