@@ -365,83 +365,83 @@ namespace SelsaRio.Schlicht.Menu
 
 		private RadialLayout CreateLevelLayer(string layerName, WorldModel world, RadialLayout backLayer, int worldIndex, Color worldColor)
 		{
-			GameObject gameObject = Object.Instantiate(Prefab_LevelLayer, base.transform);
-			gameObject.name = layerName;
-			RadialLayout component = gameObject.GetComponent<RadialLayout>();
-			component.MenuText = MenuText;
-			component.MenuDescriptionText = MenuDescriptionText;
-			component.IsLevelLayer = true;
-			component.PreviousLayer = backLayer;
-			MenuLayers.Add(component);
+			GameObject layerObject = Object.Instantiate(Prefab_LevelLayer, base.transform);
+			layerObject.name = layerName;
+			RadialLayout levelLayer = layerObject.GetComponent<RadialLayout>();
+			levelLayer.MenuText = MenuText;
+			levelLayer.MenuDescriptionText = MenuDescriptionText;
+			levelLayer.IsLevelLayer = true;
+			levelLayer.PreviousLayer = backLayer;
+			MenuLayers.Add(levelLayer);
 			// The prefab must have a "Points/Back" element; it returns to the world layer and is
 			// moved last after level points are added.
-			RadialElement component2 = gameObject.transform.Find("Points").Find("Back").GetComponent<RadialElement>();
-			component2.ParentLayer = component;
-			component2.NextLayer = backLayer;
-			component2.NextIsUp = true;
-			Transform transform = component.transform.Find("Backgrounds");
-			Transform parent = component.transform.Find("Points");
+			RadialElement backPoint = layerObject.transform.Find("Points").Find("Back").GetComponent<RadialElement>();
+			backPoint.ParentLayer = levelLayer;
+			backPoint.NextLayer = backLayer;
+			backPoint.NextIsUp = true;
+			Transform backgrounds = levelLayer.transform.Find("Backgrounds");
+			Transform points = levelLayer.transform.Find("Points");
 			for (int i = 0; i < world.Levels.Count; i++)
 			{
-				CreateLevelBackground(component, world.Levels[i], transform, worldIndex, i);
-				CreateLevelPoints(component, i, world.Levels[i], backLayer, parent, world, worldColor);
+				CreateLevelBackground(levelLayer, world.Levels[i], backgrounds, worldIndex, i);
+				CreateLevelPoints(levelLayer, i, world.Levels[i], backLayer, points, world, worldColor);
 			}
-			component2.transform.SetAsLastSibling();
-			component.InitPoints();
+			backPoint.transform.SetAsLastSibling();
+			levelLayer.InitPoints();
 			// The first point is selected initially, and its background is hidden.
 			int index = 0;
-			component.CurrentSelected = component.Points[index].GetComponent<RadialElement>();
-			component.Backgrounds[index].gameObject.SetActive(false);
-			return component;
+			levelLayer.CurrentSelected = levelLayer.Points[index].GetComponent<RadialElement>();
+			levelLayer.Backgrounds[index].gameObject.SetActive(false);
+			return levelLayer;
 		}
 
 		private void CreateLevelPoints(RadialLayout parentLayer, int lvlCount, LevelModel lvl, RadialLayout backLayer, Transform parent, WorldModel world, Color worldColor)
 		{
-			GameObject gameObject = Object.Instantiate(Prefab_MenuPoint, parent);
+			GameObject pointObject = Object.Instantiate(Prefab_MenuPoint, parent);
 			// The object name is the last '_' segment of the level name, e.g. "W1_Level_3" gives
 			// "3".
-			string[] array = lvl.LevelName.Split('_');
-			string name = array[array.Length - 1];
-			gameObject.name = name;
-			RadialElement component = gameObject.GetComponent<RadialElement>();
-			component.LoadLevelName = lvl.LevelName;
+			string[] nameParts = lvl.LevelName.Split('_');
+			string name = nameParts[nameParts.Length - 1];
+			pointObject.name = name;
+			RadialElement levelPoint = pointObject.GetComponent<RadialElement>();
+			levelPoint.LoadLevelName = lvl.LevelName;
 			// Level IDs and labels are 1-based: level index 0 shows "1".
-			component.levelID = (lvlCount + 1).ToString();
+			levelPoint.levelID = (lvlCount + 1).ToString();
 			// Any level whose name contains "_c_", in any case, counts as a challenge.
-			component.IsChallenge = lvl.LevelName.ToLower().Contains("_c_");
-			component.WorldColor = worldColor;
-			TextLocalizer component2 = gameObject.GetComponent<TextLocalizer>();
-			component2.DescriptionKey = lvl.LevelName;
-			component2.Key = (lvlCount + 1).ToString();
-			component2.UpdateText();
+			levelPoint.IsChallenge = lvl.LevelName.ToLower().Contains("_c_");
+			levelPoint.WorldColor = worldColor;
+			TextLocalizer textLocalizer = pointObject.GetComponent<TextLocalizer>();
+			textLocalizer.DescriptionKey = lvl.LevelName;
+			textLocalizer.Key = (lvlCount + 1).ToString();
+			textLocalizer.UpdateText();
 			// Inserted before the last point so the template's final point stays last. pointID is
 			// the count after insertion, one above the new point's index.
-			parentLayer.Points.Insert(parentLayer.Points.Count - 1, gameObject.transform);
-			component.pointID = parentLayer.Points.Count;
+			parentLayer.Points.Insert(parentLayer.Points.Count - 1, pointObject.transform);
+			levelPoint.pointID = parentLayer.Points.Count;
 		}
 
 		private void CreateLevelBackground(RadialLayout parentLayer, LevelModel lvl, Transform parent, int worldID, int lvlID)
 		{
-			GameObject gameObject = Object.Instantiate(Prefab_Background, parent);
-			string[] array = lvl.LevelName.Split('_');
-			gameObject.name = array[array.Length - 1] + "_Background";
-			MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
+			GameObject backgroundObject = Object.Instantiate(Prefab_Background, parent);
+			string[] nameParts = lvl.LevelName.Split('_');
+			backgroundObject.name = nameParts[nameParts.Length - 1] + "_Background";
+			MeshRenderer backgroundRenderer = backgroundObject.GetComponent<MeshRenderer>();
 			// Material and texture are loaded by world index and level index, e.g. world 2, level
 			// 0 loads "WorldMenu/Materials/bg_Menu_W2" and "WorldMenu/Textures/W2/0".
-			component.material = Resources.Load("WorldMenu/Materials/bg_Menu_W" + worldID) as Material;
-			component.material.SetTexture("_Texture1", Resources.Load("WorldMenu/Textures/W" + worldID + "/" + lvlID) as Texture2D);
+			backgroundRenderer.material = Resources.Load("WorldMenu/Materials/bg_Menu_W" + worldID) as Material;
+			backgroundRenderer.material.SetTexture("_Texture1", Resources.Load("WorldMenu/Textures/W" + worldID + "/" + lvlID) as Texture2D);
 			// Cyan and magenta are used when no colour pair is configured for this world and
 			// level.
-			Color color = Color.cyan;
-			Color color2 = Color.magenta;
+			Color colorA = Color.cyan;
+			Color colorB = Color.magenta;
 			if (allworldsLevelBGColors != null && worldID < allworldsLevelBGColors.Length && lvlID < allworldsLevelBGColors[worldID].levelColorsWorld.Length)
 			{
-				color = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorA;
-				color2 = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorB;
+				colorA = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorA;
+				colorB = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorB;
 			}
-			component.material.SetColor("_Color1", color);
-			component.material.SetColor("_Color2", color2);
-			parentLayer.Backgrounds.Add(gameObject.transform);
+			backgroundRenderer.material.SetColor("_Color1", colorA);
+			backgroundRenderer.material.SetColor("_Color2", colorB);
+			parentLayer.Backgrounds.Add(backgroundObject.transform);
 		}
 
 		private RadialLayout GetLayer(string layerName)
