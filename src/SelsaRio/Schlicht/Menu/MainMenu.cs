@@ -517,27 +517,27 @@ namespace SelsaRio.Schlicht.Menu
 			// to the point's actions; the first action that handles it stops the loop.
 			if ((IsPaused() || !Bootstraper.Instance.WorldOrder.IsIngameLevel) && !IgnoreMovement && MenuLayers[CurrentLayer].CurrentSelected._cooled && !MenuLayers[CurrentLayer].CurrentSelected.isTweening)
 			{
-				bool flag = false;
+				bool selectionMoved = false;
 				if (direction.x > 0f)
 				{
 					MenuLayers[CurrentLayer].SelectNext();
-					flag = true;
+					selectionMoved = true;
 				}
 				else if (direction.x < 0f)
 				{
 					MenuLayers[CurrentLayer].SelectPrevious();
-					flag = true;
+					selectionMoved = true;
 				}
-				if (!flag)
+				if (!selectionMoved)
 				{
-					bool flag2 = false;
+					bool valueChanged = false;
 					if (direction.y > 0f)
 					{
 						for (int i = 0; i < MenuLayers[CurrentLayer].CurrentSelected.allActions.Length; i++)
 						{
 							if (MenuLayers[CurrentLayer].CurrentSelected.allActions[i].ChangeUp())
 							{
-								flag2 = true;
+								valueChanged = true;
 								break;
 							}
 						}
@@ -548,12 +548,12 @@ namespace SelsaRio.Schlicht.Menu
 						{
 							if (MenuLayers[CurrentLayer].CurrentSelected.allActions[j].ChangeDown())
 							{
-								flag2 = true;
+								valueChanged = true;
 								break;
 							}
 						}
 					}
-					if (flag2)
+					if (valueChanged)
 					{
 						SFX_MenuChange();
 					}
@@ -607,7 +607,7 @@ namespace SelsaRio.Schlicht.Menu
 			{
 				CurrentLevelCamera = GameObject.Find(Bootstraper.Instance.LevelCamera).GetComponent<Camera>();
 				AbstractLevelControl abstractLevelControl = Object.FindObjectOfType<AbstractLevelControl>();
-				if (!(bool)abstractLevelControl)
+				if (!abstractLevelControl)
 				{
 					ChallengeIngameMenuControl challengeIngameMenuControl = Object.FindObjectOfType<ChallengeIngameMenuControl>();
 					CurrentLevelControl = challengeIngameMenuControl;
@@ -673,8 +673,8 @@ namespace SelsaRio.Schlicht.Menu
 				// Back points are matched by names starting with "back", in any case.
 				if (point.gameObject.name.ToLower().StartsWith("back"))
 				{
-					RadialElement component = point.GetComponent<RadialElement>();
-					component.NextLayer = newBacklayer;
+					RadialElement backPoint = point.GetComponent<RadialElement>();
+					backPoint.NextLayer = newBacklayer;
 				}
 			}
 		}
@@ -732,14 +732,14 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// Only the target layer stays active. It must be in MenuLayers, or IndexOf gives -1
 			// and indexing throws. The selected index is not used.
-			int num = MenuLayers.IndexOf(nextLayer);
+			int layerIndex = MenuLayers.IndexOf(nextLayer);
 			for (int i = 0; i < MenuLayers.Count; i++)
 			{
-				MenuLayers[i].gameObject.SetActive(i == num);
+				MenuLayers[i].gameObject.SetActive(i == layerIndex);
 			}
-			MenuLayers[num].LayerInFocus();
-			MenuLayers[num].UpdateMenuText();
-			CurrentLayer = num;
+			MenuLayers[layerIndex].LayerInFocus();
+			MenuLayers[layerIndex].UpdateMenuText();
+			CurrentLayer = layerIndex;
 			UpdateSideTexts();
 		}
 
@@ -768,41 +768,41 @@ namespace SelsaRio.Schlicht.Menu
 			}
 			leftObjects.Sort((RadialElement p1, RadialElement p2) => p1.Angle.CompareTo(p2.Angle));
 			rightObjects.Sort((RadialElement p1, RadialElement p2) => p1.Angle.CompareTo(p2.Angle));
-			List<RadialElement> list = new List<RadialElement>(rightObjects.Count);
-			int num = -1;
+			List<RadialElement> firstQuadrant = new List<RadialElement>(rightObjects.Count);
+			int firstAbove270Index = -1;
 			// On the right, elements from 0° to 90° are moved after those above 270°, so the list
 			// runs clockwise across 0°. For example, 10°, 300°, 350° becomes 300°, 350°, 10°.
 			for (int j = 0; j < rightObjects.Count; j++)
 			{
-				RadialElement radialElement2 = rightObjects[j];
-				if (radialElement2.Angle >= 0f && radialElement2.Angle <= 90f)
+				RadialElement rightElement = rightObjects[j];
+				if (rightElement.Angle >= 0f && rightElement.Angle <= 90f)
 				{
-					list.Add(radialElement2);
+					firstQuadrant.Add(rightElement);
 				}
-				else if (num == -1)
+				else if (firstAbove270Index == -1)
 				{
-					num = j;
+					firstAbove270Index = j;
 				}
 			}
-			if (num > -1)
+			if (firstAbove270Index > -1)
 			{
-				rightObjects.RemoveRange(0, num);
-				rightObjects.AddRange(list);
+				rightObjects.RemoveRange(0, firstAbove270Index);
+				rightObjects.AddRange(firstQuadrant);
 			}
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string leftText = string.Empty;
+			string rightText = string.Empty;
 			foreach (RadialElement leftObject in leftObjects)
 			{
 				// Left entries are prefixed with the spacer and right entries are suffixed with
 				// it, so both lists are padded on the side toward the centre.
-				text = text + spacer + leftObject.GetComponent<TextLocalizer>().currText;
+				leftText = leftText + spacer + leftObject.GetComponent<TextLocalizer>().currText;
 			}
 			foreach (RadialElement rightObject in rightObjects)
 			{
-				text2 = text2 + rightObject.GetComponent<TextLocalizer>().currText + spacer;
+				rightText = rightText + rightObject.GetComponent<TextLocalizer>().currText + spacer;
 			}
-			LeftPreviewText.SetText(text);
-			RightPreviewText.SetText(text2);
+			LeftPreviewText.SetText(leftText);
+			RightPreviewText.SetText(rightText);
 		}
 
 		public void UpdateControlIcons(InControlAdaptor adaptor)
