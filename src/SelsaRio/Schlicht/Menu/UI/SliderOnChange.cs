@@ -10,7 +10,7 @@ namespace SelsaRio.Schlicht.Menu.UI
 
         public string[] DisplayStrings;
 
-        private Slider s;
+        private Slider slider;
 
 
         [Header("Special Cases")] public bool IsDisplayResolution;
@@ -27,22 +27,22 @@ namespace SelsaRio.Schlicht.Menu.UI
 
         private void Awake()
         {
-            s = GetComponent<Slider>();
+            slider = GetComponent<Slider>();
 
             if (IsDisplayResolution) DisplayStrings = GetResolutions();
 
 
             // The slider indexes DisplayStrings, so its range is 0 to length minus one; percentage
             // sliders override this to 0 to 100.
-            s.maxValue = DisplayStrings.Length - 1;
+            slider.maxValue = DisplayStrings.Length - 1;
 
             if (IsPercentage)
             {
-                s.minValue = 0;
-                s.maxValue = 100;
+                slider.minValue = 0;
+                slider.maxValue = 100;
             }
 
-            s.wholeNumbers = WholeNumbers;
+            slider.wholeNumbers = WholeNumbers;
         }
 
         private void Start()
@@ -75,12 +75,12 @@ namespace SelsaRio.Schlicht.Menu.UI
 
         public void OnSelect()
         {
-            s.handleRect.GetComponent<Image>().color = s.colors.highlightedColor;
+            slider.handleRect.GetComponent<Image>().color = slider.colors.highlightedColor;
         }
 
         public void OnDeselect()
         {
-            s.handleRect.GetComponent<Image>().color = s.colors.normalColor;
+            slider.handleRect.GetComponent<Image>().color = slider.colors.normalColor;
             // Writes the preferences to disk only when leaving the slider, not on every change.
             PlayerPrefs.Save();
         }
@@ -113,23 +113,23 @@ namespace SelsaRio.Schlicht.Menu.UI
         private void updateDisplayValue()
         {
             if (!IsPercentage)
-                ValueDisplay.text = DisplayStrings[Mathf.RoundToInt(s.value)];
+                ValueDisplay.text = DisplayStrings[Mathf.RoundToInt(slider.value)];
             else
                 ValueDisplay.text = GetComponent<Slider>().value + "%";
         }
 
         public void SetQuality()
         {
-            QualitySettings.SetQualityLevel(Mathf.RoundToInt(s.value));
+            QualitySettings.SetQualityLevel(Mathf.RoundToInt(slider.value));
         }
 
         public void SetResolution()
         {
             // Indexes Screen.resolutions directly, so it relies on the slider strings having been
             // built from the same list.
-            var width = Screen.resolutions[Mathf.RoundToInt(s.value)].width;
-            var heigth = Screen.resolutions[Mathf.RoundToInt(s.value)].height;
-            Screen.SetResolution(width, heigth, true);
+            var width = Screen.resolutions[Mathf.RoundToInt(slider.value)].width;
+            var height = Screen.resolutions[Mathf.RoundToInt(slider.value)].height;
+            Screen.SetResolution(width, height, true);
         }
 
         public void SetMusicVolume()
@@ -150,8 +150,8 @@ namespace SelsaRio.Schlicht.Menu.UI
         {
             // Reads only the first character of the display string as the sample count, so a
             // string like "4x" gives 4.
-            var numb = int.Parse(DisplayStrings[Mathf.RoundToInt(GetComponent<Slider>().value)].Substring(0, 1));
-            QualitySettings.antiAliasing = numb;
+            var sampleCount = int.Parse(DisplayStrings[Mathf.RoundToInt(GetComponent<Slider>().value)].Substring(0, 1));
+            QualitySettings.antiAliasing = sampleCount;
         }
 
         private void SaveFloat()
