@@ -102,12 +102,12 @@ namespace SelsaRio.Schlicht.Menu
         {
             AudioSource.PlayOneShot(IntroScreenSFX);
         }
-        private void PlayLevelfinishedSFX(float delay = 0)
+        private void PlayLevelFinishedSFX(float delay = 0)
         {
             AudioSource.PlayOneShot(LevelFinishedSFX);
         }
         //Tutorial
-        private void SetTutorialAplha(float newValue)
+        private void SetTutorialAlpha(float newValue)
         {
             for (int i = 0; i < CurrentTutorialParent.transform.childCount; i++)
             {
@@ -119,7 +119,7 @@ namespace SelsaRio.Schlicht.Menu
             }
         }
         //Ingame
-        private void SetIngameElementAplha(float newValue)
+        private void SetIngameElementAlpha(float newValue)
         {
             for (int i = 0; i < CurrentIngameElement.transform.childCount; i++)
             {
@@ -130,11 +130,11 @@ namespace SelsaRio.Schlicht.Menu
                 }
             }
         }
-        private void SetLevelNameAplha(float newValue)
+        private void SetLevelNameAlpha(float newValue)
         {
             this.LevelName.GetComponent<TextMeshProUGUI>().color = new Color(this.LevelName.GetComponent<TextMeshProUGUI>().color.r, this.LevelName.GetComponent<TextMeshProUGUI>().color.g, this.LevelName.GetComponent<TextMeshProUGUI>().color.b, newValue);
         }
-        private void SetLevelNumberAplha(float newValue)
+        private void SetLevelNumberAlpha(float newValue)
         {
             this.LevelNumber.color = new Color(this.LevelNumber.color.r, this.LevelNumber.color.g, this.LevelNumber.color.b, newValue);
         }
@@ -142,11 +142,11 @@ namespace SelsaRio.Schlicht.Menu
         {
             ScreenFaderRenderer.material.SetFloat("_Opacity", newValue); //0 -1
         }
-        private void SetWorldNameAplha(float newValue)
+        private void SetWorldNameAlpha(float newValue)
         {
             this.WorldName.color = new Color(this.WorldName.color.r, this.WorldName.color.g, this.WorldName.color.b, newValue);
         }
-        private void SetWorldNumberAplha(float newValue)
+        private void SetWorldNumberAlpha(float newValue)
         {
             this.WorldNumber.color = new Color(this.WorldName.color.r, this.WorldName.color.g, this.WorldName.color.b, newValue);
         }
@@ -171,7 +171,7 @@ namespace SelsaRio.Schlicht.Menu
         {
             yield return StartCoroutine(LevelUITransition());
             CurrentTutorialParent = tutorial;
-            yield return StartCoroutine(TransitionMethod(transition, transition.From, transition.To, SetTutorialAplha));
+            yield return StartCoroutine(TransitionMethod(transition, transition.From, transition.To, SetTutorialAlpha));
         }
         
         public void OutroTransition()
@@ -181,25 +181,25 @@ namespace SelsaRio.Schlicht.Menu
 
                 this.SetFadingVisible(true);
                 StartCoroutine(DelayedAnimatorValue(0.3f, "EndLvl", true, 1f));
-                this.PlayLevelfinishedSFX();
+                this.PlayLevelFinishedSFX();
             }
         }
         private IEnumerator LevelUITransition()
         {
-            float tranisitionTimeLevelName = 0;
+            float transitionTimeLevelName = 0;
             if (IntroLevelNumber)
             {
-                tranisitionTimeLevelName = IntroLevelNumber.DelayTime + IntroLevelNumber.AnimationTime;
+                transitionTimeLevelName = IntroLevelNumber.DelayTime + IntroLevelNumber.AnimationTime;
             } else if (IntroScreen)
             {
-                tranisitionTimeLevelName = IntroScreen.DelayTime + IntroScreen.AnimationTime;
+                transitionTimeLevelName = IntroScreen.DelayTime + IntroScreen.AnimationTime;
             }
             StartCoroutine(DelayedAnimatorValue(IntroScreen.DelayTime, "StartLvl", true, 0.5f));
             StartCoroutine(IntroStartLevelWithSFX(IntroScreen.AnimationTime, "StartLvl", true, 0.5f));
             if (IntroLevelNumber)
-                StartCoroutine(TransitionMethod(IntroLevelNumber, IntroLevelNumber.From, IntroLevelNumber.To, SetLevelNumberAplha));
-            StartCoroutine(TransitionMethod(IntroLevelName, IntroLevelName.From, IntroLevelName.To, SetLevelNameAplha));
-            yield return new WaitForSeconds(tranisitionTimeLevelName);
+                StartCoroutine(TransitionMethod(IntroLevelNumber, IntroLevelNumber.From, IntroLevelNumber.To, SetLevelNumberAlpha));
+            StartCoroutine(TransitionMethod(IntroLevelName, IntroLevelName.From, IntroLevelName.To, SetLevelNameAlpha));
+            yield return new WaitForSeconds(transitionTimeLevelName);
         }
         private IEnumerator IntroStartLevelWithSFX(float delay,string valueName, bool value, float resetTime)
         {
@@ -233,7 +233,7 @@ namespace SelsaRio.Schlicht.Menu
             foreach (GameObject a in elements)
             {
                 CurrentIngameElement = a;
-                SetIngameElementAplha(transition.From);
+                SetIngameElementAlpha(transition.From);
 
 
             }
@@ -242,7 +242,7 @@ namespace SelsaRio.Schlicht.Menu
             foreach (GameObject a in elements)
             {
                 CurrentIngameElement = a;
-                yield return StartCoroutine(TransitionMethod(transition, transition.From, transition.To, SetIngameElementAplha));
+                yield return StartCoroutine(TransitionMethod(transition, transition.From, transition.To, SetIngameElementAlpha));
                 yield return new WaitForSeconds(0.1f);
             }
         }

@@ -49,7 +49,7 @@ namespace SelsaRio.Schlicht.Menu.UI
             // the object hides only after the later of them has certainly ended.
             if (FadeTransition)
             {
-                StartCoroutine(TransitionMethod(FadeTransition, SetAplha));
+                StartCoroutine(TransitionMethod(FadeTransition, SetAlpha));
                 totalAnimationTime += FadeTransition.DelayTime + FadeTransition.AnimationTime;
             }
 
@@ -81,12 +81,12 @@ namespace SelsaRio.Schlicht.Menu.UI
         {
             Text = GetComponentInChildren<Text>();
 
-            // Only looked up when IncludeBackground is set; SetAplha uses it under the same
+            // Only looked up when IncludeBackground is set; SetAlpha uses it under the same
             // condition.
             if (IncludeBackground) Background = GetComponentInChildren<Image>();
         }
 
-        private void SetAplha(float newValue)
+        private void SetAlpha(float newValue)
         {
             Text.color = SchlichtStatics.GetColorAlpha(Text.color, newValue);
 
@@ -102,7 +102,7 @@ namespace SelsaRio.Schlicht.Menu.UI
         public void Reset()
         {
             // Each transition present is reset to its From value.
-            if (FadeTransition) SetAplha(FadeTransition.From);
+            if (FadeTransition) SetAlpha(FadeTransition.From);
 
             if (ScaleTransition) setScale(ScaleTransition.From);
         }
