@@ -307,15 +307,15 @@ namespace SelsaRio.Schlicht.Menu {
 
 			if (bundleToLoadFrom != null) {
 				string[] scenePaths = bundleToLoadFrom.GetAllScenePaths();
-				string s2 = string.Empty;
+				string matchingScenePath = string.Empty;
 				foreach (string scenePath in scenePaths) {
 					if (scenePath.Contains(levelName)) {
-						s2 = scenePath;
+						matchingScenePath = scenePath;
 						break;
 					}
 				}
-				if (!string.IsNullOrEmpty(s2)) {
-					relativeLevelName = s2;
+				if (!string.IsNullOrEmpty(matchingScenePath)) {
+					relativeLevelName = matchingScenePath;
 				}
 			}
 

@@ -149,18 +149,18 @@ namespace SelsaRio.Schlicht.Menu.UI
     string[] GetResolutions()
     {
       Resolution[] resolutions = Screen.resolutions;
-      List<string> list = new List<string>();
-      string str = string.Empty;
+      List<string> resolutionTexts = new List<string>();
+      string resolutionText = string.Empty;
 
       for (int i = 0; i < resolutions.Length; i++)
       {
-        str = resolutions[i].width + "x" + resolutions[i].height;
+        resolutionText = resolutions[i].width + "x" + resolutions[i].height;
 
-        if (!list.Contains(str))
-          list.Add(str);
+        if (!resolutionTexts.Contains(resolutionText))
+          resolutionTexts.Add(resolutionText);
       }
 
-      return list.ToArray();
+      return resolutionTexts.ToArray();
     }
   }
 }

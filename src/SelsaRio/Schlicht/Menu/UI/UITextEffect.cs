@@ -21,12 +21,12 @@ namespace SelsaRio.Schlicht.Menu.UI
         protected override void Awake()
         {
             base.Awake();
-            var f = FadeTransition ? FadeTransition.AnimationTime : 0;
-            var s = ScaleTransition ? ScaleTransition.AnimationTime : 0;
+            var fadeTime = FadeTransition ? FadeTransition.AnimationTime : 0;
+            var scaleTime = ScaleTransition ? ScaleTransition.AnimationTime : 0;
 
             // Longest single transition, not their sum; EffectTransitions waits for the sum of
             // delays and durations instead.
-            LongestAnimationTime = Mathf.Max(f, s);
+            LongestAnimationTime = Mathf.Max(fadeTime, scaleTime);
         }
 
         public void StartEffect()
