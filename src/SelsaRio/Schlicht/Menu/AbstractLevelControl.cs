@@ -566,9 +566,9 @@ namespace SelsaRio.Schlicht.Menu
 
                 player.onPlayerDeath += IncreaseDeathCount;
                 player.onPlayerDeath += PlayerDied;
-                player.onPlayerSplit += checkDisalbeAchievementCount;
+                player.onPlayerSplit += checkDisableAchievementCount;
                 player.onPlayerSplit += checkSplitCount;
-                player.onPlayerTransfer += checkDisalbeAchievementCount;
+                player.onPlayerTransfer += checkDisableAchievementCount;
                 player.onDoRestartLevel += ResetLevel;
             });
         }
@@ -578,7 +578,7 @@ namespace SelsaRio.Schlicht.Menu
             Bootstraper.Instance.AchievementsManager.UpdateCubeSpawn();
         }
 
-        private void checkDisalbeAchievementCount(PlayerControl player)
+        private void checkDisableAchievementCount(PlayerControl player)
         {
             AchievementsManager am = Bootstraper.Instance.AchievementsManager;
             if (am.CountTimeToMechanic)
@@ -787,13 +787,13 @@ namespace SelsaRio.Schlicht.Menu
 
         private IEnumerator SendLevelAnalytics()
         {
-            Bootstraper boostraper = Bootstraper.Instance;
-            AbstractOrder order = boostraper.WorldOrder;
+            Bootstraper bootstraper = Bootstraper.Instance;
+            AbstractOrder order = bootstraper.WorldOrder;
             // Challenge mode reports world and level numbers from ChallengeOrder instead of
             // WorldOrder.
             if (Bootstraper.Instance.GameplayMode.GameMode == GameMode.ChallengeMode)
             {
-                order = boostraper.ChallengeOrder;
+                order = bootstraper.ChallengeOrder;
             }
 
             int w = order.GetCurrentWorldNumber();

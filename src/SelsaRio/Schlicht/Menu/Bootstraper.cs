@@ -183,14 +183,14 @@ namespace SelsaRio.Schlicht.Menu {
             SceneManager.sceneLoaded += CheckOnLevelLoaded;
 
             OnIngameSceneLoaded += ReloadOnIngameScene;
-            OnMenuSceneLoaded += ReloadOnMenueScene;
+            OnMenuSceneLoaded += ReloadOnMenuScene;
         }
 
         public void OnDisable()
         {
             SceneManager.sceneLoaded -= CheckOnLevelLoaded;
             OnIngameSceneLoaded -= ReloadOnIngameScene;
-            OnMenuSceneLoaded -= ReloadOnMenueScene;
+            OnMenuSceneLoaded -= ReloadOnMenuScene;
         }
 
         private void InitializeBootstrapScene()
@@ -421,7 +421,7 @@ namespace SelsaRio.Schlicht.Menu {
         }
 
         // Event Method
-        private void ReloadOnMenueScene(string levelName, int buildNumber)
+        private void ReloadOnMenuScene(string levelName, int buildNumber)
         {
             if (_instance == this)
             {
