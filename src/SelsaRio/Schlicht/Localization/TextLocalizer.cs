@@ -46,8 +46,8 @@ namespace SelsaRio.Schlicht.Localization
 			}
 			else
 			{
-				var tagetFindU = GetComponentInChildren<TextMeshProUGUI>();
-				targetU = tagetFindU;
+				var targetFindU = GetComponentInChildren<TextMeshProUGUI>();
+				targetU = targetFindU;
 			}
 			// With no Key set, the GameObject name is used as the text key.
 			if(string.IsNullOrEmpty(Key))

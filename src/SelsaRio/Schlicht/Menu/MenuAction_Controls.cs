@@ -21,10 +21,10 @@ namespace SelsaRio.Schlicht.Menu
       showArrows(2);
 
       // The saved scheme is shown and kept; none saved yet (a new settings file) gives TwinStickMode.
-      int savedSheme = Settings.SaveManager.Instance.Settings.controlSheme;
-      if (savedSheme >= 2 && savedSheme <= 3)
+      int savedScheme = Settings.SaveManager.Instance.Settings.controlSheme;
+      if (savedScheme >= 2 && savedScheme <= 3)
       {
-        currSelection = savedSheme;
+        currSelection = savedScheme;
       }
       SetControllerSheme(currSelection);
     }

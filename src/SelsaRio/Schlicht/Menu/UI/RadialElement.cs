@@ -39,7 +39,7 @@ namespace SelsaRio.Schlicht.Menu.UI
 
         private RadialElement _rightNeighbour;
         private RadialElement _leftNeighbour;
-        private float deg2rand;
+        private float radians;
 
         public string levelID = "-0";
 
@@ -247,18 +247,18 @@ namespace SelsaRio.Schlicht.Menu.UI
             Angle = newValue;
         }
 
-        public void InitAngle(float initalAngle)
+        public void InitAngle(float initialAngle)
         {
             // Sets the angle without placing the element or touching neighbours, for setup before
             // the ring exists.
-            _angle = initalAngle;
+            _angle = initialAngle;
         }
 
         private void SetPosition()
         {
             // Angle 0 is on the positive x axis and angles grow counter-clockwise in local space.
-            deg2rand = _angle * Mathf.Deg2Rad;
-            var rawPosition = new Vector3(Mathf.Cos(deg2rand), Mathf.Sin(deg2rand), 0);
+            radians = _angle * Mathf.Deg2Rad;
+            var rawPosition = new Vector3(Mathf.Cos(radians), Mathf.Sin(radians), 0);
             transform.localPosition = rawPosition * DistanceFromCenter;
         }
 

@@ -264,9 +264,9 @@ namespace SelsaRio.Schlicht.Menu.UI
             var arrowTransform = transform.Find("Arrows");
             if (arrowTransform)
             {
-                var arrowMeshRenderes = arrowTransform.GetComponentsInChildren<MeshRenderer>();
-                if (arrowMeshRenderes != null)
-                    foreach (var arrowMeshRenderer in arrowMeshRenderes)
+                var arrowMeshRenderers = arrowTransform.GetComponentsInChildren<MeshRenderer>();
+                if (arrowMeshRenderers != null)
+                    foreach (var arrowMeshRenderer in arrowMeshRenderers)
                         arrowMeshRenderer.gameObject.SetActive(false);
             }
 
