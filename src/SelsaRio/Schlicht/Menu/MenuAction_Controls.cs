@@ -22,7 +22,7 @@ namespace SelsaRio.Schlicht.Menu
 
       // The saved scheme is shown and kept; none saved yet (a new settings file) gives TwinStickMode.
       int savedScheme = Settings.SaveManager.Instance.Settings.controlSheme;
-      if (savedScheme >= 2 && savedScheme <= 3)
+      if (savedScheme >= (int)PlayerMode.TwoPlayers && savedScheme <= (int)PlayerMode.TwinStickMode)
       {
         currSelection = savedScheme;
       }
@@ -35,9 +35,9 @@ namespace SelsaRio.Schlicht.Menu
 
       currSelection++;
 
-      if (currSelection > 3)
+      if (currSelection > (int)PlayerMode.TwinStickMode)
       {
-        currSelection = 2;
+        currSelection = (int)PlayerMode.TwoPlayers;
       }
 
       SetControllerSheme(currSelection);
@@ -50,9 +50,9 @@ namespace SelsaRio.Schlicht.Menu
       base.ChangeDown();
       currSelection--;
 
-      if (currSelection < 2)
+      if (currSelection < (int)PlayerMode.TwoPlayers)
       {
-        currSelection = 3;
+        currSelection = (int)PlayerMode.TwinStickMode;
       }
 
       SetControllerSheme(currSelection);

@@ -232,7 +232,7 @@ namespace SelsaRio.Schlicht.Menu.UI
             {
                 // A save state of zero is treated as locked and plays the locked sound; back
                 // elements play neither.
-                if ((int) next.elementSaveState == 0)
+                if (next.elementSaveState == Settings.LevelState.locked)
                     MainMenu.Instance.SFX_MenuLevelLocked();
                 else
                     MainMenu.Instance.SFX_MenuLevelUnlocked();
@@ -310,7 +310,7 @@ namespace SelsaRio.Schlicht.Menu.UI
                 {
                     // Back buttons and locked levels shrink the background parent to a fifth of
                     // its size instead of full scale.
-                    if (isBackButton || (int) CurrentSelected.elementSaveState == 0)
+                    if (isBackButton || CurrentSelected.elementSaveState == Settings.LevelState.locked)
                         iTween.ScaleTo(background.transform.parent.gameObject, Vector3.one * 0.2f, 0.3f);
                     else
                         iTween.ScaleTo(background.transform.parent.gameObject, Vector3.one, 0.3f);
