@@ -46,8 +46,7 @@ namespace SelsaRio.Schlicht.Localization
 			}
 			else
 			{
-				var targetFindU = GetComponentInChildren<TextMeshProUGUI>();
-				targetU = targetFindU;
+				targetU = GetComponentInChildren<TextMeshProUGUI>();
 			}
 			// With no Key set, the GameObject name is used as the text key.
 			if(string.IsNullOrEmpty(Key))
