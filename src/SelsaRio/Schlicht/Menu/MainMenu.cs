@@ -196,7 +196,7 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// A duplicate that is being destroyed still gets Start this frame, so it must not
 			// subscribe to events or touch the menu.
-			if (!(Instance != this))
+			if (Instance == this)
 			{
 				// With a world to focus, OnMenuSceneLoaded activates the layer instead, so the
 				// default layer is skipped here.
@@ -603,14 +603,13 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void OnIngameSceneLoaded(string levelName, int buildNumber)
 		{
-			if (!(Instance != this))
+			if (Instance == this)
 			{
 				CurrentLevelCamera = GameObject.Find(Bootstraper.Instance.LevelCamera).GetComponent<Camera>();
 				AbstractLevelControl abstractLevelControl = Object.FindObjectOfType<AbstractLevelControl>();
 				if (!abstractLevelControl)
 				{
-					ChallengeIngameMenuControl challengeIngameMenuControl = Object.FindObjectOfType<ChallengeIngameMenuControl>();
-					CurrentLevelControl = challengeIngameMenuControl;
+					CurrentLevelControl = Object.FindObjectOfType<ChallengeIngameMenuControl>();
 				}
 				else
 				{
@@ -631,7 +630,7 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void OnMenuSceneLoaded(string levelName, int buildNumber)
 		{
-			if (!(Instance != this))
+			if (Instance == this)
 			{
 				CurrentLevelCamera = null;
 				if (_isPause)
