@@ -230,40 +230,40 @@ namespace SelsaRio.Schlicht.Menu {
         
         private void CreateControllers()
         {
-            GameObject obj = null;
+            GameObject serviceObject = null;
 
-            // obj stays null without the Steam prefab, and PlatformDeviceChanger receives that
-            // null.
+            // serviceObject stays null without the Steam prefab, and PlatformDeviceChanger receives
+            // that null.
             if (Prefab_SteamServices)
             {
-                obj = Instantiate(Prefab_SteamServices);
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_SteamServices);
+                DontDestroyOnLoad(serviceObject);
             }
-            PlatformChanger = new PlatformDeviceChanger(obj);
+            PlatformChanger = new PlatformDeviceChanger(serviceObject);
 
             // Each service is created only if missing and its prefab is set, so a missing prefab
             // leaves the reference null; callers check references such as StatsManager before use.
             if (!InControlAdaptor && Prefab_InControlAdaptor)
             {
-                obj = Instantiate(Prefab_InControlAdaptor);
-                InControlAdaptor = obj.GetComponent<InControlAdaptor>();
+                serviceObject = Instantiate(Prefab_InControlAdaptor);
+                InControlAdaptor = serviceObject.GetComponent<InControlAdaptor>();
                 InControlAdaptor.SaveReplay = SaveReplay;
-                DontDestroyOnLoad(obj);
+                DontDestroyOnLoad(serviceObject);
             }
 
             if(!ReplayAdaptor && Prefab_ReplayAdaptor)
             {
-                obj = Instantiate(Prefab_ReplayAdaptor);
-                ReplayAdaptor = obj.GetComponent<ReplayAdaptor>();
+                serviceObject = Instantiate(Prefab_ReplayAdaptor);
+                ReplayAdaptor = serviceObject.GetComponent<ReplayAdaptor>();
                 ReplayAdaptor.SaveReplay = SaveReplay;
-                DontDestroyOnLoad(obj);
+                DontDestroyOnLoad(serviceObject);
             }
 
             if (!MusicControl && Prefab_MusicControl)
             {
-                obj = Instantiate(Prefab_MusicControl);
-                MusicControl = obj.GetComponent<MusicControl>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_MusicControl);
+                MusicControl = serviceObject.GetComponent<MusicControl>();
+                DontDestroyOnLoad(serviceObject);
                 if (WorldOrder.IsMenuScene)
                 {
                     MusicControl.LoadMenuAudio();
@@ -273,46 +273,46 @@ namespace SelsaRio.Schlicht.Menu {
 
             if (!SfxControl && Prefab_SfxControl)
             {
-                obj = Instantiate(Prefab_SfxControl);
-                SfxControl = obj.GetComponent<SfxControl>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_SfxControl);
+                SfxControl = serviceObject.GetComponent<SfxControl>();
+                DontDestroyOnLoad(serviceObject);
             }
 
             if (!InControlManager && Prefab_InControlManager)
             {
-                obj = Instantiate(Prefab_InControlManager);
-                InControlManager = obj.GetComponent<InControlManager>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_InControlManager);
+                InControlManager = serviceObject.GetComponent<InControlManager>();
+                DontDestroyOnLoad(serviceObject);
             }
 
             if(!LocalizationManager && Prefab_Localization)
             {
-                obj = Instantiate(Prefab_Localization);
-                LocalizationManager = obj.GetComponent<Localization.Localization>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_Localization);
+                LocalizationManager = serviceObject.GetComponent<Localization.Localization>();
+                DontDestroyOnLoad(serviceObject);
             }
 
             if (!SaveManager && Prefab_SaveManager)
             {
-                obj = Instantiate(Prefab_SaveManager);
-                SaveManager = obj.GetComponent<SaveManager>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_SaveManager);
+                SaveManager = serviceObject.GetComponent<SaveManager>();
+                DontDestroyOnLoad(serviceObject);
             }
 
             if (!StatsManager && Prefab_StatsManager)
             {
-                obj = Instantiate(Prefab_StatsManager);
-                StatsManager = obj.GetComponent<StatsManager>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_StatsManager);
+                StatsManager = serviceObject.GetComponent<StatsManager>();
+                DontDestroyOnLoad(serviceObject);
                 // Analytics start only together with the stats manager.
                 GameAnalyticsSDK.GameAnalytics.Initialize();
             }
 
             if (!AchievementsManager && Prefab_Achievement)
             {
-                obj = Instantiate(Prefab_Achievement);
-                AchievementsManager = obj.GetComponent<AchievementsManager>();
-                DontDestroyOnLoad(obj);
+                serviceObject = Instantiate(Prefab_Achievement);
+                AchievementsManager = serviceObject.GetComponent<AchievementsManager>();
+                DontDestroyOnLoad(serviceObject);
             }
 
         }
@@ -322,9 +322,9 @@ namespace SelsaRio.Schlicht.Menu {
             // Create Main Menu Prefab
             if (!MainMenu && Prefab_MainMenu)
             {
-                GameObject obj = Instantiate(Prefab_MainMenu);
-                MainMenu = obj.GetComponent<MainMenu>();
-                DontDestroyOnLoad(obj);
+                GameObject menuObject = Instantiate(Prefab_MainMenu);
+                MainMenu = menuObject.GetComponent<MainMenu>();
+                DontDestroyOnLoad(menuObject);
             }
         }
 
