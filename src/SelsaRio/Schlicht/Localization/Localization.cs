@@ -164,13 +164,12 @@ namespace SelsaRio.Schlicht.Localization
 
 		int getLangKeyInt(string langKey, string[,] grid)
 		{
-			// Searches columns of the header row; the loop variable is named y but walks the first
-			// dimension.
-			for(int y = 0; y < grid.GetLength(0); y++)
+			// Searches the columns of the header row.
+			for(int x = 0; x < grid.GetLength(0); x++)
 			{
-				if(grid[y,0].Equals(langKey))
+				if(grid[x,0].Equals(langKey))
 				{
-					return y;
+					return x;
 				}
 			}
 			return -1;
