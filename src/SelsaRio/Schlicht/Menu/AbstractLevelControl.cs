@@ -252,10 +252,10 @@ namespace SelsaRio.Schlicht.Menu
             CutScener = GetComponent<VisualCutSceneLogic>();
             allStreams = FindObjectsOfType<StreamMechanic>();
             allActivators = FindObjectsOfType<Activator_Object>();
-            GameObject tmp = GameObject.Find("_LayerControl");
-            if (tmp)
+            GameObject layerControlObject = GameObject.Find("_LayerControl");
+            if (layerControlObject)
             {
-                LayerControl = tmp.GetComponent<LayerControl>();
+                LayerControl = layerControlObject.GetComponent<LayerControl>();
             }
 
             // FindObjectOfType returns a single instance. If that instance is this one, the field
@@ -731,13 +731,13 @@ namespace SelsaRio.Schlicht.Menu
             Gate[] gates = Gates;
             if (Gates.Length > 2 && LayerControl)
             {
-                Transform[] tmp = { LayerControl.LastBlackGate, LayerControl.LastWhiteGate };
-                gates = new Gate[tmp.Length];
+                Transform[] lastGates = { LayerControl.LastBlackGate, LayerControl.LastWhiteGate };
+                gates = new Gate[lastGates.Length];
 
 
-                for (int i = 0; i < tmp.Length; i++)
+                for (int i = 0; i < lastGates.Length; i++)
                 {
-                    gates[i] = tmp[i].GetComponent<Gate>();
+                    gates[i] = lastGates[i].GetComponent<Gate>();
                 }
             }
 
@@ -796,11 +796,11 @@ namespace SelsaRio.Schlicht.Menu
                 order = bootstraper.ChallengeOrder;
             }
 
-            int w = order.GetCurrentWorldNumber();
-            string l = order.GetCurrentLevelName();
+            int worldNumber = order.GetCurrentWorldNumber();
+            string levelName = order.GetCurrentLevelName();
             if (Bootstraper.Instance.StatsManager)
             {
-                Bootstraper.Instance.StatsManager.TrackLevelFinish(w, l, false);
+                Bootstraper.Instance.StatsManager.TrackLevelFinish(worldNumber, levelName, false);
                 Bootstraper.Instance.StatsManager.SaveLevelRuns(Bootstraper.Instance.GameplayMode.GameMode);
             }
             yield return null;

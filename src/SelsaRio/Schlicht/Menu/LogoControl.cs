@@ -105,7 +105,7 @@ namespace SelsaRio.Schlicht.Menu {
 		/// </summary>
 		private IEnumerator CheckAssetBundleLoaded() {
 			LoadingMainMenu = true;
-			YieldInstruction w8 = new WaitForSeconds(0.2f);
+			YieldInstruction pollWait = new WaitForSeconds(0.2f);
 			ShowTitleScreen(true);
 			PressKeyBoard.SetActive(false);
 			KeyboardContollerRecommend.SetActive(false);
@@ -115,7 +115,7 @@ namespace SelsaRio.Schlicht.Menu {
 			LoadingText.SetActive(true);
 			Anim.SetInteger(AnimParameter, (int) Anim_Phase.Loading);
 			while (Bootstraper.Instance.AssetBundleLoader.LoadingBundles) {
-				yield return w8;
+				yield return pollWait;
 			}
 			// This needs the bundles, which is why it waits for LoadingBundles to clear.
 			// MenuSceneAssetBundle is used to resolve the scene path.

@@ -230,18 +230,18 @@ namespace SelsaRio.Schlicht.Menu
             IComparer myComparer = new IngameElementSorter();
             GameObject[] elements = GameObject.FindGameObjectsWithTag("IngameText");
             Array.Sort(elements, myComparer);
-            foreach (GameObject a in elements)
+            foreach (GameObject element in elements)
             {
-                CurrentIngameElement = a;
+                CurrentIngameElement = element;
                 SetIngameElementAlpha(transition.From);
 
 
             }
 
             yield return new WaitForSeconds(maindelay);
-            foreach (GameObject a in elements)
+            foreach (GameObject element in elements)
             {
-                CurrentIngameElement = a;
+                CurrentIngameElement = element;
                 yield return StartCoroutine(TransitionMethod(transition, transition.From, transition.To, SetIngameElementAlpha));
                 yield return new WaitForSeconds(0.1f);
             }
