@@ -252,10 +252,10 @@ namespace SelsaRio.Schlicht.Menu
             CutScener = GetComponent<VisualCutSceneLogic>();
             allStreams = FindObjectsOfType<StreamMechanic>();
             allActivators = FindObjectsOfType<Activator_Object>();
-            GameObject tmp = GameObject.Find("_LayerControl");
-            if (tmp)
+            GameObject layerControlObject = GameObject.Find("_LayerControl");
+            if (layerControlObject)
             {
-                LayerControl = tmp.GetComponent<LayerControl>();
+                LayerControl = layerControlObject.GetComponent<LayerControl>();
             }
 
             // FindObjectOfType returns a single instance. If that instance is this one, the field
@@ -566,9 +566,9 @@ namespace SelsaRio.Schlicht.Menu
 
                 player.onPlayerDeath += IncreaseDeathCount;
                 player.onPlayerDeath += PlayerDied;
-                player.onPlayerSplit += checkDisalbeAchievementCount;
+                player.onPlayerSplit += checkDisableAchievementCount;
                 player.onPlayerSplit += checkSplitCount;
-                player.onPlayerTransfer += checkDisalbeAchievementCount;
+                player.onPlayerTransfer += checkDisableAchievementCount;
                 player.onDoRestartLevel += ResetLevel;
             });
         }
@@ -578,7 +578,7 @@ namespace SelsaRio.Schlicht.Menu
             Bootstraper.Instance.AchievementsManager.UpdateCubeSpawn();
         }
 
-        private void checkDisalbeAchievementCount(PlayerControl player)
+        private void checkDisableAchievementCount(PlayerControl player)
         {
             AchievementsManager am = Bootstraper.Instance.AchievementsManager;
             if (am.CountTimeToMechanic)
@@ -731,13 +731,13 @@ namespace SelsaRio.Schlicht.Menu
             Gate[] gates = Gates;
             if (Gates.Length > 2 && LayerControl)
             {
-                Transform[] tmp = { LayerControl.LastBlackGate, LayerControl.LastWhiteGate };
-                gates = new Gate[tmp.Length];
+                Transform[] lastGates = { LayerControl.LastBlackGate, LayerControl.LastWhiteGate };
+                gates = new Gate[lastGates.Length];
 
 
-                for (int i = 0; i < tmp.Length; i++)
+                for (int i = 0; i < lastGates.Length; i++)
                 {
-                    gates[i] = tmp[i].GetComponent<Gate>();
+                    gates[i] = lastGates[i].GetComponent<Gate>();
                 }
             }
 
@@ -787,20 +787,20 @@ namespace SelsaRio.Schlicht.Menu
 
         private IEnumerator SendLevelAnalytics()
         {
-            Bootstraper boostraper = Bootstraper.Instance;
-            AbstractOrder order = boostraper.WorldOrder;
+            Bootstraper bootstraper = Bootstraper.Instance;
+            AbstractOrder order = bootstraper.WorldOrder;
             // Challenge mode reports world and level numbers from ChallengeOrder instead of
             // WorldOrder.
             if (Bootstraper.Instance.GameplayMode.GameMode == GameMode.ChallengeMode)
             {
-                order = boostraper.ChallengeOrder;
+                order = bootstraper.ChallengeOrder;
             }
 
-            int w = order.GetCurrentWorldNumber();
-            string l = order.GetCurrentLevelName();
+            int worldNumber = order.GetCurrentWorldNumber();
+            string levelName = order.GetCurrentLevelName();
             if (Bootstraper.Instance.StatsManager)
             {
-                Bootstraper.Instance.StatsManager.TrackLevelFinish(w, l, false);
+                Bootstraper.Instance.StatsManager.TrackLevelFinish(worldNumber, levelName, false);
                 Bootstraper.Instance.StatsManager.SaveLevelRuns(Bootstraper.Instance.GameplayMode.GameMode);
             }
             yield return null;

@@ -116,13 +116,13 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// Picks one of four clips and rerolls until it differs from the last one, so the same
 			// move sound never plays twice in a row.
-			int num = Random.Range(0, 4);
-			while (num == oldMoveID)
+			int moveClipIndex = Random.Range(0, 4);
+			while (moveClipIndex == oldMoveID)
 			{
-				num = Random.Range(0, 4);
+				moveClipIndex = Random.Range(0, 4);
 			}
-			menuAudioSource.PlayOneShot(Menu_Move[MoveLayer].layerMove[num]);
-			oldMoveID = num;
+			menuAudioSource.PlayOneShot(Menu_Move[MoveLayer].layerMove[moveClipIndex]);
+			oldMoveID = moveClipIndex;
 		}
 
 		public void SFX_MenuLevelLocked()
@@ -196,7 +196,7 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// A duplicate that is being destroyed still gets Start this frame, so it must not
 			// subscribe to events or touch the menu.
-			if (!(Instance != this))
+			if (Instance == this)
 			{
 				// With a world to focus, OnMenuSceneLoaded activates the layer instead, so the
 				// default layer is skipped here.
@@ -257,16 +257,16 @@ namespace SelsaRio.Schlicht.Menu
 				// Only one RadialLayout per direct child is collected, and MenuLayers order
 				// follows child order; CurrentLayer indices depend on it.
 				radialLayout = base.transform.GetChild(i).GetComponentInChildren<RadialLayout>();
-				if ((bool)radialLayout)
+				if (radialLayout)
 				{
 					if (radialLayout.name == "Start_Menu")
 					{
-						GameObject gameObject = radialLayout.transform.Find("Points/Exit").gameObject;
+						GameObject exitPoint = radialLayout.transform.Find("Points/Exit").gameObject;
 						// The exit point's visibility is only changed when its action is enabled;
 						// a disabled exit keeps its state.
-						if (!gameObject.GetComponent<MenuAction_Exit>().IsDisabled())
+						if (!exitPoint.GetComponent<MenuAction_Exit>().IsDisabled())
 						{
-							gameObject.SetActive(!Bootstraper.Instance.ExhibitionBuild);
+							exitPoint.SetActive(!Bootstraper.Instance.ExhibitionBuild);
 						}
 					}
 					radialLayout.MenuText = MenuText;
@@ -278,15 +278,15 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void SetupIngameReferences()
 		{
-			GameObject gameObject = GameObject.Find(Bootstraper.Instance.LevelCamera);
-			if ((bool)gameObject)
+			GameObject levelCameraObject = GameObject.Find(Bootstraper.Instance.LevelCamera);
+			if (levelCameraObject)
 			{
-				CurrentLevelCamera = gameObject.GetComponent<Camera>();
+				CurrentLevelCamera = levelCameraObject.GetComponent<Camera>();
 			}
-			GameObject gameObject2 = GameObject.Find(Bootstraper.Instance.LevelControl);
-			if ((bool)gameObject2)
+			GameObject levelControlObject = GameObject.Find(Bootstraper.Instance.LevelControl);
+			if (levelControlObject)
 			{
-				CurrentLevelControl = gameObject2.GetComponent<AbstractLevelControl>();
+				CurrentLevelControl = levelControlObject.GetComponent<AbstractLevelControl>();
 			}
 			else
 			{
@@ -298,27 +298,27 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void SetupWorldLayers()
 		{
-			RadialLayout component = GetLayer("World_Menu").GetComponent<RadialLayout>();
-			Transform transform = component.transform.Find("Points");
-			Transform transform2 = component.transform.Find("Backgrounds");
+			RadialLayout worldLayer = GetLayer("World_Menu").GetComponent<RadialLayout>();
+			Transform points = worldLayer.transform.Find("Points");
+			Transform backgrounds = worldLayer.transform.Find("Backgrounds");
 			RadialElement radialElement = null;
-			int num = 0;
-			int num2 = 0;
-			for (int i = 0; i < transform.childCount; i++)
+			int challengeIndex = 0;
+			int storyWorldIndex = 0;
+			for (int i = 0; i < points.childCount; i++)
 			{
-				radialElement = transform.GetChild(i).GetComponent<RadialElement>();
+				radialElement = points.GetChild(i).GetComponent<RadialElement>();
 				// Backgrounds must have at least as many children as Points, matched by index, to
 				// read each world's colour.
-				MeshRenderer component2 = transform2.GetChild(i).GetComponent<MeshRenderer>();
-				Color color = component2.material.GetColor("_Color3");
-				radialElement.WorldColor = color;
+				MeshRenderer backgroundRenderer = backgrounds.GetChild(i).GetComponent<MeshRenderer>();
+				Color worldColor = backgroundRenderer.material.GetColor("_Color3");
+				radialElement.WorldColor = worldColor;
 				radialElement.SetElementStyle(radialElement.elementStyle);
 				// Points named "W…" and "CM…" get separate counters, so story world n and
 				// challenge n index their own order lists.
 				if (radialElement.name.StartsWith("W"))
 				{
-					CreateStoryLayers(component, num2, radialElement);
-					num2++;
+					CreateStoryLayers(worldLayer, storyWorldIndex, radialElement);
+					storyWorldIndex++;
 				}
 				else if (radialElement.name.StartsWith("CM"))
 				{
@@ -330,8 +330,8 @@ namespace SelsaRio.Schlicht.Menu
 					}
 					else
 					{
-						CreateChallengeLayers(component, num, radialElement);
-						num++;
+						CreateChallengeLayers(worldLayer, challengeIndex, radialElement);
+						challengeIndex++;
 					}
 				}
 			}
@@ -343,9 +343,9 @@ namespace SelsaRio.Schlicht.Menu
 			// getting an empty layer.
 			if (worldIndex < order.Worlds.Count && order.Worlds[worldIndex].Levels.Count > 0)
 			{
-				string text = "W" + worldIndex + "_LevelMenu_" + order.Worlds[worldIndex].WorldName;
+				string layerName = "W" + worldIndex + "_LevelMenu_" + order.Worlds[worldIndex].WorldName;
 				worldPoint.ParentLayer = worldLayer;
-				worldPoint.NextLayer = CreateLevelLayer(text, order.Worlds[worldIndex], worldLayer, worldIndex, worldPoint.WorldColor);
+				worldPoint.NextLayer = CreateLevelLayer(layerName, order.Worlds[worldIndex], worldLayer, worldIndex, worldPoint.WorldColor);
 				worldPoint.NextIsDown = true;
 			}
 			else
@@ -365,83 +365,83 @@ namespace SelsaRio.Schlicht.Menu
 
 		private RadialLayout CreateLevelLayer(string layerName, WorldModel world, RadialLayout backLayer, int worldIndex, Color worldColor)
 		{
-			GameObject gameObject = Object.Instantiate(Prefab_LevelLayer, base.transform);
-			gameObject.name = layerName;
-			RadialLayout component = gameObject.GetComponent<RadialLayout>();
-			component.MenuText = MenuText;
-			component.MenuDescriptionText = MenuDescriptionText;
-			component.IsLevelLayer = true;
-			component.PreviousLayer = backLayer;
-			MenuLayers.Add(component);
+			GameObject layerObject = Object.Instantiate(Prefab_LevelLayer, base.transform);
+			layerObject.name = layerName;
+			RadialLayout levelLayer = layerObject.GetComponent<RadialLayout>();
+			levelLayer.MenuText = MenuText;
+			levelLayer.MenuDescriptionText = MenuDescriptionText;
+			levelLayer.IsLevelLayer = true;
+			levelLayer.PreviousLayer = backLayer;
+			MenuLayers.Add(levelLayer);
 			// The prefab must have a "Points/Back" element; it returns to the world layer and is
 			// moved last after level points are added.
-			RadialElement component2 = gameObject.transform.Find("Points").Find("Back").GetComponent<RadialElement>();
-			component2.ParentLayer = component;
-			component2.NextLayer = backLayer;
-			component2.NextIsUp = true;
-			Transform transform = component.transform.Find("Backgrounds");
-			Transform parent = component.transform.Find("Points");
+			RadialElement backPoint = layerObject.transform.Find("Points").Find("Back").GetComponent<RadialElement>();
+			backPoint.ParentLayer = levelLayer;
+			backPoint.NextLayer = backLayer;
+			backPoint.NextIsUp = true;
+			Transform backgrounds = levelLayer.transform.Find("Backgrounds");
+			Transform points = levelLayer.transform.Find("Points");
 			for (int i = 0; i < world.Levels.Count; i++)
 			{
-				CreateLevelBackground(component, world.Levels[i], transform, worldIndex, i);
-				CreateLevelPoints(component, i, world.Levels[i], backLayer, parent, world, worldColor);
+				CreateLevelBackground(levelLayer, world.Levels[i], backgrounds, worldIndex, i);
+				CreateLevelPoints(levelLayer, i, world.Levels[i], backLayer, points, world, worldColor);
 			}
-			component2.transform.SetAsLastSibling();
-			component.InitPoints();
+			backPoint.transform.SetAsLastSibling();
+			levelLayer.InitPoints();
 			// The first point is selected initially, and its background is hidden.
 			int index = 0;
-			component.CurrentSelected = component.Points[index].GetComponent<RadialElement>();
-			component.Backgrounds[index].gameObject.SetActive(false);
-			return component;
+			levelLayer.CurrentSelected = levelLayer.Points[index].GetComponent<RadialElement>();
+			levelLayer.Backgrounds[index].gameObject.SetActive(false);
+			return levelLayer;
 		}
 
 		private void CreateLevelPoints(RadialLayout parentLayer, int lvlCount, LevelModel lvl, RadialLayout backLayer, Transform parent, WorldModel world, Color worldColor)
 		{
-			GameObject gameObject = Object.Instantiate(Prefab_MenuPoint, parent);
+			GameObject pointObject = Object.Instantiate(Prefab_MenuPoint, parent);
 			// The object name is the last '_' segment of the level name, e.g. "W1_Level_3" gives
 			// "3".
-			string[] array = lvl.LevelName.Split('_');
-			string name = array[array.Length - 1];
-			gameObject.name = name;
-			RadialElement component = gameObject.GetComponent<RadialElement>();
-			component.LoadLevelName = lvl.LevelName;
+			string[] nameParts = lvl.LevelName.Split('_');
+			string name = nameParts[nameParts.Length - 1];
+			pointObject.name = name;
+			RadialElement levelPoint = pointObject.GetComponent<RadialElement>();
+			levelPoint.LoadLevelName = lvl.LevelName;
 			// Level IDs and labels are 1-based: level index 0 shows "1".
-			component.levelID = (lvlCount + 1).ToString();
+			levelPoint.levelID = (lvlCount + 1).ToString();
 			// Any level whose name contains "_c_", in any case, counts as a challenge.
-			component.IsChallenge = lvl.LevelName.ToLower().Contains("_c_");
-			component.WorldColor = worldColor;
-			TextLocalizer component2 = gameObject.GetComponent<TextLocalizer>();
-			component2.DescriptionKey = lvl.LevelName;
-			component2.Key = (lvlCount + 1).ToString();
-			component2.UpdateText();
+			levelPoint.IsChallenge = lvl.LevelName.ToLower().Contains("_c_");
+			levelPoint.WorldColor = worldColor;
+			TextLocalizer textLocalizer = pointObject.GetComponent<TextLocalizer>();
+			textLocalizer.DescriptionKey = lvl.LevelName;
+			textLocalizer.Key = (lvlCount + 1).ToString();
+			textLocalizer.UpdateText();
 			// Inserted before the last point so the template's final point stays last. pointID is
 			// the count after insertion, one above the new point's index.
-			parentLayer.Points.Insert(parentLayer.Points.Count - 1, gameObject.transform);
-			component.pointID = parentLayer.Points.Count;
+			parentLayer.Points.Insert(parentLayer.Points.Count - 1, pointObject.transform);
+			levelPoint.pointID = parentLayer.Points.Count;
 		}
 
 		private void CreateLevelBackground(RadialLayout parentLayer, LevelModel lvl, Transform parent, int worldID, int lvlID)
 		{
-			GameObject gameObject = Object.Instantiate(Prefab_Background, parent);
-			string[] array = lvl.LevelName.Split('_');
-			gameObject.name = array[array.Length - 1] + "_Background";
-			MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
+			GameObject backgroundObject = Object.Instantiate(Prefab_Background, parent);
+			string[] nameParts = lvl.LevelName.Split('_');
+			backgroundObject.name = nameParts[nameParts.Length - 1] + "_Background";
+			MeshRenderer backgroundRenderer = backgroundObject.GetComponent<MeshRenderer>();
 			// Material and texture are loaded by world index and level index, e.g. world 2, level
 			// 0 loads "WorldMenu/Materials/bg_Menu_W2" and "WorldMenu/Textures/W2/0".
-			component.material = Resources.Load("WorldMenu/Materials/bg_Menu_W" + worldID) as Material;
-			component.material.SetTexture("_Texture1", Resources.Load("WorldMenu/Textures/W" + worldID + "/" + lvlID) as Texture2D);
+			backgroundRenderer.material = Resources.Load("WorldMenu/Materials/bg_Menu_W" + worldID) as Material;
+			backgroundRenderer.material.SetTexture("_Texture1", Resources.Load("WorldMenu/Textures/W" + worldID + "/" + lvlID) as Texture2D);
 			// Cyan and magenta are used when no colour pair is configured for this world and
 			// level.
-			Color color = Color.cyan;
-			Color color2 = Color.magenta;
+			Color colorA = Color.cyan;
+			Color colorB = Color.magenta;
 			if (allworldsLevelBGColors != null && worldID < allworldsLevelBGColors.Length && lvlID < allworldsLevelBGColors[worldID].levelColorsWorld.Length)
 			{
-				color = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorA;
-				color2 = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorB;
+				colorA = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorA;
+				colorB = allworldsLevelBGColors[worldID].levelColorsWorld[lvlID].ColorB;
 			}
-			component.material.SetColor("_Color1", color);
-			component.material.SetColor("_Color2", color2);
-			parentLayer.Backgrounds.Add(gameObject.transform);
+			backgroundRenderer.material.SetColor("_Color1", colorA);
+			backgroundRenderer.material.SetColor("_Color2", colorB);
+			parentLayer.Backgrounds.Add(backgroundObject.transform);
 		}
 
 		private RadialLayout GetLayer(string layerName)
@@ -517,27 +517,27 @@ namespace SelsaRio.Schlicht.Menu
 			// to the point's actions; the first action that handles it stops the loop.
 			if ((IsPaused() || !Bootstraper.Instance.WorldOrder.IsIngameLevel) && !IgnoreMovement && MenuLayers[CurrentLayer].CurrentSelected._cooled && !MenuLayers[CurrentLayer].CurrentSelected.isTweening)
 			{
-				bool flag = false;
+				bool selectionMoved = false;
 				if (direction.x > 0f)
 				{
 					MenuLayers[CurrentLayer].SelectNext();
-					flag = true;
+					selectionMoved = true;
 				}
 				else if (direction.x < 0f)
 				{
 					MenuLayers[CurrentLayer].SelectPrevious();
-					flag = true;
+					selectionMoved = true;
 				}
-				if (!flag)
+				if (!selectionMoved)
 				{
-					bool flag2 = false;
+					bool valueChanged = false;
 					if (direction.y > 0f)
 					{
 						for (int i = 0; i < MenuLayers[CurrentLayer].CurrentSelected.allActions.Length; i++)
 						{
 							if (MenuLayers[CurrentLayer].CurrentSelected.allActions[i].ChangeUp())
 							{
-								flag2 = true;
+								valueChanged = true;
 								break;
 							}
 						}
@@ -548,12 +548,12 @@ namespace SelsaRio.Schlicht.Menu
 						{
 							if (MenuLayers[CurrentLayer].CurrentSelected.allActions[j].ChangeDown())
 							{
-								flag2 = true;
+								valueChanged = true;
 								break;
 							}
 						}
 					}
-					if (flag2)
+					if (valueChanged)
 					{
 						SFX_MenuChange();
 					}
@@ -603,14 +603,13 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void OnIngameSceneLoaded(string levelName, int buildNumber)
 		{
-			if (!(Instance != this))
+			if (Instance == this)
 			{
 				CurrentLevelCamera = GameObject.Find(Bootstraper.Instance.LevelCamera).GetComponent<Camera>();
 				AbstractLevelControl abstractLevelControl = Object.FindObjectOfType<AbstractLevelControl>();
-				if (!(bool)abstractLevelControl)
+				if (!abstractLevelControl)
 				{
-					ChallengeIngameMenuControl challengeIngameMenuControl = Object.FindObjectOfType<ChallengeIngameMenuControl>();
-					CurrentLevelControl = challengeIngameMenuControl;
+					CurrentLevelControl = Object.FindObjectOfType<ChallengeIngameMenuControl>();
 				}
 				else
 				{
@@ -631,7 +630,7 @@ namespace SelsaRio.Schlicht.Menu
 
 		private void OnMenuSceneLoaded(string levelName, int buildNumber)
 		{
-			if (!(Instance != this))
+			if (Instance == this)
 			{
 				CurrentLevelCamera = null;
 				if (_isPause)
@@ -673,8 +672,8 @@ namespace SelsaRio.Schlicht.Menu
 				// Back points are matched by names starting with "back", in any case.
 				if (point.gameObject.name.ToLower().StartsWith("back"))
 				{
-					RadialElement component = point.GetComponent<RadialElement>();
-					component.NextLayer = newBacklayer;
+					RadialElement backPoint = point.GetComponent<RadialElement>();
+					backPoint.NextLayer = newBacklayer;
 				}
 			}
 		}
@@ -732,14 +731,14 @@ namespace SelsaRio.Schlicht.Menu
 		{
 			// Only the target layer stays active. It must be in MenuLayers, or IndexOf gives -1
 			// and indexing throws. The selected index is not used.
-			int num = MenuLayers.IndexOf(nextLayer);
+			int layerIndex = MenuLayers.IndexOf(nextLayer);
 			for (int i = 0; i < MenuLayers.Count; i++)
 			{
-				MenuLayers[i].gameObject.SetActive(i == num);
+				MenuLayers[i].gameObject.SetActive(i == layerIndex);
 			}
-			MenuLayers[num].LayerInFocus();
-			MenuLayers[num].UpdateMenuText();
-			CurrentLayer = num;
+			MenuLayers[layerIndex].LayerInFocus();
+			MenuLayers[layerIndex].UpdateMenuText();
+			CurrentLayer = layerIndex;
 			UpdateSideTexts();
 		}
 
@@ -768,41 +767,41 @@ namespace SelsaRio.Schlicht.Menu
 			}
 			leftObjects.Sort((RadialElement p1, RadialElement p2) => p1.Angle.CompareTo(p2.Angle));
 			rightObjects.Sort((RadialElement p1, RadialElement p2) => p1.Angle.CompareTo(p2.Angle));
-			List<RadialElement> list = new List<RadialElement>(rightObjects.Count);
-			int num = -1;
+			List<RadialElement> firstQuadrant = new List<RadialElement>(rightObjects.Count);
+			int firstAbove270Index = -1;
 			// On the right, elements from 0° to 90° are moved after those above 270°, so the list
 			// runs clockwise across 0°. For example, 10°, 300°, 350° becomes 300°, 350°, 10°.
 			for (int j = 0; j < rightObjects.Count; j++)
 			{
-				RadialElement radialElement2 = rightObjects[j];
-				if (radialElement2.Angle >= 0f && radialElement2.Angle <= 90f)
+				RadialElement rightElement = rightObjects[j];
+				if (rightElement.Angle >= 0f && rightElement.Angle <= 90f)
 				{
-					list.Add(radialElement2);
+					firstQuadrant.Add(rightElement);
 				}
-				else if (num == -1)
+				else if (firstAbove270Index == -1)
 				{
-					num = j;
+					firstAbove270Index = j;
 				}
 			}
-			if (num > -1)
+			if (firstAbove270Index > -1)
 			{
-				rightObjects.RemoveRange(0, num);
-				rightObjects.AddRange(list);
+				rightObjects.RemoveRange(0, firstAbove270Index);
+				rightObjects.AddRange(firstQuadrant);
 			}
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string leftText = string.Empty;
+			string rightText = string.Empty;
 			foreach (RadialElement leftObject in leftObjects)
 			{
 				// Left entries are prefixed with the spacer and right entries are suffixed with
 				// it, so both lists are padded on the side toward the centre.
-				text = text + spacer + leftObject.GetComponent<TextLocalizer>().currText;
+				leftText = leftText + spacer + leftObject.GetComponent<TextLocalizer>().currText;
 			}
 			foreach (RadialElement rightObject in rightObjects)
 			{
-				text2 = text2 + rightObject.GetComponent<TextLocalizer>().currText + spacer;
+				rightText = rightText + rightObject.GetComponent<TextLocalizer>().currText + spacer;
 			}
-			LeftPreviewText.SetText(text);
-			RightPreviewText.SetText(text2);
+			LeftPreviewText.SetText(leftText);
+			RightPreviewText.SetText(rightText);
 		}
 
 		public void UpdateControlIcons(InControlAdaptor adaptor)
